@@ -1,0 +1,404 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using System.Data;
+using VelveVio.DAL;
+using System.IO;
+using System.ServiceProcess;
+using VelveVio.Register;
+using MelneRia;
+using VelveVio.Common;
+using VelveVio.Log;
+
+namespace VelveVio
+{
+    public partial class Scheduler : Form
+    {
+        private void btnSrcBrowse_Click(object sender, EventArgs e)
+        {
+            string szFolder = GetFolder();
+            if (!string.IsNullOrEmpty(szFolder)) txtSource.Text = szFolder;
+        }
+
+        private void btnTargetBrowse_Click(object sender, EventArgs e)
+        {
+            string szFolder = GetFolder();
+            if (!string.IsNullOrEmpty(szFolder)) txtTarget.Text = szFolder;
+        }
+
+        private string GetFolder()
+        {
+            DialogResult dr = FolderBrowserDlg.ShowDialog(this);
+            if (dr == DialogResult.OK)
+            {
+                return FolderBrowserDlg.SelectedPath.ToString();
+            }
+            return "";
+        }
+
+        private void RefreshthreadCount_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            e.Handled = Function.isNumeric(e);
+        }
+
+        private void threadCount_Enter(object sender, KeyEventArgs e)
+        {
+            chkUseThreads.Checked = txtThreadThrottle.Text.Length > 0;
+        }
+
+        private void chkLogFile_CheckedChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void btnFolderInc_Click(object sender, EventArgs e)
+        {
+            DialogResult dr = FolderBrowserDlg.ShowDialog();
+            if (dr == DialogResult.OK)
+            {
+                string szValue = FolderBrowserDlg.SelectedPath;
+                AddToLookup(szValue, "Folder", "Include");
+            }
+        }
+
+        private void btnFolderDelLookup_Click(object sender, EventArgs e)
+        {
+            if (dgFolder.SelectedCells != null && dgFolder.SelectedCells.Count > 0)
+            {
+                string szId = dgFolder.CurrentRow.Cells["FID"].Value.ToString();
+                if (!szId.Equals(string.Empty) && szId.Length > 0)
+                {
+                    DelFromLookup(Convert.ToInt16(szId), "Folder");
+                }
+            }
+        }
+
+        private void btnFileInc_Click(object sender, EventArgs e)
+        {
+            bool szValidateNames = openFileDlgPath.ValidateNames;
+            openFileDlgPath.ValidateNames = false;
+            DialogResult dr = openFileDlgPath.ShowDialog();
+            openFileDlgPath.ValidateNames = szValidateNames;
+            if (dr == DialogResult.OK)
+            {
+                string szValue = openFileDlgPath.SafeFileName;
+                AddToLookup(szValue, "File", "Include");
+            }
+        }
+
+        private void btnFileDelLookup_Click(object sender, EventArgs e)
+        {
+            if (dgFiles.SelectedCells != null && dgFiles.SelectedCells.Count > 0)
+            {
+                string szId = dgFiles.CurrentRow.Cells["ID"].Value.ToString();
+                if (!szId.Equals(string.Empty) && szId.Length > 0)
+                {
+                    DelFromLookup(Convert.ToInt16(szId), "File");
+                }
+            }
+        }
+
+        private void AddToLookup(string p_Desription, string p_Type, string p_IncludeExclude)
+        {
+            if (p_Desription.Length == 0) return;
+            FileLookup flPrev = null;
+            int FLIdx = 0;
+
+            if (p_Desription.Length > 0)
+            {
+                if (Global.FilesLookup == null) Global.FilesLookup = new List<FileLookup>();
+                flPrev = Global.FilesLookup
+          .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
+
+                if (flPrev != null)
+                    FLIdx =
+                        (from n in Global.FilesLookup
+                         where n.Description.Equals(p_Desription) == false
+                         select n.ID).Max();
+
+                FLIdx++;
+                FileLookup flCnt =
+                    Global.FilesLookup
+          .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
+
+                if (flCnt == null)
+                {
+                    Global.FilesLookup.Add(new FileLookup()
+                    {
+                        ID = FLIdx,
+                        Description = p_Desription,
+                        Type = p_Type,
+                        Include_Exclude = p_IncludeExclude
+                    });
+                    LoadGrid();
+                }
+            }
+        }
+
+        private void DelFromLookup(int p_id, string p_type)
+        {
+            if (p_id <= 0 || Global.FilesLookup == null) return;
+
+            FileLookup flCnt =
+                        Global.FilesLookup
+              .Where((f) => (f.ID == p_id && f.Type.Equals(p_type) == true)).FirstOrDefault();
+
+            if (flCnt != null)
+            {
+                Global.FilesLookup.Remove(flCnt);
+                LoadGrid();
+            }
+
+
+        }
+
+        public void LoadGrid()
+        {
+            if (Global.FilesLookup == null) return;
+            List<FileLookup> Files =
+                    Global.FilesLookup
+                  .Where((f) => (f.Type.Equals("File") == true)).OrderByDescending((v) => v.ID).Distinct().ToList();
+
+            dgFiles.AutoGenerateColumns = false;
+            dgFiles.RowHeadersVisible = false;
+            dgFiles.DataSource = null;
+            dgFiles.DataSource = Files;
+            dgFiles.Columns["ID"].DataPropertyName = "ID";
+            dgFiles.Columns["Description"].DataPropertyName = "Description";
+            dgFiles.Columns["Inc_Exc"].DataPropertyName = "Include_Exclude";
+            dgFiles.ClearSelection();
+
+            List<FileLookup> Folder =
+                 Global.FilesLookup
+                    .Where((f) => (f.Type.Equals("Folder") == true)).OrderByDescending((v) => v.ID).ToList();
+
+            dgFolder.AutoGenerateColumns = false;
+            dgFolder.RowHeadersVisible = false;
+            dgFolder.DataSource = null;
+            dgFolder.DataSource = Folder;
+            dgFolder.Columns["FID"].DataPropertyName = "ID";
+            dgFolder.Columns["FDescription"].DataPropertyName = "Description";
+            dgFolder.Columns["FInc_Exc"].DataPropertyName = "Include_Exclude";
+            dgFolder.ClearSelection();
+        }
+
+        private string GetLookupValue(List<FileLookup> p_Lookup, string p_incExc, string p_FileFolder)
+        {
+            if (p_Lookup != null && p_Lookup.Count() != 0)
+            {
+                return string.Join(",", p_Lookup.Where((f) => f.Include_Exclude.Equals(p_incExc) == true)
+                .Select((f) => f.Description).ToArray()).ToString();
+            }
+            else
+                return string.Empty;
+        }
+
+        #region Progress Grid
+        
+        private void UnselectAll(object sender, EventArgs e)
+        {
+            if (dgFiles.DataSource != null) dgFiles.ClearSelection();
+            if (dgFolder.DataSource != null) dgFolder.ClearSelection();
+        }
+        #endregion Progress Grid
+
+        private void btnLogFileBrowse_Click(object sender, EventArgs e)
+        {
+            openFileDlgPath.FileName = "";
+            openFileDlgPath.CheckFileExists = false;
+            DialogResult dr = openFileDlgPath.ShowDialog();
+            if (dr == DialogResult.OK)
+            {
+               txtLogDir.Text = openFileDlgPath.FileName;
+            }
+            openFileDlgPath.CheckFileExists = true;
+        }
+
+        private void lnkRecurrencePattern_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            Recurrence r = new Recurrence(Global.TaskRecurrence);
+            r.ShowDialog(this);
+            Global.TaskRecurrence = r.TaskRecurrence;
+        }
+
+        #region Schedule
+        private void chkSchedule_CheckedChanged(object sender, EventArgs e)
+        {
+            groboxSchedule.Enabled = chkSchedule.Checked;
+        }
+
+        private void rbRunManually_CheckedChanged(object sender, EventArgs e)
+        {
+            groboxSchedule.Enabled = !rbManual.Checked;
+            
+        }
+
+        private void rbStartSpecificDate_CheckedChanged(object sender, EventArgs e)
+        {
+            gboxScheduledDate.Visible = rbStartSpecificDate.Checked;
+            dtpScheduledLocalTime.Enabled = dtpScheduledDate.Enabled = rbStartSpecificDate.Checked;  
+        }
+
+        #endregion
+
+        private void rbRunOnService_CheckedChanged(object sender, EventArgs e)
+        {
+            gboxScheduledDate.Visible = !rbRunManually.Checked;
+            dtpScheduledLocalTime.Enabled = dtpScheduledDate.Enabled = rbStartSpecificDate.Checked;
+
+            if (rbRunManually.Checked && rbRunOnService.Checked && (!initLoad))
+            {
+                rbRunOnService.Checked = false;
+                MessageBox.Show("Run on Service can only be run on schedule. Selecting \"Run Manually\" will always be run under the logged in user context and the application has to remain open and the user session must stay logged in until the job completes." + System.Environment.NewLine +
+                                "In order for the job to run under a service account, schedule the job to start at a specific time.", TaskName, MessageBoxButtons.OK);
+            }
+        }
+
+        private void btnExportCfgFilter_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                StringBuilder szBuild = new StringBuilder();
+                foreach (DataGridViewRow dgr in dgFiles.Rows)
+                {
+                    szBuild.Append("File," + dgr.Cells[0].Value.ToString() +
+                                    "," + dgr.Cells[1].Value.ToString() +
+                                    "," + dgr.Cells[2].Value.ToString() + Environment.NewLine);
+                }
+                foreach (DataGridViewRow dgr in dgFolder.Rows)
+                {
+                    szBuild.Append("Folder," + dgr.Cells[0].Value.ToString() +
+                                    "," + dgr.Cells[1].Value.ToString() +
+                                    "," + dgr.Cells[2].Value.ToString() + Environment.NewLine);
+                }
+                SaveFileDialog sfNew = new SaveFileDialog();
+                sfNew.Title = "Export Inclusion/Exclusion Settings";
+                sfNew.FileOk += new CancelEventHandler(ValidateSchedSettings);
+                sfNew.Filter = "Config Files (*.cfg)|*.cfg";
+                if (sfNew.ShowDialog() == DialogResult.OK) File.WriteAllText(sfNew.FileName, szBuild.ToString());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void ValidateSchedSettings(object sender, CancelEventArgs e)
+        {
+            SaveFileDialog sfNewEntry = sender as SaveFileDialog;
+            if (Path.GetExtension(sfNewEntry.FileName).ToLower() != ".cfg")
+            {
+                e.Cancel = true;
+                MessageBox.Show("Please only use the extension cfg", TaskName + "-Schedule");
+            }
+        }
+
+        private void btnImportCfgFilter_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                OpenFileDialog ofNew = new OpenFileDialog();
+                ofNew.Title = "Import Inclusion/Exclusion Settings";
+                ofNew.Filter = "Config Files (*.cfg)|*.cfg";
+                ofNew.Multiselect = false;
+                ofNew.CheckFileExists = true;
+                ofNew.CheckPathExists = true;
+                if (ofNew.ShowDialog() == DialogResult.OK)
+                {
+                    Global.FileExc = "";
+                    Global.FileInc = "";
+                    Global.FolderExc = "";
+                    Global.FolderInc = "";
+                    Global.FilesLookup = new List<FileLookup>();
+                    using (StreamReader srNewFile = new StreamReader(ofNew.FileName))
+                    {
+                        while (!srNewFile.EndOfStream)
+                        {
+                            string[] szArray = srNewFile.ReadLine().Split(',');
+                            if (szArray[0] == "File")
+                            {
+                                if (szArray[3] == "Include") Global.FileInc = szArray[2];
+                                else Global.FileExc = szArray[2];
+                            }
+                            else
+                            {
+                                if (szArray[3] == "Include") Global.FolderInc = szArray[2];
+                                else Global.FolderExc = szArray[2];
+                            }
+                        }
+                    }
+                    LoadGrid();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+        #region RunTask
+
+        private void rbRunOnService_Enter(object sender, EventArgs e)
+        {
+
+            if (!initLoad)
+            {
+                if (rbRunOnService.Checked)
+                {
+                    if (rbRunManually.Checked)
+                    {
+                        rbRunOnService.Checked = false;
+                        MessageBox.Show("Run on Service can only be run on schedule. Selecting \"Run Manually\" will always be run under the logged in user context and the application has to remain open and the user session must stay logged in until the job completes." + System.Environment.NewLine +
+                                        "In order for the job to run under a service account, schedule the job to start at a specific time.", TaskName, MessageBoxButtons.OK);
+                        return;
+                    }
+
+                    bool szStop = true;
+                    try
+                    {
+                        using (ServiceController scService = new ServiceController(Singleton.RichCopyServiceName)) szStop = (scService.Status != ServiceControllerStatus.Running);
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                    System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(Singleton.RichCopyServiceName.Replace(" ", ""));
+                    if (!(!szStop && processes != null && processes.Length > 0))
+                    {
+                        MessageBox.Show("Cannot run the job under the service account. This is either because the \"" +
+                                       Singleton.applicationName + "\" Service is not running, the software is not configured to run as a service, or the service is not installed." + System.Environment.NewLine +
+                                       "Please go to the configuration tab for more information.");
+                    }
+                }
+            }
+
+        }
+
+        private void rbCopyAll_CheckedChanged(object sender, EventArgs e)
+        {
+
+            if (!initLoad && !chkSchedule.Checked && rbCopyAll.Checked)
+            {
+                MessageBox.Show("Copy all will recopy every file from source to the target. " +
+                               "Depending on the size and number of files, this could take a long time to process. " +
+                               "This option should only be used as intended. Matching files in target will NOT be skipped.", Singleton.applicationName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+
+            string szMachId = "";
+            bool szEnable;
+            bool szLicense = ((Encryption.GetRegistrationInformation(ref szMachId) != null) &&
+                           (rbCopyNew.Checked || rbCopyModified.Checked)) &&
+                            Singleton.ApplicationMajorProductionVersion >= 10;
+
+            if (szLicense)
+            {
+                chkDiffComp.Enabled = szEnable = true;
+            }
+            else
+            {
+                chkDiffComp.Enabled = szEnable = false;
+                chkDiffComp.Checked = szEnable;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,494 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Data;
+using System.Security;
+using System.Windows.Forms;
+using System.IO;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.Reflection;
+using System.ServiceModel;
+using System.Timers;
+using System.Configuration;
+using System.ServiceProcess;
+using System.Management;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Contexts;
+using System.ComponentModel;
+using System.Collections.Concurrent;
+
+using CyveDor;
+
+using VelveVio.Common;
+using VelveVio.BlockCopyEngine;
+using VelveVio.BlockCopyEngine.RemotableObjects;
+using VelveVio.DAL;
+using VelveVio.DAL.Enums;
+using ProgressBarStyle = ProgressControls.ProgressBarStyle;
+
+using MelneRia;
+
+namespace VelveVio
+{
+  public partial class VelveVio : Form, ISubscriptionCallback
+  {
+    #region Events
+    /// <summary>
+    /// Service callback event used for when the task list has been updated or new 
+    /// jobs have been added or existing jobs changed.
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void OnJobListChanged(object sender, EventArgs e)
+    {
+      MethodInvoker methodInvoker = () =>
+      {
+        Tasks.ResetBindings();
+      };
+
+      if (InvokeRequired)
+      {
+        Invoke(methodInvoker);
+      }
+      else
+      {
+        methodInvoker();
+      }
+    }
+    
+    /// <summary>
+    /// Service callback method used for progress updates when a file is being copied
+    /// by a copy job.
+    /// </summary>
+    /// <param name="args"></param>
+    private void OnProgressChanged(FileCopyArg args)
+    {
+      try
+      {
+        if (this.InvokeRequired)
+        {
+          this.BeginInvoke(new ProgressUpdateHandler(OnProgressChanged), new object[] { args });
+          return;
+        }
+        if (args != null)
+        {
+          if (args.taskExecutionWay == TaskExecutionWay.ByGUI || (this._taskRunList == null || this._taskRunList.FirstOrDefault(t => t.TaskID == args.taskID)==null))
+          {
+            if(!(args.taskExecutionWay==TaskExecutionWay.BySchedulerClient && Convert.ToString(this.mTasksIcon.Tag)=="linkDown"))
+            { 
+            Task currentTask = Tasks.Where(t => t.TaskID == args.taskID).FirstOrDefault();
+            if (currentTask != null)
+            {
+              bool changed = false;
+              if (args.startTime != DateTime.MinValue)
+              {
+                //when there's only binary status update, then this value will be DateTime.MinValue. better not to update start time coz its
+                //going to screw up gridview sorting.
+                if (currentTask.LastRun != args.startTime)
+                {
+                  currentTask.LastRun = args.startTime;
+                  changed = true;
+                }
+              }
+              if (args.nextTriggerdate != DateTime.MinValue)
+              {
+                if (!changed)
+                  changed = currentTask.NextRunSchedule != args.nextTriggerdate;
+                currentTask.NextRunSchedule = args.nextTriggerdate;
+              }
+              else
+              {
+                if (!changed) changed = currentTask.Progress != args.progress.ToString() + ";" + args.status;
+                currentTask.Progress = args.progress.ToString() + ";" + args.status;
+              }
+
+              if (changed) Tasks.ResetBindings();
+
+              //Update the progress of the current task on UI, if this is the running task.
+              if (this._progressUpdateHandler != null && currentTaskRunDetails != null && currentTaskRunDetails.CurrentTask != null && currentTaskRunDetails.CurrentTask.TaskID == args.taskID && args.startTime != DateTime.MinValue)
+              {
+                _progressUpdateHandler(args);
+              }
+            }
+          }
+          }
+        }
+      }
+      catch(Exception ex)
+      {
+      }
+    }
+
+    /// <summary>
+    /// The UI update method that triggers when TabSwitch is clicked.
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void OnTabSwitched(object sender, EventArgs e)
+    {
+      Tab_OnUpdateAlreadyViewed(false);
+
+      try
+      {
+        var tab = (EnumSelectedTab)Enum.Parse(typeof(EnumSelectedTab), SelectedTab);
+
+        if (tab.Equals(EnumSelectedTab.JOBS))
+        {
+          StopTask();
+        }
+        else if (tab.Equals(EnumSelectedTab.CONFIGURATION))
+        {
+          ToolbarConfigurationItemOnClick(true);
+        }
+      }
+      catch (Exception exception)
+      {
+      }
+      finally
+      {
+        bool displayWButtons = Tasks.Where(p => p.IsSelected).ToList().Count > 0;
+        Tab_OnUpdateAlreadyViewed(displayWButtons ? false : true);
+      }
+    }
+
+    private void ToolbarCheckBoxItemOnClick()
+    {
+      ShowProjectWButtons(true, true);
+    }
+
+    private void ToolbarConfigurationItemOnClick(bool display = true)
+    {
+      ShowProjectWButtons(false, display);
+    }
+
+    private void StopTask()
+    {
+      if (this.dgv_taskView.CurrentRow != null)
+      {
+        Task task = this.dgv_taskView.CurrentRow.DataBoundItem as Task;
+        Task currentTask = this._taskRunList.Where(t => t.TaskID == task.TaskID).FirstOrDefault();
+
+        if (this._taskScheduler != null && currentTask!= null)
+        {
+          this._taskScheduler.KillTask(task);
+          SendProgressUpdate(task, 0,"");
+        }
+
+        if (currentTask == null)
+        {
+          new VelveVioRepository().RunQuery(@"Update Task Set ModifiedOn=GetDate(),RunNow=0 Where RunNow=1 and taskid = " + task.TaskID);
+        }
+        
+        List<TaskRunHistory> lstHistory = new VelveVioRepository().GetTaskRunHistory();
+
+        if (lstHistory != null && lstHistory.Count > 0)
+        {
+          TaskRunHistory latestTaskRunHistory = lstHistory.Where(t => t.TaskID == task.TaskID).OrderByDescending(t => t.TaskRunHistoryID).FirstOrDefault();
+
+          if (latestTaskRunHistory != null && ((latestTaskRunHistory.StartTime == latestTaskRunHistory.EndTime || latestTaskRunHistory.EndTime==DateTime.MinValue) && latestTaskRunHistory.Status !="Successful") && latestTaskRunHistory.Status!="Stopped")
+          {
+            int res = new VelveVioRepository().RunQuery(@"Update Task Set ModifiedOn=GetDate(),RunNow=0 Where Task.Taskid = " + task.TaskID);
+            SendProgressUpdate(task, 0,"");
+            System.Threading.Thread.Sleep(4000); //making sure that job stop also inserted tasksrunhistory
+          }
+        }
+
+      }
+    }
+
+    private void DisplayLogFile(object sender, DataGridViewCellEventArgs e)
+    {
+      var column = this.dgv_taskView.Columns["LogFile"].Index;
+
+      if (e.ColumnIndex == column)
+      {
+        if (this.dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewLinkCell)
+        {
+          string filePath = this.dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
+
+          if (File.Exists(filePath))
+          {
+            Process.Start(filePath);
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Loaded with DataGridView.CellFormatting, also is page specific
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void SetIconMessageInGridView(object sender, DataGridViewCellFormattingEventArgs e)
+    {
+      if (e.ColumnIndex == 8)
+      {
+        var cell = dgv_taskView.Rows[e.RowIndex].Cells[1];
+        if (cell.ToolTipText == "Disabled" || cell.ToolTipText == "Manual")
+        {
+          e.Value = "";
+        }
+      }
+
+      if (dgv_taskView[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") || dgv_taskView[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 "))
+      {
+        e.Value = null;
+      }
+      else
+      {
+
+        if (e.ColumnIndex == 2)
+        {
+          BindingList<Task> bindingList = (BindingList<Task>)dgv_taskView.DataSource;
+          if (bindingList != null && bindingList.Count > 0)
+          {
+            Task task = bindingList[e.RowIndex];
+            if (task != null) //email notification status
+            {
+              var cell = dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex];
+              if (!task.IsMailActive)
+                cell.ToolTipText = "No email notification set";
+              else
+                cell.ToolTipText = "Email notification set";
+            }
+          }
+        }
+        else if (e.ColumnIndex == 1)
+        {
+          BindingList<Task> bindingList = (BindingList<Task>)dgv_taskView.DataSource;
+          if (bindingList != null && bindingList.Count > 0)
+          {
+            Task task = bindingList[e.RowIndex];
+            if (task != null)
+            {
+              var cell = dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex];
+
+              if (task.JobStatus != 0)
+              {
+                e.Value = Properties.Resources.disabled;
+                cell.ToolTipText = "Disabled";
+              }
+              else
+              {
+                e.Value = Properties.Resources.manual;
+                cell.ToolTipText = "Manual";
+                
+                if (_taskRunList.Where(p=>p.TaskID == task.TaskID).FirstOrDefault()==null)
+                { 
+                  //if task is not running then only do following calculations
+
+                  if (!task.RunManual)
+                  {
+                    if (task.RecurrenceScheduled && task.TaskRecurrence != null && task.TaskRecurrence.RecurType == "1" && Convert.ToInt16(task.TaskRecurrence.RecurTypeCondition) > task.TaskRecurrence.RecurrenceCompleted &&
+                        (dgv_taskView[8, e.RowIndex].Value.ToString().Contains("1/0001 ") || dgv_taskView[8, e.RowIndex].Value.ToString().Contains("/9999 ")))
+                    {
+                      task.TaskRecurrence = new VelveVioRepository().GetTaskRecurrence(task.TaskID);
+                    }
+
+                    if (!task.RecurrenceScheduled && task.StartDateTime <= DateTime.Now)
+                    {
+                      e.Value = Properties.Resources.taskOver;
+                      cell.ToolTipText = "Job Complete";
+                    }
+                    else if (task.RecurrenceScheduled && task.TaskRecurrence == null)
+                    {
+                      e.Value = Properties.Resources.noRecurrenceFound;
+                      cell.ToolTipText = "No Recurrence Defined";
+                    }
+                    else if (task.RecurrenceScheduled && task.TaskRecurrence != null && task.TaskRecurrence.RecurType == "1" && Convert.ToInt16(task.TaskRecurrence.RecurTypeCondition) <= task.TaskRecurrence.RecurrenceCompleted)
+                    {
+                      e.Value = Properties.Resources.taskOver;
+                      cell.ToolTipText = "Job Complete";
+                    }
+                    else
+                    {
+                      if (task.Status)
+                      {
+                        //if status = true means run on system account (Windows Service) everytime even if user logs in /out.
+                        e.Value = Properties.Resources.serviceRecurrence;
+                        cell.ToolTipText = "Scheduled on Service";
+                      }
+                      else
+                      {
+                        e.Value = Properties.Resources.loggedinuserRecurrence;
+                        cell.ToolTipText = "Scheduled as LoggedIn User";
+                      }
+                    }
+                  }
+                }
+              }
+            }
+          }
+        }
+      }
+    }
+    #endregion
+
+    #region Methods
+
+    /// <summary>
+    /// Sends a progress update for the given task to the UI.
+    /// </summary>
+    private void SendProgressUpdate(
+        Task task, int progress, string status)
+    {
+      OnProgressChanged(new FileCopyArg(TaskExecutionWay.ByGUI)
+      {
+        taskID = task.TaskID,
+        progress = progress,
+        status = status
+      });
+    }
+
+    private string GenerateNewNameForDuplicate(string taskName)
+    {
+      BindingList<Task> tasks = (BindingList<Task>)this.dgv_taskView.DataSource;
+
+      if (tasks != null && tasks.Count > 0)
+      {
+        Task task = null;
+        int i = 1;
+        string newName = taskName;
+
+        while (true)
+        {
+          task = tasks.Where(t => t.Name == newName).FirstOrDefault();
+
+          if (task == null)
+            return newName;
+
+          newName = taskName + i.ToString();
+          i++;
+        }
+      }
+
+      return taskName;
+    }
+
+
+    /// <summary>
+    /// Duplicate a task by reading it, cloning it, and giving it a new task ID.
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void bt_Duplicate_Click(object sender, EventArgs e)
+    {
+      if (this.dgv_taskView.SelectedRows.Count > 0)
+      {
+        //Set the task for editing...
+        int tskId = (int)this.dgv_taskView.SelectedRows[0].Cells["ID"].Value;
+
+        //Reads a task from the data-store.
+        Task task = (Task)(this.dgv_taskView.SelectedRows[0].DataBoundItem as Task).Clone();
+
+        task.IsNew = true;
+        task.IsModified = false;
+
+        task.Name = GenerateNewNameForDuplicate("Copy of " + task.Name);
+        task.JobStatus = 1;
+
+        //Save the task under the new id. This should generate a new task in the data-store.
+        task.TaskID = -1;
+
+        string message = string.Empty;
+        task.TaskThread = null;
+        task.Progress = "";
+        task.FileOperation = null;
+
+        bool isSaved = new VelveVioRepository().SaveTask(ref message, task);
+        task.IsNew = false;
+
+        if (task.TaskRecurrence != null)
+        {
+          task.TaskRecurrence.TaskID = task.TaskID;
+          task.TaskRecurrence.RecurrenceID = -1;
+          task.TaskRecurrence.IsNew = true;
+          task.TaskRecurrence.IsModified = false;
+
+          new VelveVioRepository().SaveTaskRecurrence(task.TaskRecurrence);
+
+        }
+
+        SchArg args = new SchArg();
+        args.Task = task;
+
+        //tell scheduler about edit
+        bt_jobNew_Click(sender, args);
+
+        //tell other guis about edit
+        WriteToLogFile(task, false);
+
+      }
+    }
+
+    private void ConfigurationGrid_OnMouseRightClick(object sender, MouseEventArgs e)
+    {
+      if (e.Button == MouseButtons.Right)
+      {
+        DataGridView.HitTestInfo hit = dgv_taskView.HitTest(e.X, e.Y);
+
+        if (hit.RowIndex >= 0)
+        {
+          this.dgv_taskView.ClearSelection();
+          this.dgv_taskView.Rows[hit.RowIndex].Selected = true;
+          this.dgv_taskView.CurrentCell = this.dgv_taskView.Rows[hit.RowIndex].Cells[1];
+
+          int selectedTaskId = (int)this.dgv_taskView.SelectedRows[0].Cells["ID"].Value;
+
+          Task task = (this.dgv_taskView.SelectedRows[0].DataBoundItem as Task);
+
+          this.cms_ConfigurationGrid.Items[3].Visible = task.JobStatus == 0 ? false : true;
+          this.cms_ConfigurationGrid.Items[4].Visible = task.JobStatus == 0 ? true : false;
+          this.cms_ConfigurationGrid.Items[1].Visible = task.JobStatus == 0 ? true : false;
+          this.cms_ConfigurationGrid.Items[2].Visible = task.JobStatus == 0 ? true : false;
+
+          this.cms_ConfigurationGrid.Items[5].Visible = task != null ?  true : false;
+
+          this.cms_ConfigurationGrid.Show(dgv_taskView, e.Location);
+        }
+      }
+    }
+
+    #endregion
+
+    #region Service
+    public void Subscribe( string subscriberKey = "")
+    {
+      lock (this._lockObject)
+      {
+        try
+        {
+          if (string.IsNullOrEmpty(subscriberKey))
+            subscriberKey = Convert.ToString(ConfigurationManager.AppSettings["PublishingKey"]);
+
+          if (!string.IsNullOrEmpty(subscriberKey))
+          {
+            this.SetupInstanceContext();
+            if (this._subscription != null)
+            {
+              this._subscription.Subscribe(subscriberKey);
+            }
+
+            this._isSubscribed = true;
+          }
+        }
+        catch (CommunicationException comEx)
+        {
+          this._isSubscribed = false;
+          this.ShowErrorMessage("VelveVio:Subscribe() - " + comEx.Message, null);
+        }
+        catch (Exception ex)
+        {
+          this._isSubscribed = false;
+          this.ShowErrorMessage("VelveVio:Subscribe() - " + ex.Message, null);
+        }
+        finally
+        {
+          this.MessageToServer(this._isSubscribed);
+        }
+      }
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,386 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using VelveVio.Common;
+using VelveVio.DAL;
+using System.Diagnostics;
+using log4net;
+using log4net.Config;
+using System.Timers;
+using System.ServiceProcess;
+using System.Management;
+using System.Text.RegularExpressions;
+using System.IO;
+using System.Globalization;
+using System.Security.Cryptography;
+
+namespace VelveVio
+{
+    public partial class VelveVio : Form, CyveDor.ISubscriptionCallback
+    {
+        private void RunAutoDataBaseBackUp()
+        {
+            try
+            {
+                if (IsAllowedAutoBackup == false)
+                    return;
+
+                if (IsAllowedAutoBackup == true)
+                {
+                    SystemConfig tmpAutoBackUpLastRun = AutoBackUpInfo.Where(x => x.Name.Equals("AutoBackUpLastRun")).FirstOrDefault();
+                    DateTime autoBackUpLastRunDate = DateTime.Now;
+                    if (tmpAutoBackUpLastRun != null)
+                        DateTime.TryParseExact(tmpAutoBackUpLastRun.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out autoBackUpLastRunDate);
+
+                    if (autoBackUpLastRunDate == DateTime.MinValue)
+                        autoBackUpLastRunDate = DateTime.Now;
+
+                    SystemConfig tmpAutoBackUpDays = AutoBackUpInfo.Where(x => x.Name.Equals("AutoBackUpDays")).FirstOrDefault();
+                    int autoBackUpDays = tmpAutoBackUpDays != null ? Convert.ToInt32(tmpAutoBackUpDays.Value) : 0;
+
+                    SystemConfig tmpAutoBackUpTime = AutoBackUpInfo.Where(x => x.Name.Equals("AutoBackUpTime")).FirstOrDefault();
+                    DateTime tmpAutoBackUpTimeDate = DateTime.Now;
+                    if (tmpAutoBackUpTime != null)
+                        DateTime.TryParseExact(tmpAutoBackUpTime.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out tmpAutoBackUpTimeDate);
+
+                    if (tmpAutoBackUpTimeDate == DateTime.MinValue)
+                        tmpAutoBackUpTimeDate = DateTime.Now;
+
+                    DateTime autoBackUpTimeInCurrentDate = tmpAutoBackUpTime != null ? new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, tmpAutoBackUpTimeDate.Hour,
+                            tmpAutoBackUpTimeDate.Minute, tmpAutoBackUpTimeDate.Second) : DateTime.Now;
+
+                    if (autoBackUpLastRunDate.TimeOfDay != autoBackUpTimeInCurrentDate.TimeOfDay)
+                        autoBackUpLastRunDate = autoBackUpTimeInCurrentDate.AddDays((autoBackUpDays * -1));
+
+                    if (DateTime.Compare(autoBackUpTimeInCurrentDate, autoBackUpLastRunDate.AddDays(autoBackUpDays)) >= 0 &&
+                        autoBackUpLastRunDate.AddDays(autoBackUpDays) < DateTime.Now)
+                    {
+                        BackUpDB(autoBackUpTimeInCurrentDate);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException("RunAutoDataBaseBackUp()", ex);
+            }
+        }
+
+        private bool BackUpDB(DateTime autoBackUpTimeInCurrentDate)
+        {
+            try
+            {
+                string originalDBName = cc37e9b8a26b45bed7c849608ac676c50.Contains(".sdf") ? cc37e9b8a26b45bed7c849608ac676c50.Substring(cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\")+1) : "VelveVio.sdf";
+                string dbFilePath = cc37e9b8a26b45bed7c849608ac676c50;
+                string destinationPath = IsAllowedAutoBackup ? AutoBackupFolderPath : cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"));
+                
+                if (string.IsNullOrEmpty(destinationPath.Trim()) && IsAllowedAutoBackup)
+                    destinationPath = cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"));
+
+                if (!string.IsNullOrEmpty(dbFilePath))
+                {
+                    //when auto back is enable, saved to auto path
+
+                    destinationPath = destinationPath + "\\BackUp\\";
+
+                    if (File.Exists(dbFilePath) == true)
+                    {
+                        if (!Directory.Exists(destinationPath))
+                            Directory.CreateDirectory(destinationPath);
+
+                        //back file name
+                        destinationPath = destinationPath + originalDBName.Replace(".sdf", "_") + DateTime.Now.ToString("yyyyMMdd") + ".sdf";
+
+                        if (File.Exists(destinationPath))
+                            File.Delete(destinationPath);
+
+                        File.Copy(dbFilePath, destinationPath, true);
+
+                        FileInfo backupFileInfo = new FileInfo(destinationPath);
+                        FileInfo destFileInfo = new FileInfo(destinationPath);
+
+
+                        DateTime now = DateTime.Now;
+                        new FileInfo(destinationPath).LastWriteTime = now;
+                        destFileInfo.CreationTime = now;
+                        backupFileInfo.LastAccessTime = now;
+
+                        SaveGeneralSettings("AutoBackUpLastRun", autoBackUpTimeInCurrentDate.ToString("MM-dd-yyyy HH:mm"));
+
+                        return true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException("BackUpDB()", ex);
+                return false;
+            }
+            return false;
+        }
+
+        private void RegLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            RunAsUser rau = this.RunAsUsers.Where(x => x.IsServiceAccount).FirstOrDefault();
+            if (rau == null)
+            {
+                rau = new RunAsUser();
+                rau.IsNew = true;
+                rau.IsModified = false;
+                rau.IsCancelled = false;
+                rau.IsServiceAccount = true;
+            }
+
+            EditRunAsUser(rau, "Service");
+        }
+
+        private void btnAddNewTask_Click(object sender, EventArgs e)
+        {
+            c578d525876e177bb696b4f4e47acf85c.PerformClick();
+        }
+
+        private void btnAddNewRunAsUser_Click(object sender, EventArgs e)
+        {
+            c9a916ab9ca393447d2dc6cd442b96945.PerformClick();
+        }
+
+        private void disableJobButton_Click(object sender, EventArgs e)
+        {
+            int taskId = (int)(this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].Cells["ID"].Value);
+            Task curTask = this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].DataBoundItem as Task;
+            curTask.JobStatus = ((sender as ToolStripItem).Text == "Enable Job" ? 0 : 1);  //Enable Job or Disable Job
+            curTask.ModifiedOn = DateTime.Now;
+
+            String message = string.Empty;
+            bool isAddOrEditSuccussed = new VelveVioRepository().SaveTask(ref message, curTask);
+            SchArg schArg = new SchArg();
+            schArg.Task = curTask;
+            taskButton_SelectionChanged(sender, schArg);
+        }
+
+        private void btnChangeConcurrency_Click(object sender, EventArgs e)
+        {
+            c4cbd90d5e8db116f9ffa9732321d1cdd.PerformClick();
+        }
+
+        private void viewDetailsButton_Click(object sender, EventArgs e)
+        {
+            if (this.c3c3c1b5e5be942f6b38016bcba85f45d.Rows != null && this.c3c3c1b5e5be942f6b38016bcba85f45d.Rows.Count > 0 && this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows.Count > 0)
+            {
+                int taskId = (int)(this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].Cells["ID"].Value);
+                Task curTask = this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].DataBoundItem as Task;
+                if (curTask != null)
+                {
+                    this.c713bed7e4ff91d232383f80f675f6f06 = new TaskRunDetails();
+                    this.c713bed7e4ff91d232383f80f675f6f06.Owner = this;
+                    this.c713bed7e4ff91d232383f80f675f6f06.CurrentTask = curTask;
+                    this.c713bed7e4ff91d232383f80f675f6f06.ShowDialog(this);
+                }
+            }
+        }
+
+        private bool IsAutoBackupAllowed()
+        {
+            bool isServiceAvailable = true;
+            try
+            {
+                ServiceController[] services = ServiceController.GetServices();
+                ServiceController service = services.FirstOrDefault(s => s.ServiceName.ToLower() == Singleton.RichCopyServiceName.ToLower());
+                isServiceAvailable = (service == null ? false : true);
+            }
+            catch (Exception)
+            {
+                isServiceAvailable = false;
+            }
+            return isServiceAvailable;
+        }
+
+        private void VelveVio_FormClosing(object sender, CancelEventArgs e)
+        {
+            if (c44a5ebcc92fc8ad7e955870c8060ab0e)
+            {
+                if (this.AppConcurrentThread != null)
+                {
+                    cb056f17efb3c88000548168ec334d9fb.Clear();
+                    cb056f17efb3c88000548168ec334d9fb.Add("AppConcurrentThread", c5b3d61cd11e015d8f348250db6155eb0.Value.ToString());
+                    SaveGeneralSettings(cb056f17efb3c88000548168ec334d9fb);
+
+                    this.AppConcurrentThread.Value = c5b3d61cd11e015d8f348250db6155eb0.Value.ToString();
+
+                    MessageBox.Show("Changes in Concurrent Thread will be in effect after re-starting the \"" + Singleton.applicationName +
+                           "\" Service and application.", cea51d544a8ddb7c7bc84927cee30b903);
+                }   
+            }
+        }
+
+        private void registerNowLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            new Register().ShowDialog();
+            showSoftwareRegDetails();
+        }
+
+        private void checkForUpdateButton_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                SystemConfig tmpIsCheckforUpdateAuto = new VelveVioRepository().GetSystemConfig("IsCheckforUpdateAuto", false).FirstOrDefault();
+                if (tmpIsCheckforUpdateAuto == null || tmpIsCheckforUpdateAuto.Value.ToString().ToUpper() == "TRUE")
+                {
+                }
+                else
+                {
+                    //Disabled
+                    if (MessageBox.Show("Auto Checking for updates is disabled now. Do you want to enable this?", "Auto Checking for Updates", 
+                        MessageBoxButtons.YesNo) == DialogResult.Yes)
+                    {
+                        Dictionary<string, string>  tmpInputKeyValues = new Dictionary<string, string>();
+                        tmpInputKeyValues.Add("IsCheckforUpdateAuto", "TRUE");
+                        new VelveVioRepository().UpdateSystemConfig(tmpInputKeyValues);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException("", ex);
+            }
+
+            //always will be in the normal mode (manually check update is in normal mode)
+            IsAutoChecking(true);
+        }
+
+        private void IsAutoChecking(bool isClicked)
+        {
+            if (this.c900ae674857dc539fb109f85c5402f64 != null)
+            {
+                this.c900ae674857dc539fb109f85c5402f64.notifyAutoUpdater.ShowBalloonTip(1000);
+            }
+            else
+            {
+                string urlnewZipArchive = CheckSoftwareVersion();
+                if (!string.IsNullOrEmpty(urlnewZipArchive))
+                {
+                    //a newer version is available
+                    this.c900ae674857dc539fb109f85c5402f64 = new UpdateNotification();
+                    this.c900ae674857dc539fb109f85c5402f64.ShowDialog();
+                }
+                else
+                {
+                    if (isClicked)
+                    {
+                        //no newer version is available
+                        MessageBox.Show("You are running the latest version of this application.", cea51d544a8ddb7c7bc84927cee30b903);
+                    }
+                }
+            }
+        }
+
+        private String CheckSoftwareVersion()
+        {
+            String tmpUrlnewZipArchive = "";
+            string ActivationKey = string.Empty;
+            string regMesage = string.Empty;
+            double appVer = 0;
+
+            try
+            {
+                string[] s = Encryption.GetRegistrationInformation(ref ActivationKey);
+
+                appVer = Convert.ToDouble(Singleton.ApplicationProductionVersion);
+                CyveDor.CyveDorClient serviceClient = new CyveDor.CyveDorClient();
+                
+                if (Function.IsServiceAvailable(Singleton.RichCopyServiceName))
+                {
+                    if (s != null && s.Length > 0)
+                        regMesage = s[1] + ";;" + s[0] + ";;" + s[2] + ";;" + appVer + ";;" + s[3].ToUpper();
+                    else
+                        regMesage = ";;;;;;" + appVer + ";;ONLINE";
+
+                    regMesage = Encryption.Encrypt(regMesage);
+                    tmpUrlnewZipArchive = serviceClient.GetUpdatePackageUrl(regMesage);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return tmpUrlnewZipArchive;
+        }
+
+        private void autoUpdateuPDATETimer_Tick(object sender, EventArgs e)
+        {
+            c359ca7b52e4761b9da92a5a5aa020590.Enabled = false;
+
+            SystemConfig tmpIsCheckforUpdateAuto = new VelveVioRepository().GetSystemConfig("IsCheckforUpdateAuto", false).FirstOrDefault();
+            SystemConfig tmpLastCheckedTime = new VelveVioRepository().GetSystemConfig("lastTimeWhenChecked", false).FirstOrDefault();
+            
+            if (tmpIsCheckforUpdateAuto.Value.ToString().ToUpper() == "TRUE")
+            {
+                DateTime lastCheckedDateTime;
+                DateTime.TryParseExact(tmpLastCheckedTime.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedDateTime);
+
+                if (lastCheckedDateTime == DateTime.MinValue)
+                    lastCheckedDateTime = DateTime.Now;
+
+                if ((DateTime.Now - lastCheckedDateTime).TotalHours > 24)  //1 day
+                {
+                    IsAutoChecking(false);
+                }
+            }
+        }
+
+        private string CreateNewKeys(int lblFrom, int ValidKeyCount, int AllowedLicenseCount, bool IsIssued, int ValidforVersionStart, int ValidforVersionEnd)
+        {
+            if (AllowedLicenseCount <= 0)
+                AllowedLicenseCount = 1;
+
+            String query = "";
+            for (int indx = lblFrom; indx < (lblFrom + ValidKeyCount); indx++)
+            {
+                query += @"Insert into LicenseKeys (ID,SerialKey,isforAmazon,AllowedLicenseCount,IsIssued,IssueDateTime,ValidforVersionStart,ValidforVersionEnd) Values (" +
+                         indx + @",'" + HyphenateKey(Guid.NewGuid().ToString().Replace("-", "").ToUpper()) + @"'," + (IsIssued ? "1" : "0") + @"," + AllowedLicenseCount + @"," + (IsIssued ? "1" : "0") + @"," + (IsIssued ? "GetDate()" : "null") + @"," + ValidforVersionStart + @"," + ValidforVersionEnd + @");" + Environment.NewLine;
+            }
+
+            return query;
+        }
+
+        private string HyphenateKey(string serialKey)
+        {
+            return Regex.Replace(serialKey, ".{5}", "$0-").Substring(0, 29);
+        }
+
+        private void linkWebSite_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Process.Start("http://www.vendor.example");
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void linkSupport_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Process.Start("mailto:support@vendor.example");
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void dataGridView1_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            if (e.ColumnIndex == 4)
+            {
+                if ((this.c0b96d379b2a79d5c40bf79d50f4d5cc2[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") ||
+                    this.c0b96d379b2a79d5c40bf79d50f4d5cc2[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 ")))
+                {
+                    e.Value = null;
+                }
+            }
+        }
+    }
+}

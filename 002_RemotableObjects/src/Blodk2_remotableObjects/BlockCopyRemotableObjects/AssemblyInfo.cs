@@ -1,0 +1,5 @@
+namespace A {
+    class AssemblyInfoAttribute : System.Attribute {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

@@ -1,0 +1,383 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using VelveVio.DAL;
+using VelveVio.DAL.Enums;
+using System.IO;
+using System.Security.AccessControl;
+using System.Threading;
+using VelveVio.Common;
+using System.Security.Principal;
+using VelveVioLongPath;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Remoting;
+using BlockCopyRemotableObjects;
+using System.Xml.Serialization;
+using System.Collections.Concurrent;
+using vShadow;
+using VelveVio.FilePath;
+using Microsoft.VisualBasic.Logging;
+using VelveVio.DAL.Services;
+using System.Net.NetworkInformation;
+using System.ServiceProcess;
+
+
+namespace MelneRia
+{
+    public partial class FileOperation
+    {
+        #region "Private constants"
+
+        private const int KILOBYTE = 1024;
+        private const int MEGABYTE = 1048576;
+        private const int GIGABYTE = 1073741824;
+
+        private const int COMPCP_FLAGS_DELSRC_ON_OK = 32;
+        private const int COMPCP_FLAGS_COPYFILE_BLOCK = 33;
+
+        #endregion "Private constants"
+
+        #region "Private delegate and events"
+
+        public delegate List<int> FileCopyProgressEventHandler(PauseTokenSource legacySource,PauseTokenSource nonLegacySource, FileProgress e, List<CopiedBlock> blckList);
+        public event FileCopyProgressEventHandler FileCopyProgress ;
+
+        #endregion "Private delegate and events"
+
+        #region "Private variables"
+
+        private long thenumberofThreadAllowed;
+        private string currentLogFile;
+
+        //taskid
+        private int invoketaskID;
+        private FileCopyArg fileCopyArg;
+        private List<string> skippedItems;
+        public CancellationTokenSource cts;
+        private string thesourceDir;
+        private string thedestainationDir;
+        private string thefileInc;
+        private string thefileExc;
+        private string thedirInc;
+        private string thedirExc;
+        private string thecopyKeyOptions;
+        private string thecopyFlags;
+        private string thefullLogPath;
+        private string theuserIdofSource;
+        private string thepasswordofSource;
+        private string theuserIdofDestination;
+        private string thepasswordofDestination;
+        private string thedomainofSource;
+        private string thedomainofDestination;
+        private VelveVio.DAL.Enums.TaskExecutionWay taskExecTypeCopyWay;
+        private ParallelOptions para;
+        private string targetIPAddress;
+        private int remotePortNo;
+        private IBlockLevelCopyObject processFile;
+        private TcpChannel clientChannel;
+        private int minBlockSize;
+        private bool useCompression;
+        private bool useEncryption;
+        private List<string> directoriesCopiedNotSynced;
+        private System.Timers.Timer aTimer;
+        private long totalBytesProcessed = 0;
+        private volatile bool isCancelled = false;
+        private VelveVio.Common.Logger logInfo = null;
+
+        private readonly object lock1 = new object();
+        private readonly object lock5 = new object();
+        private readonly object lock2 = new object();
+        private readonly object lock3 = new object();
+        private readonly object lock4 = new object();
+        private readonly object lock6 = new object();
+        private readonly object lock7 = new object();
+        private readonly object lock8 = new object();
+        private readonly object lock9 = new object();
+        private readonly object lock10 = new object();
+        private readonly object lock11 = new object();
+        private readonly object lock12 = new object();
+
+        private int hugetargetDirCount = 0;
+        private List<VelveVioLongPath.DirectoryInfo> sourceDirectories = new List<VelveVioLongPath.DirectoryInfo>();
+        private List<int> TaskProcessIds = new List<int>();
+        private List<VelveVioLongPath.DirectoryInfo> targetDirectories = new List<VelveVioLongPath.DirectoryInfo>();
+        private List<VelveVioLongPath.FileInfo> targetFiles = new List<VelveVioLongPath.FileInfo>();
+        private List<VelveVioLongPath.DirectoryInfo> processedDirectories = new List<VelveVioLongPath.DirectoryInfo>();
+        private int targetDirCount = 0;
+        private string currentDirectory = "";
+        private long currentBufferSize = 5000000;
+        private bool useLongPaths = false;
+        private bool logInSplitFiles = false;
+        private string taskName = "";
+        private string logFileDirectory = "";
+
+        #endregion
+
+        #region "Private lists"
+
+        List<string> completeTargetNodes = null;
+        List<string> skippedTargetNodes = null;
+        List<string> completeSourceNodes = null;
+        List<string> skippedSourceNodes = null;
+        List<string> directDirToBAckup = null;
+        List<string> filesSecurityNotApply = null;
+        List<string> dirSecurityNotApply = null;
+        List<string> filesNotDeletedOnSource = null;
+        List<string> directDirToBAckupSkipped = null;
+        List<string> filesSecurityNotApplySkipped = null;
+        List<string> dirSecurityNotApplySkipped = null;
+        List<string> directoriesNotSyncedOnTarget = null;
+        List<string> filesSyncedOnTarget = null;
+        List<string> directoriesSyncedOnTarget = null;
+        #endregion "Private lists"
+
+        #region CountersAll
+
+        //Log File
+
+        private string logdirectoriesSyncedButNotTmestampOnTarget = "";
+        private string LogfilesSyncedOnTarget = "";
+        private string LogdirectoriesSyncedOnTarget = "";
+        private string LogfilesLockedOnTarget = "";
+        private string LogfilesAttributesOrSecurityNotSetOnTarget = "";
+        private string LogfilesNotSyncedOnTarget = "";
+        private string LogfilesNotDeletedOnSource = "";
+        private string LogdirsSecurityNotAppliedOnTarget = "";
+        private string LogfilesSecurityNotAppliedOnTarget = "";
+        private string logDirectoriesNotSyncedOntarget = "";
+        private int TotalFilesSyncedOnTarget = 0;
+        private int TotalDirectoriesSyncedOnTarget = 0;
+        private int totalFilesLockedOnTarget = 0;
+        private int totalFilesAttributesOrSecurityNotSetOnTarget = 0;
+        private int totalFilesSecurityNotAppliedOnTarget = 0;
+        private int totalFilesNotSyncedOnTarget = 0;
+        
+        private int totalFilesNotDeletedOnSource = 0;
+        private int totalDirsSecurityNotAppliedOnTarget = 0;
+        private int totalDirsSyncedButTimestampNotAppliedOnTarget = 0;
+        private int totalDirectoriesNotSyncedOnTarget = 0;
+
+        #endregion CountersAll
+
+        #region "Methods"
+
+        #region Public Constructor
+
+        public FileOperation(Logger log,int taskID,string sourceDir, string destainationDir, string fileInc,
+
+                                    string fileExc, string dirInc, string dirExc, string copyKeyOptions, string copyFlags, int numberofThreadAllowed,
+                                    string userIdofSource, string passwordofSource, string userIdofDestination, string passwordofDestination,
+                                    string domainofSource, string domainofDestination, VelveVio.DAL.Enums.TaskExecutionWay taskExecWay,
+                                    string ipAddress, int port,int minBlockSize,bool useCompression,bool useEncryption,
+                                    bool logInSplitFiles,string taskName,string logFileDirectory)
+        {
+
+            this.taskName = taskName;
+
+            this.logInSplitFiles = logInSplitFiles;
+
+            this.logFileDirectory = logFileDirectory;
+
+            logInfo = log;
+
+            invoketaskID = taskID;
+            thesourceDir = sourceDir;
+            thedestainationDir = destainationDir;
+            thefileInc = fileInc;
+
+            thefileExc = fileExc;
+
+            thedirInc = dirInc;
+            thedirExc = dirExc;
+            thecopyKeyOptions = copyKeyOptions.Replace(" ", "");
+            thecopyFlags = copyFlags.Replace(" ", "");
+            thenumberofThreadAllowed = numberofThreadAllowed;
+
+            theuserIdofSource = userIdofSource;
+            thepasswordofSource = passwordofSource;
+            theuserIdofDestination = userIdofDestination;
+            thepasswordofDestination = passwordofDestination;
+            thedomainofDestination = domainofDestination;
+            thedomainofSource = domainofSource;
+            taskExecTypeCopyWay = taskExecWay;
+            targetIPAddress = ipAddress;
+            remotePortNo = port;
+            this.minBlockSize = minBlockSize * KILOBYTE;
+            this.useCompression = useCompression;
+            this.useEncryption = useEncryption;
+
+            para = new ParallelOptions();
+            cts = new CancellationTokenSource();
+            para.CancellationToken = cts.Token;
+            para.MaxDegreeOfParallelism = -1;
+
+            if (this.logInSplitFiles)
+            {
+
+                LogfilesSyncedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files Synced on Target.txt");
+                LogdirectoriesSyncedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Folders Synced on Target.txt");
+                LogfilesLockedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files Locked on Target.txt");
+                LogfilesAttributesOrSecurityNotSetOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files attributes not set on Target.txt");
+                LogfilesNotSyncedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files not Synced on Target.txt");
+                LogfilesNotDeletedOnSource = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files not Deleted on Source.txt");
+                LogdirsSecurityNotAppliedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Folders Security not Copied on Target.txt");
+
+                LogfilesSecurityNotAppliedOnTarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Files Security not Copied on Target.txt");
+                logDirectoriesNotSyncedOntarget = System.IO.Path.Combine(logFileDirectory, taskID.ToString() + "-" + "Folders not Synced on Target.txt");
+                
+            }
+
+        }
+
+        #endregion Public Constructor
+
+        #region"ProcessIdsOperation"
+
+        public List<int> ProcessIds
+        { get { return TaskProcessIds; } }
+
+            #endregion"ProcessIdsOperation" 
+        #region "CopyFile"
+
+        public FileCopyArg FileCopyArgument{
+        
+        
+            get
+            {
+               return  fileCopyArg;
+            }
+        
+        }
+
+        #endregion "CopyFile"
+
+        #region "CommonMethods"
+
+        private void ParseDirectories(ref string[] directories)
+        {
+            int i=0;
+            while(i<directories.Length){
+
+                string dir = directories[i];
+                string consistentDirString="";
+                if (dir.Contains("\\"))
+                {
+
+
+                    if (dir.Substring(dir.Length - 1, 1) == "\\" && !dir.EndsWith(":\\")) dir = dir.Substring(0, dir.Length - 1);
+
+
+                    if (System.IO.Directory.Exists(dir))
+                    {
+                        consistentDirString = GetCaseSensitiveName(new System.IO.DirectoryInfo(dir));
+                        if(!String.IsNullOrEmpty(consistentDirString))directories[i] = consistentDirString;
+                    }
+
+
+                    
+                }
+                i++;
+
+            }
+          
+        }
+
+        /// <summary>
+        /// Returns Same file name with consistent Case
+        /// </summary>
+        /// <param name="directoryInfo"></param>
+        /// <returns></returns>
+        private string GetCaseSensitiveName(System.IO.DirectoryInfo directoryInfo)
+        {
+
+            var parent = directoryInfo.Parent;
+
+            if (null == parent) return directoryInfo.Name;
+
+            return System.IO.Path.Combine(GetCaseSensitiveName(parent), parent.GetDirectories(directoryInfo.Name)[0].Name);
+
+        }
+
+        /// <summary>
+        /// Returns Same file name with consistent Case
+        /// </summary>
+        /// <param name="path"></param>
+        /// <returns></returns>
+        private string GetCaseSensitiveFileName(string path)
+        {
+
+            System.IO.FileInfo file = new System.IO.FileInfo(path);
+
+            var parent = file.DirectoryName;
+
+            return System.IO.Path.Combine(GetCaseSensitiveName(new System.IO.DirectoryInfo(parent)), new System.IO.DirectoryInfo(parent).GetFiles(file.Name)[0].Name);
+
+
+        }
+
+        /// <summary>
+        /// Log Skipped Directories/Files on Source
+        /// </summary>
+        private void LogSkippedItemsOntheSource()
+        {
+            lock (lock5)
+            {
+
+                if (dirSecurityNotApply != null) fileCopyArg.totalDirsSecurityNotCopiedtoTarget = totalDirsSecurityNotAppliedOnTarget;
+
+                if (filesSecurityNotApply != null) fileCopyArg.totalfilesSecurityNotCopiedtoTarget = totalFilesSecurityNotAppliedOnTarget;
+
+                if (directoriesSyncedOnTarget != null) fileCopyArg.totalSourceDirSynced = TotalDirectoriesSyncedOnTarget;
+
+                if (directoriesNotSyncedOnTarget != null) fileCopyArg.totalDirssnotSyncDuetoError = totalDirectoriesNotSyncedOnTarget;
+
+                if (filesSyncedOnTarget != null) fileCopyArg.totalSourceFilesSynced = TotalFilesSyncedOnTarget;
+
+                if (filesNotDeletedOnSource != null) fileCopyArg.totalFilesNotDeletedFromSourceAfterMove = totalFilesNotDeletedOnSource;
+            }
+        }
+
+
+
+        private void DeleteEmptyDirs(string dir)
+        {
+            foreach (var d in VelveVioLongPath.Directory.GetDirectories(dir))
+            {
+                DeleteEmptyDirs(d);
+                if (VelveVioLongPath.Directory.GetFiles(d).Length == 0 &&
+                    VelveVioLongPath.Directory.GetDirectories(d).Length == 0)
+                {
+                    try
+                    {
+
+
+                        VelveVioLongPath.Directory.Delete(d, false);
+                    }
+                    catch (Exception ex)
+                    {
+                        logInfo.WriteError(ex, "Error in delete directory - " + d);
+                    }
+                }
+            }
+        }
+
+
+        private void HandleDirectoryOperations(string[] result)
+        {
+            if (result.Contains("ROOT"))
+            {
+                thedestainationDir = VelveVioLongPath.Path.Combine(thedestainationDir, new VelveVioLongPath.DirectoryInfo(thesourceDir).Name);
+                if (!VelveVioLongPath.Directory.Exists(thedestainationDir))
+                {
+                    VelveVioLongPath.Directory.CreateDirectory(thedestainationDir);
+                }
+            }
+        }
+
+        #endregion "CommonMethods"
+
+        #endregion "Methods"
+
+    }
+}

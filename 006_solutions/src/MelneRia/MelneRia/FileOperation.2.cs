@@ -1,0 +1,489 @@
+using System;
+using System.Security.AccessControl;
+using System.Security;
+using System.IO;
+using System.Security.Principal;
+using System.Management;
+using System.Diagnostics;
+using VelveVio;
+using VelveVio.FilePath;
+using VelveVio.BlockCopyEngine;
+using VelveVio.Common;
+using System.Collections.Generic;
+using System.ServiceProcess;
+using System.Net.NetworkInformation;
+using vShadow;
+
+namespace MelneRia
+{
+    public partial class FileOperation
+    {
+
+        #region Private Methods
+
+        private void CopySecurityForFolderInternal(string sourcePath, string destPath)
+        {
+            string errorMessage = string.Empty;
+            try
+            {
+                DirectorySecurity dirSecurity = Directory.GetAccessControl(sourcePath);
+
+                DirectorySecurity curDestDirSecurity = Directory.GetAccessControl(destPath);
+                curDestDirSecurity.SetAccessRuleProtection(true, false);
+                Directory.SetAccessControl(destPath, curDestDirSecurity);
+                curDestDirSecurity = Directory.GetAccessControl(destPath);
+
+                foreach (FileSystemAccessRule acc in curDestDirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (!acc.IsInherited)
+                    {
+                        var newFileSystemAccessRule = new FileSystemAccessRule(acc.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(acc.FileSystemRights), acc.InheritanceFlags, acc.PropagationFlags, acc.AccessControlType);
+                        if (newFileSystemAccessRule.FileSystemRights != FileSystemRights.Synchronize)
+                            curDestDirSecurity.RemoveAccessRule(newFileSystemAccessRule);
+                    }
+                }
+
+                foreach (FileSystemAccessRule dirAcc in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    try
+                    {
+                        var newFileSystemAccessRule = new FileSystemAccessRule(dirAcc.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(dirAcc.FileSystemRights), dirAcc.InheritanceFlags, dirAcc.PropagationFlags, dirAcc.AccessControlType);
+                        curDestDirSecurity.AddAccessRule(newFileSystemAccessRule);
+                    }
+                    catch (Exception ex)
+                    {
+                        if (!ex.Message.Contains("Method failed with unexpected error code 1317"))
+                        {
+                            if (!(ex is IdentityNotMappedException) && !errorMessage.Contains(ex.Message))
+                            {
+                                errorMessage = errorMessage + ex.Message + Environment.NewLine;
+                            }
+                        }
+                    }
+                }
+                Directory.SetAccessControl(destPath, curDestDirSecurity);
+            }
+            catch (Exception ex)
+            {
+                if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))
+                {
+                    WriteToLogFile("_dirsSecurityNotCopiedtoTarget", ref c8023813981539cc3943e0a30a079512c, destPath);
+                    if (!errorMessage.Contains(ex.Message))
+                        errorMessage = errorMessage + ex.Message + Environment.NewLine;
+                }
+                else
+                {
+                    c809fb60290f0861f2719961f6be74a7b.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
+                }
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copy Security for parent directory " + destPath + Environment.NewLine + errorMessage, false);
+                }
+            }
+        }
+
+        private void CopySecurityForFolderInternalWithLongPath(string sourcePath, string destPath)
+        {
+            string errorMessage = string.Empty;
+            try
+            {
+                if (sourcePath.Length > 260 || destPath.Length > 260) return;
+
+                DirectorySecurity dirSecurity = Directory.GetAccessControl(sourcePath);
+
+                DirectorySecurity curDestDirSecurity = Directory.GetAccessControl(destPath);
+                curDestDirSecurity.SetAccessRuleProtection(dirSecurity.AreAccessRulesProtected, dirSecurity.AreAccessRulesCanonical);
+                Directory.SetAccessControl(destPath, curDestDirSecurity);
+                curDestDirSecurity = Directory.GetAccessControl(destPath);
+
+                foreach (FileSystemAccessRule acc in curDestDirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (!acc.IsInherited)
+                    {
+                        var newFileSystemAccessRule = new FileSystemAccessRule(acc.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(acc.FileSystemRights), acc.InheritanceFlags, acc.PropagationFlags, acc.AccessControlType);
+                        if (newFileSystemAccessRule.FileSystemRights != FileSystemRights.Synchronize)
+                            curDestDirSecurity.RemoveAccessRule(newFileSystemAccessRule);
+                    }
+                }
+
+                foreach (FileSystemAccessRule dirAcc in dirSecurity.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (!dirAcc.IsInherited)
+                    {
+                        try
+                        {
+                            var newFileSystemAccessRule = new FileSystemAccessRule(dirAcc.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(dirAcc.FileSystemRights), dirAcc.InheritanceFlags, dirAcc.PropagationFlags, dirAcc.AccessControlType);
+                            curDestDirSecurity.AddAccessRule(newFileSystemAccessRule);
+                        }
+                        catch (Exception ex)
+                        {
+                            if (!ex.Message.Contains("Method failed with unexpected error code 1317"))
+                            {
+                                if (!(ex is IdentityNotMappedException) && !errorMessage.Contains(ex.Message))
+                                {
+                                    errorMessage = errorMessage + ex.Message + Environment.NewLine;
+                                }
+                            }
+                        }
+                    }
+                }
+                Directory.SetAccessControl(destPath, curDestDirSecurity);
+            }
+            catch (Exception ex)
+            {
+                if (!VelveVioLongPath.Directory.Exists(sourcePath))
+                {
+                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(sourcePath))
+                    {
+                        c11fe8534ca9484e46fe8b6720576ada1.Add(sourcePath);
+                    }
+                }
+                else
+                {
+                    if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))
+                    {
+                        WriteToLogFile("_dirsSecurityNotCopiedtoTarget", ref c8023813981539cc3943e0a30a079512c, destPath);
+                        if (!errorMessage.Contains(ex.Message))
+                            errorMessage = errorMessage + ex.Message + Environment.NewLine;
+                    }
+                    else
+                    {
+                        c809fb60290f0861f2719961f6be74a7b.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
+                    }
+                }
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copy Security for folder " + destPath + Environment.NewLine + errorMessage, false);
+                }
+            }
+        }
+
+        private void CloneDirTimeStampWithLongPath(string source, string dest)
+        {
+            VelveVioLongPath.DirectoryInfo sourceDirInfo = new VelveVioLongPath.DirectoryInfo(source);
+            VelveVioLongPath.DirectoryInfo destDirInfo = new VelveVioLongPath.DirectoryInfo(dest);
+
+            if ((VelveVioLongPath.Helpers.GetNormalPath(sourceDirInfo.Root).ToUpper() == source.ToUpper()) ||
+            (VelveVioLongPath.Helpers.GetNormalPath(destDirInfo.Root).ToUpper() == dest.ToUpper()))
+                return;
+
+            try
+            {
+                if (VelveVioLongPath.Directory.Exists(dest))
+                {
+                    VelveVioLongPath.Directory.SetCreationTime(dest, VelveVioLongPath.Directory.GetCreationTime(source));
+                    VelveVioLongPath.Directory.SetLastWriteTime(dest, VelveVioLongPath.Directory.GetLastWriteTime(source));
+                    VelveVioLongPath.Directory.SetLastAccessTime(dest, VelveVioLongPath.Directory.GetLastAccessTime(source));
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!VelveVioLongPath.Directory.Exists(source))
+                {
+                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(source))
+                    {
+                        c11fe8534ca9484e46fe8b6720576ada1.Add(source);
+                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Directory not exists : " + source);
+                    }
+                }
+                else
+                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in CloneDirTimeStamp for Dir - " + dest);
+            }
+        }
+
+        private void CloneFileTimeStampWithLongPath(string source, string dest)
+        {
+            try
+            {
+                if (VelveVioLongPath.File.Exists(source))
+                {
+                    bool _readOnlyFlag = false;
+                    VelveVioLongPath.FileInfo _fileInfo = new VelveVioLongPath.FileInfo(source);
+                    if (_fileInfo.IsReadOnly == true)
+                    {
+                        _fileInfo.IsReadOnly = false;
+                        _readOnlyFlag = true;
+                    }
+                    VelveVioLongPath.File.SetCreationTime(source, VelveVioLongPath.File.GetCreationTime(dest));
+                    VelveVioLongPath.File.SetLastWriteTime(source, VelveVioLongPath.File.GetLastWriteTime(dest));
+                    VelveVioLongPath.File.SetLastAccessTime(source, VelveVioLongPath.File.GetLastAccessTime(dest));
+                    if (_readOnlyFlag == true)
+                        _fileInfo.IsReadOnly = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!VelveVioLongPath.File.Exists(dest))
+                {
+                    if (!cdc4fe448518da9517efb95eaa9e63d3b.Contains(dest))
+                    {
+                        cdc4fe448518da9517efb95eaa9e63d3b.Add(dest);
+                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "File not exists : " + dest);
+                    }
+                }
+                else
+                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in CloneFileTimeStamp for File - " + source);
+            }
+        }
+
+        private void CopySecurityAndDirTimeStamp(string sourcePath, string destPath, bool isCloneDirTimeStamp, bool wasBackupRestorePrivilageApplied, bool isCloneSecurity, bool isCloneDirAttributes)
+        {
+            c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Timestamp and Security Flag of directories for source to destination";
+            if (isCloneDirAttributes)
+            {
+                c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Attributes of directories from source to destination";
+                foreach (VelveVioLongPath.DirectoryInfo dirInfo in c01f13430ab7c19513d054b4e2577d26b)
+                {
+                    string replacedDestPath = GetReplacedDirPath(dirInfo.FullName, sourcePath, destPath).FullName;
+                    CloneDirAttribute(dirInfo.FullName, replacedDestPath);
+                }
+            }
+            if (isCloneDirTimeStamp || wasBackupRestorePrivilageApplied)
+            {
+                c809fb60290f0861f2719961f6be74a7b.WriteAlways("Copying Timestamp and Security Flag of directories from source to destination", false);
+                c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Timestamp and Security Flag of directories from source to destination";
+                if (wasBackupRestorePrivilageApplied)
+                {
+                    CopySecurityForFolderInternal(sourcePath, destPath);
+                }
+                if (isCloneDirTimeStamp)
+                {
+                    CloneDirTimeStampWithLongPath(sourcePath, destPath);
+                }
+                foreach (VelveVioLongPath.DirectoryInfo dirInfo in c01f13430ab7c19513d054b4e2577d26b)
+                {
+                    string replacedDestPath = GetReplacedDirPath(dirInfo.FullName, sourcePath, destPath).FullName;
+                    if (wasBackupRestorePrivilageApplied)
+                    {
+                        if (dirInfo.FullName == sourcePath) CopySecurityForFolderInternal(dirInfo.FullName, replacedDestPath);
+                        else CopySecurityForFolderInternalWithLongPath(dirInfo.FullName, replacedDestPath);
+                    }
+                    if (isCloneDirTimeStamp)
+                    {
+                        CloneDirTimeStampWithLongPath(dirInfo.FullName, replacedDestPath);
+                    }
+                }
+                if (isCloneSecurity)
+                {
+                    if (wasBackupRestorePrivilageApplied) CopySecurityForFolderInternal(sourcePath, destPath);
+                    if (isCloneDirTimeStamp) CloneDirTimeStampWithLongPath(sourcePath, destPath);
+                }
+            }
+        }
+
+        private bool CheckForFileSecurityMismatch(string sourcePath, string destPath)
+        {
+            try
+            {
+                VelveVioLongPath.File FileObject = new VelveVioLongPath.File();
+                FileSecurity source = FileObject.GetAccessControl(sourcePath);
+                FileSecurity dest = FileObject.GetAccessControl(destPath);
+
+                foreach (FileSystemAccessRule accessROW in dest.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (!accessROW.IsInherited)
+                    {
+                        return true;
+                    }
+                }
+
+                foreach (FileSystemAccessRule accessROW in source.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (!accessROW.IsInherited)
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in checking for different Security Mismatch for file " + sourcePath);
+                return true;
+            }
+            return false;
+
+        }
+
+        private bool CheckForFileOwnerMismatch(string sourcePath, string destPath)
+        {
+            try
+            {
+                VelveVioLongPath.File FileObject = new VelveVioLongPath.File();
+                FileSecurity source = FileObject.GetAccessControl(sourcePath);
+                FileSecurity dest = FileObject.GetAccessControl(destPath);
+
+                //For Owner Mismatch
+                if (source.GetOwner(typeof(NTAccount)).Value != dest.GetOwner(typeof(NTAccount)).Value)
+                {
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in checking for different Owner Mismatch for file " + sourcePath);
+                return true;
+            }
+            return false;
+        }
+
+        private bool CompareAllACl(FileSecurity srcClassFileSec, FileSecurity destClassFileSec)
+        {
+            foreach (FileSystemAccessRule srcACLRow in srcClassFileSec.GetAccessRules(true, true, typeof(NTAccount)))
+            {
+                bool isACLMatching = false;
+                foreach (FileSystemAccessRule destACLRow in destClassFileSec.GetAccessRules(true, true, typeof(NTAccount)))
+                {
+                    if (CompareACLRow(srcACLRow, destACLRow))
+                    {
+                        isACLMatching = true;
+                        break;
+                    }
+                }
+                if (!isACLMatching) return false;
+            }
+            return true;
+        }
+
+        private bool CompareACLRow(FileSystemAccessRule srcACLRow, FileSystemAccessRule destACLRow)
+        {
+            if (srcACLRow.AccessControlType != destACLRow.AccessControlType) return false;
+            if (srcACLRow.FileSystemRights != destACLRow.FileSystemRights) return false;
+            if (srcACLRow.IdentityReference != destACLRow.IdentityReference) return false;
+            return true;
+        }
+
+        #endregion Private Methods
+
+        #region Public Methods
+
+        public string InitializeShadowInterface()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+            }
+            else
+            {
+                SystemInfo system = new SystemInfo();
+                switch (Environment.OSVersion.Version.Major)
+                {
+                    case 3:
+                        c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                        break;
+                    case 4:
+                        c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                        break;
+                    case 5:
+                        switch (Environment.OSVersion.Version.Minor)
+                        {
+                            case 0:
+                                c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                                break;
+                            case 1:
+                                if (system.Is64Bit)
+                                    return "copyxp64";
+                                else
+                                    return "copyxp32";
+                            case 2:
+                                if (system.Is64Bit)
+                                    return "copy2k864";
+                                else
+                                    return "copy2k832";
+                        }
+                        break;
+                    case 6:
+                        if (system.Is64Bit)
+                            return "copy2k864";
+                        else
+                            return "copy2k832";
+                    default:
+                        return "";
+                }
+            }
+            return string.Empty;
+        }
+
+        public int ExecuteProcess(string cmd, string cmdParams, string workingDirectory, int timeout, out string stdOutput)
+        {
+            // Create process 
+            System.Diagnostics.Process pProcess = new System.Diagnostics.Process();
+
+            //strCommand is path and file name of command to run
+            pProcess.StartInfo.FileName = cmd;
+
+            //strCommandParameters are parameters to pass to program
+            pProcess.StartInfo.Arguments = cmdParams;
+
+            pProcess.StartInfo.WorkingDirectory = workingDirectory;
+
+            pProcess.StartInfo.UseShellExecute = false;
+
+            //Set output of program to be written to process output stream
+            pProcess.StartInfo.RedirectStandardOutput = true;
+
+            //Optional
+            pProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+
+            //Optional
+            pProcess.StartInfo.CreateNoWindow = true;
+
+            //Optional
+            pProcess.StartInfo.Verb = "runas";
+
+            //Start the process
+            pProcess.Start();
+
+            c67a2d13aa1cc2717ca0ec21ee3146a11.Add(pProcess.Id);
+
+            //Get program output
+            stdOutput = pProcess.StandardOutput.ReadToEnd();
+
+            //Wait for process to finish
+            pProcess.WaitForExit();
+
+            c67a2d13aa1cc2717ca0ec21ee3146a11.Remove(pProcess.Id);
+
+            //Receive the exit code
+            return pProcess.ExitCode;
+        }
+
+        private bool CheckIfFileInUseByAnotherProcess(string filePath)
+        {
+            if (VelveVioLongPath.File.Exists(filePath))
+            {
+                try
+                {
+                    using (VelveVioLongPath.File.Open(filePath, VelveVioLongPath.FileMode.Open, VelveVioLongPath.FileAccess.ReadWrite, VelveVioLongPath.FileShare.None)) { }
+                }
+                catch (Exception ex)
+                {
+                    int errorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & ((1 << 16) - 1);
+                    if (ex.Message.Contains("The process cannot access the file because it is being used by another process") || (ex is IOException && (errorCode == c3c3492a8af24fcec92af147261c24a33 || errorCode == c3b0fa0d3f981eb7f111db5bc724fca36)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        private int GetLogicalProcessorCount()
+        {
+            int processorCount = 1;
+            try
+            {
+                string envProcCount = System.Environment.GetEnvironmentVariable("NUMBER_OF_PROCESSORS");
+                if (envProcCount != null)
+                    processorCount = int.Parse(envProcCount);
+            }
+            catch (Exception)
+            {
+
+            }
+            return processorCount;
+        }
+
+        #endregion Public Methods
+
+    }
+}

@@ -1,0 +1,480 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using VelveVio.DAL;
+using System.Security.Cryptography;
+using VelveVio.Common;
+using System.Management;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using VelveVioLongPath;
+using vShadow;
+using Microsoft.Win32.SafeHandles;
+using System.ServiceProcess;
+namespace MelneRia
+{
+    public partial class FileOperation
+    {
+        /// <summary>
+        /// This method validates that all the source and destination locations are accessible if network credential are provided.
+        /// </summary>
+        /// <param name="_source"></param>
+        /// <param name="_destination"></param>
+        /// <param name="_credentialuser"></param>
+        /// <param name="_credentialpassword"></param>
+        /// <param name="_nwuser"></param>
+        /// <param name="_nwpassword"></param>
+        /// <param name="_nwdomain"></param>
+        /// <param name="_localuser"></param>
+        /// <returns></returns>
+        private bool validate(string _source, string _destination, string _credentialuser,
+                              string _credentialpassword, string _nwuser, string _nwpassword,
+                              string _nwdomain, string _localuser)
+        {
+            string errors = "";
+
+            if (_credentialuser.Trim() != "")
+            {
+                try
+                {
+                    int i = 0;
+                    string c = RemoteAccess.connectToRemote(_source, string.IsNullOrEmpty(_nwdomain.Trim()) ? _credentialuser : _nwdomain + @"\" + _credentialuser, _credentialpassword);
+                    DirectoryInfo dir = new DirectoryInfo(_source);
+                    //validate we can get the directory contents.
+                    i = dir.GetDirectories().Count();
+                }
+                catch (Exception e)
+                {
+                    errors = errors + "Could not connect to " + _source + " using credentials." + Environment.NewLine;
+                }
+            }
+
+            if (_nwuser.Trim() != "")
+            {
+                try
+                {
+                    ImpersonateUser iu = new ImpersonateUser();
+                    if (iu.Impersonate(string.IsNullOrEmpty(_localuser.Trim()) ? "." : _localuser, _nwuser, _nwpassword))
+                    {
+                        try
+                        {
+                            if (!Directory.Exists(_destination))
+                                CreateDirectories(new DirectoryInfo(_destination), true);
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+                    }
+                    if (iu != null)
+                        iu.Undo();
+
+                    string connetionString = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
+
+                    _uncPath = _destination;
+
+                    try
+                    {
+                        if (!Directory.Exists(_destination))
+                            CreateDirectories(new DirectoryInfo(_destination), true);
+                    }
+                    catch (Exception ex)
+                    {
+                    }
+                    //Validate we can get the directory contents.
+                    if (Directory.Exists(_destination))
+                    {
+                        int j = new DirectoryInfo(_destination).GetDirectories().Count();
+                    }
+                }
+                catch (Exception e)
+                {
+                    errors = errors + "Could not connect to " + _destination + " using credentials." + Environment.NewLine;
+                }
+            }
+
+            if (errors != string.Empty)
+                logger.WriteAlways(errors, false);
+
+            return errors == string.Empty;
+        }
+
+        /// <summary>
+        /// Checks if Source and destination can be accessed.
+        /// </summary>
+        /// <param name="_fullname"></param>
+        /// <returns></returns>
+        bool CheckSourceDestination(string _fullname)
+        {
+            bool returnBool = true;
+            try
+            {
+                int i = 0;
+                //validate we can get the directory contents.
+                i = new DirectoryInfo(_fullname).GetDirectories().Count();
+            }
+            catch (Exception e)
+            {
+                returnBool = false;
+            }
+            return returnBool;
+        }
+
+        /// <summary>
+        /// Validates that the account accessing the account has elevated adminsitrative rights.
+        /// </summary>
+        /// <returns></returns>
+        private bool VerifyUserIsAdmin()
+        {
+            bool isAdmin;
+            try
+            {
+                WindowsIdentity user = WindowsIdentity.GetCurrent();
+                WindowsPrincipal principal = new WindowsPrincipal(user);
+                isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                isAdmin = false;
+            }
+            catch (Exception ex)
+            {
+                isAdmin = false;
+            }
+            return isAdmin;
+        }
+        private void SetAttributesNormal(string srcdir, string dir)
+        {
+            try
+            {
+                DirectoryInfo Srcdir = new DirectoryInfo(srcdir);
+                DirectoryInfo _DirectoryInfo = new DirectoryInfo(dir);
+                if ((Helpers.GetNormalPath(Srcdir.Root).ToUpper() == srcdir.ToUpper()) || (Helpers.GetNormalPath(_DirectoryInfo.Root).ToUpper() == dir.ToUpper()))
+                    return;
+                /************************SYNCING DIRECTORY ATTRIBUTES********************/
+                _DirectoryInfo.Attributes = Srcdir.Attributes;
+                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed))
+                {
+                    //Uncompress if there is a compress attribute
+                    ManagementObject objDirectory = new ManagementObject("Win32_Directory.Name=\"" + dir.Replace(@"\", "/") + "\"");
+                    using (objDirectory)
+                    {
+                        ManagementBaseObject outParams = objDirectory.InvokeMethod("Uncompress", null, null);
+                        uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
+                    }
+                    _DirectoryInfo = new DirectoryInfo(dir);
+                }
+                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted))
+                {
+                    new File().Decrypt(dir);
+                    _DirectoryInfo = new DirectoryInfo(dir);
+                }
+                // if sorce has encryption but not the destination then encrypt
+                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted))
+                {
+                    new File().Encrypt(dir);
+                    _DirectoryInfo = new DirectoryInfo(dir);
+                }
+
+                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed))
+                {
+                    using (Microsoft.Win32.SafeHandles.SafeFileHandle handle = StaticObjects.CreateFile(dir, VelveVioLongPath.FileAccess.GenericWrite,
+                        VelveVioLongPath.FileShare.Read | VelveVioLongPath.FileShare.Write,
+                        IntPtr.Zero, VelveVioLongPath.FileMode.OpenOrCreate,
+                        StaticObjects.FILE_FLAG_BACKUP_SEMANTICS, IntPtr.Zero))
+                    {
+                        ManagementObject objDirectory = new ManagementObject("Win32_Directory.Name=\"" + dir.Replace(@"\", "/") + "\"");
+                        using (objDirectory)
+                        {
+                            ManagementBaseObject outParams = objDirectory.InvokeMethod("Compress", null, null);
+                            uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
+                        }
+
+                        _DirectoryInfo = new DirectoryInfo(dir);
+                    }
+                }
+                /***********************************************************************/
+            }
+            catch (Exception ex)
+            {
+                if (!Directory.Exists(srcdir))
+                {
+                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(srcdir))
+                    {
+                        c11fe8534ca9484e46fe8b6720576ada1.Add(srcdir);
+                    }
+                }
+                else
+                    logger.WriteError(ex, "Error in copying Dir Attributes for directory " + srcdir);
+            }
+        }
+        List<FileInfo> VerifyFilesWithSystemFile(String[] _files)
+        {
+            List<FileInfo> fileinfolist = new List<FileInfo>();
+            foreach (string file in _files)
+            {
+                try
+                {
+                    fileinfolist.Add(new FileInfo(file));
+                }
+                catch (Exception ex)
+                {
+                    logger.WriteError(ex, "error in " + file);
+                }
+            }
+            return fileinfolist;
+
+        }
+        private DirectoryInfo FindValidTempInntermediateRoot(string _fullname, string _source, string UncPath)
+        {
+            string remainingSourcePath = "";
+            if (_fullname.StartsWith(_source, StringComparison.CurrentCultureIgnoreCase))
+                remainingSourcePath = _fullname.Substring(_source.Length);
+            if (remainingSourcePath.Length > 0 && remainingSourcePath.Substring(0, 1) == (@"\"))
+                remainingSourcePath = remainingSourcePath.Substring(1);
+            DirectoryInfo di;
+            di = new DirectoryInfo(Path.Combine(UncPath, remainingSourcePath));
+            return di;
+        }
+        private Boolean ServiceExist(string ServiceName)
+        {
+            bool ServiceExist = false;
+            try
+            {
+                ServiceController availableServiceController = new ServiceController(ServiceName);
+                ServiceExist = availableServiceController.Status == ServiceControllerStatus.Running;
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+            return ServiceExist;
+        }
+        private void CollectDirectory(String fullname, List<string> directoryCollection, List<string> filesCollection)
+        {
+            po.CancellationToken.ThrowIfCancellationRequested();
+            if (IsDirectory(fullname))
+            {
+                lock (_TotalEstTimeLock)
+                {
+                    directoryCollection.Add(fullname);
+                }
+            }
+            else
+            {
+                lock (_TotalEstTimeLock)
+                {
+                    filesCollection.Add(fullname);
+                }
+            }
+        }
+        #region "Serialize and Deserialize Objects for skiping the directory that has been scanned/Estimation/FileHandling"
+        /// <summary>
+        /// This function helps us to cache all the directory in application folder to host or skip all the directory that has been proccessed 
+        /// </summary>
+        /// <param name="filename">filename goes here - could be "backupList" or "SkipList" as of today but this function can be use for any object to serilize</param>
+        /// <param name="obj">object type is a list as of today you can use serealize for any object as its generic type</param>
+        /// <returns></returns>
+        private bool Serialize(string filename, List<DirectoryInfo> obj)
+        {
+            System.IO.Stream fs = System.IO.File.Open(filename, System.IO.FileMode.Create);
+            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fs))
+            {
+                foreach (DirectoryInfo directory in obj)
+                {
+                    if (directory != null)
+                        writer.WriteLine(directory.FullName);
+                }
+            }
+            fs.Close();
+            obj.Clear();// here scope of object is locally. we need to clear otherwise memory intensive for the process. so destroying and renewing at a time.
+            return true;
+        }
+        /// <summary>
+        /// Deserializing stored object should read from disk. up after this point file blocked by the system unless explicitly Close() connection.
+        /// </summary>
+        /// <param name="filename">name of the file which is type of object.</param>
+        /// <returns></returns>
+        private List<DirectoryInfo> DeSerialize(string filename)
+        {
+            List<DirectoryInfo> obj = null;
+            System.IO.Stream fs = System.IO.File.Open(filename, System.IO.FileMode.Open);
+            obj = new List<DirectoryInfo>();
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(fs))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (line.Length > 0)
+                        obj.Add(new DirectoryInfo(line));
+                }
+            }
+            fs.Close();
+            return obj;
+        }
+        #endregion
+        #region "Write To list | general function to add value to a global object with scope "
+
+        private void WriteTolist(string listname, ref  List<string> listReference, string value)
+        {
+            //here switch case with respective list sent as a string and reference by referene objec to append this value to its value
+            switch (listname)
+            {
+                case "_filesNotAttributeSetOnTarget":
+                    System.Threading.Interlocked.Increment(ref _filesNotAttributeSetOnTarget);
+                    lock (_filesNotAttributeSetOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                        {
+                            listReference.Add(value);
+                        }
+                        else
+                            WriteFilesOnFile(_filesNotAttributeSetOnTargetList, value);
+                    }
+                    break;
+                case "_filesNotSyncOnTarget":
+                    System.Threading.Interlocked.Increment(ref _filesNotSyncOnTarget);
+                    lock (_filesNotSyncOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_filesNotSyncOnTargetList, value);
+                    }
+                    break;
+                case "_filesLockedOnTarget":
+                    System.Threading.Interlocked.Increment(ref _filesLockedOnTarget);
+                    lock (_filesLockedOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_filesLockedOnTargetList, value);
+                    }
+                    break;
+                case "_dirsNotSyncOnTarget":
+                    System.Threading.Interlocked.Increment(ref _dirsNotSyncOnTarget);
+                    lock (_dirsNotSyncOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_dirsNotSyncOnTargetList, value);
+                    }
+                    break;
+                case "_filesSyncOnTarget":
+                    System.Threading.Interlocked.Increment(ref _filesSyncOnTarget);
+                    lock (_filesSyncOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_filesSyncOnTargetList, value);
+                    }
+                    break;
+                case "_dirsSyncOnTarget":
+                    System.Threading.Interlocked.Increment(ref _dirsSyncOnTarget);
+                    lock (_dirsSyncOnTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_dirsSyncOnTargetList, value);
+                    }
+                    break;
+                case "_filesNotDeleteOnSourceAfterMove":
+                    System.Threading.Interlocked.Increment(ref _filesNotDeleteOnSourceAfterMove);
+                    lock (_filesNotDeleteOnSourceAfterMoveLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_filesNotDeleteOnSourceAfterMoveList, value);
+                    }
+                    break;
+                case "_filesSecurityNotCopiedtoTarget":
+                    System.Threading.Interlocked.Increment(ref _filesSecurityNotCopiedtoTarget);
+                    lock (_fileSecurityNotCopiedtoTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_filesSecurityNotCopiedtoTargetList, value);
+                    }
+                    break;
+                case "_dirsSecurityNotCopiedtoTarget":
+                    System.Threading.Interlocked.Increment(ref _dirsSecurityNotCopiedtoTarget);
+                    lock (_dirsSecurityNotCopiedtoTargetLock)
+                    {
+                        if (_isSetUpCompleted == false)
+                            listReference.Add(value);
+                        else
+                            WriteFilesOnFile(_dirsSecurityNotCopiedtoTargetList, value);
+                    }
+                    break;
+                case "_filesCopiedOnTarget":
+                    System.Threading.Interlocked.Increment(ref _filesCopiedOnTarget);
+                    break;
+                default:
+                    logger.WriteError(listname + " list not found.", false);
+                    break;
+            }
+        }
+
+        private void WriteFilesOnFile(string listfilepath, string value)
+        {
+            try
+            {
+                using (System.IO.StreamWriter file = System.IO.File.AppendText(listfilepath))
+                {
+                    file.WriteLine(value);
+                }
+            }
+            catch (Exception ex)
+            {
+                //if write on disks failed - don't write to the disk. maybe possible disk error.
+            }
+        }
+        #endregion
+        /// <summary>
+        /// Check normal file for virtual attributes
+        /// </summary>
+        /// <param name="filePath">Provide a valid Long file path to get check info about file attribute </param>
+        /// <returns></returns>
+        private bool IsAttribVirtual(string filePath)
+        {
+            try
+            {
+                using (System.IO.FileStream fileStream = System.IO.File.OpenRead(filePath))
+                {
+                    return IsAttribVirtual(fileStream);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.WriteError(ex);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Check stream of file and test for virtual attributes.
+        /// </summary>
+        /// <param name="streamReader">Provide a Stream to check info about file attribute </param>
+        /// <returns></returns>
+        private bool IsAttribVirtual(System.IO.Stream streamReader)
+        {
+            System.IO.BinaryReader reader = new System.IO.BinaryReader(streamReader);
+            if (reader.ReadInt16() != 0x5A4D)
+                return false;
+            reader.BaseStream.Position = 60;
+            int num = reader.ReadInt32();
+            reader.BaseStream.Position = num;
+            if (reader.ReadInt32() != 0x4550)
+                return false;
+            reader.BaseStream.Position += 18; // skip to the attributes
+            return (reader.ReadInt16() & FILE_ATTRIBUTE_REPARSE_POINT) == FILE_ATTRIBUTE_REPARSE_POINT;
+        }
+    }
+}
