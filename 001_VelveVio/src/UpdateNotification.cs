@@ -16,7 +16,6 @@ using VelveVio.DAL;
 using log4net;
 using VelveVio.Common;
 using System.Drawing;
-using Microsoft.VisualBasic.PowerPacks;
 #endregion
 
 namespace VelveVio

@@ -115,13 +115,13 @@ namespace VelveVio
                     string logRetention = string.Empty;
                     if (AutoBackUpInfo != null)
                     {
-                        chkLog = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Key == "databackupfunctionoption").FirstOrDefault().Value.ToString());
-                        funcType = AutoBackUpInfo.Where(W => W.Key == "databackupfunctiontype").FirstOrDefault().Value.ToString();
+                        chkLog = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Name == "databackupfunctionoption").FirstOrDefault().Value.ToString());
+                        funcType = AutoBackUpInfo.Where(W => W.Name == "databackupfunctiontype").FirstOrDefault().Value.ToString();
 
-                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Key == "databackuptime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out funcTime);
+                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Name == "databackuptime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out funcTime);
                         if (funcTime == DateTime.MinValue) funcTime = DateTime.Now;
 
-                        logRetention = AutoBackUpInfo.Where(W => W.Key == "logretention").FirstOrDefault().Value.ToString();
+                        logRetention = AutoBackUpInfo.Where(W => W.Name == "logretention").FirstOrDefault().Value.ToString();
                     }
                     this.chkDbBkUp.Checked = chkLog;
                     this.funcTypeCombo.SelectedItem = funcType;
@@ -142,7 +142,7 @@ namespace VelveVio
                         if (currserviceAccount.ToUpper() == "NT AUTHORITY\\LOCALSERVICE" || currserviceAccount.ToUpper() == "LOCALSYSTEM") RadLocalSystemAccount.Checked = true;
                         else
                         {
-                            RunAsUser defaultUserSelected = RunAsUsers.Where(u => u.RunAsLogin.ToUpper() == currserviceAccount.ToUpper()).FirstOrDefault();
+                            RunAsUser defaultUserSelected = RunAsUsers.Where(u => (((u.Domain ?? "") != "" ? u.Domain : ".") + "\\" + u.UserName).ToUpper() == currserviceAccount.ToUpper()).FirstOrDefault();
                             if (defaultUserSelected != null) RadDefaultCompanyAccount.Checked = true; else RadLocalSystemAccount.Checked = true;
                         }
                     }
@@ -168,7 +168,7 @@ namespace VelveVio
         {
             try
             {
-                int? runningJobs = Tasks.Count() + (TaskRunning == null ? 0 : TaskRunning.RunningTasksCount);
+                int? runningJobs = (TaskRunning == null ? 0 : TaskRunning.RunningTasksCount);
 
                 isRunning = runningJobs > 0;
 
@@ -190,7 +190,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                LogMe("", ex);
+                WriteLog("", ex);
             }
 
             return false;
@@ -234,7 +234,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                LogMe("", ex);
+                WriteLog("", ex);
             }
         }
 
@@ -274,7 +274,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                LogMe("StopApplicationTask()", ex);
+                WriteLog("StopApplicationTask()", ex);
                 return false;
             }
         }
@@ -297,7 +297,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                LogMe("StopAllApplicationTasks()", ex);
+                WriteLog("StopAllApplicationTasks()", ex);
             }
         }
 

@@ -64,7 +64,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                HandleException("RunAutoDataBaseBackUp()", ex);
+                WriteLog("RunAutoDataBaseBackUp()", ex);
             }
         }
 
@@ -72,12 +72,12 @@ namespace VelveVio
         {
             try
             {
-                string originalDBName = cc37e9b8a26b45bed7c849608ac676c50.Contains(".sdf") ? cc37e9b8a26b45bed7c849608ac676c50.Substring(cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\")+1) : "VelveVio.sdf";
-                string dbFilePath = cc37e9b8a26b45bed7c849608ac676c50;
-                string destinationPath = IsAllowedAutoBackup ? AutoBackupFolderPath : cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"));
+                string originalDBName = DatabasePath.Contains(".sdf") ? DatabasePath.Substring(DatabasePath.LastIndexOf("\\")+1) : "VelveVio.sdf";
+                string dbFilePath = DatabasePath;
+                string destinationPath = IsAllowedAutoBackup ? AutoBackupFolderPath : DatabasePath.Substring(0, DatabasePath.LastIndexOf("\\"));
                 
                 if (string.IsNullOrEmpty(destinationPath.Trim()) && IsAllowedAutoBackup)
-                    destinationPath = cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"));
+                    destinationPath = DatabasePath.Substring(0, DatabasePath.LastIndexOf("\\"));
 
                 if (!string.IsNullOrEmpty(dbFilePath))
                 {
@@ -107,7 +107,7 @@ namespace VelveVio
                         destFileInfo.CreationTime = now;
                         backupFileInfo.LastAccessTime = now;
 
-                        SaveGeneralSettings("AutoBackUpLastRun", autoBackUpTimeInCurrentDate.ToString("MM-dd-yyyy HH:mm"));
+                        SaveConfigurationValue("AutoBackUpLastRun", autoBackUpTimeInCurrentDate.ToString("MM-dd-yyyy HH:mm"));
 
                         return true;
                     }
@@ -115,7 +115,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                HandleException("BackUpDB()", ex);
+                WriteLog("BackUpDB()", ex);
                 return false;
             }
             return false;
@@ -133,23 +133,23 @@ namespace VelveVio
                 rau.IsServiceAccount = true;
             }
 
-            EditRunAsUser(rau, "Service");
+            ShowCredentialsPopup(rau, "Service");
         }
 
         private void btnAddNewTask_Click(object sender, EventArgs e)
         {
-            c578d525876e177bb696b4f4e47acf85c.PerformClick();
+            btnNew.PerformClick();
         }
 
         private void btnAddNewRunAsUser_Click(object sender, EventArgs e)
         {
-            c9a916ab9ca393447d2dc6cd442b96945.PerformClick();
+            btnNew.PerformClick();
         }
 
         private void disableJobButton_Click(object sender, EventArgs e)
         {
-            int taskId = (int)(this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].Cells["ID"].Value);
-            Task curTask = this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].DataBoundItem as Task;
+            int taskId = (int)(this.dataGridViewJobTasks.SelectedRows[0].Cells["ID"].Value);
+            Task curTask = this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task;
             curTask.JobStatus = ((sender as ToolStripItem).Text == "Enable Job" ? 0 : 1);  //Enable Job or Disable Job
             curTask.ModifiedOn = DateTime.Now;
 
@@ -157,26 +157,26 @@ namespace VelveVio
             bool isAddOrEditSuccussed = new VelveVioRepository().SaveTask(ref message, curTask);
             SchArg schArg = new SchArg();
             schArg.Task = curTask;
-            taskButton_SelectionChanged(sender, schArg);
+            _schedulerWizard_Saved(sender, schArg);
         }
 
         private void btnChangeConcurrency_Click(object sender, EventArgs e)
         {
-            c4cbd90d5e8db116f9ffa9732321d1cdd.PerformClick();
+            btnProgress.PerformClick();
         }
 
         private void viewDetailsButton_Click(object sender, EventArgs e)
         {
-            if (this.c3c3c1b5e5be942f6b38016bcba85f45d.Rows != null && this.c3c3c1b5e5be942f6b38016bcba85f45d.Rows.Count > 0 && this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows.Count > 0)
+            if (this.dataGridViewJobTasks.Rows != null && this.dataGridViewJobTasks.Rows.Count > 0 && this.dataGridViewJobTasks.SelectedRows.Count > 0)
             {
-                int taskId = (int)(this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].Cells["ID"].Value);
-                Task curTask = this.c3c3c1b5e5be942f6b38016bcba85f45d.SelectedRows[0].DataBoundItem as Task;
+                int taskId = (int)(this.dataGridViewJobTasks.SelectedRows[0].Cells["ID"].Value);
+                Task curTask = this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task;
                 if (curTask != null)
                 {
-                    this.c713bed7e4ff91d232383f80f675f6f06 = new TaskRunDetails();
-                    this.c713bed7e4ff91d232383f80f675f6f06.Owner = this;
-                    this.c713bed7e4ff91d232383f80f675f6f06.CurrentTask = curTask;
-                    this.c713bed7e4ff91d232383f80f675f6f06.ShowDialog(this);
+                    this.currentTaskRunDetails = new TaskRunDetails();
+                    this.currentTaskRunDetails.Owner = this;
+                    this.currentTaskRunDetails.CurrentTask = curTask;
+                    this.currentTaskRunDetails.ShowDialog(this);
                 }
             }
         }
@@ -199,18 +199,18 @@ namespace VelveVio
 
         private void VelveVio_FormClosing(object sender, CancelEventArgs e)
         {
-            if (c44a5ebcc92fc8ad7e955870c8060ab0e)
+            if (_isConcurrencyChanged)
             {
                 if (this.AppConcurrentThread != null)
                 {
-                    cb056f17efb3c88000548168ec334d9fb.Clear();
-                    cb056f17efb3c88000548168ec334d9fb.Add("AppConcurrentThread", c5b3d61cd11e015d8f348250db6155eb0.Value.ToString());
-                    SaveGeneralSettings(cb056f17efb3c88000548168ec334d9fb);
+                    SystemConfigValues.Clear();
+                    SystemConfigValues.Add("AppConcurrentThread", numericUpConcurrent.Value.ToString());
+                    SaveChanges(SystemConfigValues);
 
-                    this.AppConcurrentThread.Value = c5b3d61cd11e015d8f348250db6155eb0.Value.ToString();
+                    this.AppConcurrentThread.Value = numericUpConcurrent.Value.ToString();
 
                     MessageBox.Show("Changes in Concurrent Thread will be in effect after re-starting the \"" + Singleton.applicationName +
-                           "\" Service and application.", cea51d544a8ddb7c7bc84927cee30b903);
+                           "\" Service and application.", Singleton.applicationName);
                 }   
             }
         }
@@ -243,7 +243,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                HandleException("", ex);
+                WriteLog("", ex);
             }
 
             //always will be in the normal mode (manually check update is in normal mode)
@@ -252,9 +252,9 @@ namespace VelveVio
 
         private void IsAutoChecking(bool isClicked)
         {
-            if (this.c900ae674857dc539fb109f85c5402f64 != null)
+            if (this.notifyIconCon360AutoUpdater != null)
             {
-                this.c900ae674857dc539fb109f85c5402f64.notifyAutoUpdater.ShowBalloonTip(1000);
+                this.notifyIconCon360AutoUpdater.notifyAutoUpdater.ShowBalloonTip(1000);
             }
             else
             {
@@ -262,15 +262,15 @@ namespace VelveVio
                 if (!string.IsNullOrEmpty(urlnewZipArchive))
                 {
                     //a newer version is available
-                    this.c900ae674857dc539fb109f85c5402f64 = new UpdateNotification();
-                    this.c900ae674857dc539fb109f85c5402f64.ShowDialog();
+                    this.notifyIconCon360AutoUpdater = new UpdateNotification();
+                    this.notifyIconCon360AutoUpdater.ShowDialog();
                 }
                 else
                 {
                     if (isClicked)
                     {
                         //no newer version is available
-                        MessageBox.Show("You are running the latest version of this application.", cea51d544a8ddb7c7bc84927cee30b903);
+                        MessageBox.Show("You are running the latest version of this application.", Singleton.applicationName);
                     }
                 }
             }
@@ -288,9 +288,9 @@ namespace VelveVio
                 string[] s = Encryption.GetRegistrationInformation(ref ActivationKey);
 
                 appVer = Convert.ToDouble(Singleton.ApplicationProductionVersion);
-                CyveDor.CyveDorClient serviceClient = new CyveDor.CyveDorClient();
+                RegServiceReference.VelveVioRegServiceClient serviceClient = new RegServiceReference.VelveVioRegServiceClient();
                 
-                if (Function.IsServiceAvailable(Singleton.RichCopyServiceName))
+                if (IsRunningWindowsService(Singleton.RichCopyServiceName))
                 {
                     if (s != null && s.Length > 0)
                         regMesage = s[1] + ";;" + s[0] + ";;" + s[2] + ";;" + appVer + ";;" + s[3].ToUpper();
@@ -309,7 +309,7 @@ namespace VelveVio
 
         private void autoUpdateuPDATETimer_Tick(object sender, EventArgs e)
         {
-            c359ca7b52e4761b9da92a5a5aa020590.Enabled = false;
+            autoUpdateuPDATETimer.Enabled = false;
 
             SystemConfig tmpIsCheckforUpdateAuto = new VelveVioRepository().GetSystemConfig("IsCheckforUpdateAuto", false).FirstOrDefault();
             SystemConfig tmpLastCheckedTime = new VelveVioRepository().GetSystemConfig("lastTimeWhenChecked", false).FirstOrDefault();
@@ -375,8 +375,8 @@ namespace VelveVio
         {
             if (e.ColumnIndex == 4)
             {
-                if ((this.c0b96d379b2a79d5c40bf79d50f4d5cc2[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") ||
-                    this.c0b96d379b2a79d5c40bf79d50f4d5cc2[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 ")))
+                if ((this.dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") ||
+                    this.dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 ")))
                 {
                     e.Value = null;
                 }

@@ -38,8 +38,8 @@ namespace VelveVio
             try
             {
                 // Manage the same class shared object
-                System.Threading.Monitor.Enter(c3dcc8c1978553631b7d086c8e7747197, ref lockTaken);
-                if (null != caf80bfe68494df92fedf035acbc79d4a)
+                System.Threading.Monitor.Enter(_lockObject, ref lockTaken);
+                if (null != _subscription)
                 {
                     if (string.IsNullOrEmpty(publishingKey))
                         publishingKey = Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["PublishingKey"]);
@@ -59,7 +59,7 @@ namespace VelveVio
             finally
             {
                 if (lockTaken)
-                    System.Threading.Monitor.Exit(c3dcc8c1978553631b7d086c8e7747197);
+                    System.Threading.Monitor.Exit(_lockObject);
             }
         }
 
@@ -76,9 +76,9 @@ namespace VelveVio
 
             InstanceContext instanceContext = new InstanceContext(this);
             DuplexChannelFactory<CyveDor.ISubscription> factory = new DuplexChannelFactory<CyveDor.ISubscription>(instanceContext, binding, endpointAddress);
-            caf80bfe68494df92fedf035acbc79d4a = factory.CreateChannel();
-            ((IClientChannel)caf80bfe68494df92fedf035acbc79d4a).Faulted -= new EventHandler(channel_Faulted);
-            ((IClientChannel)caf80bfe68494df92fedf035acbc79d4a).Faulted += new EventHandler(channel_Faulted);
+            _subscription = factory.CreateChannel();
+            ((IClientChannel)_subscription).Faulted -= new EventHandler(channel_Faulted);
+            ((IClientChannel)_subscription).Faulted += new EventHandler(channel_Faulted);
         }
 
         private void channel_Faulted(object sender, EventArgs e)
@@ -102,17 +102,17 @@ namespace VelveVio
                 {
                     // Invocation required means the function execution is out of current context. 
                     // Calls are being made from any external service invokation or any other remote call. 
-                    this.BeginInvoke(new CrossThreadCall(PublishTaskProgress), new object[] { topic, payload });
+                    this.BeginInvoke(new ReloadSubscriptionTasksDelegate(PublishTaskProgress), new object[] { topic, payload });
                 }
                 else
                 {
                     /*if stop service has been pressed then data stream from windows service should be invalidated*/
-                    if (c35b553318a32a2e6a82a47b44aea28c5 && c85619e4d8b4b07cf401d0eb84e626d36)
+                    if (_isServiceStarted && _isSubscribed)
                     {
                         if (null != payload)
                         {
                             if (null != payload.Items[0].FileCopyArg)
-                                UpdateTaskProgress(payload.Items[0].FileCopyArg);
+                                OnProgressChanged(payload.Items[0].FileCopyArg);
                         }
                     }
                 }
@@ -134,11 +134,11 @@ namespace VelveVio
         {
             string copyStatus = (IsRunning ? "linkUp" : "linkDown").ToString();
 
-            object res = Properties.Resources.ResourceManager.GetObject(copyStatus);
-            if (null != res && Convert.ToString(c1c20f522d075ca7c271c4bd52a395f1a.Tag) != copyStatus)
+            object res = App.ImageResources.ResourceManager.GetObject(copyStatus);
+            if (null != res && Convert.ToString(linkDownPictureBox.Tag) != copyStatus)
             {
-                c1c20f522d075ca7c271c4bd52a395f1a.Image = res as System.Drawing.Image;
-                c1c20f522d075ca7c271c4bd52a395f1a.Tag = copyStatus;
+                linkDownPictureBox.Image = res as System.Drawing.Image;
+                linkDownPictureBox.Tag = copyStatus;
             }
         }
 
@@ -170,18 +170,18 @@ namespace VelveVio
         {
             try
             {
-                c4c0e6c8e5a2a4a3bcae554cea66cb84a.Enabled = false;
+                tmrServiceStatus.Enabled = false;
                 bool isRunning = IsRunningWindowsService(global::VelveVio.Common.Singleton.RichCopyServiceName);
 
                 // Service came back, subscribe again
-                if (isRunning && Convert.ToString(c1c20f522d075ca7c271c4bd52a395f1a.Tag) == "linkDown")
+                if (isRunning && Convert.ToString(linkDownPictureBox.Tag) == "linkDown")
                     Subscribe("");
 
                 // Service went down, reset the progress of the tasks
-                if (!isRunning && Convert.ToString(c1c20f522d075ca7c271c4bd52a395f1a.Tag) == "linkUp")
+                if (!isRunning && Convert.ToString(linkDownPictureBox.Tag) == "linkUp")
                     GetTaskProgress();
 
-                if (!isRunning && (Convert.ToString(c1c20f522d075ca7c271c4bd52a395f1a.Tag) == "linkUp" || string.IsNullOrEmpty(Convert.ToString(c1c20f522d075ca7c271c4bd52a395f1a.Tag))))
+                if (!isRunning && (Convert.ToString(linkDownPictureBox.Tag) == "linkUp" || string.IsNullOrEmpty(Convert.ToString(linkDownPictureBox.Tag))))
                     ChangeServiceLinkPic(false);
 
                 RefreshTaskList();
@@ -192,7 +192,7 @@ namespace VelveVio
             }
             finally
             {
-                c4c0e6c8e5a2a4a3bcae554cea66cb84a.Enabled = true;
+                tmrServiceStatus.Enabled = true;
             }
         }
 
@@ -201,16 +201,16 @@ namespace VelveVio
         /// </summary>
         private void GetTaskProgress()
         {
-            BindingList<global::VelveVio.DAL.Task> lstDataSource = (BindingList<global::VelveVio.DAL.Task>)this.c3c3c1b5e5be942f6b38016bcba85f45d.DataSource;
+            BindingList<global::VelveVio.DAL.Task> lstDataSource = (BindingList<global::VelveVio.DAL.Task>)this.dataGridViewJobTasks.DataSource;
             if (lstDataSource != null && lstDataSource.Count > 0)
             {
                 foreach (global::VelveVio.DAL.Task task in lstDataSource)
                 {
                     if (null != task && task.Status == true)
                     {
-                        if (this.ccd74b8429c3538ef27b5e5dfcff19bf2.Where(t => t.TaskName == task.TaskName).FirstOrDefault() == null)
+                        if (this._taskRunList.Where(t => t.Name == task.Name).FirstOrDefault() == null)
                         {
-                            global::VelveVio.DAL.Task boundTask = Tasks.Where(t => t.TaskName == task.TaskName).FirstOrDefault();
+                            global::VelveVio.DAL.Task boundTask = Tasks.Where(t => t.Name == task.Name).FirstOrDefault();
                             boundTask.Progress = "0";
                             Tasks.ResetBindings();
                         }
@@ -227,31 +227,31 @@ namespace VelveVio
         /// <param name="e">object type:e</param>
         private void tmrTaskExe_Tick(object sender, EventArgs e)
         {            
-            c109574ed8c2501923cf80230cd532437.Enabled = false;
+            tmrTaskExe.Enabled = false;
             bool lockTaken = false;
             try
             {
                 // Manage the same class shared object
-                System.Threading.Monitor.Enter(c3dcc8c1978553631b7d086c8e7747197, ref lockTaken);
-                if (null == ceb28088cb9b57003b0ee63623480f6e1)
+                System.Threading.Monitor.Enter(_lockObject, ref lockTaken);
+                if (null == _taskScheduler)
                 {
 
                     // If not existing .create the new Task Schedulaer instance
-                    ceb28088cb9b57003b0ee63623480f6e1 = new TaskScheduler(global::VelveVio.DAL.Enums.TaskExecutionWay.None);
+                    _taskScheduler = new TaskScheduler(global::VelveVio.DAL.Enums.TaskExecutionWay.LoggedInUser);
 
-                    ceb28088cb9b57003b0ee63623480f6e1.Enabled = true;                        
+                    _taskScheduler.Enabled = true;                        
 
                     // Register events which are needed for Progress or Completion
-                    ceb28088cb9b57003b0ee63623480f6e1.OnProgress -= new TaskScheduler.TaskSchedulerProgressEventHandler(scheduler_OnProgress);                        
-                    ceb28088cb9b57003b0ee63623480f6e1.OnProgress += new TaskScheduler.TaskSchedulerProgressEventHandler(scheduler_OnProgress);
-                    ceb28088cb9b57003b0ee63623480f6e1.TaskCompleted -= new TaskScheduler.TaskSchedulerProgressEventHandler(scheduler_TaskCompleted);
-                    ceb28088cb9b57003b0ee63623480f6e1.TaskCompleted += new TaskScheduler.TaskSchedulerProgressEventHandler(scheduler_TaskCompleted);
+                    _taskScheduler.OnProgress -= new TaskScheduler.TaskSchedulerProgressEventHandler(_scheduler_OnProgress);                        
+                    _taskScheduler.OnProgress += new TaskScheduler.TaskSchedulerProgressEventHandler(_scheduler_OnProgress);
+                    _taskScheduler.TaskCompleted -= new TaskScheduler.TaskSchedulerProgressEventHandler(_scheduler_TaskCompleted);
+                    _taskScheduler.TaskCompleted += new TaskScheduler.TaskSchedulerProgressEventHandler(_scheduler_TaskCompleted);
                 }
             }
             finally
             {
                 if (lockTaken)
-                    System.Threading.Monitor.Exit(c3dcc8c1978553631b7d086c8e7747197);
+                    System.Threading.Monitor.Exit(_lockObject);
             }
         }
 
@@ -326,7 +326,7 @@ namespace VelveVio
                             }
                             else
                             {
-                                if (c88af1d040e0f84184a20140be9acb6b2.Checked)
+                                if (RadDefaultCompanyAccount.Checked)
                                     msg = string.Format("{0} cannot start." + Environment.NewLine + "Please make sure that Selected Windows Service Account user has \"Log On As A Service\" Right in Local Security Policy (secpol.msc).", global::VelveVio.Common.Singleton.RichCopyServiceName);
                                 else
                                     msg = string.Format("{0} cannot start.", global::VelveVio.Common.Singleton.RichCopyServiceName);
@@ -338,7 +338,7 @@ namespace VelveVio
                     {
                         if (AllowMessageBox)
                         {
-                            dialogResult = MessageBox.Show("Stopping service will abort/kill all the scheduled jobs. Are you sure you want to continue?", cea51d544a8ddb7c7bc84927cee30b903, System.Windows.Forms.MessageBoxButtons.YesNo);
+                            dialogResult = MessageBox.Show("Stopping service will abort/kill all the scheduled jobs. Are you sure you want to continue?", Singleton.applicationName, System.Windows.Forms.MessageBoxButtons.YesNo);
                             if (dialogResult == DialogResult.No)
                                 return false;
                         }
@@ -363,7 +363,7 @@ namespace VelveVio
             finally
             {
                 if (msg.Length > 0 && AllowMessageBox)
-                    MessageBox.Show(msg, cea51d544a8ddb7c7bc84927cee30b903);
+                    MessageBox.Show(msg, Singleton.applicationName);
                 RefreshServiceStatus();
             }
             return true;
@@ -435,22 +435,22 @@ namespace VelveVio
                 msrServiceNotInstalled = "The specified service does not exist as an installed service";
                 if (ex.InnerException.Message.Equals(msrServiceNotInstalled))
                 {
-                    c9a916ab9ca393447d2dc6cd442b96945.Enabled = c578d525876e177bb696b4f4e47acf85c.Enabled = true;
-                    c88af1d040e0f84184a20140be9acb6b2.Enabled = true;
-                    if (!c88af1d040e0f84184a20140be9acb6b2.Enabled)
-                        c0f28ef70e40f4c5d51ac4ae71edccb4e.Checked = true;
-                    c823908283a6fc273a034f292f318e8bc.ForeColor = Color.Red;
-                    c823908283a6fc273a034f292f318e8bc.Text = "Not Installed";
+                    btnStopAction.Enabled = btnSchAction.Enabled = true;
+                    RadDefaultCompanyAccount.Enabled = true;
+                    if (!RadDefaultCompanyAccount.Enabled)
+                        RadLocalSystemAccount.Checked = true;
+                    lblServiceStatus.ForeColor = Color.Red;
+                    lblServiceStatus.Text = "Not Installed";
                 }
             }
             if (!string.IsNullOrEmpty(controlStatus))
             {
-                c88af1d040e0f84184a20140be9acb6b2.Enabled = true;
-                if (!c88af1d040e0f84184a20140be9acb6b2.Enabled)
-                    c0f28ef70e40f4c5d51ac4ae71edccb4e.Checked = true;
-                c823908283a6fc273a034f292f318e8bc.ForeColor = (enableButtons ? Color.Green : Color.Red);
-                c823908283a6fc273a034f292f318e8bc.Text = controlStatus;
-                c9a916ab9ca393447d2dc6cd442b96945.Enabled = !(c578d525876e177bb696b4f4e47acf85c.Enabled = !enableButtons);
+                RadDefaultCompanyAccount.Enabled = true;
+                if (!RadDefaultCompanyAccount.Enabled)
+                    RadLocalSystemAccount.Checked = true;
+                lblServiceStatus.ForeColor = (enableButtons ? Color.Green : Color.Red);
+                lblServiceStatus.Text = controlStatus;
+                btnStopAction.Enabled = !(btnSchAction.Enabled = !enableButtons);
             }
         }
 
@@ -462,10 +462,10 @@ namespace VelveVio
         private void chkEnableAutoBackup_CheckedChanged(object sender, EventArgs e)
         {
             // Based on the checked status. move the control focus
-            cffa8b0028682b3ac5821c75e05773cae.Enabled = c859912403e3fb04732d9fa30fec81514.Enabled = c7a9c6cc67ad8f6f67118190495b176e7.Checked;
+            funcTypeCombo.Enabled = tmPckrFuncTime.Enabled = chkDbBkUp.Checked;
 
             // Save User configurations/settings @database
-            SaveConfigurationValue("AutoBackUp", c7a9c6cc67ad8f6f67118190495b176e7.Checked ? "True" : "False");
+            SaveConfigurationValue("AutoBackUp", chkDbBkUp.Checked ? "True" : "False");
         }
 
         /// <summary>
@@ -476,7 +476,7 @@ namespace VelveVio
         private void cboDays_SelectionChangeCommitted(object sender, EventArgs e)
         {
             // Save User configurations/settings @database
-            SaveConfigurationValue("AutoBackUpDays", cffa8b0028682b3ac5821c75e05773cae.SelectedItem.ToString());
+            SaveConfigurationValue("AutoBackUpDays", funcTypeCombo.SelectedItem.ToString());
         }
 
         /// <summary>
@@ -487,10 +487,10 @@ namespace VelveVio
         private void dtpTime_ValueChanged(object sender, EventArgs e)
         {
             // To set the seconds as zero
-            c859912403e3fb04732d9fa30fec81514.Value = c859912403e3fb04732d9fa30fec81514.Value.AddSeconds((-1 * c859912403e3fb04732d9fa30fec81514.Value.Second));
+            tmPckrFuncTime.Value = tmPckrFuncTime.Value.AddSeconds((-1 * tmPckrFuncTime.Value.Second));
 
             // Save User configurations/settings @database
-            SaveConfigurationValue("AutoBackUpTime", c859912403e3fb04732d9fa30fec81514.Value.ToString("MM-dd-yyyy HH:mm"));
+            SaveConfigurationValue("AutoBackUpTime", tmPckrFuncTime.Value.ToString("MM-dd-yyyy HH:mm"));
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace VelveVio
         private void SaveConfigurationValue(string config, string value)
         {
 
-            SystemConfig savingConfig = (null != AutoBackUpInfo && AutoBackUpInfo.Count > 0) ? AutoBackUpInfo.Where(a => a.Configuration == config).FirstOrDefault() : null;
+            SystemConfig savingConfig = (null != AutoBackUpInfo && AutoBackUpInfo.Count > 0) ? AutoBackUpInfo.Where(a => a.Name == config).FirstOrDefault() : null;
             if (null != savingConfig)
             {
 
@@ -511,9 +511,9 @@ namespace VelveVio
                 savingConfig.IsModified = true;
 
                 // Effectively Save 
-                cb056f17efb3c88000548168ec334d9fb.Clear();
-                cb056f17efb3c88000548168ec334d9fb.Add(config, savingConfig.Value);
-                SaveUserConfiguration(cb056f17efb3c88000548168ec334d9fb);
+                SystemConfigValues.Clear();
+                SystemConfigValues.Add(config, savingConfig.Value);
+                SaveChanges(SystemConfigValues);
 
                 // To be avoid duplicate entries.
                 savingConfig.IsModified = false;
@@ -531,7 +531,7 @@ namespace VelveVio
 
             if (!string.IsNullOrEmpty(selectedFolder))
             {
-                c0dd1e45122dfe31e3868acd4daaf235f.Text = selectedFolder;
+                txtBackUpPath.Text = selectedFolder;
             }
         }
 
@@ -541,10 +541,10 @@ namespace VelveVio
         /// <returns></returns>
         private string OpenFolderBrowserToSelectBackUpFolder()
         {
-            DialogResult result = c756e1159300547cdb45030c842484ca9.ShowDialog(this);
+            DialogResult result = folderBrowserBackUp.ShowDialog(this);
             if (result == DialogResult.OK)
             {
-                return c756e1159300547cdb45030c842484ca9.SelectedPath.ToString();
+                return folderBrowserBackUp.SelectedPath.ToString();
             }
             return "";
         }
@@ -556,7 +556,7 @@ namespace VelveVio
         /// <param name="e">object type:e</param>
         private void txtBackUpPath_LostFocus(object sender, EventArgs e)
         {
-            SaveConfigurationValue("AutoBackUpFolder", c0dd1e45122dfe31e3868acd4daaf235f.Text.ToString());
+            SaveConfigurationValue("AutoBackUpFolder", txtBackUpPath.Text.ToString());
         }
 
         /// <summary>
@@ -567,9 +567,9 @@ namespace VelveVio
         private void btnBackUp_Click(object sender, EventArgs e)
         {
             // Begin Backup
-            bool IsBackUpDone = BackUpDatabase(DateTime.Now);
+            bool IsBackUpDone = BackUpDB(DateTime.Now);
             string msg = string.Format("The " + global::VelveVio.Common.Singleton.applicationName + " Database has been {0}", (IsBackUpDone ? "backed up successfully" : "failed !!"));
-            MessageBox.Show(msg, cea51d544a8ddb7c7bc84927cee30b903);
+            MessageBox.Show(msg, Singleton.applicationName);
         }
 
         /// <summary>
@@ -586,13 +586,13 @@ namespace VelveVio
             if (IsApplicationRunning() && IsRunningWindowsService(global::VelveVio.Common.Singleton.RichCopyServiceName))
             {
                 displayMsg = "Please stop the service before restoring the database and start the service after restoring. Try after stopping the " + global::VelveVio.Common.Singleton.applicationName + " service."; 
-                MessageBox.Show(displayMsg, cea51d544a8ddb7c7bc84927cee30b903, System.Windows.Forms.MessageBoxButtons.OK);
+                MessageBox.Show(displayMsg, Singleton.applicationName, System.Windows.Forms.MessageBoxButtons.OK);
                 return;
             }
 
             // First of all take confirmation from user
             displayMsg = "Restoring Database requires stopping all the scheduled jobs and restart the " + global::VelveVio.Common.Singleton.applicationName + " application. Are you sure you want to continue?";
-            DialogResult dialogResult = MessageBox.Show(displayMsg, cea51d544a8ddb7c7bc84927cee30b903, System.Windows.Forms.MessageBoxButtons.YesNo);
+            DialogResult dialogResult = MessageBox.Show(displayMsg, Singleton.applicationName, System.Windows.Forms.MessageBoxButtons.YesNo);
 
             if (dialogResult == DialogResult.No)
                 return;
@@ -601,10 +601,10 @@ namespace VelveVio
             try
             {
                 // To Stop application from running.
-                IsSystemProcessRunning = StopRunningApplication();
+                IsSystemProcessRunning = StopApplicationTask();
                 if (!IsSystemProcessRunning)
                 {
-                    MessageBox.Show("System encounter problem(s) while stopping jobs running at application. Restoration abort.", cea51d544a8ddb7c7bc84927cee30b903);
+                    MessageBox.Show("System encounter problem(s) while stopping jobs running at application. Restoration abort.", Singleton.applicationName);
                     IsAbortNeeded = true;
                     return;
                 }
@@ -612,29 +612,29 @@ namespace VelveVio
                 IsSystemProcessRunning = StartStopCyveDor(false, false);
                 if (!IsSystemProcessRunning)
                 {
-                    MessageBox.Show("System encounter problem(s) while stopping jobs running at service. Restoration abort.", cea51d544a8ddb7c7bc84927cee30b903);
+                    MessageBox.Show("System encounter problem(s) while stopping jobs running at service. Restoration abort.", Singleton.applicationName);
                     IsAbortNeeded = true;
                     return;
                 }
 
                 if (IsSystemProcessRunning)
                 {
-                    string destFile = cc37e9b8a26b45bed7c849608ac676c50.Contains(".sdf") ? cc37e9b8a26b45bed7c849608ac676c50.Substring(cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\") + 1) : "VelveVio.sdf";
-                    string destFolder = cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"));
+                    string destFile = DatabasePath.Contains(".sdf") ? DatabasePath.Substring(DatabasePath.LastIndexOf("\\") + 1) : "VelveVio.sdf";
+                    string destFolder = DatabasePath.Substring(0, DatabasePath.LastIndexOf("\\"));
 
-                    string destBackUpFolder = ((IsAllowedAutoBackup) ? AutoBackupFolderPath : cc37e9b8a26b45bed7c849608ac676c50.Substring(0, cc37e9b8a26b45bed7c849608ac676c50.LastIndexOf("\\"))) + "\\BackUp\\";
-                    c8411f05eabd6780c77ecea7844471ac9.FileName = destFile;
+                    string destBackUpFolder = ((IsAllowedAutoBackup) ? AutoBackupFolderPath : DatabasePath.Substring(0, DatabasePath.LastIndexOf("\\"))) + "\\BackUp\\";
+                    openFileRestore.FileName = destFile;
 
                     if (Directory.Exists(destBackUpFolder))
-                        c8411f05eabd6780c77ecea7844471ac9.InitialDirectory = destBackUpFolder;
+                        openFileRestore.InitialDirectory = destBackUpFolder;
 
                     // Do not confirm the existing of the file.
-                    c8411f05eabd6780c77ecea7844471ac9.CheckFileExists = false;
-                    dialogResult = c8411f05eabd6780c77ecea7844471ac9.ShowDialog();
+                    openFileRestore.CheckFileExists = false;
+                    dialogResult = openFileRestore.ShowDialog();
                     string sourceFile = string.Empty;
                     if (dialogResult == DialogResult.OK)
                     {
-                        sourceFile = c8411f05eabd6780c77ecea7844471ac9.FileName;
+                        sourceFile = openFileRestore.FileName;
 
                         if (File.Exists(sourceFile))
                         {
@@ -648,7 +648,7 @@ namespace VelveVio
                             IsRestoringDB = true;
                         }
                     }
-                    c8411f05eabd6780c77ecea7844471ac9.CheckFileExists = true;
+                    openFileRestore.CheckFileExists = true;
                 }
             }
             catch (Exception ex)
@@ -658,11 +658,11 @@ namespace VelveVio
             }
             finally
             {
-                c8411f05eabd6780c77ecea7844471ac9.CheckFileExists = true;
+                openFileRestore.CheckFileExists = true;
                 if (!IsAbortNeeded)
                 {
                     displayMsg = (IsRestoringDB) ? "The Database Restoration has been done successfully, " + global::VelveVio.Common.Singleton.RichCopyServiceName + " is going to re-start. Please be patient" : "The Database Restoration failed, Please contact administrator";
-                    MessageBox.Show(displayMsg, cea51d544a8ddb7c7bc84927cee30b903);
+                    MessageBox.Show(displayMsg, Singleton.applicationName);
                     if (IsRestoringDB)
                     {
                         // Remove Closing Even

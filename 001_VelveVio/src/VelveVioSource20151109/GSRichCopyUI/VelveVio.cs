@@ -14,7 +14,7 @@ using log4net;
 using System.Security;
 using System.Drawing;
 using VelveVio.Common.UserSecurity;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using VelveVio.BlockCopyEngine.RemotableObjects;
 using System.ComponentModel;
 using System.Threading;
@@ -56,10 +56,10 @@ namespace VelveVio
 
         private void tabsConfigurations_SelectedIndexChanged(object sender, EventArgs e)
         {
-            SelectedTab = cdbbc82e3adf37cb1931a9ac6367a7d6c.SelectedTab.Text;
-            cf1fe060648bf3494b965d7d10aa1a853 = true;
-            InitializeSelectedTab();
-            cf1fe060648bf3494b965d7d10aa1a853 = false;
+            SelectedTab = tabsConfigurations.SelectedTab.Text;
+            _isTabLoading = true;
+            buttonWayPoints_Click();
+            _isTabLoading = false;
         }
 
         private void dgvJobs_CellContentClick(object sender, DataGridViewCellEventArgs e)
@@ -68,31 +68,31 @@ namespace VelveVio
             {
                 #region GridClickEvent
 
-                Task task = (Task)c3c3c1b5e5be942f6b38016bcba85f45d.CurrentRow.DataBoundItem;
+                Task task = (Task)dataGridViewJobTasks.CurrentRow.DataBoundItem;
                 UpdateStartStopButton(task);
-                c535d73553fa0e57c5c39746a82fe9eba = c3c3c1b5e5be942f6b38016bcba85f45d.CurrentRow.Index;
-                if (e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["Edit"].Index) ||
-                    e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["Del"].Index) ||
-                    e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["JobProgress"].Index)
+                _selectedRowIndex = dataGridViewJobTasks.CurrentRow.Index;
+                if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Edit"].Index) ||
+                    e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Del"].Index) ||
+                    e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["JobProgress"].Index)
                      )
                 {
                     EnableForm(false);
 
-                    if (e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["Edit"].Index))
+                    if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Edit"].Index))
                     {
                         #region Edit
                         if (task != null)
                         {
                             task.IsNew = task.TaskID > 0 ? false : true;
-                            FrmJobConfig(task, false);
+                            ShowSchedulerWizardForTask(task, false);
                         }
                         #endregion
                     }
-                    else if (e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["Del"].Index))
+                    else if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Del"].Index))
                     {
                         #region Delete
 
-                        DialogResult dialogResult = MessageBox.Show("Are you sure, you want to delete job '" + task.Name.ToString() + "' permanently, deleting a job can not be recovered.", cea51d544a8ddb7c7bc84927cee30b903 + "-Delete Job", MessageBoxButtons.YesNo);
+                        DialogResult dialogResult = MessageBox.Show("Are you sure, you want to delete job '" + task.Name.ToString() + "' permanently, deleting a job can not be recovered.", Singleton.applicationName + "-Delete Job", MessageBoxButtons.YesNo);
                         if (dialogResult == DialogResult.Yes)
                         {
                             if (task != null)
@@ -100,11 +100,11 @@ namespace VelveVio
                         }
                         #endregion
                     }
-                    else if (e.ColumnIndex.Equals(c3c3c1b5e5be942f6b38016bcba85f45d.Columns["JobProgress"].Index))
+                    else if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["JobProgress"].Index))
                     {
                         #region View Progress/Start & Stop
 
-                        c4cbd90d5e8db116f9ffa9732321d1cdd.PerformClick();
+                        btnProgress.PerformClick();
 
                         #endregion
                     }
@@ -116,45 +116,45 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
-                PromptMessage("", ex);
+                WriteLog("", ex);
             }
         }
 
         private void TasksGrid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
 
-            Task task = (Task)c3c3c1b5e5be942f6b38016bcba85f45d.CurrentRow.DataBoundItem;
+            Task task = (Task)dataGridViewJobTasks.CurrentRow.DataBoundItem;
             UpdateStartStopButton(task);
             EnableForm(false);
             if (task != null)
             {
                 task.IsNew = task.TaskID > 0 ? false : true;
-                FrmJobConfig(task, false);
+                ShowSchedulerWizardForTask(task, false);
             }
             EnableForm(true);
         }
 
         private void dgvRunAsAccounts_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex.Equals(c8a902c80b261413110fedcb84850b1d0.Columns["EditAcc"].Index) ||
-                 e.ColumnIndex.Equals(c8a902c80b261413110fedcb84850b1d0.Columns["DelAcc"].Index)
+            if (e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["EditAcc"].Index) ||
+                 e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["DelAcc"].Index)
                  )
             {
-                RunAsUser rsUser = (RunAsUser)c8a902c80b261413110fedcb84850b1d0.CurrentRow.DataBoundItem;
+                RunAsUser rsUser = (RunAsUser)dgvRunAsAccounts.CurrentRow.DataBoundItem;
 
-                if (e.ColumnIndex.Equals(c8a902c80b261413110fedcb84850b1d0.Columns["EditAcc"].Index))
+                if (e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["EditAcc"].Index))
                 {
                     if (rsUser != null)
                     {
                         _currRunAsUser = rsUser;
                         _currRunAsUser.IsModified = true;
                         _currRunAsUser.IsNew = _currRunAsUser.IsModified = false;
-                        ResetActionStatus(_currRunAsUser, "Normal");
+                        ShowCredentialsPopup(_currRunAsUser, "Normal");
                     }
                 }
-                else if (e.ColumnIndex.Equals(c8a902c80b261413110fedcb84850b1d0.Columns["DelAcc"].Index))
+                else if (e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["DelAcc"].Index))
                 {
-                    DialogResult result = MessageBox.Show("Are you sure, you want to delete account '" + rsUser.AccountName.ToString() + "' permanently, deleting an  account can not be recovered.", cea51d544a8ddb7c7bc84927cee30b903 + "-Delete Account", MessageBoxButtons.YesNo);
+                    DialogResult result = MessageBox.Show("Are you sure, you want to delete account '" + rsUser.AccountName.ToString() + "' permanently, deleting an  account can not be recovered.", Singleton.applicationName + "-Delete Account", MessageBoxButtons.YesNo);
                     if (result == DialogResult.Yes)
                     {
                         if (rsUser != null)
@@ -168,17 +168,17 @@ namespace VelveVio
         {
             string msg = string.Empty;
             VelveVioRepository dbRepository = new VelveVioRepository();
-            if (dbRepository.DeleteTask(out msg, task))
+            if (dbRepository.DeleteTask(ref msg, task))
             {
                 // 1=> Kill running Background existing Instance
-                if (c81e09a61f961f408bb9a9cc28dc4d768 != null)
-                    c81e09a61f961f408bb9a9cc28dc4d768.KillTask(task);
+                if (_taskScheduler != null)
+                    _taskScheduler.KillTask(task);
                 Tasks.Remove(task);
                 BindTaskGrid(false);
             }
             else
             {
-                MessageBox.Show(msg.ToString(), cea51d544a8ddb7c7bc84927cee30b903 + "-Delete Job");
+                MessageBox.Show(msg.ToString(), Singleton.applicationName + "-Delete Job");
             }
         }
 
@@ -186,32 +186,32 @@ namespace VelveVio
         {
             string msg = string.Empty;
             VelveVioRepository dbRepository = new VelveVioRepository();
-            if (dbRepository.DeleteRunAsUser(out msg, rsUser))
+            if (dbRepository.DeleteRunAsUser(ref msg, rsUser))
             {
                 RunAsUsers.Remove(rsUser);
                 BindRunAsUserGrid();
-                MessageBox.Show("Service Account is deleted successfully", cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
+                MessageBox.Show("Service Account is deleted successfully", Singleton.applicationName + "-Configuration");
             }
             else
             {
-                MessageBox.Show(msg.ToString(), cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
+                MessageBox.Show(msg.ToString(), Singleton.applicationName + "-Configuration");
             }
         }
 
         private void rbtnLoggedInAccount_CheckedChanged(object sender, EventArgs e)
         {
 
-            if (c0f28ef70e40f4c5d51ac4ae71edccb4e.Checked)
+            if (RadLocalSystemAccount.Checked)
             {
-                cb056f17efb3c88000548168ec334d9fb.Clear();
-                cb056f17efb3c88000548168ec334d9fb.Add("RunAsAccountType", "0");
-                ce10f0c829b49151cda7dc11aa8a0fbe1.Text = "Local System Account";
+                SystemConfigValues.Clear();
+                SystemConfigValues.Add("RunAsAccountType", "0");
+                lblServiceAccount.Text = "Local System Account";
                 if (RunAsAccountType != null)
                     RunAsAccountType.Value = "0";
-                SaveChanges(cb056f17efb3c88000548168ec334d9fb);
+                SaveChanges(SystemConfigValues);
 
 
-                if (!cf1fe060648bf3494b965d7d10aa1a853)
+                if (!_isTabLoading)
                 {
                     string msg = "Changing the way service account runs will result in terminating any jobs currently running as a service." + Environment.NewLine + "Are you sure you want to do this?";
                     if (MessageBox.Show(msg, "Switch to LoggedIn User", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
@@ -219,21 +219,21 @@ namespace VelveVio
                         bool passChanged = ChangeServiceAccount(Singleton.RichCopyServiceName, null, null, null);
                         if (!passChanged)
                         {
-                            MessageBox.Show("Either you don't have permission or unable to configure user account for \"" + Singleton.applicationName + "\" Service\".", cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
+                            MessageBox.Show("Either you don't have permission or unable to configure user account for \"" + Singleton.applicationName + "\" Service\".", Singleton.applicationName + "-Configuration");
                         }
-                        UpdateServicePanel(false);
-                        c578d525876e177bb696b4f4e47acf85c.Enabled = true;
-                        c9a916ab9ca393447d2dc6cd442b96945.Enabled = false;
+                        RefreshServiceStatus();
+                        btnSchAction.Enabled = true;
+                        btnStopAction.Enabled = false;
                         ChangeStartMode(ServiceStartMode.Manual);
 
-                        c823908283a6fc273a034f292f318e8bc.ForeColor = Color.Red;
-                        c823908283a6fc273a034f292f318e8bc.Text = "Stopped";
+                        lblServiceStatus.ForeColor = Color.Red;
+                        lblServiceStatus.Text = "Stopped";
                     }
                     else
                     {
-                        cf1fe060648bf3494b965d7d10aa1a853 = true;
-                        c88af1d040e0f84184a20140be9acb6b2.Checked = true;
-                        cf1fe060648bf3494b965d7d10aa1a853 = false;
+                        _isTabLoading = true;
+                        RadDefaultCompanyAccount.Checked = true;
+                        _isTabLoading = false;
                     }
                 }
             }
@@ -256,53 +256,53 @@ namespace VelveVio
 
         private void rbtnServiceAccount_CheckedChanged(object sender, EventArgs e)
         {
-            if (c88af1d040e0f84184a20140be9acb6b2.Checked)
+            if (RadDefaultCompanyAccount.Checked)
             {
-                ce10f0c829b49151cda7dc11aa8a0fbe1.Text = "";
+                lblServiceAccount.Text = "";
                 if (RunAsUsers == null)
                     RunAsUsers = new VelveVioRepository().GetRunAsAccount();
                 if (RunAsUsers != null)
                 {
-                    RunAsUser rsUser = (from rUser in RunAsUsers where rUser.IsDefault == true select rUser).FirstOrDefault();
+                    RunAsUser rsUser = (from rUser in RunAsUsers where rUser.IsServiceAccount == true select rUser).FirstOrDefault();
 
                     if (rsUser == null)
                     {
-                        cf1fe060648bf3494b965d7d10aa1a853 = true;
-                        c0f28ef70e40f4c5d51ac4ae71edccb4e.Checked = true;
-                        MessageBox.Show("No Service account found, Create a service account before selecting this option.", cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
-                        cf1fe060648bf3494b965d7d10aa1a853 = false;
-                        cb056f17efb3c88000548168ec334d9fb.Clear();
-                        cb056f17efb3c88000548168ec334d9fb.Add("RunAsAccountType", "0");
-                        ce10f0c829b49151cda7dc11aa8a0fbe1.Text = "Local System Account";
+                        _isTabLoading = true;
+                        RadLocalSystemAccount.Checked = true;
+                        MessageBox.Show("No Service account found, Create a service account before selecting this option.", Singleton.applicationName + "-Configuration");
+                        _isTabLoading = false;
+                        SystemConfigValues.Clear();
+                        SystemConfigValues.Add("RunAsAccountType", "0");
+                        lblServiceAccount.Text = "Local System Account";
                         if (RunAsAccountType != null)
                             RunAsAccountType.Value = "0";
-                        SaveChanges(cb056f17efb3c88000548168ec334d9fb);
+                        SaveChanges(SystemConfigValues);
                         return;
                     }
                     else
                     {
-                        ce10f0c829b49151cda7dc11aa8a0fbe1.Text = rsUser.UserName.ToString();
-                        if (!cf1fe060648bf3494b965d7d10aa1a853)
+                        lblServiceAccount.Text = rsUser.UserName.ToString();
+                        if (!_isTabLoading)
                         {
                             bool passChanged = ChangeServiceAccount(Singleton.RichCopyServiceName, rsUser.UserName, Encryption.Decrypt(rsUser.Password), rsUser.Domain.Trim());
                             if (!passChanged)
                             {
-                                MessageBox.Show("Either you don't have permission or unable to configure user account for \"" + Singleton.applicationName + "\" Service.", cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
+                                MessageBox.Show("Either you don't have permission or unable to configure user account for \"" + Singleton.applicationName + "\" Service.", Singleton.applicationName + "-Configuration");
                             }
                             else
                             {
-                                MessageBox.Show("The new logon credentials will not take effect until you stop and start the service.", cea51d544a8ddb7c7bc84927cee30b903 + "-Configuration");
+                                MessageBox.Show("The new logon credentials will not take effect until you stop and start the service.", Singleton.applicationName + "-Configuration");
                             }
                             ChangeStartMode(ServiceStartMode.Automatic);
                         }
-                        c578d525876e177bb696b4f4e47acf85c.Enabled = true;
+                        btnSchAction.Enabled = true;
                     }
                 }
-                cb056f17efb3c88000548168ec334d9fb.Clear();
-                cb056f17efb3c88000548168ec334d9fb.Add("RunAsAccountType", "1");
+                SystemConfigValues.Clear();
+                SystemConfigValues.Add("RunAsAccountType", "1");
                 if (RunAsAccountType != null)
                     RunAsAccountType.Value = "1";
-                SaveChanges(cb056f17efb3c88000548168ec334d9fb);
+                SaveChanges(SystemConfigValues);
             }
         }
 
@@ -336,7 +336,7 @@ namespace VelveVio
             }
             catch (Exception exc)
             {
-                PromptMessage(exc.Message, exc);
+                WriteLog(exc.Message, exc);
             }
             return retVal;
         }
@@ -357,7 +357,7 @@ namespace VelveVio
 
         private void UpdateStartStopButton(Task _currentTask)
         {
-            c578d525876e177bb696b4f4e47acf85c.Enabled = c9a916ab9ca393447d2dc6cd442b96945.Enabled = _currentTask.JobStatus == JobStatus.TASK_STOP ? true : false;
+            btnSchAction.Enabled = _currentTask.JobStatus == JobStatus.TASK_STOP && !(btnStopAction.Enabled = _taskRunList.Contains(_currentTask));
         }
 
         private void btnStart_Click(object sender, EventArgs e)
@@ -372,14 +372,15 @@ namespace VelveVio
                 }
                 else if (currentTab.Equals(EnumSelectedTab.CONFIGURATION))
                 {
-                    this.StartService();
+                    this.StartStopCyveDor(true);
                 }
             }
             catch (Exception ex)
             {
-                PromptMessage("VelveVio:btnStart_Click()", ex);
+                WriteLog("VelveVio:btnStart_Click()", ex);
 
             }
+            EnableForm(true);
         }
 
         private void StartSelectedJob()
@@ -387,25 +388,25 @@ namespace VelveVio
             #region  Schedule Act
 
             //Bind Selected Task
-            if (c3c3c1b5e5be942f6b38016bcba85f45d.CurrentRow != null)
+            if (dataGridViewJobTasks.CurrentRow != null)
             {
-                Task task = c3c3c1b5e5be942f6b38016bcba85f45d.CurrentRow.DataBoundItem as Task;
-                if ((task != null && !ccd74b8429c3538ef27b5e5dfcff19bf2.Contains(task)) && task.JobStatus == JobStatus.TASK_STOP)
+                Task task = dataGridViewJobTasks.CurrentRow.DataBoundItem as Task;
+                if ((task != null && !_taskRunList.Contains(task)) && task.JobStatus == JobStatus.TASK_STOP)
                 {
-                    if (c81e09a61f961f408bb9a9cc28dc4d768 == null)
+                    if (_taskScheduler == null)
                     {
-                        c81e09a61f961f408bb9a9cc28dc4d768 = new TaskScheduler(TaskExecutionWay.WindowForm);
-                        c81e09a61f961f408bb9a9cc28dc4d768.Enabled = true;
-                        c81e09a61f961f408bb9a9cc28dc4d768.OnProgress -= _scheduler_OnProgress;
-                        c81e09a61f961f408bb9a9cc28dc4d768.OnProgress += _scheduler_OnProgress;
-                        c81e09a61f961f408bb9a9cc28dc4d768.TaskCompleted -= _scheduler_TaskCompleted;
-                        c81e09a61f961f408bb9a9cc28dc4d768.TaskCompleted += _scheduler_TaskCompleted;
+                        _taskScheduler = new TaskScheduler(TaskExecutionWay.LoggedInUser);
+                        _taskScheduler.Enabled = true;
+                        _taskScheduler.OnProgress -= _scheduler_OnProgress;
+                        _taskScheduler.OnProgress += _scheduler_OnProgress;
+                        _taskScheduler.TaskCompleted -= _scheduler_TaskCompleted;
+                        _taskScheduler.TaskCompleted += _scheduler_TaskCompleted;
 
 
                     }
-                    lock (c3dcc8c1978553631b7d086c8e7747197)
+                    lock (_lockObject)
                     {
-                        if (c81e09a61f961f408bb9a9cc28dc4d768 != null && c81e09a61f961f408bb9a9cc28dc4d768.Enabled)//##Static Schedule Item
+                        if (_taskScheduler != null && _taskScheduler.Enabled)//##Static Schedule Item
                         {
                             if (!task.RunManual)
                             {
@@ -416,9 +417,9 @@ namespace VelveVio
                             }
                             else
                             {
-                                c81e09a61f961f408bb9a9cc28dc4d768.CreateSchedulerItem(task);//To Add Schedule Task
-                                UpdateIntemLog(task, 0, "Queued");//For Processing Message
-                                ccd74b8429c3538ef27b5e5dfcff19bf2.Add(task);
+                                _taskScheduler.CreateSchedulerItem(task);//To Add Schedule Task
+                                SendProgressUpdate(task, 0, "Queued");//For Processing Message
+                                _taskRunList.Add(task);
                             }
                         }
                     }
@@ -435,15 +436,15 @@ namespace VelveVio
         {
             if (e.FileCopyArg != null)
             {
-                Task somethingFound = ccd74b8429c3538ef27b5e5dfcff19bf2.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
+                Task somethingFound = _taskRunList.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
                 if (somethingFound != null)
                 {
-                    lock (c3dcc8c1978553631b7d086c8e7747197)
+                    lock (_lockObject)
                     {
-                        if (e.FileCopyArg.taskExecutionWay == TaskExecutionWay.WindowForm)
+                        if (e.FileCopyArg.taskExecutionWay == TaskExecutionWay.LoggedInUser)
                         {
                             somethingFound.TaskThread = null;
-                            ccd74b8429c3538ef27b5e5dfcff19bf2.Remove(somethingFound);
+                            _taskRunList.Remove(somethingFound);
                         }
                     }
                 }
@@ -456,7 +457,7 @@ namespace VelveVio
         private void _scheduler_OnProgress(object sender, TaskSchedulerEventArgs e)
         {
             bool dirtyFlag = false;
-            BindingList<Task> currBindingData = (BindingList<Task>)c3c3c1b5e5be942f6b38016bcba85f45d.DataSource;
+            BindingList<Task> currBindingData = (BindingList<Task>)dataGridViewJobTasks.DataSource;
             if (currBindingData != null && currBindingData.Count > 0)
             {
                 if (e != null)
@@ -489,7 +490,7 @@ namespace VelveVio
 
             //Real update
             if (e.FileCopyArg != null) //Process further for threads
-                UdpateTaskItem(e.FileCopyArg);
+                OnProgressChanged(e.FileCopyArg);
         }
 
     }

@@ -24,7 +24,7 @@ using VelveVio.Common;
 using VelveVio.BlockCopyEngine;
 using VelveVio.BlockCopyEngine.RemotableObjects;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using ProgressBarStyle = ProgressControls.ProgressBarStyle;
 
 using MelneRia;
@@ -73,9 +73,9 @@ namespace VelveVio
         }
         if (args != null)
         {
-          if (args.taskExecutionWay == TaskExecutionWay.ByGUI || (this._taskRunList == null || this._taskRunList.FirstOrDefault(t => t.TaskID == args.taskID)==null))
+          if (args.taskExecutionWay == TaskExecutionWay.LoggedInUser || (this._taskRunList == null || this._taskRunList.FirstOrDefault(t => t.TaskID == args.taskID)==null))
           {
-            if(!(args.taskExecutionWay==TaskExecutionWay.BySchedulerClient && Convert.ToString(this.mTasksIcon.Tag)=="linkDown"))
+            if(!(args.taskExecutionWay==TaskExecutionWay.OnService && Convert.ToString(this.linkDownPictureBox.Tag)=="linkDown"))
             { 
             Task currentTask = Tasks.Where(t => t.TaskID == args.taskID).FirstOrDefault();
             if (currentTask != null)
@@ -135,7 +135,6 @@ namespace VelveVio
 
         if (tab.Equals(EnumSelectedTab.JOBS))
         {
-          StopTask();
         }
         else if (tab.Equals(EnumSelectedTab.CONFIGURATION))
         {
@@ -164,9 +163,9 @@ namespace VelveVio
 
     private void StopTask()
     {
-      if (this.dgv_taskView.CurrentRow != null)
+      if (this.dataGridViewJobTasks.CurrentRow != null)
       {
-        Task task = this.dgv_taskView.CurrentRow.DataBoundItem as Task;
+        Task task = this.dataGridViewJobTasks.CurrentRow.DataBoundItem as Task;
         Task currentTask = this._taskRunList.Where(t => t.TaskID == task.TaskID).FirstOrDefault();
 
         if (this._taskScheduler != null && currentTask!= null)
@@ -199,13 +198,13 @@ namespace VelveVio
 
     private void DisplayLogFile(object sender, DataGridViewCellEventArgs e)
     {
-      var column = this.dgv_taskView.Columns["LogFile"].Index;
+      var column = this.dataGridViewJobTasks.Columns["LogFile"].Index;
 
       if (e.ColumnIndex == column)
       {
-        if (this.dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewLinkCell)
+        if (this.dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewLinkCell)
         {
-          string filePath = this.dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
+          string filePath = this.dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
 
           if (File.Exists(filePath))
           {
@@ -224,14 +223,14 @@ namespace VelveVio
     {
       if (e.ColumnIndex == 8)
       {
-        var cell = dgv_taskView.Rows[e.RowIndex].Cells[1];
+        var cell = dataGridViewJobTasks.Rows[e.RowIndex].Cells[1];
         if (cell.ToolTipText == "Disabled" || cell.ToolTipText == "Manual")
         {
           e.Value = "";
         }
       }
 
-      if (dgv_taskView[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") || dgv_taskView[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 "))
+      if (dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") || dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 "))
       {
         e.Value = null;
       }
@@ -240,13 +239,13 @@ namespace VelveVio
 
         if (e.ColumnIndex == 2)
         {
-          BindingList<Task> bindingList = (BindingList<Task>)dgv_taskView.DataSource;
+          BindingList<Task> bindingList = (BindingList<Task>)dataGridViewJobTasks.DataSource;
           if (bindingList != null && bindingList.Count > 0)
           {
             Task task = bindingList[e.RowIndex];
             if (task != null) //email notification status
             {
-              var cell = dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex];
+              var cell = dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex];
               if (!task.IsMailActive)
                 cell.ToolTipText = "No email notification set";
               else
@@ -256,22 +255,22 @@ namespace VelveVio
         }
         else if (e.ColumnIndex == 1)
         {
-          BindingList<Task> bindingList = (BindingList<Task>)dgv_taskView.DataSource;
+          BindingList<Task> bindingList = (BindingList<Task>)dataGridViewJobTasks.DataSource;
           if (bindingList != null && bindingList.Count > 0)
           {
             Task task = bindingList[e.RowIndex];
             if (task != null)
             {
-              var cell = dgv_taskView.Rows[e.RowIndex].Cells[e.ColumnIndex];
+              var cell = dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
               if (task.JobStatus != 0)
               {
-                e.Value = Properties.Resources.disabled;
+                e.Value = App.ImageResources.disabled;
                 cell.ToolTipText = "Disabled";
               }
               else
               {
-                e.Value = Properties.Resources.manual;
+                e.Value = App.ImageResources.manual;
                 cell.ToolTipText = "Manual";
                 
                 if (_taskRunList.Where(p=>p.TaskID == task.TaskID).FirstOrDefault()==null)
@@ -281,24 +280,24 @@ namespace VelveVio
                   if (!task.RunManual)
                   {
                     if (task.RecurrenceScheduled && task.TaskRecurrence != null && task.TaskRecurrence.RecurType == "1" && Convert.ToInt16(task.TaskRecurrence.RecurTypeCondition) > task.TaskRecurrence.RecurrenceCompleted &&
-                        (dgv_taskView[8, e.RowIndex].Value.ToString().Contains("1/0001 ") || dgv_taskView[8, e.RowIndex].Value.ToString().Contains("/9999 ")))
+                        (dataGridViewJobTasks[8, e.RowIndex].Value.ToString().Contains("1/0001 ") || dataGridViewJobTasks[8, e.RowIndex].Value.ToString().Contains("/9999 ")))
                     {
                       task.TaskRecurrence = new VelveVioRepository().GetTaskRecurrence(task.TaskID);
                     }
 
                     if (!task.RecurrenceScheduled && task.StartDateTime <= DateTime.Now)
                     {
-                      e.Value = Properties.Resources.taskOver;
+                      e.Value = App.ImageResources.taskOver;
                       cell.ToolTipText = "Job Complete";
                     }
                     else if (task.RecurrenceScheduled && task.TaskRecurrence == null)
                     {
-                      e.Value = Properties.Resources.noRecurrenceFound;
+                      e.Value = App.ImageResources.noRecurrenceFound;
                       cell.ToolTipText = "No Recurrence Defined";
                     }
                     else if (task.RecurrenceScheduled && task.TaskRecurrence != null && task.TaskRecurrence.RecurType == "1" && Convert.ToInt16(task.TaskRecurrence.RecurTypeCondition) <= task.TaskRecurrence.RecurrenceCompleted)
                     {
-                      e.Value = Properties.Resources.taskOver;
+                      e.Value = App.ImageResources.taskOver;
                       cell.ToolTipText = "Job Complete";
                     }
                     else
@@ -306,12 +305,12 @@ namespace VelveVio
                       if (task.Status)
                       {
                         //if status = true means run on system account (Windows Service) everytime even if user logs in /out.
-                        e.Value = Properties.Resources.serviceRecurrence;
+                        e.Value = App.ImageResources.serviceRecurrence;
                         cell.ToolTipText = "Scheduled on Service";
                       }
                       else
                       {
-                        e.Value = Properties.Resources.loggedinuserRecurrence;
+                        e.Value = App.ImageResources.loggedinuserRecurrence;
                         cell.ToolTipText = "Scheduled as LoggedIn User";
                       }
                     }
@@ -333,7 +332,7 @@ namespace VelveVio
     private void SendProgressUpdate(
         Task task, int progress, string status)
     {
-      OnProgressChanged(new FileCopyArg(TaskExecutionWay.ByGUI)
+      OnProgressChanged(new FileCopyArg(TaskExecutionWay.LoggedInUser)
       {
         taskID = task.TaskID,
         progress = progress,
@@ -343,7 +342,7 @@ namespace VelveVio
 
     private string GenerateNewNameForDuplicate(string taskName)
     {
-      BindingList<Task> tasks = (BindingList<Task>)this.dgv_taskView.DataSource;
+      BindingList<Task> tasks = (BindingList<Task>)this.dataGridViewJobTasks.DataSource;
 
       if (tasks != null && tasks.Count > 0)
       {
@@ -374,13 +373,13 @@ namespace VelveVio
     /// <param name="e"></param>
     private void bt_Duplicate_Click(object sender, EventArgs e)
     {
-      if (this.dgv_taskView.SelectedRows.Count > 0)
+      if (this.dataGridViewJobTasks.SelectedRows.Count > 0)
       {
         //Set the task for editing...
-        int tskId = (int)this.dgv_taskView.SelectedRows[0].Cells["ID"].Value;
+        int tskId = (int)this.dataGridViewJobTasks.SelectedRows[0].Cells["ID"].Value;
 
         //Reads a task from the data-store.
-        Task task = (Task)(this.dgv_taskView.SelectedRows[0].DataBoundItem as Task).Clone();
+        Task task = (Task)(this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task).Clone();
 
         task.IsNew = true;
         task.IsModified = false;
@@ -414,7 +413,7 @@ namespace VelveVio
         args.Task = task;
 
         //tell scheduler about edit
-        bt_jobNew_Click(sender, args);
+        _schedulerWizard_Saved(sender, args);
 
         //tell other guis about edit
         WriteToLogFile(task, false);
@@ -426,17 +425,17 @@ namespace VelveVio
     {
       if (e.Button == MouseButtons.Right)
       {
-        DataGridView.HitTestInfo hit = dgv_taskView.HitTest(e.X, e.Y);
+        DataGridView.HitTestInfo hit = dataGridViewJobTasks.HitTest(e.X, e.Y);
 
         if (hit.RowIndex >= 0)
         {
-          this.dgv_taskView.ClearSelection();
-          this.dgv_taskView.Rows[hit.RowIndex].Selected = true;
-          this.dgv_taskView.CurrentCell = this.dgv_taskView.Rows[hit.RowIndex].Cells[1];
+          this.dataGridViewJobTasks.ClearSelection();
+          this.dataGridViewJobTasks.Rows[hit.RowIndex].Selected = true;
+          this.dataGridViewJobTasks.CurrentCell = this.dataGridViewJobTasks.Rows[hit.RowIndex].Cells[1];
 
-          int selectedTaskId = (int)this.dgv_taskView.SelectedRows[0].Cells["ID"].Value;
+          int selectedTaskId = (int)this.dataGridViewJobTasks.SelectedRows[0].Cells["ID"].Value;
 
-          Task task = (this.dgv_taskView.SelectedRows[0].DataBoundItem as Task);
+          Task task = (this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task);
 
           this.cms_ConfigurationGrid.Items[3].Visible = task.JobStatus == 0 ? false : true;
           this.cms_ConfigurationGrid.Items[4].Visible = task.JobStatus == 0 ? true : false;
@@ -445,7 +444,7 @@ namespace VelveVio
 
           this.cms_ConfigurationGrid.Items[5].Visible = task != null ?  true : false;
 
-          this.cms_ConfigurationGrid.Show(dgv_taskView, e.Location);
+          this.cms_ConfigurationGrid.Show(dataGridViewJobTasks, e.Location);
         }
       }
     }
@@ -464,7 +463,7 @@ namespace VelveVio
 
           if (!string.IsNullOrEmpty(subscriberKey))
           {
-            this.SetupInstanceContext();
+            this.SubscribeToMessageQueue();
             if (this._subscription != null)
             {
               this._subscription.Subscribe(subscriberKey);
@@ -476,12 +475,12 @@ namespace VelveVio
         catch (CommunicationException comEx)
         {
           this._isSubscribed = false;
-          this.ShowErrorMessage("VelveVio:Subscribe() - " + comEx.Message, null);
+          this.WriteLog("VelveVio:Subscribe() - " + comEx.Message, null);
         }
         catch (Exception ex)
         {
           this._isSubscribed = false;
-          this.ShowErrorMessage("VelveVio:Subscribe() - " + ex.Message, null);
+          this.WriteLog("VelveVio:Subscribe() - " + ex.Message, null);
         }
         finally
         {

@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Forms;
+using log4net;
+using log4net.Config;
+using VelveVio.Common;
+
+namespace VelveVio
+{
+    static class Program
+    {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(Program));
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // Configure the logging system
+            XmlConfigurator.Configure();
+            try
+            {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                Application.Run(new VelveVio());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Singleton.applicationName);
+                Logger.Error("VelveVio:Main()" + Environment.NewLine + LoggerDetailedError.GetDetailedErrorMessage(ex));
+            }
+        }
+    }
+}
