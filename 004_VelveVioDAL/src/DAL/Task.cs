@@ -4,9 +4,6 @@ using System.Linq;
 using System.Drawing;
 using System.Threading;
 
-using VelveVio.DAL.EntityManager;
-using VelveVio.DAL.DataCache;
-using VelveVio.DAL.DataManager;
 
 namespace VelveVio.DAL
 {
@@ -591,26 +588,26 @@ namespace VelveVio.DAL
 
         public Image StatusImage
         {
-            get { return (this.JobStatus == 0) ? Properties.Resources.manual : Properties.Resources.disabled; }
+            get { return (this.JobStatus == 0) ? App.ImageResources.manual : App.ImageResources.disabled; }
         }
 
         public Image EnableDisableImage
         {
-            get { return (this.JobStatus == 0) ? Properties.Resources.red : Properties.Resources.green; }
+            get { return (this.JobStatus == 0) ? App.ImageResources.red : App.ImageResources.green; }
         }
         public Image EmailImage
         {
-            get { return (this.IsMailActive) ? Properties.Resources.emailYes : Properties.Resources.emailNo; }
+            get { return (this.IsMailActive) ? App.ImageResources.emailYes : App.ImageResources.emailNo; }
         }
 
         public Image EditImage
         {
-            get { return Properties.Resources.edit; }
+            get { return App.ImageResources.edit; }
         }
 
         public Image DelImage
         {
-            get { return Properties.Resources.delete; }
+            get { return App.ImageResources.delete; }
         }
 
         #endregion //Properties

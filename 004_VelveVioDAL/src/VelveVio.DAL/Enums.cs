@@ -4,12 +4,9 @@ using System.Reflection;
 
 namespace VelveVio.DAL
 {
-    public class Enums
+    public static class Enums
     {
-        public Enums()
-        {
-        }
-        public static string GetDescription(Enum value)
+        public static string GetDescription(this Enum value)
         {
             Type type = value.GetType();
             string name = Enum.GetName(type, value);

@@ -197,21 +197,21 @@ namespace VelveVio.DAL
         {
             get
             {
-                return   this.IsServiceAccount ? A.Resource.green : A.Resource.red;
+                return   this.IsServiceAccount ? App.ImageResources.green : App.ImageResources.red;
             }
         }
         public Image EditImage
         {
             get
             {
-                return  A.Resource.edit ;
+                return  App.ImageResources.edit ;
             }
         } 
         public Image DelImage
         {
             get
             {
-                return A.Resource.delete;
+                return App.ImageResources.delete;
             }
         }
         #endregion

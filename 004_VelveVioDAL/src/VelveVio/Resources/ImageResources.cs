@@ -8,20 +8,20 @@ namespace App {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class ImageResources {
+    public class ImageResources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        internal ImageResources() {
+        public ImageResources() {
         }
         
         /// <summary>
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("App.ImageResources", typeof(ImageResources).Assembly);
@@ -36,7 +36,7 @@ namespace App {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -45,238 +45,238 @@ namespace App {
             }
         }
 
-        internal static global::System.Drawing.Bitmap _checked {
+        public static global::System.Drawing.Bitmap _checked {
             get {
                 object obj = ResourceManager.GetObject("_checked", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap _new {
+        public static global::System.Drawing.Bitmap _new {
             get {
                 object obj = ResourceManager.GetObject("_new", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap _unchecked {
+        public static global::System.Drawing.Bitmap _unchecked {
             get {
                 object obj = ResourceManager.GetObject("_unchecked", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Icon app {
+        public static global::System.Drawing.Icon app {
             get {
                 object obj = ResourceManager.GetObject("app", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap asstOff {
+        public static global::System.Drawing.Bitmap asstOff {
             get {
                 object obj = ResourceManager.GetObject("asstOff", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap asstOn {
+        public static global::System.Drawing.Bitmap asstOn {
             get {
                 object obj = ResourceManager.GetObject("asstOn", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap cancel {
+        public static global::System.Drawing.Bitmap cancel {
             get {
                 object obj = ResourceManager.GetObject("cancel", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap delete {
+        public static global::System.Drawing.Bitmap delete {
             get {
                 object obj = ResourceManager.GetObject("delete", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap disabled {
+        public static global::System.Drawing.Bitmap disabled {
             get {
                 object obj = ResourceManager.GetObject("disabled", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap edit {
+        public static global::System.Drawing.Bitmap edit {
             get {
                 object obj = ResourceManager.GetObject("edit", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap emailNo {
+        public static global::System.Drawing.Bitmap emailNo {
             get {
                 object obj = ResourceManager.GetObject("emailNo", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap emailYes {
+        public static global::System.Drawing.Bitmap emailYes {
             get {
                 object obj = ResourceManager.GetObject("emailYes", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Icon export_setting {
+        public static global::System.Drawing.Icon export_setting {
             get {
                 object obj = ResourceManager.GetObject("export_setting", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap green {
+        public static global::System.Drawing.Bitmap green {
             get {
                 object obj = ResourceManager.GetObject("green", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap grey {
+        public static global::System.Drawing.Bitmap grey {
             get {
                 object obj = ResourceManager.GetObject("grey", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Icon import {
+        public static global::System.Drawing.Icon import {
             get {
                 object obj = ResourceManager.GetObject("import", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        internal static global::System.Drawing.Icon import1 {
+        public static global::System.Drawing.Icon import1 {
             get {
                 object obj = ResourceManager.GetObject("import1", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap linkDown {
+        public static global::System.Drawing.Bitmap linkDown {
             get {
                 object obj = ResourceManager.GetObject("linkDown", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap linkUp {
+        public static global::System.Drawing.Bitmap linkUp {
             get {
                 object obj = ResourceManager.GetObject("linkUp", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap loggedinuserRecurrence {
+        public static global::System.Drawing.Bitmap loggedinuserRecurrence {
             get {
                 object obj = ResourceManager.GetObject("loggedinuserRecurrence", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap manual {
+        public static global::System.Drawing.Bitmap manual {
             get {
                 object obj = ResourceManager.GetObject("manual", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap noRecurrenceFound {
+        public static global::System.Drawing.Bitmap noRecurrenceFound {
             get {
                 object obj = ResourceManager.GetObject("noRecurrenceFound", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap orange {
+        public static global::System.Drawing.Bitmap orange {
             get {
                 object obj = ResourceManager.GetObject("orange", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap red {
+        public static global::System.Drawing.Bitmap red {
             get {
                 object obj = ResourceManager.GetObject("red", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap save {
+        public static global::System.Drawing.Bitmap save {
             get {
                 object obj = ResourceManager.GetObject("save", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap serviceRecurrence {
+        public static global::System.Drawing.Bitmap serviceRecurrence {
             get {
                 object obj = ResourceManager.GetObject("serviceRecurrence", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap taskOver {
+        public static global::System.Drawing.Bitmap taskOver {
             get {
                 object obj = ResourceManager.GetObject("taskOver", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Icon Uninstall {
+        public static global::System.Drawing.Icon Uninstall {
             get {
                 object obj = ResourceManager.GetObject("Uninstall", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap yellow {
+        public static global::System.Drawing.Bitmap yellow {
             get {
                 object obj = ResourceManager.GetObject("yellow", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap zoom_in {
+        public static global::System.Drawing.Bitmap zoom_in {
             get {
                 object obj = ResourceManager.GetObject("zoom_in", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap zoom_in_16 {
+        public static global::System.Drawing.Bitmap zoom_in_16 {
             get {
                 object obj = ResourceManager.GetObject("zoom_in_16", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap zoom_in_24 {
+        public static global::System.Drawing.Bitmap zoom_in_24 {
             get {
                 object obj = ResourceManager.GetObject("zoom_in_24", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static global::System.Drawing.Bitmap zoom_out_16 {
+        public static global::System.Drawing.Bitmap zoom_out_16 {
             get {
                 object obj = ResourceManager.GetObject("zoom_out_16", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        internal static global::System.Drawing.Bitmap zoom_out_24 {
+        public static global::System.Drawing.Bitmap zoom_out_24 {
             get {
                 object obj = ResourceManager.GetObject("zoom_out_24", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
