@@ -94,7 +94,7 @@ namespace VelveVio.DAL
 
         /// <summary>
         /// Copies each column of the current row into the entity property of the same name (case ignored);
-        /// nulls are skipped and values converted to the property type. The entity is then unmodified.
+        /// nulls are skipped and values converted to the property type. The entity is then neither new nor modified.
         /// </summary>
         protected void BindDataToObject(object entity, SafeDataReader reader)
         {
@@ -113,7 +113,7 @@ namespace VelveVio.DAL
 
             EntityBase entityBase = entity as EntityBase;
             if (entityBase != null)
-                entityBase.IsModified = false;
+                entityBase.IsNew = entityBase.IsModified = false;
         }
 
         #endregion

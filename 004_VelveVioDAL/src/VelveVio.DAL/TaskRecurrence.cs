@@ -28,6 +28,17 @@ namespace VelveVio.DAL
         DateTime m_ModifiedOn = DateTime.Now;
         #endregion
 
+        #region Constructor
+        /// <summary>
+        /// A new recurrence, inserted by its first save
+        /// </summary>
+        public TaskRecurrence()
+        {
+            IsNew = true;
+        }
+
+        #endregion
+
         #region Properties
         /// <summary>
         /// Key of the Recurrence row

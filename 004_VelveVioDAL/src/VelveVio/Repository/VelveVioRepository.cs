@@ -453,6 +453,7 @@ namespace VelveVio.DAL
                     if (result != null)
                     {
                         task.TaskID = Convert.ToInt32(result);
+                        task.IsNew = false;
 
                         if (task.TaskRecurrence != null)
                         {
@@ -585,6 +586,7 @@ namespace VelveVio.DAL
                     if (result != null)
                     {
                         taskRecurrence.RecurrenceID = Convert.ToInt32(result);
+                        taskRecurrence.IsNew = false;
                     }
                 }
             }
@@ -716,16 +718,16 @@ namespace VelveVio.DAL
 
                     // In case of new run as user provide runasuserid of user generated in runasuser table
                     object result = (runAsUser.IsNew ? command.ExecuteScalar() : runAsUser.RunAsUserID);
+                    runAsUser.RunAsUserID = Convert.ToInt32(result);
+                    runAsUser.IsNew = false;
 
                     if (runAsUser.IsServiceAccount == true)
                     {
+                        if (command == null) command = dal.Connection.CreateCommand();
                         command.CommandText = "Update RunAsUser Set IsServiceAccount=0 Where RunAsUserID<>'" + runAsUser.RunAsUserID.ToString() + @"'";
                         command.ExecuteScalar();
 
                     }
-
-
-                    runAsUser.RunAsUserID = Convert.ToInt16(result);
 
                     return runAsUser;
                 }
@@ -958,6 +960,7 @@ namespace VelveVio.DAL
                     if (result != null)
                     {
                         taskRunHistory.TaskRunHistoryID = Convert.ToInt32(result);
+                        taskRunHistory.IsNew = false;
                     }
                 }
             }
@@ -1213,7 +1216,7 @@ namespace VelveVio.DAL
                             DateTime.TryParseExact(task.TaskRecurrence.RecurTypeCondition, "MM-dd-yyyy",
                                                                                 CultureInfo.InvariantCulture,
                                                                                 DateTimeStyles.None, out EndDate);
-                            if (EndDate == DateTime.Now)
+                            if (EndDate == DateTime.MinValue)
                                 EndDate = DateTime.Now;
                         }
 
