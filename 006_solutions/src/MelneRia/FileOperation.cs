@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using System.IO;
 using System.Security.AccessControl;
 using System.Threading;
@@ -15,10 +15,7 @@ using System.Runtime.Remoting;
 using BlockCopyRemotableObjects;
 using System.Xml.Serialization;
 using System.Collections.Concurrent;
-using vShadow;
-using VelveVio.FilePath;
 using Microsoft.VisualBasic.Logging;
-using VelveVio.DAL.Services;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
 
@@ -40,7 +37,7 @@ namespace MelneRia
 
         #region "Private delegate and events"
 
-        public delegate List<int> FileCopyProgressEventHandler(PauseTokenSource legacySource,PauseTokenSource nonLegacySource, FileProgress e, List<CopiedBlock> blckList);
+        public delegate void FileCopyProgressEventHandler(object sender, FileCopyArg e);
         public event FileCopyProgressEventHandler FileCopyProgress ;
 
         #endregion "Private delegate and events"
@@ -111,6 +108,18 @@ namespace MelneRia
         private bool logInSplitFiles = false;
         private string taskName = "";
         private string logFileDirectory = "";
+        private bool useBlockLevelCopy = false;
+        private int filesInProgress = 0;
+        private bool isFileListPopulated = false;
+        private int lastProgress = -1;
+        private string lastStatus = "";
+        private const int FILE_ATTRIBUTE_REPARSE_POINT = 0x400;
+        private List<VelveVioLongPath.FileInfo> sourceFiles = new List<VelveVioLongPath.FileInfo>();
+
+        /// <summary>
+        /// Row of TaskRunHistory that this run updates with its progress and statistics
+        /// </summary>
+        public int TaskRunHistoryID { get; set; }
 
         #endregion
 
@@ -130,6 +139,12 @@ namespace MelneRia
         List<string> directoriesNotSyncedOnTarget = null;
         List<string> filesSyncedOnTarget = null;
         List<string> directoriesSyncedOnTarget = null;
+        List<string> filesNotSyncedOnTarget = new List<string>();
+        List<string> filesLockedOnTarget = new List<string>();
+        List<string> filesNotCopiedInBlockCopy = new List<string>();
+        List<string> filesAttributesNotSetOnTarget = new List<string>();
+        List<string> sourceDirsDeleted = new List<string>();
+        List<string> sourceFilesDeleted = new List<string>();
         #endregion "Private lists"
 
         #region CountersAll
@@ -157,6 +172,7 @@ namespace MelneRia
         private int totalDirsSecurityNotAppliedOnTarget = 0;
         private int totalDirsSyncedButTimestampNotAppliedOnTarget = 0;
         private int totalDirectoriesNotSyncedOnTarget = 0;
+        private int totalFilesCopiedOnTarget = 0;
 
         #endregion CountersAll
 
@@ -248,6 +264,100 @@ namespace MelneRia
                return  fileCopyArg;
             }
         
+        }
+
+        /// <summary>
+        /// Runs the job: lists the source, applies the folder and file filters, creates the folders
+        /// and copies (or moves) the files on the destination, then mirrors, logs the summary and
+        /// updates the run history.
+        /// </summary>
+        /// <returns>false when the copy stopped on an error or some files were not copied</returns>
+        public bool CopyAllfilesofDirectory()
+        {
+            bool result = false;
+            fileCopyArg = new FileCopyArg(taskExecTypeCopyWay) { taskID = invoketaskID, startTime = DateTime.Now, status = "Running" };
+            completeTargetNodes = new List<string>(); skippedTargetNodes = new List<string>(); completeSourceNodes = new List<string>(); skippedSourceNodes = new List<string>();
+            filesSecurityNotApply = new List<string>(); dirSecurityNotApply = new List<string>(); filesNotDeletedOnSource = new List<string>();
+            directoriesNotSyncedOnTarget = new List<string>(); filesSyncedOnTarget = new List<string>(); directoriesSyncedOnTarget = new List<string>();
+            Func<string, string[]> split = value => (value ?? "").Split(',').Select(v => v.Trim()).Where(IsNotEmpty).ToArray();
+            string[] flags = thecopyFlags.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] dirInc = split(thedirInc), dirExc = split(thedirExc), fileInc = split(thefileInc), fileExc = split(thefileExc);
+            try
+            {
+                logInfo.WriteAlways("Job " + taskName + " started: " + thecopyKeyOptions + " " + thecopyFlags + " from " + thesourceDir + " to " + thedestainationDir, false);
+                if (!String.IsNullOrEmpty(theuserIdofSource) || !String.IsNullOrEmpty(theuserIdofDestination))
+                    validate(thesourceDir, thedestainationDir, theuserIdofSource ?? "", thepasswordofSource, theuserIdofDestination ?? "", thepasswordofDestination, thedomainofSource ?? "", thedomainofDestination ?? "");
+                string[] directories = { thesourceDir, thedestainationDir };
+                ParseDirectories(ref directories);
+                thesourceDir = directories[0];
+                thedestainationDir = directories[1];
+                HandleDirectoryOperations(flags);
+                if (flags.Contains("FL")) currentDirectory = InitializeShadowInterface();
+                RemoveInvalidPaths(ref dirInc);
+                RemoveInvalidPaths(ref dirExc);
+
+                fileCopyArg.CurrentActivity = "Getting all directories of source folder";
+                getDirecototriesInfo(false);
+                IncludeDirectories(dirInc, dirInc, true);
+                ExcludeDirectories(dirInc, dirExc);
+                if (dirInc.Length > 0) keepFilesOfListedFolders(fileExc);
+                includeFilesFromList(dirInc, fileInc);
+                excludeFilesFromList(fileExc);
+                populateFileProcessStatus(fileExc, true);
+                foreach (VelveVioLongPath.FileInfo file in sourceFiles.ToList()) getFileSize(file.FullName);
+
+                aTimer = new System.Timers.Timer(1000);
+                aTimer.Elapsed += ProgressTimer_Elapsed;
+                aTimer.Start();
+                fileCopyArg.CurrentActivity = "Creating directories on destination";
+                CreateDirPath();
+                if (thecopyKeyOptions != "/DIR")
+                {
+                    fileCopyArg.CurrentActivity = "Copying files to destination";
+                    CopyFiles(flags, thecopyKeyOptions);
+                }
+                CopySecurityAndDirTimeStamp(thesourceDir, thedestainationDir, flags.Contains("DATE"), flags.Contains("SEC"), flags.Contains("SEC"), flags.Contains("ATTRIBUTE"));
+                if (thecopyKeyOptions == "/MIRROR")
+                {
+                    fileCopyArg.CurrentActivity = "Removing from destination what the source no longer holds";
+                    SyncDirPath();
+                    // SyncAll deletes from its second argument the files its first one does not hold
+                    SyncAll(thesourceDir, thedestainationDir);
+                }
+                if (thecopyKeyOptions == "/MOVE")
+                {
+                    foreach (string moved in completeSourceNodes)
+                    {
+                        try
+                        {
+                            new VelveVioLongPath.FileInfo(moved).IsReadOnly = false;
+                            VelveVioLongPath.File.Delete(moved);
+                        }
+                        catch (Exception ex)
+                        {
+                            logInfo.WriteError(ex, "Error in deleting file from source after move - " + moved);
+                            WriteTolist("_filesNotDeleteOnSourceAfterMove", ref filesNotDeletedOnSource, moved);
+                        }
+                    }
+                    DeleteEmptyDirs(thesourceDir);
+                }
+                aTimer.Stop();
+                ReportProgress();
+                LogSkippedItemsOntheSource();
+                GenerateCopySummary(true);
+                UpdateTaskRunHistory();
+                fileCopyArg.progress = 100;
+                result = skippedTargetNodes.Count == 0;
+            }
+            catch (Exception ex)
+            {
+                logInfo.WriteError(ex, "Error in copying " + thesourceDir + " to " + thedestainationDir);
+            }
+            finally
+            {
+                if (aTimer != null) aTimer.Stop();
+            }
+            return result;
         }
 
         #endregion "CopyFile"
@@ -372,6 +482,44 @@ namespace MelneRia
                 {
                     VelveVioLongPath.Directory.CreateDirectory(thedestainationDir);
                 }
+            }
+        }
+
+        private static VelveVioLongPath.DirectoryInfo ConvertDirectory(VelveVioLongPath.DirectoryInfo directory)
+        {
+            return directory;
+        }
+
+        private static bool IsNotNull<T>(T item) where T : class
+        {
+            return item != null;
+        }
+
+        private static bool IsNotEmpty(string value)
+        {
+            return !String.IsNullOrEmpty(value);
+        }
+
+        /// <summary>
+        /// Returns the destination folder of a source folder, creating it when missing
+        /// </summary>
+        private VelveVioLongPath.DirectoryInfo CreateDirectoryOnTarget(string fullName, string source, string destination)
+        {
+            VelveVioLongPath.DirectoryInfo target = FindValidTempInntermediateRoot(fullName, source, destination);
+            lock (lock1) CreateDirectoryIgnoreErrors(target, false);
+            return target;
+        }
+
+        /// <summary>
+        /// Finds the progress entry of one file
+        /// </summary>
+        private sealed class FileProgressMatch
+        {
+            public VelveVioLongPath.FileInfo source;
+
+            public bool IsSameFile(FileProgress progress)
+            {
+                return progress.fullPath == source.FullName;
             }
         }
 

@@ -6,13 +6,11 @@ using System.Security.Principal;
 using System.Management;
 using System.Diagnostics;
 using VelveVio;
-using VelveVio.FilePath;
 using VelveVio.BlockCopyEngine;
 using VelveVio.Common;
 using System.Collections.Generic;
 using System.ServiceProcess;
 using System.Net.NetworkInformation;
-using vShadow;
 
 namespace MelneRia
 {
@@ -67,17 +65,17 @@ namespace MelneRia
             {
                 if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))
                 {
-                    WriteToLogFile("_dirsSecurityNotCopiedtoTarget", ref c8023813981539cc3943e0a30a079512c, destPath);
+                    WriteTolist("_dirsSecurityNotCopiedtoTarget", ref dirSecurityNotApply, destPath);
                     if (!errorMessage.Contains(ex.Message))
                         errorMessage = errorMessage + ex.Message + Environment.NewLine;
                 }
                 else
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
+                    logInfo.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
                 }
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copy Security for parent directory " + destPath + Environment.NewLine + errorMessage, false);
+                    logInfo.WriteError("Error in Copy Security for parent directory " + destPath + Environment.NewLine + errorMessage, false);
                 }
             }
         }
@@ -133,27 +131,27 @@ namespace MelneRia
             {
                 if (!VelveVioLongPath.Directory.Exists(sourcePath))
                 {
-                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(sourcePath))
+                    if (!sourceDirsDeleted.Contains(sourcePath))
                     {
-                        c11fe8534ca9484e46fe8b6720576ada1.Add(sourcePath);
+                        sourceDirsDeleted.Add(sourcePath);
                     }
                 }
                 else
                 {
                     if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))
                     {
-                        WriteToLogFile("_dirsSecurityNotCopiedtoTarget", ref c8023813981539cc3943e0a30a079512c, destPath);
+                        WriteTolist("_dirsSecurityNotCopiedtoTarget", ref dirSecurityNotApply, destPath);
                         if (!errorMessage.Contains(ex.Message))
                             errorMessage = errorMessage + ex.Message + Environment.NewLine;
                     }
                     else
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
+                        logInfo.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
                     }
                 }
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copy Security for folder " + destPath + Environment.NewLine + errorMessage, false);
+                    logInfo.WriteError("Error in Copy Security for folder " + destPath + Environment.NewLine + errorMessage, false);
                 }
             }
         }
@@ -180,14 +178,14 @@ namespace MelneRia
             {
                 if (!VelveVioLongPath.Directory.Exists(source))
                 {
-                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(source))
+                    if (!sourceDirsDeleted.Contains(source))
                     {
-                        c11fe8534ca9484e46fe8b6720576ada1.Add(source);
-                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Directory not exists : " + source);
+                        sourceDirsDeleted.Add(source);
+                        logInfo.WriteError(ex, "Directory not exists : " + source);
                     }
                 }
                 else
-                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in CloneDirTimeStamp for Dir - " + dest);
+                    logInfo.WriteError(ex, "Error in CloneDirTimeStamp for Dir - " + dest);
             }
         }
 
@@ -215,33 +213,33 @@ namespace MelneRia
             {
                 if (!VelveVioLongPath.File.Exists(dest))
                 {
-                    if (!cdc4fe448518da9517efb95eaa9e63d3b.Contains(dest))
+                    if (!sourceFilesDeleted.Contains(dest))
                     {
-                        cdc4fe448518da9517efb95eaa9e63d3b.Add(dest);
-                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "File not exists : " + dest);
+                        sourceFilesDeleted.Add(dest);
+                        logInfo.WriteError(ex, "File not exists : " + dest);
                     }
                 }
                 else
-                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in CloneFileTimeStamp for File - " + source);
+                    logInfo.WriteError(ex, "Error in CloneFileTimeStamp for File - " + source);
             }
         }
 
         private void CopySecurityAndDirTimeStamp(string sourcePath, string destPath, bool isCloneDirTimeStamp, bool wasBackupRestorePrivilageApplied, bool isCloneSecurity, bool isCloneDirAttributes)
         {
-            c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Timestamp and Security Flag of directories for source to destination";
+            fileCopyArg.CurrentActivity = "Copying Timestamp and Security Flag of directories for source to destination";
             if (isCloneDirAttributes)
             {
-                c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Attributes of directories from source to destination";
-                foreach (VelveVioLongPath.DirectoryInfo dirInfo in c01f13430ab7c19513d054b4e2577d26b)
+                fileCopyArg.CurrentActivity = "Copying Attributes of directories from source to destination";
+                foreach (VelveVioLongPath.DirectoryInfo dirInfo in sourceDirectories)
                 {
-                    string replacedDestPath = GetReplacedDirPath(dirInfo.FullName, sourcePath, destPath).FullName;
-                    CloneDirAttribute(dirInfo.FullName, replacedDestPath);
+                    string replacedDestPath = FindValidTempInntermediateRoot(dirInfo.FullName, sourcePath, destPath).FullName;
+                    SetAttributesNormal(dirInfo.FullName, replacedDestPath);
                 }
             }
             if (isCloneDirTimeStamp || wasBackupRestorePrivilageApplied)
             {
-                c809fb60290f0861f2719961f6be74a7b.WriteAlways("Copying Timestamp and Security Flag of directories from source to destination", false);
-                c634cdca03357436c0a10d5b21ba21869.CurrentActivity = "Copying Timestamp and Security Flag of directories from source to destination";
+                logInfo.WriteAlways("Copying Timestamp and Security Flag of directories from source to destination", false);
+                fileCopyArg.CurrentActivity = "Copying Timestamp and Security Flag of directories from source to destination";
                 if (wasBackupRestorePrivilageApplied)
                 {
                     CopySecurityForFolderInternal(sourcePath, destPath);
@@ -250,9 +248,9 @@ namespace MelneRia
                 {
                     CloneDirTimeStampWithLongPath(sourcePath, destPath);
                 }
-                foreach (VelveVioLongPath.DirectoryInfo dirInfo in c01f13430ab7c19513d054b4e2577d26b)
+                foreach (VelveVioLongPath.DirectoryInfo dirInfo in sourceDirectories)
                 {
-                    string replacedDestPath = GetReplacedDirPath(dirInfo.FullName, sourcePath, destPath).FullName;
+                    string replacedDestPath = FindValidTempInntermediateRoot(dirInfo.FullName, sourcePath, destPath).FullName;
                     if (wasBackupRestorePrivilageApplied)
                     {
                         if (dirInfo.FullName == sourcePath) CopySecurityForFolderInternal(dirInfo.FullName, replacedDestPath);
@@ -297,7 +295,7 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in checking for different Security Mismatch for file " + sourcePath);
+                logInfo.WriteError(ex, "Error in checking for different Security Mismatch for file " + sourcePath);
                 return true;
             }
             return false;
@@ -320,7 +318,7 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in checking for different Owner Mismatch for file " + sourcePath);
+                logInfo.WriteError(ex, "Error in checking for different Owner Mismatch for file " + sourcePath);
                 return true;
             }
             return false;
@@ -360,7 +358,7 @@ namespace MelneRia
         {
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
-                c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                logInfo.WriteError("Volume Shadow Copy not supported on this O/S.", false);
             }
             else
             {
@@ -368,16 +366,16 @@ namespace MelneRia
                 switch (Environment.OSVersion.Version.Major)
                 {
                     case 3:
-                        c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                        logInfo.WriteError("Volume Shadow Copy not supported on this O/S.", false);
                         break;
                     case 4:
-                        c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                        logInfo.WriteError("Volume Shadow Copy not supported on this O/S.", false);
                         break;
                     case 5:
                         switch (Environment.OSVersion.Version.Minor)
                         {
                             case 0:
-                                c809fb60290f0861f2719961f6be74a7b.WriteError("Volume Shadow Copy not supported on this O/S.", false);
+                                logInfo.WriteError("Volume Shadow Copy not supported on this O/S.", false);
                                 break;
                             case 1:
                                 if (system.Is64Bit)
@@ -433,7 +431,7 @@ namespace MelneRia
             //Start the process
             pProcess.Start();
 
-            c67a2d13aa1cc2717ca0ec21ee3146a11.Add(pProcess.Id);
+            TaskProcessIds.Add(pProcess.Id);
 
             //Get program output
             stdOutput = pProcess.StandardOutput.ReadToEnd();
@@ -441,7 +439,7 @@ namespace MelneRia
             //Wait for process to finish
             pProcess.WaitForExit();
 
-            c67a2d13aa1cc2717ca0ec21ee3146a11.Remove(pProcess.Id);
+            TaskProcessIds.Remove(pProcess.Id);
 
             //Receive the exit code
             return pProcess.ExitCode;
@@ -458,7 +456,7 @@ namespace MelneRia
                 catch (Exception ex)
                 {
                     int errorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & ((1 << 16) - 1);
-                    if (ex.Message.Contains("The process cannot access the file because it is being used by another process") || (ex is IOException && (errorCode == c3c3492a8af24fcec92af147261c24a33 || errorCode == c3b0fa0d3f981eb7f111db5bc724fca36)))
+                    if (ex.Message.Contains("The process cannot access the file because it is being used by another process") || (ex is IOException && (errorCode == COMPCP_FLAGS_DELSRC_ON_OK || errorCode == COMPCP_FLAGS_COPYFILE_BLOCK)))
                     {
                         return true;
                     }

@@ -3,14 +3,13 @@ namespace MelneRia
     using VelveVio.BlockCopyEngine;
     using VelveVio.Common;
     using VelveVio.DAL;
-    using VelveVio.FilePath;
     using VelveVioLongPath;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using vssWrapper;
+    using FileAttributes = System.IO.FileAttributes;
 
     public partial class FileOperation
     {
@@ -19,8 +18,8 @@ namespace MelneRia
             List<DirectoryInfo> source = new List<DirectoryInfo>();
             try
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteAlways("Syncing directories for MIRROR option, so following additional directories will be remove from destination ", false);
-                List<DirectoryInfo> list2 = this.BuildDirectoryList(this.cf8e3b67cedaaecfbe3978e16d9761984, false);
+                this.logInfo.WriteAlways("Syncing directories for MIRROR option, so following additional directories will be remove from destination ", false);
+                List<DirectoryInfo> list2 = this.GetSubDirectories(this.thedestainationDir, false);
                 if ((list2 != null) && (list2.Count > 0))
                 {
                     source.AddRange(list2.ConvertAll<DirectoryInfo>(new Converter<DirectoryInfo, DirectoryInfo>(FileOperation.ConvertDirectory)));
@@ -31,24 +30,24 @@ namespace MelneRia
                     try
                     {
                         fullName = current.FullName;
-                        DirectoryInfo srcDir = this.GetPathRoot(current.FullName, this.cf8e3b67cedaaecfbe3978e16d9761984, this.ca66c6d355e7785030f1e86a10db1ed06);
+                        DirectoryInfo srcDir = this.FindValidTempInntermediateRoot(current.FullName, this.thedestainationDir, this.thesourceDir);
                         if (!Directory.Exists(srcDir.FullName) && Directory.Exists(fullName))
                         {
                             current.Attributes = FileAttributes.Normal;
                             current.Delete(true);
-                            this.AddDirsIntoList("_dirsSyncOnTarget", ref this.cd1b4fc8eaded36a2b9342d17f194dbce, fullName);
+                            this.WriteTolist("_dirsSyncOnTarget", ref this.directoriesSyncedOnTarget, fullName);
                         }
                     }
                     catch (Exception exception)
                     {
-                        this.c809fb60290f0861f2719961f6be74a7b.WriteError(exception, "Error in Sync directory " + fullName);
-                        this.AddDirsIntoList("_dirsNotSyncOnTarget", ref this.c55f1119b369828b375b2747c0f1cb36e, fullName);
+                        this.logInfo.WriteError(exception, "Error in Sync directory " + fullName);
+                        this.WriteTolist("_dirsNotSyncOnTarget", ref this.directoriesNotSyncedOnTarget, fullName);
                     }
                 }
             }
             catch (Exception exception)
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteError(exception, "Error in Sync directory " + this.cf8e3b67cedaaecfbe3978e16d9761984);
+                this.logInfo.WriteError(exception, "Error in Sync directory " + this.thedestainationDir);
             }
         }
 
@@ -57,15 +56,15 @@ namespace MelneRia
             string path = "";
             try
             {
-                foreach (DirectoryInfo current in this.c01f13430ab7c19513d054b4e2577d26b)
+                foreach (DirectoryInfo current in this.sourceDirectories)
                 {
-                    DirectoryInfo destDir = this.GetPathRoot(current.FullName, this.ca66c6d355e7785030f1e86a10db1ed06, this.cf8e3b67cedaaecfbe3978e16d9761984);
+                    DirectoryInfo destDir = this.FindValidTempInntermediateRoot(current.FullName, this.thesourceDir, this.thedestainationDir);
                     this.CreateDirectory(destDir, true);
                 }
             }
             catch (Exception exception)
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteError(exception, "Error in creating directory " + Path.Combine(this.cf8e3b67cedaaecfbe3978e16d9761984, path));
+                this.logInfo.WriteError(exception, "Error in creating directory " + Path.Combine(this.thedestainationDir, path));
             }
         }
 
@@ -81,12 +80,12 @@ namespace MelneRia
                 StaticObjects.GetLastError();
                 if (countStats)
                 {
-                    Interlocked.Increment(ref this.c634cdca03357436c0a10d5b21ba21869.totalDirCreated);
+                    Interlocked.Increment(ref this.fileCopyArg.totalDirCreated);
                 }
             }
             else if (countStats)
             {
-                Interlocked.Increment(ref this.c634cdca03357436c0a10d5b21ba21869.totalDirCreationSkipped);
+                Interlocked.Increment(ref this.fileCopyArg.totalDirCreationSkipped);
             }
         }
 
@@ -108,12 +107,12 @@ namespace MelneRia
                 StaticObjects.GetLastError();
                 if (countStats)
                 {
-                    Interlocked.Increment(ref this.c634cdca03357436c0a10d5b21ba21869.totalDirCreated);
+                    Interlocked.Increment(ref this.fileCopyArg.totalDirCreated);
                 }
             }
             else if (countStats)
             {
-                Interlocked.Increment(ref this.c634cdca03357436c0a10d5b21ba21869.totalDirCreationSkipped);
+                Interlocked.Increment(ref this.fileCopyArg.totalDirCreationSkipped);
             }
         }
 
@@ -121,14 +120,14 @@ namespace MelneRia
         {
             try
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteAlways("Now Copying Files in destination directory on various threads", false);
-                this.c6b91dc99c261ead8fbfaa78a02d236bf.TaskScheduler = null;
-                this.c6b91dc99c261ead8fbfaa78a02d236bf.MaxDegreeOfParallelism = Convert.ToInt32(this.c6b4036c9bd866c67c6425e85cd29f249);
-                Parallel.ForEach<FileInfo>(this.cf9aea60d033894fc83cbbbbcd91ea53b, this.c6b91dc99c261ead8fbfaa78a02d236bf, delegate (FileInfo file)
+                this.logInfo.WriteAlways("Now Copying Files in destination directory on various threads", false);
+                this.para.TaskScheduler = null;
+                this.para.MaxDegreeOfParallelism = Convert.ToInt32(this.thenumberofThreadAllowed);
+                Parallel.ForEach<FileInfo>(this.sourceFiles, this.para, delegate (FileInfo file)
                 {
-                    this.CopyFile(file, patterns, destination);
+                    this.CopyFilesToDestination(file.FullName, patterns, destination, this.currentDirectory);
                 });
-                this.c809fb60290f0861f2719961f6be74a7b.WriteAlways("Copying Files completed on various threads", false);
+                this.logInfo.WriteAlways("Copying Files completed on various threads", false);
             }
             catch (OperationCanceledException)
             {
@@ -138,7 +137,7 @@ namespace MelneRia
             }
             catch (Exception exception)
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteError(exception, "");
+                this.logInfo.WriteError(exception, "");
             }
         }
     }

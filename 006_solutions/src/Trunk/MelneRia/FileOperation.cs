@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using VelveVioLongPath;
+using FileAttributes = System.IO.FileAttributes;
 using System.Security.Cryptography;
 using System.Threading;
 using System.ServiceProcess;
@@ -81,16 +82,16 @@ namespace MelneRia
 
         private List<DirectoryInfo> GetSubDirectories(string path, bool includeFiles)
         {
-            cba1c34ccb8a789bfa863162b8d487f97.Clear();
+            processedDirectories.Clear();
 
             DirectoryInfo rootDirInfo = new DirectoryInfo(path);
-            cba1c34ccb8a789bfa863162b8d487f97.AddRange(rootDirInfo.GetDirectories().Where(d => ((uint)d.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0));
+            processedDirectories.AddRange(rootDirInfo.GetDirectories().Where(d => ((uint)d.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0));
 
             try
             {
-                this.c6b91dc99c261ead8fbfaa78a02d236bf.TaskScheduler = null;
-                 this.c6b91dc99c261ead8fbfaa78a02d236bf.MaxDegreeOfParallelism = Convert.ToInt32(this.c6b4036c9bd866c67c6425e85cd29f249);
-                 System.Threading.Tasks.Parallel.ForEach(cba1c34ccb8a789bfa863162b8d487f97, c6b91dc99c261ead8fbfaa78a02d236bf, new Action<DirectoryInfo>((subDir) =>
+                this.para.TaskScheduler = null;
+                 this.para.MaxDegreeOfParallelism = Convert.ToInt32(this.thenumberofThreadAllowed);
+                 System.Threading.Tasks.Parallel.ForEach(processedDirectories.ToArray(), para, new Action<DirectoryInfo>((subDir) =>
                 {
                     if (((uint)subDir.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0)
                         GetSub_Directories(subDir.FullName, includeFiles);
@@ -105,26 +106,27 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                this.c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "");
+                this.logInfo.WriteError(ex, "");
             }
 
             
 
-            return cba1c34ccb8a789bfa863162b8d487f97.ConvertAll(a =>new DirectoryInfo(a.FullName));
+            return processedDirectories.ConvertAll(a =>new DirectoryInfo(a.FullName));
         }
 
         private void GetSub_Directories(string path, bool includeFiles)
         {
-            this.c6b91dc99c261ead8fbfaa78a02d236bf.CancellationToken.ThrowIfCancellationRequested();
+            this.para.CancellationToken.ThrowIfCancellationRequested();
 
             DirectoryInfo rootDirInfo = null;
             try
             {
                 rootDirInfo = new DirectoryInfo(path);
 
-                DirectoryInfo[] subDirInfos = rootDirInfo.GetDirectories();
+                DirectoryInfo[] subDirInfos = rootDirInfo.GetDirectories().Where(d => ((uint)d.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0).ToArray();
+                lock (lock1) processedDirectories.AddRange(subDirInfos);
                 ParallelOptions po = new ParallelOptions();
-                po.MaxDegreeOfParallelism =Convert.ToInt32(this.c6b4036c9bd866c67c6425e85cd29f249);
+                po.MaxDegreeOfParallelism =Convert.ToInt32(this.thenumberofThreadAllowed);
                 System.Threading.Tasks.Parallel.ForEach(subDirInfos, po, (subDir, state) =>
                 {
                     GetSub_Directories(subDir.FullName, includeFiles);
@@ -133,18 +135,18 @@ namespace MelneRia
             catch (Exception ex)
             {
                 if (!(ex is System.UnauthorizedAccessException || ex is System.Security.SecurityException || ex.Message.Contains("Access is denied : ")))
-                    this.c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "");
+                    this.logInfo.WriteError(ex, "");
                 else
                 {
-                    if (includeFiles && !c6d0909f89ae7655498fdf1e97acfaf88.Contains(path))
+                    if (includeFiles && !skippedSourceNodes.Contains(path))
                     {
-                        c6d0909f89ae7655498fdf1e97acfaf88.Add(path);
-                        this.c809fb60290f0861f2719961f6be74a7b.WriteError(ex,"Access not provided to " + path);
+                        skippedSourceNodes.Add(path);
+                        this.logInfo.WriteError(ex,"Access not provided to " + path);
                     }
-                    lock (ca25890f4b9729eaf1158cd139b71e96d)
+                    lock (lock1)
                     {
-                        if (cba1c34ccb8a789bfa863162b8d487f97.Count > 0)
-                            cba1c34ccb8a789bfa863162b8d487f97.RemoveAll(a => a.FullName == rootDirInfo.FullName);
+                        if (processedDirectories.Count > 0)
+                            processedDirectories.RemoveAll(a => a.FullName == rootDirInfo.FullName);
                     }
                 }
             }
@@ -155,7 +157,7 @@ namespace MelneRia
             DirectoryInfo rootDirInfo = new DirectoryInfo(path);
             Regex re = new Regex(regex.ToLower());
             if (addFirst)
-                cba1c34ccb8a789bfa863162b8d487f97 = new List<DirectoryInfo>();
+                processedDirectories = new List<DirectoryInfo>();
             try
             {
                 DirectoryInfo[] subDirInfos = rootDirInfo.GetDirectories();
@@ -163,11 +165,11 @@ namespace MelneRia
                 for (int i = 0; i < subDirInfos.Length; i++)
                 {
                     DirectoryInfo subDir = subDirInfos[i];
-                    if (((int)subDir.Attributes & cebdc712113594f4187e5d870d64c8f69) != 0) continue;
+                    if (((int)subDir.Attributes & FILE_ATTRIBUTE_REPARSE_POINT) != 0) continue;
 
                     if (re.IsMatch(subDir.Name.ToLower()))
                     {
-                        cba1c34ccb8a789bfa863162b8d487f97.Add(subDir);
+                        processedDirectories.Add(subDir);
                     }
                     GetSubDirectories(subDir.FullName, regex, false);
                 }
@@ -175,20 +177,20 @@ namespace MelneRia
             catch (Exception ex)
             {
                 if (!(ex is System.UnauthorizedAccessException || ex is System.Security.SecurityException || ex.Message.Contains("Access is denied : ")))
-                    this.c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "");
+                    this.logInfo.WriteError(ex, "");
                 else
                 {
-                    if (!c6d0909f89ae7655498fdf1e97acfaf88.Contains(path))
+                    if (!skippedSourceNodes.Contains(path))
                     {
-                        c6d0909f89ae7655498fdf1e97acfaf88.Add(path);
-                        this.c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Access not provided to " + path);
+                        skippedSourceNodes.Add(path);
+                        this.logInfo.WriteError(ex, "Access not provided to " + path);
                     }
-                    if (cba1c34ccb8a789bfa863162b8d487f97.Count > 0)
-                        cba1c34ccb8a789bfa863162b8d487f97.RemoveAll(a => a.FullName == rootDirInfo.FullName);
+                    if (processedDirectories.Count > 0)
+                        processedDirectories.RemoveAll(a => a.FullName == rootDirInfo.FullName);
                 }
             }
 
-            return cba1c34ccb8a789bfa863162b8d487f97;
+            return processedDirectories;
         }
 
          #region CopyLockedFile
@@ -203,15 +205,15 @@ namespace MelneRia
                 try
                 {
                     //Copy the locked file
-                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, cb9c3e931927c7f3e8a589b4baecfeb31, c809fb60290f0861f2719961f6be74a7b, cc6c295bdd88561d6429e04ce83fe4bc0, c15ef2ff381159d64fe285b70aff2d1c9, c1f257a3696d0f34514478989cc4fb0f3, new BlockCopyFileCallback(CallbackProgress));
-                    if (File.Exists(destinationPath)) Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesCopiedNormally);
+                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, processFile, logInfo, minBlockSize, useCompression, useEncryption, new BlockCopyFileCallback(BlockCopyProgressCallback));
+                    if (File.Exists(destinationPath)) Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {
-                    if (e.NativeErrorCode == c3c3492a8af24fcec92af147261c24a33 || e.NativeErrorCode == 5 || e.NativeErrorCode == c3b0fa0d3f981eb7f111db5bc724fca36)
+                    if (e.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK || e.NativeErrorCode == 5 || e.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteAlways(e.Message + ". Invoking open file agent for copy file " + sourcePath,false);
-                        Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalLockedFilesFound);
+                        logInfo.WriteAlways(e.Message + ". Invoking open file agent for copy file " + sourcePath,false);
+                        Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
 
                         bool lockTaken = false;
                             try
@@ -234,7 +236,7 @@ namespace MelneRia
                                         }
                                         catch (Exception)
                                         {
-                                            c809fb60290f0861f2719961f6be74a7b.WriteError(e);
+                                            logInfo.WriteError(e);
                                         }
                                     }
                                     finally
@@ -251,30 +253,30 @@ namespace MelneRia
                             fiTarget = new FileInfo(destinationPath);
                             if (fiTarget.Exists)
                             {
-                                Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesCopiedLocked);
-                                Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fiSource.Length);
-                                Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalCopiedSize, fiSource.Length);
+                                Interlocked.Increment(ref fileCopyArg.totalFilesCopiedLocked);
+                                Interlocked.Add(ref fileCopyArg.totalParseSize, fiSource.Length);
+                                Interlocked.Add(ref fileCopyArg.totalCopiedSize, fiSource.Length);
                             }
                             else
                             {
                                 if (errMsg.Contains("Access is denied"))
                                 {
-                                    c809fb60290f0861f2719961f6be74a7b.WriteError("VSS Error in copying locked file " + sourcePath + " Error : " + errMsg + Environment.NewLine + "Reason: Please check whether file is encrypted with some other user other than currently login user.", false);
+                                    logInfo.WriteError("VSS Error in copying locked file " + sourcePath + " Error : " + errMsg + Environment.NewLine + "Reason: Please check whether file is encrypted with some other user other than currently login user.", false);
                                 }
                                 else
-                                    c809fb60290f0861f2719961f6be74a7b.WriteError("VSS Error in copying locked file " + sourcePath + " Error : " + errMsg, false);
+                                    logInfo.WriteError("VSS Error in copying locked file " + sourcePath + " Error : " + errMsg, false);
                             }
 
                     }
                     else
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteError(e.Message + ". Error in CheckStateFile for copy file " + sourcePath, false);
+                        logInfo.WriteError(e.Message + ". Error in CheckStateFile for copy file " + sourcePath, false);
                         return;
                     }
                 }
                 catch (System.Exception ex2)
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex2, "Locked file copy Error in " + sourcePath + Environment.NewLine + errMsg);
+                    logInfo.WriteError(ex2, "Locked file copy Error in " + sourcePath + Environment.NewLine + errMsg);
                 }
             }
         }
@@ -351,26 +353,26 @@ namespace MelneRia
             {
                 if(!File.Exists(sourcePath))
                 {
-                    if(!this.cdc4fe448518da9517efb95eaa9e63d3b.Contains(sourcePath))
+                    if(!this.sourceFilesDeleted.Contains(sourcePath))
                     {
-                        this.cdc4fe448518da9517efb95eaa9e63d3b.Add(sourcePath);
-                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex,"File not exists : "+sourcePath);
+                        this.sourceFilesDeleted.Add(sourcePath);
+                        logInfo.WriteError(ex,"File not exists : "+sourcePath);
                     }
                 }
                 else if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))
                 {
-                    c2b57781f893fb6c9d6078b410301671a("_filesSecurityNotCopiedtoTarget", ref c860c7645869877284857c94374ab79ea, targetFile);
+                    WriteTolist("_filesSecurityNotCopiedtoTarget", ref filesSecurityNotApply, targetFile);
                     if (!err.Contains(ex.Message))
                         err = err + ex.Message + Environment.NewLine;
                 }
                 else
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
+                    logInfo.WriteError("Some invalid FileSystemRights found for " + sourcePath, false);
                 }
 
 
                 if(!string.IsNullOrEmpty(err))
-                c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copy Security for file " + targetFile + Environment.NewLine + err, false);
+                logInfo.WriteError("Error in Copy Security for file " + targetFile + Environment.NewLine + err, false);
             }
             RevokeAceFromFile(targetFile);
         }
@@ -390,7 +392,7 @@ namespace MelneRia
             catch (Exception)
             {
                 if(allowinherit)
-                c809fb60290f0861f2719961f6be74a7b.WriteError("Error in turning on permission inheritance for file " + targetFile, false);
+                logInfo.WriteError("Error in turning on permission inheritance for file " + targetFile, false);
             }
         }
 

@@ -1,8 +1,7 @@
 using VelveVio.BlockCopyEngine;
 using VelveVio.Common;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
-using VelveVio.FilePath;
+using static VelveVio.DAL.Enums;
 using log4net;
 using System;
 using System.Configuration;
@@ -150,10 +149,10 @@ namespace MelneRia
                     var t = ((TaskMisc)Convert.ToInt16(value));
                     switch (t)
                     {
-                        case TaskMisc.LogPath:
+                        case TaskMisc.LOG:
                             _logPath += " " + t.GetDescription();
 
-                            string dirpath = _currentTask.LogPath.Substring(0, _currentTask.LogPath.LastIndexOf(@"\"));
+                            string dirpath = Path.GetDirectoryName(_currentTask.LogPath);
 
                             if (!Directory.Exists(dirpath))
                             {
@@ -170,10 +169,10 @@ namespace MelneRia
                             }
                             _logPath = _currentTask.LogPath.ToString();
                             break;
-                        case TaskMisc.SeparateLogs:
+                        case TaskMisc.LOGAPP:
                             _splitLogFiles = true;
                             break;
-                        case TaskMisc.LogSize:
+                        case TaskMisc.LOGSIZE:
                             _logSize = _currentTask.LogSize;
                             break;
                     }
@@ -218,7 +217,7 @@ namespace MelneRia
                     _taskdal.SaveTaskRunHistory(_taskRunHistory);
 
                     _currentTask.LastRun = _taskRunHistory.ModifiedOn;
-                    if (_taskExecutionWay != TaskExecutionWay.RunAutomatic && !_currentTask.RunManual && _currentTask.RecurrenceScheduled && _currentTask.TaskRecurrence != null && Convert.ToInt16(_currentTask.TaskRecurrence.RecurType) == (int)RecurType.OneTime)
+                    if (_taskExecutionWay != TaskExecutionWay.TestingRecurrence && !_currentTask.RunManual && _currentTask.RecurrenceScheduled && _currentTask.TaskRecurrence != null && Convert.ToInt16(_currentTask.TaskRecurrence.RecurType) == (int)RecurType.ENDAFTEROCCURANCE)
                         new VelveVioRepository().UpdateTaskRecurrenceCompleted(_currentTask.TaskID);
                     if (TaskRunStarted != null)
                     {
@@ -277,6 +276,7 @@ namespace MelneRia
                     , _currentTask.Name, // add name to identify unique log file for each job
                     logFilePath);
 
+                copy.TaskRunHistoryID = _taskRunHistory.TaskRunHistoryID;
                 _currentTask.FileOperation = copy;
                 copy.FileCopyProgress += FileCopyProgress;
 
@@ -314,9 +314,9 @@ namespace MelneRia
             {
                 if (copy != null && copy.FileCopyArgument != null)
                 {
-                    var fileCopyArgClone = copy.FileCopyArgument.Clone() as FileCopyArg;
-                    var taskClone = _currentTask.Clone() as Task;
                     copy.FileCopyArgument.isJobStopped = IsJobAborted;
+                    var taskClone = _currentTask.Clone() as Task;
+                    var fileCopyArgClone = copy.FileCopyArgument.Clone() as FileCopyArg;
                     var ratherEmailSentThread = new Thread(() => SendEmailNotification(taskClone, status, fileCopyArgClone));
                     ratherEmailSentThread.IsBackground = true;
                     ratherEmailSentThread.Start();
@@ -449,7 +449,7 @@ namespace MelneRia
                 strBody = strBody.Replace("Next Run Time:", "");
 
                 crEmail.Body = strBody;
-                crEmail.IsMailToBeSent = (crEmail.IsNotifyForError || crEmail.IsNotifyForSuccess);
+                crEmail.IsMailToBeSent = status ? crEmail.IsNotifyForSuccess : crEmail.IsNotifyForError;
                 //Send it
                 email.SendMail(ref emailerror, crEmail);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BlockCopyRemotableObjects;
 using VelveVioLongPath;
-using BlockCopyEngine.Core;
 using VelveVio.Common;
 using System.Threading;
 using System.Management;
@@ -22,13 +21,13 @@ namespace MelneRia
             try
             {
                 //Make sure we aren't Canceled
-                c6b91dc99c261ead8fbfaa78a02d236bf.CancellationToken.ThrowIfCancellationRequested();
+                para.CancellationToken.ThrowIfCancellationRequested();
 
-                lock (c943b9e2b5476e4e68e4fd1bf39d3a6c5)
+                lock (lock5)
                 {
-                    lock (ca179ab6e8213cbc7de6b81250ab0cb62)
+                    lock (lock12)
                     {
-                        Interlocked.Increment(ref cac9c89a1ebed592412fb847f89a0bac3);
+                        Interlocked.Increment(ref filesInProgress);
 
                         fileInfo = new FileInfo(file);
 
@@ -42,17 +41,17 @@ namespace MelneRia
                         fileProgress.progress = 0;
                         fileProgress.status = "Copying";
 
-                        c634cdca03357436c0a10d5b21ba21869.fileProgressList.RemoveAll(delegate(FileProgress f)
+                        fileCopyArg.fileProgressList.RemoveAll(delegate(FileProgress f)
                         {
-                            return f.copyFinishTime <= fileProgress.copyStartTime && f.progress<100;
+                            return f.copyFinishTime <= fileProgress.copyStartTime && f.progress>=100;
                         });
 
-                        c634cdca03357436c0a10d5b21ba21869.fileProgressList.Add(fileProgress);
+                        fileCopyArg.fileProgressList.Add(fileProgress);
                     }
                 }
 
                 //Copy the file
-                DirectoryInfo targetFileDirectory = CreateDirectoryOnTarget(fileInfo.DirectoryName, ca66c6d355e7785030f1e86a10db1ed06, cf8e3b67cedaaecfbe3978e16d9761984);
+                DirectoryInfo targetFileDirectory = CreateDirectoryOnTarget(fileInfo.DirectoryName, thesourceDir, thedestainationDir);
 
                 var destinationFile = Path.Combine(targetFileDirectory.FullName, fileInfo.Name);
 
@@ -69,12 +68,12 @@ namespace MelneRia
                                 fileNeedToCopy = File.GetLastWriteTime(fileInfo.FullName) != File.GetLastWriteTime(destinationFile);
 
                             if (fileNeedToCopy)
-                                c809fb60290f0861f2719961f6be74a7b.WriteInfo("Attributes Length/Modified Date mismatch found for file " + fileInfo.FullName, false);
+                                logInfo.WriteInfo("Attributes Length/Modified Date mismatch found for file " + fileInfo.FullName, false);
                         }
                         else
                         {
                             fileNeedToCopy = true;
-                            c809fb60290f0861f2719961f6be74a7b.WriteInfo("File not found on target machine - " + fileInfo.FullName, false);
+                            logInfo.WriteInfo("File not found on target machine - " + fileInfo.FullName, false);
                         }
                     }
                     else
@@ -84,12 +83,12 @@ namespace MelneRia
                     {
                         if (copyingAttributes.Contains("SEC"))
                         {
-                            CopySecurityAttributes(fileInfo.FullName, destinationFile);
+                            ProcessSingleSecurityFile(fileInfo.FullName, destinationFile);
                         }
 
                         if (copyingAttributes.Contains("DATE"))
                         {
-                            CopyDateAttributes(destinationFile, fileInfo.FullName);
+                            CloneFileTimeStampWithLongPath(destinationFile, fileInfo.FullName);
                         }
                     }
 
@@ -97,21 +96,21 @@ namespace MelneRia
                     {
 
                         //check if file exists in target and its locked
-                        if (File.Exists(destinationFile) && IsFileLocked(destinationFile))
+                        if (File.Exists(destinationFile) && CheckIfFileInUseByAnotherProcess(destinationFile))
                         {
                             bool obtaintargetLogFileLock = false;
                             try
                             {
-                                Monitor.Enter(ca25890f4b9729eaf1158cd139b71e96d, ref obtaintargetLogFileLock);
-                                c809fb60290f0861f2719961f6be74a7b.WriteError("File not copied due to lock on target file " + destinationFile, false);
-                                AddinList("_filesLockedOnTarget", ref c1c44625d2e738a79a968e28250042981, destinationFile);
-                                Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesnotCopiedDuetoLockTarget);
-                                Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                                Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                                logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
+                                WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
+                                Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
+                                Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                             }
                             finally
                             {
                                 if (obtaintargetLogFileLock)
-                                    Monitor.Exit(ca25890f4b9729eaf1158cd139b71e96d);
+                                    Monitor.Exit(lock1);
                             }
 
                             return;
@@ -121,7 +120,7 @@ namespace MelneRia
                         {
                             try
                             {
-                                if (!caf3f884a377cba4531a5c26e45580591 && File.Exists(destinationFile))
+                                if (!useBlockLevelCopy && File.Exists(destinationFile))
                                 {
                                     new FileInfo(destinationFile).IsReadOnly = false;
                                     File.Delete(destinationFile);
@@ -130,45 +129,45 @@ namespace MelneRia
                             }
                             catch (Exception ex)
                             {
-                                c809fb60290f0861f2719961f6be74a7b.WriteError("Error in deleting file " + destinationFile, false);
+                                logInfo.WriteError("Error in deleting file " + destinationFile, false);
                             }
 
-                            c809fb60290f0861f2719961f6be74a7b.WriteInfo("Copying file " + fileInfo.FullName, false);
+                            logInfo.WriteInfo("Copying file " + fileInfo.FullName, false);
 
                             //Normal File Copy - it will also log
-                            if (fileInfo.Length > c04b9a5cb868b4dc19c2ae45776a6a60e)
+                            if (fileInfo.Length > currentBufferSize)
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile), 
-                                    CopyFileOptions.None, CopyProgress, CopyFileOptions.COPY_FILE_NO_BUFFERING, 
-                                    caf3f884a377cba4531a5c26e45580591, cb9c3e931927c7f3e8a589b4baecfeb31, 
-                                    c809fb60290f0861f2719961f6be74a7b, cc6c295bdd88561d6429e04ce83fe4bc0, c15ef2ff381159d64fe285b70aff2d1c9, c1f257a3696d0f34514478989cc4fb0f3, 
-                                    new BlockCopyFileCallback(CopyFileProgress));
+                                    CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, 
+                                    useBlockLevelCopy, processFile, 
+                                    logInfo, minBlockSize, useCompression, useEncryption, 
+                                    new BlockCopyFileCallback(BlockCopyProgressCallback));
                             else
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
-                                    CopyFileOptions.None, CopyProgress,
-                                    caf3f884a377cba4531a5c26e45580591, cb9c3e931927c7f3e8a589b4baecfeb31,
-                                    c809fb60290f0861f2719961f6be74a7b, cc6c295bdd88561d6429e04ce83fe4bc0, c15ef2ff381159d64fe285b70aff2d1c9, c1f257a3696d0f34514478989cc4fb0f3,
-                                    new BlockCopyFileCallback(CopyFileProgress));
+                                    CopyFileOptions.None, CopyProgressCallback,
+                                    useBlockLevelCopy, processFile,
+                                    logInfo, minBlockSize, useCompression, useEncryption,
+                                    new BlockCopyFileCallback(BlockCopyProgressCallback));
 
-                            Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesCopiedNormally);
+                            Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
                         }
                         catch (System.ComponentModel.Win32Exception Win32ex)
                         {
                             if (Win32ex is System.Net.Sockets.SocketException)
                             {
-                                Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                                Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                                 
                                 if(!copyingAttributes.Contains("FL"))
-                                    c809fb60290f0861f2719961f6be74a7b.WriteError("Socket Error - File not copied " + fileInfo.FullName, false);
+                                    logInfo.WriteError("Socket Error - File not copied " + fileInfo.FullName, false);
                             }
                             else if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == c3c3492a8af24fcec92af147261c24a33
+                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == c3b0fa0d3f981eb7f111db5bc724fca36)
+                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
                             {
                                 if (!copyingAttributes.Contains("FL"))
                                 {
-                                    c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copying Locked file " + fileInfo.FullName, false);
-                                    Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalLockedFilesFound);
+                                    logInfo.WriteError("Error in Copying Locked file " + fileInfo.FullName, false);
+                                    Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
                                 }
                                 else
                                 {
@@ -182,20 +181,20 @@ namespace MelneRia
                         }
                         catch (Exception ex)
                         {
-                            if (ex is System.IO.IOException && caf3f884a377cba4531a5c26e45580591
+                            if (ex is System.IO.IOException && useBlockLevelCopy
                                 && copyingAttributes.Contains("FL") && File.Exists(destinationFile))
                             {
                                 new FileInfo(destinationFile).IsReadOnly = false;
                                 File.Delete(destinationFile);
                             }
-                            c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in Copying file " + fileInfo.FullName);
+                            logInfo.WriteError(ex, "Error in Copying file " + fileInfo.FullName);
                         }
                     }
                     else
                     {
-                        Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesSkipped);
-                        Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalSkippedSize, fileInfo.Length);
-                        Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                        Interlocked.Increment(ref fileCopyArg.totalFilesSkipped);
+                        Interlocked.Add(ref fileCopyArg.totalSkippedSize, fileInfo.Length);
+                        Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                     }
 
                     //Below condition - if file doesnt copy normally then try vShadow
@@ -203,60 +202,60 @@ namespace MelneRia
                     {
                         if (copyingAttributes.Contains("FL") && !File.Exists(destinationFile))
                         {
-                            c809fb60290f0861f2719961f6be74a7b.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
+                            logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                                 + fileInfo.FullName, false);
 
-                            CopyFileUsingVolumeShadowCopy(fileInfo.FullName, destinationFile, cbf3db9e46a734acc5a0bc1ceacc8e705);
+                            CopyLockedFile(fileInfo.FullName, destinationFile, currentDirectory);
 
-                            if (c2acd412b3f9eef6db161a755c6f3f017.Contains(fileInfo.FullName) && File.Exists(destinationFile))
+                            if (filesNotCopiedInBlockCopy.Contains(fileInfo.FullName) && File.Exists(destinationFile))
                             {
-                                c2acd412b3f9eef6db161a755c6f3f017.Remove(fileInfo.FullName);
+                                filesNotCopiedInBlockCopy.Remove(fileInfo.FullName);
                             }
                         }
                         if (File.Exists(destinationFile))
                         {
-                            if (!c2acd412b3f9eef6db161a755c6f3f017.Contains(fileInfo.FullName))
+                            if (!filesNotCopiedInBlockCopy.Contains(fileInfo.FullName))
                             {
-                                AddinList("_filesCopiedOnTarget", ref c5f1e0623ece97566e5ecf91c0cce4d75, fileInfo.FullName);
-                                c809fb60290f0861f2719961f6be74a7b.WriteInfo("File was copied successfully " + fileInfo.FullName, false);
+                                WriteTolist("_filesCopiedOnTarget", ref completeTargetNodes, fileInfo.FullName);
+                                logInfo.WriteInfo("File was copied successfully " + fileInfo.FullName, false);
                             }
 
                             if (copyingAttributes.Contains("SEC"))
                             {
-                                CopySecurityAttributes(fileInfo.FullName, destinationFile);
+                                ProcessSingleSecurityFile(fileInfo.FullName, destinationFile);
                             }
 
                             if (copyingAttributes.Contains("DATE"))
                             {
-                                CopyDateAttributes(destinationFile, fileInfo.FullName);
+                                CloneFileTimeStampWithLongPath(destinationFile, fileInfo.FullName);
                             }
                         }
                         else
                         {
-                            c809fb60290f0861f2719961f6be74a7b.WriteError("File not copied " + fileInfo.FullName, false);
-                            c7fe6b7ab7e160c8f736fdac39caea182.Add(fileInfo.FullName);
-                            Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                            logInfo.WriteError("File not copied " + fileInfo.FullName, false);
+                            lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                            Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                         }
                     }
                 }
                 else if (copyOption.Trim() == "/MOVE")
                 {
                     //check if file exists in target and its locked
-                    if (File.Exists(destinationFile) && IsFileLocked(destinationFile))
+                    if (File.Exists(destinationFile) && CheckIfFileInUseByAnotherProcess(destinationFile))
                     {
                         bool obtaintargetLogFileLock = false;
                         try
                         {
-                            Monitor.Enter(ca25890f4b9729eaf1158cd139b71e96d, ref obtaintargetLogFileLock);
-                            c809fb60290f0861f2719961f6be74a7b.WriteError("File not copied due to lock on target file " + destinationFile, false);
-                            AddinList("_filesLockedOnTarget", ref c1c44625d2e738a79a968e28250042981, destinationFile);
-                            Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesnotCopiedDuetoLockTarget);
-                            Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                            Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                            logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
+                            WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
+                            Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
+                            Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                         }
                         finally
                         {
                             if (obtaintargetLogFileLock)
-                                Monitor.Exit(ca25890f4b9729eaf1158cd139b71e96d);
+                                Monitor.Exit(lock1);
                         }
 
                         return;
@@ -272,92 +271,92 @@ namespace MelneRia
                     }
                     catch (Exception ex)
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteError("Error in deleting file " + destinationFile, false);
+                        logInfo.WriteError("Error in deleting file " + destinationFile, false);
                     }
 
                     try
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteInfo("Copying file " + fileInfo.FullName, false);
+                        logInfo.WriteInfo("Copying file " + fileInfo.FullName, false);
 
                         //Normal File Copy - it will also log
-                        if (fileInfo.Length > c04b9a5cb868b4dc19c2ae45776a6a60e)
+                        if (fileInfo.Length > currentBufferSize)
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
-                                CopyFileOptions.None, CopyProgress, CopyFileOptions.COPY_FILE_NO_BUFFERING, caf3f884a377cba4531a5c26e45580591, 
-                                cb9c3e931927c7f3e8a589b4baecfeb31, c809fb60290f0861f2719961f6be74a7b, cc6c295bdd88561d6429e04ce83fe4bc0, c15ef2ff381159d64fe285b70aff2d1c9, c1f257a3696d0f34514478989cc4fb0f3,
-                                new BlockCopyFileCallback(CopyFileProgress));
+                                CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, useBlockLevelCopy, 
+                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                new BlockCopyFileCallback(BlockCopyProgressCallback));
                         else
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
-                                CopyFileOptions.None, CopyProgress, caf3f884a377cba4531a5c26e45580591,
-                                cb9c3e931927c7f3e8a589b4baecfeb31, c809fb60290f0861f2719961f6be74a7b, cc6c295bdd88561d6429e04ce83fe4bc0, c15ef2ff381159d64fe285b70aff2d1c9, c1f257a3696d0f34514478989cc4fb0f3,
-                                new BlockCopyFileCallback(CopyFileProgress));
-                        Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalFilesCopiedNormally);
+                                CopyFileOptions.None, CopyProgressCallback, useBlockLevelCopy,
+                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                new BlockCopyFileCallback(BlockCopyProgressCallback));
+                        Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
 
                     }
                     catch (Win32Exception Win32ex)
                     {
                         if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == c3c3492a8af24fcec92af147261c24a33
+                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == c3b0fa0d3f981eb7f111db5bc724fca36)
+                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
                         {
                             if (!copyingAttributes.Contains("FL"))
                             {
-                                c809fb60290f0861f2719961f6be74a7b.WriteError("Error in Copying Locked file " + fileInfo.FullName, false);
-                                Interlocked.Increment(ref c634cdca03357436c0a10d5b21ba21869.totalLockedFilesFound);
+                                logInfo.WriteError("Error in Copying Locked file " + fileInfo.FullName, false);
+                                Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "Error in Copying file " + fileInfo.FullName);
+                        logInfo.WriteError(ex, "Error in Copying file " + fileInfo.FullName);
 
                     }
 
                     if (copyingAttributes.Contains("FL") && !File.Exists(destinationFile))
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
+                        logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                             + fileInfo.FullName, false);
 
-                        CopyFileUsingVolumeShadowCopy(fileInfo.FullName, destinationFile, currentRunDirectoryName);
+                        CopyLockedFile(fileInfo.FullName, destinationFile, currentRunDirectoryName);
                     }
 
                     if (File.Exists(destinationFile))
                     {
-                        if (!c2acd412b3f9eef6db161a755c6f3f017.Contains(fileInfo.FullName))
+                        if (!filesNotCopiedInBlockCopy.Contains(fileInfo.FullName))
                         {
-                            AddinList("_filesCopiedOnTarget", ref c5f1e0623ece97566e5ecf91c0cce4d75, fileInfo.FullName);
-                            c809fb60290f0861f2719961f6be74a7b.WriteInfo("File was copied successfully " + fileInfo.FullName, false);
+                            WriteTolist("_filesCopiedOnTarget", ref completeTargetNodes, fileInfo.FullName);
+                            logInfo.WriteInfo("File was copied successfully " + fileInfo.FullName, false);
                         }
 
                         if (copyingAttributes.Contains("SEC"))
                         {
-                            CopySecurityAttributes(fileInfo.FullName, destinationFile);
+                            ProcessSingleSecurityFile(fileInfo.FullName, destinationFile);
                         }
 
                         if (copyingAttributes.Contains("DATE"))
                         {
-                            CopyDateAttributes(destinationFile, fileInfo.FullName);
+                            CloneFileTimeStampWithLongPath(destinationFile, fileInfo.FullName);
                         }
 
                         if (File.Exists(fileInfo.FullName))
                         {
-                            cd97cbdb271f0e11f0f887114c9f2461b.Add(fileInfo.FullName);
+                            lock (lock1) completeSourceNodes.Add(fileInfo.FullName);
                         }
                     }
                     else
                     {
-                        c809fb60290f0861f2719961f6be74a7b.WriteError("File not moved " + fileInfo.FullName, false);
-                        c7fe6b7ab7e160c8f736fdac39caea182.Add(fileInfo.FullName);
-                        Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                        logInfo.WriteError("File not moved " + fileInfo.FullName, false);
+                        lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                        Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                     }
                 }
             }
             catch (System.IO.PathTooLongException ptle)
             {
-                if (fileInfo != null && !c7fe6b7ab7e160c8f736fdac39caea182.Contains(fileInfo.FullName))
+                if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName))
                 {
-                    c7fe6b7ab7e160c8f736fdac39caea182.Add(fileInfo.FullName);
-                    Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                    skippedTargetNodes.Add(fileInfo.FullName);
+                    Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                 }
             }
             catch (Exception ex)
@@ -366,68 +365,66 @@ namespace MelneRia
                 {
                     if (!File.Exists(fileInfo.FullName))
                     {
-                        if (!cdc4fe448518da9517efb95eaa9e63d3b.Contains(fileInfo.FullName))
+                        if (!sourceFilesDeleted.Contains(fileInfo.FullName))
                         {
-                            cdc4fe448518da9517efb95eaa9e63d3b.Add(fileInfo.FullName);
+                            sourceFilesDeleted.Add(fileInfo.FullName);
                         }
                     }
                     else
                     {
-                        if (fileInfo != null && !c7fe6b7ab7e160c8f736fdac39caea182.Contains(fileInfo.FullName) && File.Exists(fileInfo.FullName))
+                        if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName) && File.Exists(fileInfo.FullName))
                         {
-                            if (!c2acd412b3f9eef6db161a755c6f3f017.Contains(fileInfo.FullName))
-                                c7fe6b7ab7e160c8f736fdac39caea182.Add(fileInfo.FullName);
+                            if (!filesNotCopiedInBlockCopy.Contains(fileInfo.FullName))
+                                skippedTargetNodes.Add(fileInfo.FullName);
 
-                            Interlocked.Add(ref c634cdca03357436c0a10d5b21ba21869.totalParseSize, fileInfo.Length);
+                            Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
 
-                            c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "");
+                            logInfo.WriteError(ex, "");
                         }
                     }
                 }
                 catch (Exception innerEx)
                 {
-                    c809fb60290f0861f2719961f6be74a7b.WriteError(ex, "");
+                    logInfo.WriteError(ex, "");
                 }
 
             }
             finally
             {
-                FlushLoggedDataToFile();
-
                 bool obtainLogFileLock = false;
 
                 try
                 {
-                    Monitor.Enter(ca25890f4b9729eaf1158cd139b71e96d, ref obtainLogFileLock);
+                    Monitor.Enter(lock1, ref obtainLogFileLock);
 
-                    c634cdca03357436c0a10d5b21ba21869.lastFileProcessed = file;
-                    c634cdca03357436c0a10d5b21ba21869.totalRemainingFilestoProcess = Interlocked.Read(ref c634cdca03357436c0a10d5b21ba21869.totalRemainingFilestoProcess) - 1;
-                    c634cdca03357436c0a10d5b21ba21869.totalProcessedFiles = Interlocked.Read(ref c634cdca03357436c0a10d5b21ba21869.totalFilestoProcess) - Interlocked.Read(ref c634cdca03357436c0a10d5b21ba21869.totalRemainingFilestoProcess);
-                    if (c7fe6b7ab7e160c8f736fdac39caea182 != null)
+                    fileCopyArg.lastFileProcessed = file;
+                    fileCopyArg.totalRemainingFilestoProcess = Interlocked.Read(ref fileCopyArg.totalRemainingFilestoProcess) - 1;
+                    fileCopyArg.totalProcessedFiles = Interlocked.Read(ref fileCopyArg.totalFilestoProcess) - Interlocked.Read(ref fileCopyArg.totalRemainingFilestoProcess);
+                    if (skippedTargetNodes != null)
 
-                        c634cdca03357436c0a10d5b21ba21869.totalFilesnotCopiedDuetoError = c7fe6b7ab7e160c8f736fdac39caea182.Count;
+                        fileCopyArg.totalFilesnotCopiedDuetoError = skippedTargetNodes.Count;
 
-                    if (c1c44625d2e738a79a968e28250042981 != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalFilesnotCopiedDuetoLockTarget = c7469593a8c955ea8ce7aa6a377063838;
+                    if (filesLockedOnTarget != null)
+                        fileCopyArg.totalFilesnotCopiedDuetoLockTarget = totalFilesLockedOnTarget;
 
-                    if (c2acd412b3f9eef6db161a755c6f3f017 != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalFilesnotCopiedDuetoErrorinBlockCopy = c2acd412b3f9eef6db161a755c6f3f017.Count;
+                    if (filesNotCopiedInBlockCopy != null)
+                        fileCopyArg.totalFilesnotCopiedDuetoErrorinBlockCopy = filesNotCopiedInBlockCopy.Count;
 
-                    if (c5f1e0623ece97566e5ecf91c0cce4d75 != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalFilesCopied = cb6108c565e32509fdb57a2a4f580ffe6;
+                    if (completeTargetNodes != null)
+                        fileCopyArg.totalFilesCopied = totalFilesCopiedOnTarget;
 
-                    if (cdc4fe448518da9517efb95eaa9e63d3b != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalSourceFilesDeletedinMidofOperation = cdc4fe448518da9517efb95eaa9e63d3b.Count;
+                    if (sourceFilesDeleted != null)
+                        fileCopyArg.totalSourceFilesDeletedinMidofOperation = sourceFilesDeleted.Count;
 
-                    if (c11fe8534ca9484e46fe8b6720576ada1 != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalSourceDirDeletedinMidofOperation = c11fe8534ca9484e46fe8b6720576ada1.Count;
+                    if (sourceDirsDeleted != null)
+                        fileCopyArg.totalSourceDirDeletedinMidofOperation = sourceDirsDeleted.Count;
 
-                    if (c6d0909f89ae7655498fdf1e97acfaf88 != null)
-                        c634cdca03357436c0a10d5b21ba21869.totalDirectoriesNotDiscovered = c6d0909f89ae7655498fdf1e97acfaf88.Count;
+                    if (skippedSourceNodes != null)
+                        fileCopyArg.totalDirectoriesNotDiscovered = skippedSourceNodes.Count;
 
-                    lock (ca179ab6e8213cbc7de6b81250ab0cb62)
+                    lock (lock12)
                     {
-                        FileProgress fileProgress = c634cdca03357436c0a10d5b21ba21869.fileProgressList.Where(delegate(FileProgress f)
+                        FileProgress fileProgress = fileCopyArg.fileProgressList.Where(delegate(FileProgress f)
                         {
                             return (f.fileSize==0?f.progress == 0 : f.progress>0)
                                 && f.copyFinishTime.Date < new DateTime(2000, 01, 01);
@@ -443,15 +440,14 @@ namespace MelneRia
                             fileProgress.status = "Complete";
 
                         }
-                        CheckLogDescriptorsOnThisClass();
                     }
 
-                    Interlocked.Decrement(ref cac9c89a1ebed592412fb847f89a0bac3);
+                    Interlocked.Decrement(ref filesInProgress);
                 }
                 finally
                 {
                     if (obtainLogFileLock)
-                        Monitor.Exit(ca25890f4b9729eaf1158cd139b71e96d);
+                        Monitor.Exit(lock1);
                 }
             }
         }

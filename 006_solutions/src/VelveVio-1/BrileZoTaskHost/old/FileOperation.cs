@@ -9,7 +9,6 @@ using System.Management;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using VelveVioLongPath;
-using vShadow;
 using Microsoft.Win32.SafeHandles;
 using System.ServiceProcess;
 namespace MelneRia
@@ -60,7 +59,7 @@ namespace MelneRia
                         try
                         {
                             if (!Directory.Exists(_destination))
-                                CreateDirectories(new DirectoryInfo(_destination), true);
+                                CreateDirectory(new DirectoryInfo(_destination), true);
                         }
                         catch (Exception ex)
                         {
@@ -71,12 +70,12 @@ namespace MelneRia
 
                     string connetionString = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
 
-                    _uncPath = _destination;
+                    thedestainationDir = _destination;
 
                     try
                     {
                         if (!Directory.Exists(_destination))
-                            CreateDirectories(new DirectoryInfo(_destination), true);
+                            CreateDirectory(new DirectoryInfo(_destination), true);
                     }
                     catch (Exception ex)
                     {
@@ -94,7 +93,7 @@ namespace MelneRia
             }
 
             if (errors != string.Empty)
-                logger.WriteAlways(errors, false);
+                logInfo.WriteAlways(errors, false);
 
             return errors == string.Empty;
         }
@@ -199,13 +198,13 @@ namespace MelneRia
             {
                 if (!Directory.Exists(srcdir))
                 {
-                    if (!c11fe8534ca9484e46fe8b6720576ada1.Contains(srcdir))
+                    if (!sourceDirsDeleted.Contains(srcdir))
                     {
-                        c11fe8534ca9484e46fe8b6720576ada1.Add(srcdir);
+                        sourceDirsDeleted.Add(srcdir);
                     }
                 }
                 else
-                    logger.WriteError(ex, "Error in copying Dir Attributes for directory " + srcdir);
+                    logInfo.WriteError(ex, "Error in copying Dir Attributes for directory " + srcdir);
             }
         }
         List<FileInfo> VerifyFilesWithSystemFile(String[] _files)
@@ -219,7 +218,7 @@ namespace MelneRia
                 }
                 catch (Exception ex)
                 {
-                    logger.WriteError(ex, "error in " + file);
+                    logInfo.WriteError(ex, "error in " + file);
                 }
             }
             return fileinfolist;
@@ -253,17 +252,17 @@ namespace MelneRia
         }
         private void CollectDirectory(String fullname, List<string> directoryCollection, List<string> filesCollection)
         {
-            po.CancellationToken.ThrowIfCancellationRequested();
-            if (IsDirectory(fullname))
+            para.CancellationToken.ThrowIfCancellationRequested();
+            if (Directory.Exists(fullname))
             {
-                lock (_TotalEstTimeLock)
+                lock (lock1)
                 {
                     directoryCollection.Add(fullname);
                 }
             }
             else
             {
-                lock (_TotalEstTimeLock)
+                lock (lock1)
                 {
                     filesCollection.Add(fullname);
                 }
@@ -322,102 +321,102 @@ namespace MelneRia
             switch (listname)
             {
                 case "_filesNotAttributeSetOnTarget":
-                    System.Threading.Interlocked.Increment(ref _filesNotAttributeSetOnTarget);
-                    lock (_filesNotAttributeSetOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalFilesAttributesOrSecurityNotSetOnTarget);
+                    lock (lock2)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                         {
                             listReference.Add(value);
                         }
                         else
-                            WriteFilesOnFile(_filesNotAttributeSetOnTargetList, value);
+                            WriteFilesOnFile(LogfilesAttributesOrSecurityNotSetOnTarget, value);
                     }
                     break;
                 case "_filesNotSyncOnTarget":
-                    System.Threading.Interlocked.Increment(ref _filesNotSyncOnTarget);
-                    lock (_filesNotSyncOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalFilesNotSyncedOnTarget);
+                    lock (lock3)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_filesNotSyncOnTargetList, value);
+                            WriteFilesOnFile(LogfilesNotSyncedOnTarget, value);
                     }
                     break;
                 case "_filesLockedOnTarget":
-                    System.Threading.Interlocked.Increment(ref _filesLockedOnTarget);
-                    lock (_filesLockedOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalFilesLockedOnTarget);
+                    lock (lock4)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_filesLockedOnTargetList, value);
+                            WriteFilesOnFile(LogfilesLockedOnTarget, value);
                     }
                     break;
                 case "_dirsNotSyncOnTarget":
-                    System.Threading.Interlocked.Increment(ref _dirsNotSyncOnTarget);
-                    lock (_dirsNotSyncOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalDirectoriesNotSyncedOnTarget);
+                    lock (lock6)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_dirsNotSyncOnTargetList, value);
+                            WriteFilesOnFile(logDirectoriesNotSyncedOntarget, value);
                     }
                     break;
                 case "_filesSyncOnTarget":
-                    System.Threading.Interlocked.Increment(ref _filesSyncOnTarget);
-                    lock (_filesSyncOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref TotalFilesSyncedOnTarget);
+                    lock (lock7)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_filesSyncOnTargetList, value);
+                            WriteFilesOnFile(LogfilesSyncedOnTarget, value);
                     }
                     break;
                 case "_dirsSyncOnTarget":
-                    System.Threading.Interlocked.Increment(ref _dirsSyncOnTarget);
-                    lock (_dirsSyncOnTargetLock)
+                    System.Threading.Interlocked.Increment(ref TotalDirectoriesSyncedOnTarget);
+                    lock (lock8)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_dirsSyncOnTargetList, value);
+                            WriteFilesOnFile(LogdirectoriesSyncedOnTarget, value);
                     }
                     break;
                 case "_filesNotDeleteOnSourceAfterMove":
-                    System.Threading.Interlocked.Increment(ref _filesNotDeleteOnSourceAfterMove);
-                    lock (_filesNotDeleteOnSourceAfterMoveLock)
+                    System.Threading.Interlocked.Increment(ref totalFilesNotDeletedOnSource);
+                    lock (lock9)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_filesNotDeleteOnSourceAfterMoveList, value);
+                            WriteFilesOnFile(LogfilesNotDeletedOnSource, value);
                     }
                     break;
                 case "_filesSecurityNotCopiedtoTarget":
-                    System.Threading.Interlocked.Increment(ref _filesSecurityNotCopiedtoTarget);
-                    lock (_fileSecurityNotCopiedtoTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalFilesSecurityNotAppliedOnTarget);
+                    lock (lock10)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_filesSecurityNotCopiedtoTargetList, value);
+                            WriteFilesOnFile(LogfilesSecurityNotAppliedOnTarget, value);
                     }
                     break;
                 case "_dirsSecurityNotCopiedtoTarget":
-                    System.Threading.Interlocked.Increment(ref _dirsSecurityNotCopiedtoTarget);
-                    lock (_dirsSecurityNotCopiedtoTargetLock)
+                    System.Threading.Interlocked.Increment(ref totalDirsSecurityNotAppliedOnTarget);
+                    lock (lock11)
                     {
-                        if (_isSetUpCompleted == false)
+                        if (logInSplitFiles == false)
                             listReference.Add(value);
                         else
-                            WriteFilesOnFile(_dirsSecurityNotCopiedtoTargetList, value);
+                            WriteFilesOnFile(LogdirsSecurityNotAppliedOnTarget, value);
                     }
                     break;
                 case "_filesCopiedOnTarget":
-                    System.Threading.Interlocked.Increment(ref _filesCopiedOnTarget);
+                    System.Threading.Interlocked.Increment(ref totalFilesCopiedOnTarget);
                     break;
                 default:
-                    logger.WriteError(listname + " list not found.", false);
+                    logInfo.WriteError(listname + " list not found.", false);
                     break;
             }
         }
@@ -453,7 +452,7 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                logger.WriteError(ex);
+                logInfo.WriteError(ex);
             }
             return false;
         }

@@ -31,6 +31,7 @@ namespace MelneRia
      
         public System.DateTime lastTimeofRaisedEvent = System.DateTime.MinValue;
         public List<FileProgress> fileProgressList = new List<FileProgress>();
+        public List<string> ExcludeDirectories = new List<string>();
 
         public DateTime nextTriggerdate = System.DateTime.MinValue;
         // ETA
