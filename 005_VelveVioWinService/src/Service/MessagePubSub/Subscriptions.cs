@@ -81,7 +81,7 @@ namespace Startup
                 if (Subscribers.ContainsKey(c_strTopicName))
                 {
                     //Check if the subscriber has already been added for the topic
-                    if (!Subscribers[c_strTopicName].Contains(c_objSubsCallback))
+                    if (!Subscribers[c_strTopicName].Exists(s => ReferenceEquals(s, c_objSubsCallback)))
                     {
                         //Add the subscriber to the list                        
                         Subscribers[c_strTopicName].Add(c_objSubsCallback);
@@ -121,9 +121,9 @@ namespace Startup
                 if (Subscribers.ContainsKey(c_strTopicName))
                 {
                     //Remove the subscriber from the list
-                    if (Subscribers[c_strTopicName].Contains(c_objSubsCallback))
+                    if (Subscribers[c_strTopicName].Exists(s => ReferenceEquals(s, c_objSubsCallback)))
                     {
-                        Subscribers[c_strTopicName].Remove(c_objSubsCallback);
+                        Subscribers[c_strTopicName].RemoveAll(s => ReferenceEquals(s, c_objSubsCallback));
                     }
                 }
             }

@@ -69,7 +69,7 @@ namespace CyveDor
             hostSubscriptionService.Open();
             hostSubscriptionCallbackService.Open();
 
-            _TaskScheduler = new TaskScheduler(VelveVio.DAL.Enums.TaskExecutionWay.Windows);
+            _TaskScheduler = new TaskScheduler(VelveVio.DAL.Enums.TaskExecutionWay.OnService);
             _TaskScheduler.OnProgress -= new TaskScheduler.TaskSchedulerProgressEventHandler(_TaskScheduler_OnProgress);
             _TaskScheduler.OnProgress += new TaskScheduler.TaskSchedulerProgressEventHandler(_TaskScheduler_OnProgress);
             _TaskScheduler.Enabled = true;

@@ -114,7 +114,7 @@ namespace CyveDor
                 var testPayload = new Payload<TaskData>();
                 TaskID++;
 
-                MelneRia.FileCopyArg oFileCopyArg = new MelneRia.FileCopyArg(VelveVio.DAL.Enums.TaskExecutionWay.Windows);
+                MelneRia.FileCopyArg oFileCopyArg = new MelneRia.FileCopyArg(VelveVio.DAL.Enums.TaskExecutionWay.OnService);
                 oFileCopyArg.taskID = TaskID;
                 var objTaskData = new TaskData(oFileCopyArg);
 
