@@ -66,7 +66,7 @@ namespace VelveVio
         {
             InitializeComponent();
             Text = Singleton.applicationName;
-            DatabasePath = Path.Combine(Application.StartupPath, ConfigurationManager.AppSettings["DatabaseFile"] ?? "VelveVio.sdf").Replace('/', '\\');
+            DatabasePath = BaseRepository.ConnectionString.Split(';')[0].Split('=')[1].Trim().Replace('/', '\\');
 
             VelveVioRepository repository = new VelveVioRepository();
             RunAsAccountType = (repository.GetSystemConfig("RunAsAccountType") ?? new List<SystemConfig>()).FirstOrDefault() ?? new SystemConfig() { Name = "RunAsAccountType", Value = "0" };

@@ -583,7 +583,7 @@ namespace VelveVio
             bool IsAbortNeeded = false;
             bool IsSystemProcessRunning = false;
             string displayMsg = string.Empty;
-            if (IsApplicationRunning() && IsRunningWindowsService(global::VelveVio.Common.Singleton.RichCopyServiceName))
+            if (IsAutoBackupAllowed() && IsRunningWindowsService(global::VelveVio.Common.Singleton.RichCopyServiceName))
             {
                 displayMsg = "Please stop the service before restoring the database and start the service after restoring. Try after stopping the " + global::VelveVio.Common.Singleton.applicationName + " service."; 
                 MessageBox.Show(displayMsg, Singleton.applicationName, System.Windows.Forms.MessageBoxButtons.OK);
