@@ -64,10 +64,8 @@ namespace VelveVio
             this.chkDbBkUp = new System.Windows.Forms.CheckBox();
             this.funcTypeCombo = new System.Windows.Forms.ComboBox();
             this.tmPckrFuncTime = new System.Windows.Forms.DateTimePicker();
-            this.txtBackUpPath = new System.Windows.Forms.TextBox();
-            this.btnSetAutoBackUpFolder = new System.Windows.Forms.Button();
-            this.lblLoggingRetention = new System.Windows.Forms.Label();
             this.txtboxLoggingRetention = new System.Windows.Forms.TextBox();
+            this.btnSetAutoBackUpFolder = new System.Windows.Forms.Button();
             this.lblConcurrent = new System.Windows.Forms.Label();
             this.numericUpConcurrent = new System.Windows.Forms.NumericUpDown();
             this.btnChangeConcurrency = new System.Windows.Forms.Button();
@@ -252,9 +250,9 @@ namespace VelveVio
             // grpBackUp
             // 
             this.grpBackUp.Location = new System.Drawing.Point(490, 10);
-            this.grpBackUp.Size = new System.Drawing.Size(460, 170);
+            this.grpBackUp.Size = new System.Drawing.Size(460, 100);
             this.grpBackUp.Text = "Database backup";
-            this.grpBackUp.Controls.AddRange(new System.Windows.Forms.Control[] { this.chkDbBkUp, this.funcTypeCombo, this.tmPckrFuncTime, this.txtBackUpPath, this.btnSetAutoBackUpFolder, this.lblLoggingRetention, this.txtboxLoggingRetention });
+            this.grpBackUp.Controls.AddRange(new System.Windows.Forms.Control[] { this.chkDbBkUp, this.funcTypeCombo, this.tmPckrFuncTime, this.txtboxLoggingRetention, this.btnSetAutoBackUpFolder });
             this.chkDbBkUp.Location = new System.Drawing.Point(12, 22);
             this.chkDbBkUp.Size = new System.Drawing.Size(200, 22);
             this.chkDbBkUp.Text = "Automatic backup every";
@@ -269,18 +267,13 @@ namespace VelveVio
             this.tmPckrFuncTime.Location = new System.Drawing.Point(290, 22);
             this.tmPckrFuncTime.Size = new System.Drawing.Size(120, 22);
             this.tmPckrFuncTime.ValueChanged += new System.EventHandler(this.dtpTime_ValueChanged);
-            this.txtBackUpPath.Location = new System.Drawing.Point(12, 56);
-            this.txtBackUpPath.Size = new System.Drawing.Size(360, 22);
-            this.txtBackUpPath.LostFocus += new System.EventHandler(this.txtBackUpPath_LostFocus);
+            this.txtboxLoggingRetention.Location = new System.Drawing.Point(12, 56);
+            this.txtboxLoggingRetention.Size = new System.Drawing.Size(360, 22);
+            this.txtboxLoggingRetention.LostFocus += new System.EventHandler(this.txtBackUpPath_LostFocus);
             this.btnSetAutoBackUpFolder.Location = new System.Drawing.Point(380, 55);
             this.btnSetAutoBackUpFolder.Size = new System.Drawing.Size(60, 24);
             this.btnSetAutoBackUpFolder.Text = "...";
             this.btnSetAutoBackUpFolder.Click += new System.EventHandler(this.btnSetAutoBackUpFolder_Click);
-            this.lblLoggingRetention.Location = new System.Drawing.Point(12, 92);
-            this.lblLoggingRetention.Size = new System.Drawing.Size(200, 20);
-            this.lblLoggingRetention.Text = "Log retention";
-            this.txtboxLoggingRetention.Location = new System.Drawing.Point(220, 90);
-            this.txtboxLoggingRetention.Size = new System.Drawing.Size(60, 22);
             this.lblConcurrent.Location = new System.Drawing.Point(490, 196);
             this.lblConcurrent.Size = new System.Drawing.Size(200, 20);
             this.lblConcurrent.Text = "Concurrent jobs";
@@ -386,10 +379,8 @@ namespace VelveVio
         private System.Windows.Forms.CheckBox chkDbBkUp;
         private System.Windows.Forms.ComboBox funcTypeCombo;
         private System.Windows.Forms.DateTimePicker tmPckrFuncTime;
-        private System.Windows.Forms.TextBox txtBackUpPath;
-        private System.Windows.Forms.Button btnSetAutoBackUpFolder;
-        private System.Windows.Forms.Label lblLoggingRetention;
         private System.Windows.Forms.TextBox txtboxLoggingRetention;
+        private System.Windows.Forms.Button btnSetAutoBackUpFolder;
         private System.Windows.Forms.Label lblConcurrent;
         private System.Windows.Forms.NumericUpDown numericUpConcurrent;
         private System.Windows.Forms.Button btnChangeConcurrency;

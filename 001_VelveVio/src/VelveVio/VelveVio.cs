@@ -115,13 +115,13 @@ namespace VelveVio
                     string logRetention = string.Empty;
                     if (AutoBackUpInfo != null)
                     {
-                        chkLog = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Name == "databackupfunctionoption").FirstOrDefault().Value.ToString());
-                        funcType = AutoBackUpInfo.Where(W => W.Name == "databackupfunctiontype").FirstOrDefault().Value.ToString();
+                        chkLog = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Name == "AutoBackUp").FirstOrDefault().Value.ToString());
+                        funcType = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpDays").FirstOrDefault().Value.ToString();
 
-                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Name == "databackuptime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out funcTime);
+                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Name == "AutoBackUpTime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out funcTime);
                         if (funcTime == DateTime.MinValue) funcTime = DateTime.Now;
 
-                        logRetention = AutoBackUpInfo.Where(W => W.Name == "logretention").FirstOrDefault().Value.ToString();
+                        logRetention = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpFolder").FirstOrDefault().Value.ToString();
                     }
                     this.chkDbBkUp.Checked = chkLog;
                     this.funcTypeCombo.SelectedItem = funcType;
@@ -136,6 +136,8 @@ namespace VelveVio
                     ShowButtonsForConfigurationTab(false);
 
                     string q = string.Format("Win32_Service.Name='{0}'", Singleton.RichCopyServiceName);
+                    try
+                    {
                     using (ManagementObject service = new ManagementObject(new ManagementPath(q)))
                     {
                         string currserviceAccount = Convert.ToString(service["startname"]);
@@ -145,6 +147,11 @@ namespace VelveVio
                             RunAsUser defaultUserSelected = RunAsUsers.Where(u => (((u.Domain ?? "") != "" ? u.Domain : ".") + "\\" + u.UserName).ToUpper() == currserviceAccount.ToUpper()).FirstOrDefault();
                             if (defaultUserSelected != null) RadDefaultCompanyAccount.Checked = true; else RadLocalSystemAccount.Checked = true;
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog("Win32_Service startname", ex);
                     }
 
                     _OnLoadConfigActions();

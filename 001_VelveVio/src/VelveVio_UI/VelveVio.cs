@@ -433,7 +433,7 @@ namespace VelveVio
                 if (!ex.Message.Contains("was not found on"))
                     this.WriteLog(ex.Message, null);
                 msrServiceNotInstalled = "The specified service does not exist as an installed service";
-                if (ex.InnerException.Message.Equals(msrServiceNotInstalled))
+                if ((ex.InnerException ?? ex).Message.Equals(msrServiceNotInstalled))
                 {
                     btnStopAction.Enabled = btnSchAction.Enabled = true;
                     RadDefaultCompanyAccount.Enabled = true;
@@ -531,7 +531,7 @@ namespace VelveVio
 
             if (!string.IsNullOrEmpty(selectedFolder))
             {
-                txtBackUpPath.Text = selectedFolder;
+                txtboxLoggingRetention.Text = selectedFolder;
             }
         }
 
@@ -556,7 +556,7 @@ namespace VelveVio
         /// <param name="e">object type:e</param>
         private void txtBackUpPath_LostFocus(object sender, EventArgs e)
         {
-            SaveConfigurationValue("AutoBackUpFolder", txtBackUpPath.Text.ToString());
+            SaveConfigurationValue("AutoBackUpFolder", txtboxLoggingRetention.Text.ToString());
         }
 
         /// <summary>
