@@ -40,7 +40,7 @@ namespace MelneRia.Helper
             int dayDiff = (int)time.DayOfWeek - (int)dfi.FirstDayOfWeek;
             // Ensure a positive value.
             dayDiff = (7 + dayDiff) % 7;
-            return time.AddDays(-dayDiff);
+            return time.AddDays(-dayDiff).Date;
         }
 
         public static DateTime StartOfNextWeek(this DateTime time)
