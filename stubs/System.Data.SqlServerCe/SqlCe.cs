@@ -10,7 +10,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    /// <summary>A connection to a database file; the file must exist (see <see cref="SqlCeEngine"/>).</summary>
+    /// <summary>A connection to a database file (a relative path is taken from the program's folder); the file must exist (see <see cref="SqlCeEngine"/>).</summary>
     public class SqlCeConnection : IDisposable
     {
         internal readonly SqliteConnection Inner;
@@ -25,7 +25,7 @@ namespace System.Data.SqlServerCe
         internal static string DataSource(string connectionString)
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
-            return Path.GetFullPath(Convert.ToString(builder["Data Source"]));
+            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Convert.ToString(builder["Data Source"])));
         }
 
         public ConnectionState State { get { return Inner.State; } }

@@ -25,7 +25,8 @@ namespace VelveVio.DAL
         #region Properties
 
         /// <summary>
-        /// The job database: the connection string "VelveVio" of app.config, else VelveVio.sdf in the program's folder.
+        /// The job database: the connection string "VelveVio" of app.config (a relative path is taken from the
+        /// program's folder), else VelveVio.sdf in the program's folder.
         /// </summary>
         public static string ConnectionString
         {
@@ -35,7 +36,7 @@ namespace VelveVio.DAL
                 {
                     ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings["VelveVio"];
                     _connectionString = setting != null ? setting.ConnectionString
-                        : "Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelveVio.sdf");
+                        : "Data Source=VelveVio.sdf";
                 }
                 return _connectionString;
             }
@@ -72,7 +73,7 @@ namespace VelveVio.DAL
         static void CreateDatabase(string cs)
         {
             DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = cs };
-            if (File.Exists(Convert.ToString(builder["Data Source"])))
+            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Convert.ToString(builder["Data Source"]))))
                 return;
 
             using (SqlCeEngine engine = new SqlCeEngine(cs))
