@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using MelneRia;
+using VelveVio.DAL;
+using Xunit;
+
+namespace VelveVio.Tests
+{
+    // The scheduler on a fresh database; its jobs copy between temporary folders.
+    public class SchedulerTests : IDisposable
+    {
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "VelveVioScheduler" + Guid.NewGuid().ToString("N"));
+        readonly VelveVioRepository _repository;
+        readonly BlockingCollection<FileCopyArg> _completed = new BlockingCollection<FileCopyArg>();
+        TaskScheduler _scheduler;
+
+        public SchedulerTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "src"));
+            File.WriteAllText(Path.Combine(_folder, "src", "a.txt"), "a");
+            ResetConnection();
+            BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
+            _repository = new VelveVioRepository();
+            _repository.UpdateSchema();
+        }
+
+        public void Dispose()
+        {
+            if (_scheduler != null)
+                _scheduler.Enabled = false;
+            Thread.Sleep(200);
+            ResetConnection();
+            Directory.Delete(_folder, true);
+        }
+
+        static void ResetConnection()
+        {
+            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
+            instance.SetValue(null, null);
+        }
+
+        Task Save(Action<Task> setup)
+        {
+            var task = new Task { Name = "job" + Guid.NewGuid().ToString("N"), Source = Path.Combine(_folder, "src"), Destination = Path.Combine(_folder, "dst"),
+                OptionKey = "0", Status = true, StartDateTime = DateTime.Now.AddSeconds(2), IsNew = true };
+            setup(task);
+            string error = "";
+            Assert.True(_repository.SaveTask(ref error, task), error);
+            return task;
+        }
+
+        TaskScheduler Start(Enums.TaskExecutionWay way)
+        {
+            _scheduler = new TaskScheduler(way);
+            _scheduler.TaskCompleted += (sender, e) => _completed.Add(e.FileCopyArg);
+            _scheduler.Enabled = true;
+            return _scheduler;
+        }
+
+        string[] History(Task task)
+        {
+            return _repository.GetTaskRunHistory().Where(h => h.TaskID == task.TaskID).Select(h => h.Status).ToArray();
+        }
+
+        [Fact]
+        public void DueServiceJobRunsOnceButNotDisabledManualOrLoggedInUserJobs()
+        {
+            Task due = Save(t => { });
+            Task disabled = Save(t => t.JobStatus = 1), manual = Save(t => t.RunManual = true), guiJob = Save(t => t.Status = false);
+            Start(Enums.TaskExecutionWay.OnService);
+
+            FileCopyArg completed;
+            Assert.True(_completed.TryTake(out completed, 20000));
+            Assert.Equal(due.TaskID, completed.taskID);
+            Assert.False(_completed.TryTake(out completed, 3000));
+            Assert.Equal(new[] { "Successful" }, History(due));
+            Assert.Empty(History(disabled).Concat(History(manual)).Concat(History(guiJob)));
+        }
+
+        [Fact]
+        public void DailyRecurrenceTriggersOnItsNextDayAtItsTime()
+        {
+            // every second day from three days ago at 06:30: next is tomorrow 06:30
+            Task daily = Save(t => { t.RecurrenceScheduled = true; t.TaskRecurrence = new TaskRecurrence { Recur = "1", RecurKey = "0", RecurValue = "2",
+                RecurType = "0", RecurStartDate = DateTime.Today.AddDays(-3).AddHours(15), StartTime = DateTime.Today.AddHours(6.5) }; });
+            var triggers = new BlockingCollection<TriggerItem>();
+            _scheduler = new TaskScheduler(Enums.TaskExecutionWay.OnService);
+            _scheduler.OnProgress += (sender, e) => { if (e.Item != null) triggers.Add(e.Item); };
+            _scheduler.Enabled = true;
+
+            TriggerItem item;
+            Assert.True(triggers.TryTake(out item, 10000));
+            Assert.Equal(new object[] { daily.TaskID, DateTime.Today.AddDays(1).AddHours(6.5) }, new object[] { item.ScheduleItemID, item.TriggerTime });
+        }
+
+        [Fact]
+        public void CreateSchedulerItemRunsManualJobNow()
+        {
+            Task manual = Save(t => { t.RunManual = true; t.Status = false; });
+            Start(Enums.TaskExecutionWay.LoggedInUser).CreateSchedulerItem(manual);
+
+            FileCopyArg completed;
+            Assert.True(_completed.TryTake(out completed, 20000));
+            Assert.Equal(new object[] { manual.TaskID, "Successful" }, new object[] { completed.taskID, completed.status });
+            Assert.True(File.Exists(Path.Combine(_folder, "dst", "a.txt")));
+        }
+
+        [Fact]
+        public void KillTaskStopsRunningJobAndHistorySaysStopped()
+        {
+            Task manual = Save(t => t.RunManual = true);
+            var started = new ManualResetEvent(false);
+            Start(Enums.TaskExecutionWay.LoggedInUser).OnProgress += (sender, e) =>
+            {
+                // hold the run at its start as a long copy would
+                if (e.FileCopyArg != null && e.FileCopyArg.status == "Queued")
+                {
+                    started.Set();
+                    Thread.Sleep(Timeout.Infinite);
+                }
+            };
+            _scheduler.CreateSchedulerItem(manual);
+            Assert.True(started.WaitOne(20000));
+            _scheduler.KillTask(manual);
+
+            FileCopyArg completed;
+            Assert.True(_completed.TryTake(out completed, 20000));
+            Assert.Equal("Stopped", completed.status);
+            Assert.Equal(new[] { "Stopped" }, History(manual));
+        }
+    }
+}
