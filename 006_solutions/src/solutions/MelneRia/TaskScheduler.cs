@@ -364,7 +364,11 @@ namespace MelneRia
                 var taskRun = new TaskRun(task, _taskExecutionWay);
                 taskRun.TaskRunStarted += (sender, e) => Raise(OnProgress, new TaskSchedulerEventArgs(null, DateTime.Now) { FileCopyArg = e });
                 taskRun.TaskRunProgress += (sender, e) => Raise(OnProgress, new TaskSchedulerEventArgs(null, DateTime.Now) { FileCopyArg = e });
-                taskRun.TaskRunCompleted += (sender, e) => completed = e;
+                taskRun.TaskRunCompleted += (sender, e) =>
+                {
+                    completed = e;
+                    Raise(OnProgress, new TaskSchedulerEventArgs(null, DateTime.Now) { FileCopyArg = e });
+                };
                 taskRun.Run();
             }
             catch (ThreadAbortException)
