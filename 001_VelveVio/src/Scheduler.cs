@@ -8,10 +8,8 @@ using System.Data;
 using VelveVio.DAL;
 using System.IO;
 using System.ServiceProcess;
-using VelveVio.Register;
 using MelneRia;
 using VelveVio.Common;
-using VelveVio.Log;
 
 namespace VelveVio
 {
@@ -26,7 +24,7 @@ namespace VelveVio
         private void btnTargetBrowse_Click(object sender, EventArgs e)
         {
             string szFolder = GetFolder();
-            if (!string.IsNullOrEmpty(szFolder)) txtTarget.Text = szFolder;
+            if (!string.IsNullOrEmpty(szFolder)) txtDestination.Text = szFolder;
         }
 
         private string GetFolder()
@@ -46,7 +44,7 @@ namespace VelveVio
 
         private void threadCount_Enter(object sender, KeyEventArgs e)
         {
-            chkUseThreads.Checked = txtThreadThrottle.Text.Length > 0;
+            chkUseThreads.Checked = txtNoOfConcurrentFileCopy.Text.Length > 0;
         }
 
         private void chkLogFile_CheckedChanged(object sender, EventArgs e)
@@ -108,24 +106,24 @@ namespace VelveVio
 
             if (p_Desription.Length > 0)
             {
-                if (Global.FilesLookup == null) Global.FilesLookup = new List<FileLookup>();
-                flPrev = Global.FilesLookup
+                if (Task.FilesLookup == null) Task.FilesLookup = new List<FileLookup>();
+                flPrev = Task.FilesLookup
           .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
 
-                if (flPrev != null)
+                if (Task.FilesLookup.Any(f => f.Type.Equals(p_Type)))
                     FLIdx =
-                        (from n in Global.FilesLookup
-                         where n.Description.Equals(p_Desription) == false
+                        (from n in Task.FilesLookup
+                         where n.Type.Equals(p_Type)
                          select n.ID).Max();
 
                 FLIdx++;
                 FileLookup flCnt =
-                    Global.FilesLookup
+                    Task.FilesLookup
           .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
 
                 if (flCnt == null)
                 {
-                    Global.FilesLookup.Add(new FileLookup()
+                    Task.FilesLookup.Add(new FileLookup()
                     {
                         ID = FLIdx,
                         Description = p_Desription,
@@ -139,15 +137,15 @@ namespace VelveVio
 
         private void DelFromLookup(int p_id, string p_type)
         {
-            if (p_id <= 0 || Global.FilesLookup == null) return;
+            if (p_id <= 0 || Task.FilesLookup == null) return;
 
             FileLookup flCnt =
-                        Global.FilesLookup
+                        Task.FilesLookup
               .Where((f) => (f.ID == p_id && f.Type.Equals(p_type) == true)).FirstOrDefault();
 
             if (flCnt != null)
             {
-                Global.FilesLookup.Remove(flCnt);
+                Task.FilesLookup.Remove(flCnt);
                 LoadGrid();
             }
 
@@ -156,9 +154,9 @@ namespace VelveVio
 
         public void LoadGrid()
         {
-            if (Global.FilesLookup == null) return;
+            if (Task.FilesLookup == null) return;
             List<FileLookup> Files =
-                    Global.FilesLookup
+                    Task.FilesLookup
                   .Where((f) => (f.Type.Equals("File") == true)).OrderByDescending((v) => v.ID).Distinct().ToList();
 
             dgFiles.AutoGenerateColumns = false;
@@ -171,7 +169,7 @@ namespace VelveVio
             dgFiles.ClearSelection();
 
             List<FileLookup> Folder =
-                 Global.FilesLookup
+                 Task.FilesLookup
                     .Where((f) => (f.Type.Equals("Folder") == true)).OrderByDescending((v) => v.ID).ToList();
 
             dgFolder.AutoGenerateColumns = false;
@@ -184,11 +182,11 @@ namespace VelveVio
             dgFolder.ClearSelection();
         }
 
-        private string GetLookupValue(List<FileLookup> p_Lookup, string p_incExc, string p_FileFolder)
+        private string GetLookupValue(List<FileLookup> p_Lookup, string p_FileFolder, string p_incExc)
         {
             if (p_Lookup != null && p_Lookup.Count() != 0)
             {
-                return string.Join(",", p_Lookup.Where((f) => f.Include_Exclude.Equals(p_incExc) == true)
+                return string.Join(",", p_Lookup.Where((f) => f.Include_Exclude.Equals(p_incExc) && f.Type.Equals(p_FileFolder))
                 .Select((f) => f.Description).ToArray()).ToString();
             }
             else
@@ -211,34 +209,34 @@ namespace VelveVio
             DialogResult dr = openFileDlgPath.ShowDialog();
             if (dr == DialogResult.OK)
             {
-               txtLogDir.Text = openFileDlgPath.FileName;
+               txtLogPath.Text = openFileDlgPath.FileName;
             }
             openFileDlgPath.CheckFileExists = true;
         }
 
         private void lnkRecurrencePattern_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Recurrence r = new Recurrence(Global.TaskRecurrence);
+            Recurrence r = new Recurrence(Task.TaskRecurrence);
             r.ShowDialog(this);
-            Global.TaskRecurrence = r.TaskRecurrence;
+            Task.TaskRecurrence = r.TaskRecurrence;
         }
 
         #region Schedule
         private void chkSchedule_CheckedChanged(object sender, EventArgs e)
         {
-            groboxSchedule.Enabled = chkSchedule.Checked;
+            groboxSchedule.Enabled = rdoRunSchedular.Checked;
         }
 
         private void rbRunManually_CheckedChanged(object sender, EventArgs e)
         {
-            groboxSchedule.Enabled = !rbManual.Checked;
+            groboxSchedule.Enabled = !rbRunManually.Checked;
             
         }
 
         private void rbStartSpecificDate_CheckedChanged(object sender, EventArgs e)
         {
-            gboxScheduledDate.Visible = rbStartSpecificDate.Checked;
-            dtpScheduledLocalTime.Enabled = dtpScheduledDate.Enabled = rbStartSpecificDate.Checked;  
+            gboxScheduledDate.Visible = rdoRunSchedular.Checked;
+            dtpSchTime.Enabled = dtpSchDate.Enabled = rdoRunSchedular.Checked;  
         }
 
         #endregion
@@ -246,13 +244,13 @@ namespace VelveVio
         private void rbRunOnService_CheckedChanged(object sender, EventArgs e)
         {
             gboxScheduledDate.Visible = !rbRunManually.Checked;
-            dtpScheduledLocalTime.Enabled = dtpScheduledDate.Enabled = rbStartSpecificDate.Checked;
+            dtpSchTime.Enabled = dtpSchDate.Enabled = rdoRunSchedular.Checked;
 
             if (rbRunManually.Checked && rbRunOnService.Checked && (!initLoad))
             {
                 rbRunOnService.Checked = false;
                 MessageBox.Show("Run on Service can only be run on schedule. Selecting \"Run Manually\" will always be run under the logged in user context and the application has to remain open and the user session must stay logged in until the job completes." + System.Environment.NewLine +
-                                "In order for the job to run under a service account, schedule the job to start at a specific time.", TaskName, MessageBoxButtons.OK);
+                                "In order for the job to run under a service account, schedule the job to start at a specific time.", messageTitle, MessageBoxButtons.OK);
             }
         }
 
@@ -290,7 +288,7 @@ namespace VelveVio
             if (Path.GetExtension(sfNewEntry.FileName).ToLower() != ".cfg")
             {
                 e.Cancel = true;
-                MessageBox.Show("Please only use the extension cfg", TaskName + "-Schedule");
+                MessageBox.Show("Please only use the extension cfg", messageTitle + "-Schedule");
             }
         }
 
@@ -306,11 +304,11 @@ namespace VelveVio
                 ofNew.CheckPathExists = true;
                 if (ofNew.ShowDialog() == DialogResult.OK)
                 {
-                    Global.FileExc = "";
-                    Global.FileInc = "";
-                    Global.FolderExc = "";
-                    Global.FolderInc = "";
-                    Global.FilesLookup = new List<FileLookup>();
+                    Task.FileExc = "";
+                    Task.FileInc = "";
+                    Task.FolderExc = "";
+                    Task.FolderInc = "";
+                    Task.FilesLookup = new List<FileLookup>();
                     using (StreamReader srNewFile = new StreamReader(ofNew.FileName))
                     {
                         while (!srNewFile.EndOfStream)
@@ -318,13 +316,13 @@ namespace VelveVio
                             string[] szArray = srNewFile.ReadLine().Split(',');
                             if (szArray[0] == "File")
                             {
-                                if (szArray[3] == "Include") Global.FileInc = szArray[2];
-                                else Global.FileExc = szArray[2];
+                                if (szArray[3] == "Include") Task.FileInc = szArray[2];
+                                else Task.FileExc = szArray[2];
                             }
                             else
                             {
-                                if (szArray[3] == "Include") Global.FolderInc = szArray[2];
-                                else Global.FolderExc = szArray[2];
+                                if (szArray[3] == "Include") Task.FolderInc = szArray[2];
+                                else Task.FolderExc = szArray[2];
                             }
                         }
                     }
@@ -348,7 +346,7 @@ namespace VelveVio
                     {
                         rbRunOnService.Checked = false;
                         MessageBox.Show("Run on Service can only be run on schedule. Selecting \"Run Manually\" will always be run under the logged in user context and the application has to remain open and the user session must stay logged in until the job completes." + System.Environment.NewLine +
-                                        "In order for the job to run under a service account, schedule the job to start at a specific time.", TaskName, MessageBoxButtons.OK);
+                                        "In order for the job to run under a service account, schedule the job to start at a specific time.", messageTitle, MessageBoxButtons.OK);
                         return;
                     }
 
@@ -376,7 +374,7 @@ namespace VelveVio
         private void rbCopyAll_CheckedChanged(object sender, EventArgs e)
         {
 
-            if (!initLoad && !chkSchedule.Checked && rbCopyAll.Checked)
+            if (!initLoad && !rdoRunSchedular.Checked && rbCopyAll.Checked)
             {
                 MessageBox.Show("Copy all will recopy every file from source to the target. " +
                                "Depending on the size and number of files, this could take a long time to process. " +
@@ -386,7 +384,7 @@ namespace VelveVio
             string szMachId = "";
             bool szEnable;
             bool szLicense = ((Encryption.GetRegistrationInformation(ref szMachId) != null) &&
-                           (rbCopyNew.Checked || rbCopyModified.Checked)) &&
+                           (rbCopyModified.Checked || rbCopyModified.Checked)) &&
                             Singleton.ApplicationMajorProductionVersion >= 10;
 
             if (szLicense)

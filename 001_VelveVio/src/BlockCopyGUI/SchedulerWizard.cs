@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using VelveVio.Common;
 
 namespace VelveVio
@@ -43,10 +43,10 @@ namespace VelveVio
 
             try
             {
-                if (_Task != null)
+                if (TaskModel != null)
                 {
-                    txtSchedularName.Text = _Task.IsNew == true && string.IsNullOrEmpty(txtSchedularName.Text) ?
-                        "" : _Task.Name.ToString();
+                    txtSchedularName.Text = TaskModel.IsNew == true && string.IsNullOrEmpty(txtSchedularName.Text) ?
+                        "" : TaskModel.Name.ToString();
                     BindRunAsUser();
                 }
 
@@ -56,16 +56,16 @@ namespace VelveVio
                 this.MailSystemConfig = Function.MailSystemConfig;
                 this.RunAsAccountType = new VelveVioRepository().GetSystemConfig("RunAsAccountType").FirstOrDefault();
 
-                chkEmail.Checked = _Task.IsMailActive;
-                txtToAddress.Text = _Task.IsNew ? this.MailSystemConfig["MAILTO"].ToString() : _Task.MailTO;
-                txtCCAddress.Text = _Task.IsNew ? this.MailSystemConfig["MAILCC"].ToString() : _Task.MailCC;
-                txtBCCAddress.Text = _Task.IsNew ? this.MailSystemConfig["MAILBCC"].ToString() : _Task.MailBCC;
+                chkEmail.Checked = TaskModel.IsMailActive;
+                txtToAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILTO"].ToString() : TaskModel.MailTO;
+                txtCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILCC"].ToString() : TaskModel.MailCC;
+                txtBCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILBCC"].ToString() : TaskModel.MailBCC;
 
-                if (_Task.IsNew && (txtToAddress.Text != "" || txtCCAddress.Text != "" || txtBCCAddress.Text != ""))
+                if (TaskModel.IsNew && (txtToAddress.Text != "" || txtCCAddress.Text != "" || txtBCCAddress.Text != ""))
                     chkEmail.Checked = true;
 
-                chkSendLog.Checked = _Task.IsNew || chkSendLog.Checked;
-                txtLogFile.Text = Convert.ToString(_Task.LogPath);
+                chkLoggingOn.Checked = TaskModel.IsNew || chkLoggingOn.Checked;
+                txtLogFile.Text = Convert.ToString(TaskModel.LogPath);
 
 
                 this.dtpDate.Enabled = this.dtpTime.Enabled = rbOnSchedule.Checked;
@@ -143,7 +143,7 @@ namespace VelveVio
                 RunSchedularManually = false;
                 if (PanelIndex >= 1 && PanelIndex < 5)
                 {
-                    if (IsPanelValidated(PanelIndex))
+                    if (IsValid(PanelIndex))
                     {
                         PanelIndex++;
                         ShowPanel(PanelIndex);
@@ -158,7 +158,7 @@ namespace VelveVio
             else if (btnNext.Text.Equals("Finish") && rbOnSchedule.Checked)
             {
                 RunSchedularManually = false;
-               GenerateRunAsAccountOperations(_Task);
+               btnSave_Click(sender, e);
             }
         }
 
@@ -212,7 +212,7 @@ namespace VelveVio
             sbWords.Append("Destination : " + txtDestination.Text + Environment.NewLine);
             sbWords.Append(tab + "Connect As : " + (cmbDestConnectAs.Text != "Logged in User" ? cmbDestConnectAs.Text : "Logged in User") + Environment.NewLine + Environment.NewLine);
 
-            if (rbMIR.Checked)
+            if (rbMirror.Checked)
                 sbWords.Append("Copy Options : Mirror files(s) and folder(s) from source to destination and remove additional available files from destination." + Environment.NewLine + Environment.NewLine);
             else if (rbCopyAll.Checked)
                 sbWords.Append("Copy Options : Copy files(s) and folder(s) from source to destination." + Environment.NewLine + Environment.NewLine);
@@ -228,7 +228,7 @@ namespace VelveVio
             sbWords.Append(chkCopyWithSecurity.Checked ? tab + "Copy NTFS security permissions (ACL)." + Environment.NewLine : "");
             sbWords.Append(Environment.NewLine);
 
-            if (chkSendLog.Checked)
+            if (chkLoggingOn.Checked)
             {
                 sbWords.Append("Logging : " + Environment.NewLine);
                 sbWords.Append( tab + "Log file : " + txtLogFile.Text + Environment.NewLine);
@@ -245,7 +245,7 @@ namespace VelveVio
                 sbWords.Append(tab + txtBCCAddress.Text + Environment.NewLine);
                 sbWords.Append(string.Concat(Environment.NewLine));               
             }
-            sbWords.Append("Run this Job " + (!chkRunManually.Checked ? " on " +
+            sbWords.Append("Run this Job " + (!chkRunManual.Checked ? " on " +
                                                new DateTime(
                                                            dtpDate.Value.Year
                                                            , dtpDate.Value.Month
@@ -279,17 +279,17 @@ namespace VelveVio
         {
             string strstatus, tag;
 
-            if (_Task != null)
+            if (TaskModel != null)
             {
-                txtSchedularName.Text = _Task.IsNew == true && string.IsNullOrEmpty(txtSchedularName.Text) ?
-                    "" : _Task.Name.ToString();
-                txtSource.Text = _Task.Source.ToString();
-                txtDestination.Text = _Task.Destination.ToString();
+                txtSchedularName.Text = TaskModel.IsNew == true && string.IsNullOrEmpty(txtSchedularName.Text) ?
+                    "" : TaskModel.Name.ToString();
+                txtSource.Text = TaskModel.Source.ToString();
+                txtDestination.Text = TaskModel.Destination.ToString();
 
                 BindRunAsUser();
 
-                cmbSourceConnectAs.SelectedIndex = _Task.IsNew == false ? (cmbSourceConnectAs.DataSource as List<RunAsUser>).FindIndex(u => u.RunAsUserID == Convert.ToInt16(_Task.SourceUserID)) : 0;
-                cmbDestConnectAs.SelectedIndex = _Task.IsNew == false ? (cmbDestConnectAs.DataSource as List<RunAsUser>).FindIndex(u => u.RunAsUserID == Convert.ToInt16(_Task.DestinationUserID)) : 0;
+                cmbSourceConnectAs.SelectedIndex = TaskModel.IsNew == false ? (cmbSourceConnectAs.DataSource as List<RunAsUser>).FindIndex(u => u.RunAsUserID == Convert.ToInt16(TaskModel.SourceRunAsUserID)) : 0;
+                cmbDestConnectAs.SelectedIndex = TaskModel.IsNew == false ? (cmbDestConnectAs.DataSource as List<RunAsUser>).FindIndex(u => u.RunAsUserID == Convert.ToInt16(TaskModel.DestinationRunAsUserID)) : 0;
 
                 if (cmbSourceConnectAs.SelectedIndex == -1)
                     cmbSourceConnectAs.SelectedIndex = 0;
@@ -303,7 +303,7 @@ namespace VelveVio
                     chkConnectService.Checked =  strstatus.Equals("SERVICEACCOUNT");
                 }
 
-                tag = (_Task.TaskID > 0 ? _Task.OptionKey.ToString() : 0.ToString());
+                tag = (TaskModel.TaskID > 0 ? TaskModel.OptionKey.ToString() : 0.ToString());
                 if (!string.IsNullOrEmpty(tag))
                     tag = string.Concat("rb" , ((TaskCopyOption)Convert.ToInt16(tag)).ToString().Trim()).ToUpper();
             }
@@ -323,10 +323,10 @@ namespace VelveVio
                 }
 
                 List<RunAsUser> source = new List<RunAsUser>();
-                source.AddRange(RunAsUser.Where(u => u.StartName.Equals("LocalSystem")).ToList());
+                source.AddRange(RunAsUser.Where(u => u.RunAsUserID >= 0).ToList());
 
                 List<RunAsUser> dest = new List<RunAsUser>();
-                dest.AddRange(RunAsUser.Where(u => !(u.StartName.Equals("LocalSystem"))).ToList());
+                dest.AddRange(RunAsUser.Where(u => u.RunAsUserID >= 0).ToList());
 
                 cmbSourceConnectAs.DataSource = null;
                 cmbSourceConnectAs.DataSource = source;

@@ -7,13 +7,12 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using VelveVio.DAL;
-using Permission = VelveVio.DAL.Permission;
 
 namespace VelveVio {
     public partial class Scheduler : Form {
         protected static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(Scheduler));
-        private Task t;
-        public delegate void SavedEventHandler(Task t);
+        private Task Task;
+        public delegate void SavedEventHandler(object sender, SchArg e);
         public event SavedEventHandler SavedNotification;
         bool WasModified = true;
         private ToolTip toolTip1 = new ToolTip();
@@ -25,14 +24,14 @@ namespace VelveVio {
         private bool GetDataReadSettings = false;
         private IContainer components = null;
 
-        private FolderBrowserDialog folderBrowserDialog1;
+        private FolderBrowserDialog FolderBrowserDlg;
         private Label label1;
         private TextBox txtSource;
         private Button btnBrowseSource;
         private Button btnBrowseDestination;
         private TextBox txtDestination;
         private Label label2;
-        private ComboBox cmbDestinationUser;
+        private ComboBox cboDestinationAccountList;
         private GroupBox groupBox1;
         private GroupBox groupBox2;
         private GroupBox groupBox3;
@@ -43,17 +42,17 @@ namespace VelveVio {
         private RadioButton rbCopyAll;
         private Button button1;
         private Label label3;
-        private TextBox txtLogSizeLimit;
-        private CheckBox chkLogSizeLimit;
+        private TextBox txtLogChangeMB;
+        private CheckBox chkLogChange;
         private CheckBox chkAppendLog;
-        private CheckBox chkLogFile;
+        private CheckBox chkLogActive;
         private CheckBox chkCopyLockedFiles;
         private CheckBox chkCopySecurity;
         private ImageList imageList1;
         private Button button2;
         private TextBox txtJobName;
         private Label label4;
-        private CheckBox chkRunAsService;
+        private RadioButton rbRunOnService;
         private Label label5;
         private TextBox textBox1;
         private Label label6;
@@ -61,7 +60,7 @@ namespace VelveVio {
         private Label label7;
         private TextBox textBox3;
         private CheckBox checkBox1;
-        private ComboBox cmbSourceUser;
+        private ComboBox cboSourceAccountList;
         private CheckBox chkPreserveLastModified;
         private TabControl tabControl1;
         private TabPage tabPage1;
@@ -71,12 +70,12 @@ namespace VelveVio {
         private Button btnDeleteFolderFilter;
         private Button btnAddFileName;
         private Button btnDeleteFileFilter;
-        private DataGridView dataGridView1;
-        private DataGridView dataGridView2;
-        private TextBox txtLogFile;
-        private CheckBox chkCreateSourceRootFolder;
+        private DataGridView dgFiles;
+        private DataGridView dgFolder;
+        private TextBox txtLogPath;
+        private CheckBox chkReplaceLink;
         private Button button3;
-        private OpenFileDialog openFileDialog1;
+        private OpenFileDialog openFileDlgPath;
         private TextBox textBox4;
         private Label label8;
         private Label label9;
@@ -121,7 +120,7 @@ namespace VelveVio {
             InitializeComponent();
             Tasks = new BindingList<Task>();
             Tasks = tasks;
-            t = task;
+            Task = task;
         }
 
         private void Scheduler_Load(object sender, EventArgs e) {
@@ -131,16 +130,16 @@ namespace VelveVio {
 
             MailSystemConfig = Function.MailSystemConfig;
             RunAsAccountType = new VelveVioRepository().GetSystemConfig("RunAsAccountType").FirstOrDefault();
-            FillForm();
+            Clear();
 
             toolTip1.SetToolTip(txtJobName, "This is the name of the job that you will be able to identify it with.");
             toolTip1.SetToolTip(txtSource, "Enter or Browse the path of the folder you would like to copy (source).");
-            toolTip1.SetToolTip(cmbSourceUser, "You may choose the user to connect to the source as, otherwise it will use existing user account (or service account) it is running under."+
+            toolTip1.SetToolTip(cboSourceAccountList, "You may choose the user to connect to the source as, otherwise it will use existing user account (or service account) it is running under."+
             "You will need to have a user account specified if you don't see one listed. You can enter the user credential under \"Configuration Tab\" from the main screen.");
-            toolTip1.SetToolTip(chkCreateSourceRootFolder, "This will create the source root folder regardless of file(s)/folder(s) selected.");
+            toolTip1.SetToolTip(chkReplaceLink, "This will create the source root folder regardless of file(s)/folder(s) selected.");
             toolTip1.SetToolTip(txtDestination, "Enter or Browse the path of the folder you would like to file(s)/folder to be copied (destination).");
-            toolTip1.SetToolTip(cmbDestinationUser, "You may choose the user to connect to the destination as, otherwise it will use existing user account (or service account) it is running under.You will need to have a user account specified if you don't see one listed. You can enter the user credential under \"Configuration Tab\" from the main screen.");
-            toolTip1.SetToolTip(chkRunAsService, "It is recommended to use a service account if this job will run routinely on a scheduled interval as this way it will run uninterrupted. However, if this is a one time job (manually run), then run as a logged in user could suffice.");
+            toolTip1.SetToolTip(cboDestinationAccountList, "You may choose the user to connect to the destination as, otherwise it will use existing user account (or service account) it is running under.You will need to have a user account specified if you don't see one listed. You can enter the user credential under \"Configuration Tab\" from the main screen.");
+            toolTip1.SetToolTip(rbRunOnService, "It is recommended to use a service account if this job will run routinely on a scheduled interval as this way it will run uninterrupted. However, if this is a one time job (manually run), then run as a logged in user could suffice.");
 
             toolTip1.SetToolTip(chkCopyLockedFiles, "Locked files on source will be also copied to target.");
             toolTip1.SetToolTip(chkCopySecurity, "Security will be copied to target file/dir.");
@@ -165,11 +164,11 @@ namespace VelveVio {
             toolTip1.SetToolTip(btnAddFolderPattern, "Specify folder name pattern that you would like to include/exclude. You have the choice to use wildcards, \"?,*\" for wild character.");
             toolTip1.SetToolTip(btnDeleteFolderFilter, "Delete selected entry");
 
-            toolTip1.SetToolTip(txtLogFile, "Specify log file location");
-            toolTip1.SetToolTip(chkLogFile, "Specify log file location");
+            toolTip1.SetToolTip(txtLogPath, "Specify log file location");
+            toolTip1.SetToolTip(chkLogActive, "Specify log file location");
             toolTip1.SetToolTip(chkAppendLog, "Does not overwrite logs upon subsequent re-runs");
-            toolTip1.SetToolTip(chkLogSizeLimit, "Once the size is reached, log will stop collecting (to avoid running out of space or getting a large file).");
-            toolTip1.SetToolTip(txtLogSizeLimit, "Once the size is reached, log will stop collecting (to avoid running out of space or getting a large file).");
+            toolTip1.SetToolTip(chkLogChange, "Once the size is reached, log will stop collecting (to avoid running out of space or getting a large file).");
+            toolTip1.SetToolTip(txtLogChangeMB, "Once the size is reached, log will stop collecting (to avoid running out of space or getting a large file).");
 
             toolTip1.SetToolTip(chkBlockLevelReplication, "Select this option to enable/disable block level replication. Through the use of this feature " + Common.Singleton.applicationName + " " +
                 "will be able to transmit only the bytes/blocks of a file that have changed instead of transferring the entire file.");

@@ -5,10 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using VelveVio.BlockCopyEngine.RemotableObjects;
 using VelveVio.Common;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using ProgressControls;
 using CyveDor;
 using System.Runtime.Remoting;
@@ -55,7 +54,7 @@ namespace VelveVio
                 List<string> cb = new List<string>();
                 cb.AddRange(Function.GetCheckBox("OptionFlagValue", Task.OptionFlagValue.ToString()));
                 cb.AddRange(Function.GetCheckBox("OptionMiscValue", Task.OptionMiscValue.ToString()));
-                Function.SetCheckBox(this, cb);
+                Function.SetCheckBox(gbCopyFlag, cb); Function.SetCheckBox(gbMisc, cb);
 
                 chkReplaceLink.Checked = Task.OptionFlagValue.IndexOf("4") >= 0;
 
@@ -69,8 +68,8 @@ namespace VelveVio
                 if (chkLogChange.Checked)
                     txtLogChangeMB.Text = Task.LogSize.ToString();
 
-                chkRunManual.Checked = Task.RunManual;
-                rdoRunSchedular.Checked = !chkRunManual.Checked;
+                rbRunManually.Checked = Task.RunManual;
+                rdoRunSchedular.Checked = !rbRunManually.Checked;
                 dtpSchDate.Enabled = dtpSchTime.Enabled = rdoRunSchedular.Checked;
                 if (Task.RecurrenceScheduled)
                     chkRunWRecurrence.Checked = true; else chkRunWRecurrence.Checked = false;
@@ -135,19 +134,19 @@ namespace VelveVio
             bool bRes = true;
             string sLicenseKey = ""; if (Encryption.GetRegistrationInformation(ref sLicenseKey) == null || Singleton.ApplicationMajorProductionVersion < 8 ) 
             {
-                chkUseRemoteBlockCopy.Checked = chkActivateBlockLevelCopy.Checked = chkUseRemoteBlockCopy.Enabled = chkActivateBlockLevelCopy.Enabled = false;
+                chkUseRemoteBlockCopy.Checked = chkBlockLevelReplication.Checked = chkUseRemoteBlockCopy.Enabled = chkBlockLevelReplication.Enabled = false;
             }
             char[] charToTrim = { '\\', '/', '\'', '"', ':' };
             if (txtJobName.Text.IndexOfAny(charToTrim) != -1)
             {
-                sMsg = "Special characters \\, /, ', : and \"  are now allowed in job name.";
+                sMsg += "Special characters \\, /, ', : and \"  are now allowed in job name.";
                 sMsg += Environment.NewLine;
                 bRes = false;
             }
 
             if (txtSource.Text.Trim().ToUpper() == txtDestination.Text.Trim().ToUpper())
             {
-                sMsg = "Source and Destination folder can not be same.";
+                sMsg += "Source and Destination folder can not be same.";
                 sMsg += Environment.NewLine;
                 bRes = false;
             }
@@ -177,14 +176,14 @@ namespace VelveVio
 
                     if (txtLogPath.Text.IndexOfAny(Path.GetInvalidPathChars()) != -1)
                     {
-                        sMsg = "Log File " + txtLogPath.Text + " has invalid characters in path.";
+                        sMsg += "Log File " + txtLogPath.Text + " has invalid characters in path.";
                         sMsg += Environment.NewLine;
                         bRes = false;
                     }
                 }
                 catch (Exception)
                 {
-                    sMsg = "Log File " + txtLogPath.Text + " unable to create. Please check for access on the folder";
+                    sMsg += "Log File " + txtLogPath.Text + " unable to create. Please check for access on the folder";
                     sMsg += Environment.NewLine;
                     bRes = false;
                 }
@@ -193,7 +192,7 @@ namespace VelveVio
 
             if (string.IsNullOrEmpty(txtJobName.Text.ToString().Trim()))
             {
-                sMsg = "Please enter a Job Name";
+                sMsg += "Please enter a Job Name";
                 sMsg += Environment.NewLine;
                 bRes = false;
             }
@@ -345,7 +344,7 @@ namespace VelveVio
 
             task.CreatedBy = task.ModifiedBy = Environment.UserName;
             task.CreatedOn = task.ModifiedOn = DateTime.Now;
-            task.RunManual = chkRunManual.Checked;
+            task.RunManual = rbRunManually.Checked;
 
             task.RecurrenceScheduled = chkRunWRecurrence.Checked;
             task.StartDateTime = new DateTime(dtpSchDate.Value.Year, dtpSchDate.Value.Month, dtpSchDate.Value.Day, dtpSchTime.Value.Hour, dtpSchTime.Value.Minute, dtpSchTime.Value.Second);

@@ -12,12 +12,11 @@ using System.ServiceProcess;
 using System.Security.Principal;
 
 
-using Velvevio.Common;
-using Velvevio.DAL;
-using RemoteObj = Velvevio.BlockCopyEngine.RemotableObjects;
+using VelveVio.Common;
+using VelveVio.DAL;
 
 
-namespace Velvevio
+namespace VelveVio
 {
     public partial class SchedulerWizard : Form
     {
@@ -36,11 +35,11 @@ namespace Velvevio
                 dlg.CheckPathExists = true;
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    objTask.FileExc = "";
-                    objTask.FileInc = "";
-                    objTask.FolderExc = "";
-                    objTask.FolderInc = "";
-                    objTask.FilesLookup = new List<FileLookup>();
+                    TaskModel.FileExc = "";
+                    TaskModel.FileInc = "";
+                    TaskModel.FolderExc = "";
+                    TaskModel.FolderInc = "";
+                    TaskModel.FilesLookup = new List<FileLookup>();
                     using (StreamReader reader = new StreamReader(dlg.FileName))
                     {
                         while (reader.EndOfStream == false)
@@ -48,13 +47,13 @@ namespace Velvevio
                             string[] contents = reader.ReadLine().Split(',');
                             if (contents[0] == "File")
                             {
-                                if (contents[3] == "Include") objTask.FileInc = contents[2];
-                                else objTask.FileExc = contents[2];
+                                if (contents[3] == "Include") TaskModel.FileInc = contents[2];
+                                else TaskModel.FileExc = contents[2];
                             }
                             else
                             {
-                                if (contents[3] == "Include") objTask.FolderInc = contents[2];
-                                else objTask.FolderExc = contents[2];
+                                if (contents[3] == "Include") TaskModel.FolderInc = contents[2];
+                                else TaskModel.FolderExc = contents[2];
                             }
                         }
                     }
@@ -82,13 +81,13 @@ namespace Velvevio
      
         private void ShowTip(string inputName, Point screenPoint)
         {
-            if (dictTips.ContainsKey(inputName))
-                Help.ShowPopup(this, dictTips[inputName].ToString(), screenPoint); 
+            if (_htmlToolTipData.ContainsKey(inputName))
+                Help.ShowPopup(this, _htmlToolTipData[inputName].ToString(), screenPoint); 
         }
 
         private void chbx_cb_UsingService_CheckedChanged(object sender, EventArgs e)
         {
-            if (chbx_cb_UsingService.Checked)
+            if (chkConnectService.Checked)
             {
                 bool isRunning = false;
                 try
@@ -104,7 +103,7 @@ namespace Velvevio
                 if (!isRunning || obj == null || obj.Length <= 0)
                 {
                     MessageBox.Show("Cannot run the job as service. This is either because the BrileZo Service is not running or the service is not installed.");
-                    chbx_cb_UsingService.Checked = false;
+                    chkConnectService.Checked = false;
                 }
             }
         }
@@ -117,7 +116,7 @@ namespace Velvevio
 
         private void txtshedulername_KeyUp(object sender, KeyEventArgs e)
         {
-            chkbx_cb_Delete_older_than.Checked = txtshedulername.Text.Length > 0;
+            chkbx_cb_Delete_older_than.Checked = txtSchedularName.Text.Length > 0;
         }
     }
 }

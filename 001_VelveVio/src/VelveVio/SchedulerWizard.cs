@@ -5,7 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using VelveVio.DAL;
-using VelveVio.DAL.Enums;
+using static VelveVio.DAL.Enums;
 using VelveVio.Common;
 using System.IO;
 
@@ -25,7 +25,7 @@ namespace VelveVio
                     break;
                 case 2:
                     //Source Section
-                    if (string.IsNullOrEmpty(txtTaskJobname.Text.ToString().Trim()))
+                    if (string.IsNullOrEmpty(txtSchedularName.Text.ToString().Trim()))
                     {
                         strMessage = "Please enter a Job Name";
                         strMessage += Environment.NewLine;
@@ -35,14 +35,14 @@ namespace VelveVio
                     else
                     {
                         char[] symbols = new char[] { '\\', '/', '\'', '"', ':' };
-                        if (txtTaskJobname.Text.IndexOfAny(symbols) != -1)
+                        if (txtSchedularName.Text.IndexOfAny(symbols) != -1)
                         {
                             strMessage = "Special characters \\, /, ', : and \"  are now allowed in job name.";
                             strMessage += Environment.NewLine;
                             bValid = false;
                         }
                     }
-                    if (Tasks != null && TaskModel.IsNew && Tasks.Where(x => x.Name == txtTaskJobname.Text).FirstOrDefault() != null)
+                    if (Tasks != null && TaskModel.IsNew && Tasks.Where(x => x.Name == txtSchedularName.Text).FirstOrDefault() != null)
                     {
                         strMessage += "Job with similar name already existed, please enter a different name";
                         strMessage += Environment.NewLine;
@@ -56,7 +56,7 @@ namespace VelveVio
                     }
                     else
                     {
-                        if ( chkFolderTrim.Checked && txtSource.Text.Length < 5)
+                        if ( chkCopyRootFolder.Checked && txtSource.Text.Length < 5)
                         {
                             DirectoryInfo diDirectory = new DirectoryInfo(txtSource.Text);
                             if (diDirectory.Parent == null)
@@ -142,7 +142,7 @@ namespace VelveVio
 
                     }
                     //Email Tab
-                    if (chkEmailJob.Checked && txtEmailTO.Text.Trim() == "" && txtEmailCC.Text.Trim() == "" && txtEmailBCC.Text.Trim() == "")
+                    if (chkEmail.Checked && txtToAddress.Text.Trim() == "" && txtCCAddress.Text.Trim() == "" && txtBCCAddress.Text.Trim() == "")
                     {
                         strMessage += "Please enter at least one email address to send email for job status.";
                         strMessage += Environment.NewLine;
@@ -162,11 +162,11 @@ namespace VelveVio
         private void btnSave_Click(object sender, EventArgs e)
         {
             TaskModel.IsNew = (TaskModel.TaskID < 0);
-            TaskModel.Name = txtTaskJobname.Text.ToString().Trim();
+            TaskModel.Name = txtSchedularName.Text.ToString().Trim();
             TaskModel.Source = txtSource.Text.ToString().Trim();
-            TaskModel.SourceRunAsUserID = Convert.ToInt32(cmbSourceAs.SelectedValue);
+            TaskModel.SourceRunAsUserID = Convert.ToInt32(cmbSourceConnectAs.SelectedValue);
             TaskModel.Destination = txtDestination.Text.ToString().Trim();
-            TaskModel.DestinationRunAsUserID = Convert.ToInt32(cmbDestinationAs.SelectedValue);
+            TaskModel.DestinationRunAsUserID = Convert.ToInt32(cmbDestConnectAs.SelectedValue);
 
             if (txtLogFile.Text.Trim() != "")
             {
@@ -176,16 +176,16 @@ namespace VelveVio
             {
                 TaskModel.LogPath = (@"C:\GSRichCopy360Log\" + TaskModel.Name + "\\VelveVio.txt").ToString().Trim();
             }
-            TaskModel.Description = TaskModel.Name + "Created via wizard.";
-            var runasUser = RunAsUser.Where(x => x.Username == cmbRunasUser.Text.Trim()).FirstOrDefault();
+            TaskModel.Description = TaskModel.Name + " Created via wizard.";
+            var runasUser = RunAsUser.Where(x => x.AccountName == cmbSourceConnectAs.Text.Trim()).FirstOrDefault();
             if (runasUser != null)
-                TaskModel.RunAsUserID = (chkRunAsUser.Checked) ? runasUser.RunAsUserID : -1;
+                TaskModel.RunAsUserID = (chkConnectService.Checked) ? runasUser.RunAsUserID : -1;
             else
                 TaskModel.RunAsUserID = -1;
-            TaskModel.OptionKey = Common.Function.GetControlValue("RadioButton", this.gbCopyOption, "gbCopyOption");
-            TaskModel.OptionFlagValue = Common.Function.GetControlValue("CheckBox", this.gbCopyFlag, "gbCopyFlag");
-            TaskModel.OptionMiscValue = Common.Function.GetControlValue("CheckBox", this.gbMisc, "gbMisc");
-            if (chkFolderTrim.Checked)
+            TaskModel.OptionKey = Function.GetControlValue("RadioButton", this.gbCopyOption, "gbCopyOption");
+            TaskModel.OptionFlagValue = Function.GetControlValue("CheckBox", this.gbCopyFlag, "gbCopyFlag");
+            TaskModel.OptionMiscValue = Function.GetControlValue("CheckBox", this.gbMisc, "gbMisc");
+            if (chkCopyRootFolder.Checked)
             {
                 if (string.IsNullOrEmpty(TaskModel.OptionFlagValue))
                     TaskModel.OptionFlagValue = "4";
@@ -199,21 +199,21 @@ namespace VelveVio
             TaskModel.FolderExc = GetFilterValue(TaskModel.FilesLookup, "Folder", "Exclude").ToString().Trim();
             TaskModel.FolderInc = GetFilterValue(TaskModel.FilesLookup, "Folder", "Include").ToString().Trim();
 
-            TaskModel.IsMailActive = chkEmailJob.Checked;
-            TaskModel.MailTO = txtEmailTO.Text.ToString().Trim();
-            TaskModel.MailCC = txtEmailCC.Text.ToString().Trim();
-            TaskModel.MailBCC = txtEmailBCC.Text.ToString().Trim();
+            TaskModel.IsMailActive = chkEmail.Checked;
+            TaskModel.MailTO = txtToAddress.Text.ToString().Trim();
+            TaskModel.MailCC = txtCCAddress.Text.ToString().Trim();
+            TaskModel.MailBCC = txtBCCAddress.Text.ToString().Trim();
 
             TaskModel.CreatedBy = TaskModel.ModifiedBy = Environment.UserName;
             TaskModel.CreatedOn = TaskModel.ModifiedOn = DateTime.Now;
             TaskModel.RunManual = chkRunManual.Checked;
-            TaskModel.RecurrenceScheduled = false;
-            TaskModel.StartDateTime = new DateTime(dtpStartDate.Value.Year, dtpStartDate.Value.Month, dtpStartDate.Value.Day, numStartTimeHours.Value.Hour, numStartTimeHours.Value.Minute, numStartTimeHours.Value.Second);
+            TaskModel.RecurrenceScheduled = TaskModel.TaskRecurrence != null;
+            TaskModel.StartDateTime = new DateTime(dtpDate.Value.Year, dtpDate.Value.Month, dtpDate.Value.Day, dtpTime.Value.Hour, dtpTime.Value.Minute, dtpTime.Value.Second);
             var d = 4;
             TaskModel.TaskConcurrency = d;
             //send to repository to be save to database
             var errormessage = string.Empty;
-            bool bResult = Repository.SaveTask(out errormessage, TaskModel);
+            bool bResult = Repository.SaveTask(ref errormessage, TaskModel);
             if (bResult)
             {
                 if (SavedEvent != null)
@@ -260,7 +260,7 @@ namespace VelveVio
         private void btnAdd_Cliked(object sender, EventArgs e)
         {
             FileForm frmFile = new FileForm();
-            frmFile.DialogBoxType = DialogType.Directory;
+            frmFile.DialogBoxType = DialogType.Folder;
             frmFile.ShowDialog(this);
 
             string myString = frmFile.FileName.Trim();
@@ -297,7 +297,7 @@ namespace VelveVio
                 var f = TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).FirstOrDefault();
 
 
-                int newid = (f != null) ? TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).Max(x => x.ID) : 0;
+                int newid = TaskModel.FilesLookup.Where(x => x.Type == Type).Select(x => x.ID).DefaultIfEmpty(0).Max();
                 newid++;
                 var h = TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).FirstOrDefault();
 
@@ -387,13 +387,13 @@ namespace VelveVio
         private void chkScheduleJob_CheckedChanged(object sender, EventArgs e)
         {
             chkTaskonOff.Visible = lblOnOFF.Visible = chkScheduleJob.Checked;
-            dtpStartDate.Enabled = numStartTimeHours.Enabled = chkScheduleJob.Checked;
+            dtpDate.Enabled = dtpTime.Enabled = chkScheduleJob.Checked;
             chkTaskonOff.Checked = false;
         }
 
         private void chkRunManual_CheckedChanged(object sender, EventArgs e)
         {
-            dtpStartDate.Enabled = numStartTimeHours.Enabled = chkScheduleJob.Checked;
+            dtpDate.Enabled = dtpTime.Enabled = !chkRunManual.Checked;
             chkTaskonOff.Checked = false;
             chkTaskonOff.Visible = lblOnOFF.Visible = false;
         }

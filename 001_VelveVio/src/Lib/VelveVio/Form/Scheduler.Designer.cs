@@ -8,8 +8,8 @@ namespace VelveVio
 	{
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing && c8436ebf9bbb7168c0d011bf360cf39d9 != null) {
-				c8436ebf9bbb7168c0d011bf360cf39d9.Dispose();
+			if (disposing && components != null) {
+				components.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -18,28 +18,28 @@ namespace VelveVio
 
 		private void lnkRemoteAgent_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			RemoteAgentSetting remoteAgentSetting = new RemoteAgentSetting(cdec04d6a3cc87920979e4eb6268924f5);
+			RemoteAgentSetting remoteAgentSetting = new RemoteAgentSetting(Task);
 			remoteAgentSetting.ShowDialog();
 
 			if (!string.IsNullOrEmpty(remoteAgentSetting.IpAddress)) {
-				cdec04d6a3cc87920979e4eb6268924f5.IpAddress = remoteAgentSetting.IpAddress;
-				cdec04d6a3cc87920979e4eb6268924f5.Port = remoteAgentSetting.Port;
-				cdec04d6a3cc87920979e4eb6268924f5.MinBlockSizeKB = remoteAgentSetting.MinBlockSizeKB;
-				cdec04d6a3cc87920979e4eb6268924f5.UseCompression = Convert.ToInt16(remoteAgentSetting.UseCompression);
-				cdec04d6a3cc87920979e4eb6268924f5.UseEncryption = Convert.ToInt16(remoteAgentSetting.UseEncryption);
-				c91cb01cc8ef0a6cdf692ab2fb592b104.Text = "IP: " + Convert.ToString(cdec04d6a3cc87920979e4eb6268924f5.IpAddress) + " Port: " + Convert.ToString(cdec04d6a3cc87920979e4eb6268924f5.Port);
+				Task.IpAddress = remoteAgentSetting.IpAddress;
+				Task.Port = remoteAgentSetting.Port;
+				Task.MinBlockSizeKB = remoteAgentSetting.MinBlockSizeKB;
+				Task.UseCompression = Convert.ToInt16(remoteAgentSetting.UseCompression);
+				Task.UseEncryption = Convert.ToInt16(remoteAgentSetting.UseEncryption);
+				btnNetworkSettings.Text = "IP: " + Convert.ToString(Task.IpAddress) + " Port: " + Convert.ToString(Task.Port);
 			}
 		}
 
 		private void chkRemoteAgent_CheckedChanged(object sender, EventArgs e)
 		{
-			c91cb01cc8ef0a6cdf692ab2fb592b104.Visible = c4278721564f45cec6e2ff295b17caead.Checked;
+			btnNetworkSettings.Visible = chkUseRemoteBlockCopy.Checked;
 		}
 
 		private void btnThreadCount_Click(object sender, EventArgs e)
 		{
 			int maxThreadCount = 0;
-			int.TryParse(cf6f55c66f341b9fd545234a6b32c94de.Text, out maxThreadCount);
+			int.TryParse(txtNoOfConcurrentFileCopy.Text, out maxThreadCount);
 
 			TaskConcurrency objTaskConDlg = new TaskConcurrency(maxThreadCount);
 			objTaskConDlg.ShowDialog(this);
@@ -47,34 +47,34 @@ namespace VelveVio
 			//if selected a number of threads, then set it on the dialog
 			if (objTaskConDlg.ThreadValue > 0)
 			{
-				cf6f55c66f341b9fd545234a6b32c94de.Text = Convert.ToString(objTaskConDlg.ThreadValue);
+				txtNoOfConcurrentFileCopy.Text = Convert.ToString(objTaskConDlg.ThreadValue);
 			}
 		}
 
 		private void btnAddFolder_Click(object sender, EventArgs e)
 		{
 			FileForm objFileForm = new FileForm();
-			objFileForm.DialogBoxType = VelveVio.DAL.Enums.DialogType.FolderDialog;
+			objFileForm.DialogBoxType = global::VelveVio.DAL.Enums.DialogType.Folder;
 			objFileForm.ShowDialog(this);
 
 			string sPath = objFileForm.FileName.Trim();
 
 			if (sPath.Length > 0)
 			{
-				AddToGrid(sPath, "Folder", "Include");
+				AddToLookup(sPath, "Folder", "Include");
 			}
 		}
 
 		private void btnAddFile_Click(object sender, EventArgs e)
 		{
 			FileForm objFileForm = new FileForm();
-			objFileForm.DialogBoxType = VelveVio.DAL.Enums.DialogType.FileDialog;
+			objFileForm.DialogBoxType = global::VelveVio.DAL.Enums.DialogType.File;
 			objFileForm.ShowDialog(this);
 			string sPath = objFileForm.FileName.Trim();
 
 			if (sPath.Length > 0)
 			{
-				AddToGrid(sPath, "File", "Include");
+				AddToLookup(sPath, "File", "Include");
 			}
 
 		}
