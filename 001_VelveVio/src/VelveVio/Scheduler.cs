@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
+using VelveVio.BlockCopyEngine.RemotableObjects;
 using VelveVio.Common;
 using VelveVio.DAL;
 using static VelveVio.DAL.Enums;
