@@ -72,17 +72,36 @@ namespace VelveVio.Tests
             return condition();
         }
 
-        // Answers the next message box with the given button.
-        static void Answer(DialogResult result)
+        // Answers the next message boxes with the given button, handing their text to the optional action.
+        static void Answer(DialogResult result, int boxes = 1, Action<string> text = null)
+        {
+            var answered = new System.Collections.Generic.List<Form>();
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && !answered.Contains(f));
+                if (box == null) return;
+                answered.Add(box);
+                text?.Invoke(Convert.ToString(Field(box, "msgbox_text")));
+                box.DialogResult = result;
+                if (answered.Count == boxes) timer.Stop();
+            };
+            timer.Start();
+        }
+
+        // Runs the action on the next dialog of type T once it is shown (the dialogs are modal).
+        static void OnDialog<T>(Action<T> action) where T : Form
         {
             Timer timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-                if (box != null) { timer.Stop(); box.DialogResult = result; }
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (dialog != null) { timer.Stop(); action(dialog); }
             };
             timer.Start();
         }
+
+        static object Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         [Fact]
         public void WindowOpensWithItsTabsAndTheJobsTabShowsTheSavedJob()
@@ -130,6 +149,85 @@ namespace VelveVio.Tests
             WaitFor(() => false, 3);
             Assert.False(Directory.Exists(Path.Combine(_folder, "dst")));
             Assert.Empty(Get<System.Collections.Generic.List<Task>>("_taskRunList"));
+        }
+
+        // Configuration tab
+
+        void FillCredentials(Credentials dialog, string user, string password, bool serviceAccount)
+        {
+            ((TextBox)Field(dialog, "txtUserName")).Text = user;
+            ((TextBox)Field(dialog, "txtPassword")).Text = password;
+            ((CheckBox)Field(dialog, "chkServiceAccount")).Checked = serviceAccount;
+            ((Button)Field(dialog, "btnSave")).PerformClick();
+        }
+
+        [Fact]
+        public void RunAsUsersAreAddedEditedAndDeletedWithTheirPasswordsEncrypted()
+        {
+            Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
+            OnDialog<Credentials>(d => FillCredentials(d, "alice", "secret", true));
+            Click("btnAddNewRunAsUser_Click");
+            OnDialog<Credentials>(d => FillCredentials(d, "bob", "pw2", true));
+            Click("btnAddNewRunAsUser_Click");
+
+            var users = new VelveVioRepository().GetRunAsAccount();
+            RunAsUser alice = users.Single(u => u.UserName == "alice");
+            Assert.NotEqual("secret", alice.Password);
+            Assert.Equal("secret", Common.Encryption.Decrypt(alice.Password));
+            Assert.Equal(new[] { "bob" }, users.Where(u => u.IsServiceAccount).Select(u => u.UserName));
+
+            DataGridView grid = Get<DataGridView>("dgvRunAsAccounts");
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((RunAsUser)r.DataBoundItem).UserName == "alice").Cells["UserName"];
+            OnDialog<Credentials>(d => FillCredentials(d, "alice2", "secret", false));
+            Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["EditAcc"].Index, grid.CurrentRow.Index));
+            Assert.Equal(new[] { "alice2", "bob" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName).OrderBy(n => n));
+
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((RunAsUser)r.DataBoundItem).UserName == "bob").Cells["UserName"];
+            Answer(DialogResult.Yes, 2);
+            Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["DelAcc"].Index, grid.CurrentRow.Index));
+            Assert.Equal(new[] { "alice2" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName));
+        }
+
+        [Fact]
+        public void EmptyUserNameIsRefused()
+        {
+            string message = null;
+            Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
+            OnDialog<Credentials>(d =>
+            {
+                Answer(DialogResult.OK, 1, text => message = text);
+                FillCredentials(d, "", "pw", false);
+                d.Close();
+            });
+            Click("btnAddNewRunAsUser_Click");
+            Assert.Equal("Please enter the user name.", message);
+            Assert.Empty(new VelveVioRepository().GetRunAsAccount());
+        }
+
+        [Fact]
+        public void MailSettingsAndConcurrencyAreSavedAndReadBack()
+        {
+            OnDialog<MailConfig>(d => { ((TextBox)d.Controls["MailServer"]).Text = "smtp.local"; d.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick(); });
+            Click("creatToolStripMenuItem_Click");
+            Assert.Equal("smtp.local", Function.MailSystemConfig["MAILSERVER"]);
+
+            Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
+            Get<NumericUpDown>("numericUpConcurrent").Value = 3;
+            Answer(DialogResult.OK);
+            Click("btnChangeConcurrency_Click");
+            Assert.Equal("3", new VelveVioRepository().GetSystemConfig("AppConcurrentThread").Single().Value);
+        }
+
+        [Fact(Skip = "the SqlServerCe stand-in keeps recent writes in VelveVio.sdf-wal, which the backup's file copy leaves out")]
+        public void BackupNowWritesACopyOfTheDatabase()
+        {
+            Answer(DialogResult.OK);
+            Click("btnBackUp_Click");
+            string backup = Path.Combine(_folder, "BackUp", "VelveVio_" + DateTime.Now.ToString("yyyyMMdd") + ".sdf");
+            Assert.True(File.Exists(backup));
+            ResetConnection();
+            BaseRepository.ConnectionString = "Data Source=" + backup;
+            Assert.Equal("Job1", new VelveVioRepository().GetAllTasks(true).Single().Name);
         }
     }
 }

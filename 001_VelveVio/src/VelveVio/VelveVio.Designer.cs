@@ -282,6 +282,7 @@ namespace VelveVio
             this.numericUpConcurrent.Minimum = 1;
             this.numericUpConcurrent.Maximum = 64;
             this.numericUpConcurrent.Value = 6;
+            this.numericUpConcurrent.ValueChanged += (s, e) => this._isConcurrencyChanged = this.IsListGridLoaded;
             this.btnChangeConcurrency.Location = new System.Drawing.Point(770, 192);
             this.btnChangeConcurrency.Size = new System.Drawing.Size(80, 26);
             this.btnChangeConcurrency.Text = "Apply";

@@ -28,8 +28,22 @@ namespace VelveVio
         private SystemConfig RunAsAccountType;
         private SystemConfig AppConcurrentThread;
         private List<SystemConfig> AutoBackUpInfo;
-        private bool IsAllowedAutoBackup;
-        private string AutoBackupFolderPath = string.Empty;
+
+        /// <summary>
+        /// Automatic backup is on (the AutoBackUp row of AutoBackUpInfo).
+        /// </summary>
+        private bool IsAllowedAutoBackup
+        {
+            get { return AutoBackUpInfo.Any(c => c.Name == "AutoBackUp" && Convert.ToString(c.Value).ToUpper() == "TRUE"); }
+        }
+
+        /// <summary>
+        /// The folder of the automatic backups (the AutoBackUpFolder row of AutoBackUpInfo).
+        /// </summary>
+        private string AutoBackupFolderPath
+        {
+            get { return AutoBackUpInfo.Where(c => c.Name == "AutoBackUpFolder").Select(c => c.Value).FirstOrDefault() ?? string.Empty; }
+        }
         private bool IsListGridLoaded;
         private string SelectedTab = EnumSelectedTab.INFO.ToString();
         private Dictionary<Control, Point> ButtonPositions;
@@ -72,8 +86,6 @@ namespace VelveVio
             RunAsAccountType = (repository.GetSystemConfig("RunAsAccountType") ?? new List<SystemConfig>()).FirstOrDefault() ?? new SystemConfig() { Name = "RunAsAccountType", Value = "0" };
             AppConcurrentThread = (repository.GetSystemConfig("AppConcurrentThread") ?? new List<SystemConfig>()).FirstOrDefault();
             AutoBackUpInfo = repository.GetSystemConfig("AutoBackUp", true) ?? new List<SystemConfig>();
-            IsAllowedAutoBackup = AutoBackUpInfo.Any(c => c.Name == "AutoBackUp" && Convert.ToString(c.Value).ToUpper() == "TRUE");
-            AutoBackupFolderPath = AutoBackUpInfo.Where(c => c.Name == "AutoBackUpFolder").Select(c => c.Value).FirstOrDefault() ?? string.Empty;
 
             LoadCredentials();
             BindTaskGrid(true);

@@ -162,7 +162,7 @@ namespace VelveVio
 
         private void btnChangeConcurrency_Click(object sender, EventArgs e)
         {
-            btnProgress.PerformClick();
+            VelveVio_FormClosing(sender, new CancelEventArgs());
         }
 
         private void viewDetailsButton_Click(object sender, EventArgs e)

@@ -185,6 +185,7 @@ namespace VelveVio
                     ChangeServiceLinkPic(false);
 
                 RefreshTaskList();
+                RunAutoDataBaseBackUp();
             }
             catch (Exception ex)
             {
