@@ -1,18 +1,25 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using MelneRia;
 using VelveVio.DAL;
 using Xunit;
+using static VelveVio.DAL.Enums;
 
 namespace VelveVio.Tests
 {
-    // Jobs saved in a fresh database and run through TaskRun.Run on temporary folders.
+    // Jobs saved in a fresh database and run through TaskRun.Run, as the programs run them, on temporary folders.
     public class EngineTests : IDisposable
     {
         readonly string _folder = Path.Combine(Path.GetTempPath(), "VelveVioEngine" + Guid.NewGuid().ToString("N"));
         readonly string _source, _target;
+        readonly VelveVioRepository _repository;
 
         public EngineTests()
         {
@@ -21,8 +28,11 @@ namespace VelveVio.Tests
             Directory.CreateDirectory(Path.Combine(_source, "sub", "deep"));
             ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
+            CommonFunction.ResetSettings();
             // the programs configure log4net at start; the job log's appender is added by the Logger
             ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
+            _repository = new VelveVioRepository();
+            _repository.UpdateSchema();
         }
 
         public void Dispose()
@@ -38,9 +48,13 @@ namespace VelveVio.Tests
             instance.SetValue(null, null);
         }
 
-        void Write(string relative, string text)
+        void Write(params string[] files)
         {
-            File.WriteAllText(Path.Combine(_source, relative), text);
+            foreach (string file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_source, file)));
+                File.WriteAllText(Path.Combine(_source, file), file);
+            }
         }
 
         bool InTarget(string relative)
@@ -48,31 +62,127 @@ namespace VelveVio.Tests
             return File.Exists(Path.Combine(_target, relative));
         }
 
-        // Saves the job, loads it back as the programs do and runs it; returns the run's history row.
-        TaskRunHistory Run(Enums.TaskCopyOption option, string flags = "", Action<Task> setup = null)
+        // Saves the job, loads it back and runs it; returns its run-history row.
+        DataRow Run(TaskCopyOption option, string flags = "", Action<Task> setup = null)
         {
-            var task = new Task { Name = "job" + Guid.NewGuid().ToString("N"), Source = _source, Destination = _target, IsNew = true,
-                OptionKey = ((int)option).ToString(), OptionFlagValue = flags, OptionMiscValue = "0", LogPath = Path.Combine(_folder, "logs", "job.log"), TaskConcurrency = 1 };
+            var task = new Task { Name = "job" + Guid.NewGuid().ToString("N"), Source = _source, Destination = _target, IsNew = true, TaskConcurrency = 1,
+                OptionKey = ((int)option).ToString(), OptionFlagValue = flags, OptionMiscValue = "0", LogPath = Path.Combine(_folder, "logs", "job.log") };
             setup?.Invoke(task);
             string error = "";
-            var repository = new VelveVioRepository();
-            repository.UpdateSchema();
-            Assert.True(repository.SaveTask(ref error, task), error);
-            new TaskRun(repository.GetAllTasks(task.TaskID).Single(), Enums.TaskExecutionWay.Manually).Run();
-            return repository.GetTaskRunHistory().Single(h => h.TaskID == task.TaskID);
+            Assert.True(_repository.SaveTask(ref error, task), error);
+            new TaskRun(_repository.GetAllTasks(task.TaskID).Single(), TaskExecutionWay.Manually).Run();
+            return _repository.RunQueryandReturnTable("select * from TaskRunHistory where TaskID=" + task.TaskID).Rows.Cast<DataRow>().Single();
         }
 
         [Fact]
-        public void CopyAllCopiesTheTreeAndRecordsTheRun()
+        public void CopyAllCopiesTheTreeWithHistoryAndLog()
         {
-            Write("a.txt", "a");
-            Write(Path.Combine("sub", "b.txt"), "bb");
-            Write(Path.Combine("sub", "deep", "c.txt"), "ccc");
-            TaskRunHistory history = Run(Enums.TaskCopyOption.COPYALL);
-            Assert.Equal("ccc", File.ReadAllText(Path.Combine(_target, "sub", "deep", "c.txt")));
-            Assert.True(InTarget("a.txt") && InTarget(Path.Combine("sub", "b.txt")));
-            Assert.Equal("Successful", history.Status);
+            Write("a.txt", "sub/b.txt", "sub/deep/c.txt");
+            DataRow history = Run(TaskCopyOption.COPYALL);
+            Assert.Equal("sub/deep/c.txt", File.ReadAllText(Path.Combine(_target, "sub", "deep", "c.txt")));
+            Assert.True(InTarget("a.txt") && InTarget("sub/b.txt"));
+            Assert.Equal(new object[] { "Successful", "3", "3", "0" }, new[] { history["Status"], history["FiletoProcess"], history["FileCopiedMoved"], history["FilenotCopiedMovedduetoError"] });
             Assert.Contains("File Copied/Moved : 3", File.ReadAllText(Path.Combine(_folder, "logs", "job.log")));
+        }
+
+        [Fact]
+        public void CopyChangesCopiesOnlyChangedFiles()
+        {
+            Write("a.txt", "sub/b.txt");
+            Run(TaskCopyOption.COPYALL);
+            File.AppendAllText(Path.Combine(_source, "a.txt"), "changed");
+            DataRow history = Run(TaskCopyOption.COPYCHANGES);
+            Assert.Equal("a.txtchanged", File.ReadAllText(Path.Combine(_target, "a.txt")));
+            Assert.Equal(new object[] { "1", "1" }, new[] { history["FileCopiedMoved"], history["FilesSkipped"] });
+        }
+
+        [Fact]
+        public void MirrorRemovesWhatTheSourceDoesNotHold()
+        {
+            Write("a.txt", "sub/b.txt");
+            Directory.CreateDirectory(Path.Combine(_target, "gone"));
+            File.WriteAllText(Path.Combine(_target, "gone", "x.txt"), "x");
+            File.WriteAllText(Path.Combine(_target, "old.txt"), "old");
+            DataRow history = Run(TaskCopyOption.MIRROR);
+            Assert.True(InTarget("a.txt") && InTarget("sub/b.txt"));
+            Assert.False(InTarget("old.txt") || Directory.Exists(Path.Combine(_target, "gone")));
+            Assert.Equal(new object[] { "1", "1" }, new[] { history["FilesDeletedfromTargetforMirroring"], history["DirectoryDeletedfromTargetforMirroring"] });
+        }
+
+        [Fact]
+        public void MoveRemovesTheSources()
+        {
+            Write("a.txt", "sub/deep/c.txt");
+            Run(TaskCopyOption.MOVE);
+            Assert.True(InTarget("a.txt") && InTarget("sub/deep/c.txt"));
+            Assert.Empty(Directory.GetFileSystemEntries(_source));
+        }
+
+        [Fact]
+        public void DirWithRootCreatesOnlyTheFoldersUnderTheSourceName()
+        {
+            Write("a.txt", "sub/deep/c.txt");
+            Run(TaskCopyOption.DIR, ((int)TaskCopyFlag.COPYASROOT).ToString());
+            Assert.True(Directory.Exists(Path.Combine(_target, "src", "sub", "deep")));
+            Assert.Empty(Directory.GetFiles(_target, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void FileAndFolderFiltersChooseWhatIsCopied()
+        {
+            Write("a.txt", "a.tmp", "sub/b.txt", "sub/b.tmp", "skip/c.txt", "other/d.txt");
+            Run(TaskCopyOption.COPYALL, setup: t => { t.FileInc = "*.txt"; t.FolderExc = "skip"; });
+            Assert.True(InTarget("a.txt") && InTarget("sub/b.txt") && InTarget("other/d.txt"));
+            Assert.False(InTarget("a.tmp") || InTarget("sub/b.tmp") || InTarget("skip/c.txt"));
+
+            Directory.Delete(_target, true);
+            Run(TaskCopyOption.COPYALL, setup: t => { t.FileExc = "*.tmp"; t.FolderInc = "sub"; });
+            Assert.True(InTarget("sub/b.txt"));
+            Assert.False(InTarget("sub/b.tmp") || InTarget("skip/c.txt") || InTarget("other/d.txt"));
+        }
+
+        [Fact]
+        public void UnregisteredCopyKeepsFiveFilesPerFolder()
+        {
+            Write(Enumerable.Range(1, 6).Select(i => "sub/f" + i + ".txt").ToArray());
+            DataRow history = Run(TaskCopyOption.COPYALL);
+            Assert.Equal(5, Directory.GetFiles(Path.Combine(_target, "sub")).Length);
+            Assert.Equal("5", history["FiletoProcess"]);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MailOfTheJobReachesTheSmtpServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            _repository.UpdateSystemConfig(new Dictionary<string, string> { { "MailPort", ((IPEndPoint)listener.LocalEndpoint).Port.ToString() } });
+            var received = System.Threading.Tasks.Task.Run(() => Receive(listener));
+            Write("a.txt");
+            Run(TaskCopyOption.COPYALL, setup: t => { t.IsMailActive = true; t.MailTO = "ops@localhost"; });
+            Assert.Same(received, await System.Threading.Tasks.Task.WhenAny(received, System.Threading.Tasks.Task.Delay(20000)));
+            listener.Stop();
+            Assert.Contains("Job Successful", await received);
+        }
+
+        // A minimal SMTP server: accepts one message and returns it.
+        static string Receive(TcpListener listener)
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                var reader = new StreamReader(client.GetStream());
+                var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                var mail = new StringBuilder();
+                bool data = false;
+                writer.WriteLine("220 localhost");
+                for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT");)
+                {
+                    if (data && line != ".") mail.AppendLine(line);
+                    else writer.WriteLine(!data && line.StartsWith("DATA") ? "354 go on" : "250 OK");
+                    data = data ? line != "." : line.StartsWith("DATA");
+                }
+                writer.WriteLine("221 bye");
+                return mail.ToString();
+            }
         }
     }
 }
