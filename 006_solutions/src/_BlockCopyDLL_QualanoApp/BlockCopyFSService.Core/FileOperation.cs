@@ -426,7 +426,7 @@ namespace MelneRia
                     {
                         FileProgress fileProgress = fileCopyArg.fileProgressList.Where(delegate(FileProgress f)
                         {
-                            return (f.fileSize==0?f.progress == 0 : f.progress>0)
+                            return f.fullPath == file
                                 && f.copyFinishTime.Date < new DateTime(2000, 01, 01);
 
                         }).FirstOrDefault();
