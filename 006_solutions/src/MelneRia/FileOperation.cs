@@ -292,6 +292,11 @@ namespace MelneRia
                 thesourceDir = directories[0];
                 thedestainationDir = directories[1];
                 HandleDirectoryOperations(flags);
+                if (useBlockLevelCopy = flags.Contains("USEBLOCKLEVELCOPY"))
+                {
+                    System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(clientChannel = new TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null), false);
+                    processFile = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://" + targetIPAddress + ":" + remotePortNo + "/BlockLevelCopyObject");
+                }
                 if (flags.Contains("FL")) currentDirectory = InitializeShadowInterface();
                 RemoveInvalidPaths(ref dirInc);
                 RemoveInvalidPaths(ref dirExc);
@@ -356,6 +361,7 @@ namespace MelneRia
             finally
             {
                 if (aTimer != null) aTimer.Stop();
+                if (clientChannel != null) System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(clientChannel);
             }
             return result;
         }

@@ -300,7 +300,7 @@ namespace MelneRia
 						
                         offset += writebytes;
 
-                        if (replicateAll == false)
+                        if (replicateAll == true)
                             break;
                     }
                     else
@@ -329,21 +329,21 @@ namespace MelneRia
 
                             int pos = 0;
                             int str2Pos = 0;
-                            int pos1 = seqstr.Length, pos2 = 0, center = seqstr.Length - 1;
+                            int pos1 = remotestr.Length, pos2 = 0, center = 0;
                             string tempStr;
 
-                            for (tempStr = remotestr; pos1 != pos2 && (center - pos2) != 1; tempStr = remotestr.Substring(center))
+                            for (tempStr = remotestr; pos1 != pos2; tempStr = remotestr.Substring(center))
                             {
                                 if (seqstr.Contains(tempStr))
                                 {
-                                    center = remotestr.IndexOf(tempStr, pos2);
+                                    pos1 = center;
                                 }
                                 else
                                 {
-                                    pos2 = remotestr.IndexOf(tempStr, pos2);
+                                    pos2 = center + 1;
                                 }
 
-                                center = (int)Math.Floor((Double)(pos2 + center) / 2);
+                                center = (int)Math.Floor((Double)(pos2 + pos1) / 2);
                             }
 
                             if((center >= pos2) && center != pos1)
@@ -357,7 +357,7 @@ namespace MelneRia
                             
                             str2Pos = center;
 
-                            pos = seqstr.IndexOf(remotestr.Substring(center));
+                            pos = seqstr.IndexOf(remotestr.Substring(center), StringComparison.Ordinal);
                             seqstr = null;
 
                             summary = summary + "pos:" + pos + ", str2Pos:" + str2Pos+ Environment.NewLine ;
@@ -401,7 +401,7 @@ namespace MelneRia
                         totalblocktransfered++;
 
 
-                        if (replicateAll == false)
+                        if (replicateAll == true && VelveVio.BlockCopyEngine.FileHelper.CompareHash(tHash, seqByte))
                         {
                             break;
                         }
