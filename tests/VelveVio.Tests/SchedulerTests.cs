@@ -87,7 +87,7 @@ namespace VelveVio.Tests
         public void DailyRecurrenceTriggersOnItsNextDayAtItsTime()
         {
             // every second day from three days ago at 06:30: next is tomorrow 06:30
-            Task daily = Save(t => { t.RecurrenceScheduled = true; t.TaskRecurrence = new TaskRecurrence { Recur = "1", RecurKey = "0", RecurValue = "2",
+            Task daily = Save(t => { t.RecurrenceScheduled = true; t.TaskRecurrence = new TaskRecurrence { Recur = "1", Interval = 2,
                 RecurType = "0", RecurStartDate = DateTime.Today.AddDays(-3).AddHours(15), StartTime = DateTime.Today.AddHours(6.5) }; });
             var triggers = new BlockingCollection<TriggerItem>();
             _scheduler = new TaskScheduler(Enums.TaskExecutionWay.OnService);

@@ -20,11 +20,11 @@ namespace MelneRia
     /// <see cref="TaskRun"/> on its own thread, at most AppConcurrentThread at a time.
     /// </summary>
     /// <remarks>
-    /// Recurrence row: Recur = <see cref="Recur"/>; RecurKey = <see cref="RecurKey"/>; RecurValue = every N
-    /// days/weeks/months (yearly: the <see cref="Month"/>); RecurKeyValue = the <see cref="WeekDays"/> list (weekly),
-    /// the day of the month (MonthlyRecurDay, YearlyRecurOn) or the <see cref="DayOccurrence"/> (MonthlyRecurSpecificDay,
-    /// YearlyRecurOnThe); RecurKeyValueCondition = the <see cref="WeekDays"/> of that occurrence; RecurStartDate = first day;
-    /// StartTime = time of the run; Interval = minutes between runs until EndTime (0 = once a day).
+    /// Recurrence row (as the Recurrence dialog writes it): Recur = <see cref="Recur"/>; Interval = every N days/weeks/months/years;
+    /// RecurValue = the <see cref="WeekDays"/> of a weekly recurrence; RecurStartDate = first day, whose day (and month, yearly)
+    /// a monthly (yearly) recurrence keeps; StartTime = time of day of the run. RecurKey may ask for every week day
+    /// (DailyRecurEveryWeekDay), another day of the month (RecurKeyValue) or the <see cref="DayOccurrence"/> (RecurKeyValue)
+    /// of a <see cref="WeekDays"/> (RecurKeyValueCondition) (MonthlyRecurSpecificDay, YearlyRecurOnThe).
     /// </remarks>
     public class TaskScheduler
     {
@@ -234,37 +234,26 @@ namespace MelneRia
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out endBy))
                 endBy = endBy.StartOfNextDay();
 
-            int recur = ToInt(r.Recur, (int)Recur.DAILY), key = ToInt(r.RecurKey, 0), every = Math.Max(1, ToInt(r.RecurValue, 1));
-            var daily = new TriggerDaily { IsEveryWeekDay = key == (int)RecurKey.DAILYRECUREVERYWEEKDAY, Interval = (ushort)every };
-            var calendar = new TriggerYearly { Interval = (ushort)every };
-            if (recur == (int)Recur.WEEKLY)
-                foreach (int day in ToInts(r.RecurKeyValue).Where(d => d >= 0 && d < 7))
-                    calendar.WeekDay.DayOfWeek[day] = true;
+            int recur = ToInt(r.Recur, (int)Recur.DAILY), key = ToInt(r.RecurKey, 0);
+            var daily = new TriggerDaily { IsEveryWeekDay = key == (int)RecurKey.DAILYRECUREVERYWEEKDAY, Interval = (ushort)Math.Max(1, r.Interval) };
+            var calendar = new TriggerYearly { Interval = daily.Interval };
+            foreach (int day in ToInts(r.RecurValue).Where(d => d >= 0 && d < 7).DefaultIfEmpty((int)first.DayOfWeek))
+                calendar.WeekDay.DayOfWeek[day] = true;
             for (int m = 0; m < 12; m++)
-                calendar.Month[m] = recur != (int)Recur.YEARLY || m == ToInt(r.RecurValue, 0);
-            if (recur == (int)Recur.YEARLY)
-                calendar.Interval = 1;
-            if (key == (int)RecurKey.MONTHLYRECURDAY || key == (int)RecurKey.YEARLYRECURON)
-                calendar.DaysOfMonth[Math.Min(31, Math.Max(1, ToInt(r.RecurKeyValue, 1)))] = true;
-            else if (key == (int)RecurKey.MONTHLYRECURSPECIFICDAY || key == (int)RecurKey.YEARLYRECURONTHE)
+                calendar.Month[m] = recur != (int)Recur.YEARLY || m == first.Month - 1;
+            if (key == (int)RecurKey.MONTHLYRECURSPECIFICDAY || key == (int)RecurKey.YEARLYRECURONTHE)
             {
+                calendar.WeekDay.DayOfWeek = new bool[7];
                 calendar.WeekDay.WeekNumber[Math.Min(4, Math.Max(0, ToInt(r.RecurKeyValue, 0)))] = true;
                 calendar.WeekDay.DayOfWeek[Math.Min(6, Math.Max(0, ToInt(r.RecurKeyValueCondition, 0)))] = true;
             }
+            else
+                calendar.DaysOfMonth[Math.Min(31, Math.Max(1, ToInt(r.RecurKeyValue, first.Day)))] = true;
 
-            TimeSpan at = r.StartTime.TimeOfDay, until = r.EndTime.TimeOfDay;
-            TimeSpan step = TimeSpan.FromMinutes(Math.Max(0, ToInt(r.Interval, 0)));
             for (DateTime day = first.Date > after.Date ? first.Date : after.Date; day < endBy && day <= after.Date.AddYears(5); day = day.StartOfNextDay())
             {
-                if (!IsRunDay(recur, day, first, daily, calendar))
-                    continue;
-                for (TimeSpan time = at; time < TimeSpan.FromDays(1); time += step)
-                {
-                    if (day + time > after)
-                        return day + time;
-                    if (step == TimeSpan.Zero || time + step > until)
-                        break;
-                }
+                if (IsRunDay(recur, day, first, daily, calendar) && day + r.StartTime.TimeOfDay > after)
+                    return day + r.StartTime.TimeOfDay;
             }
             return DateTime.MinValue;
         }
