@@ -376,12 +376,19 @@ namespace MelneRia
                     wasRunNow = _runNow.Remove(id);
                 if (wasRunNow)
                     new VelveVioRepository().RunQuery("Update Task Set RunNow=0 Where TaskID=" + id.ToString());
+                // Read again: the run may have used up an end-after-N recurrence
+                var events = new List<TaskSchedulerEventArgs>();
+                var fresh = new VelveVioRepository().GetAllTasks(id);
                 lock (_sync)
                 {
                     _running.Remove(id);
+                    if (fresh != null && fresh.Count == 1 && _tasks.ContainsKey(id))
+                        Schedule(_tasks[id] = fresh[0], events);
                     _triggers.TryGetValue(id, out item);
                 }
                 task.TaskThread = null;
+                foreach (var e in events)
+                    Raise(OnProgress, e);
                 Raise(TaskCompleted, new TaskSchedulerEventArgs(item, DateTime.Now)
                 {
                     FileCopyArg = completed ?? new FileCopyArg(_taskExecutionWay) { taskID = id, progress = 100, status = "Error" }
