@@ -365,6 +365,7 @@ namespace VelveVio
                         MessageBox.Show("Cannot run the job under the service account. This is either because the \"" +
                                        Singleton.applicationName + "\" Service is not running, the software is not configured to run as a service, or the service is not installed." + System.Environment.NewLine +
                                        "Please go to the configuration tab for more information.");
+                        rbRunAsLoggedInUser.Checked = true;
                     }
                 }
             }

@@ -82,7 +82,7 @@ namespace VelveVio {
         private ComboBox comboBox1;
         private GroupBox groupBox5;
         private LinkLabel linkLabel1;
-        private RadioButton radioButton1;
+        private RadioButton rbRunAsLoggedInUser;
         private RadioButton radioButton2;
         private GroupBox groupBox6;
         private RadioButton radioButton3;

@@ -9,7 +9,7 @@ namespace VelveVio
         #region Fields
         // Controls the code uses that RichCopy/Scheduler.cs does not declare.
         private TextBox txtDescription, txtMailTo, txtMailCC, txtMailBCC, txtNoOfConcurrentFileCopy;
-        private CheckBox chkStatus, chkUseRemoteBlockCopy, chkMailTo, chkUseThreads, chkDiffComp;
+        private CheckBox chkUseRemoteBlockCopy, chkMailTo, chkUseThreads, chkDiffComp;
         private RadioButton rbRunManually, rdoRunSchedular, chkRunOnce, chkRunWRecurrence;
         private GroupBox gbCopyOption, gbCopyFlag, gbMisc, groboxSchedule, gboxScheduledDate;
         private DateTimePicker dtpSchDate, dtpSchTime;
@@ -47,7 +47,6 @@ namespace VelveVio
             // General: job, source, destination, copy option and flags
             label4 = Put(tabPage1, new Label(), "Job name", 8, 12, 90);
             txtJobName = Put(tabPage1, new TextBox(), "", 100, 8, 300);
-            chkStatus = Put(tabPage1, new CheckBox(), "Enabled", 420, 8, 100);
             label8 = Put(tabPage1, new Label(), "Description", 8, 40, 90);
             txtDescription = Put(tabPage1, new TextBox(), "", 100, 36, 490);
             label1 = Put(tabPage1, new Label(), "Source", 8, 72, 90);
@@ -87,11 +86,11 @@ namespace VelveVio
             chkPreserveLastModified.Name = "chkPRESERVEDATETIMESTAMP"; chkCopyAttributes.Name = "chkATTRIBUTE";
             chkRealTimeChangeDetection.Name = "chkDETECTFILECHANGESREALTIME"; chkBlockLevelReplication.Name = "chkUSEBLOCKLEVELCOPY";
 
-            groupBox1 = Put(tabPage1, new GroupBox(), "Run as", 414, 190, 190);
+            groupBox1 = Put(tabPage1, new GroupBox(), "Run on", 414, 190, 190);
             groupBox1.Height = 70;
-            rbRunOnService = Put(groupBox1, new RadioButton(), "Service", 10, 18, 170);
-            radioButton1 = Put(groupBox1, new RadioButton(), "Logged in user", 10, 42, 170);
-            radioButton1.Checked = true;
+            rbRunOnService = Put(groupBox1, new RadioButton(), "The service", 10, 18, 170);
+            rbRunAsLoggedInUser = Put(groupBox1, new RadioButton(), "This program (logged in user)", 10, 42, 170);
+            rbRunAsLoggedInUser.Checked = true;
             chkDiffComp = Put(tabPage1, new CheckBox(), "Differential compare", 414, 268, 190);
             chkUseRemoteBlockCopy = Put(tabPage1, new CheckBox(), "Use remote agent", 414, 292, 190);
             btnNetworkSettings = Put(tabPage1, new LinkLabel(), "Set Remote IP/Hostname and Port", 414, 318, 190);
@@ -187,7 +186,7 @@ namespace VelveVio
             chkUseRemoteBlockCopy.CheckedChanged += chkRemoteAgent_CheckedChanged;
             btnNetworkSettings.LinkClicked += lnkRemoteAgent_LinkClicked;
             rbRunOnService.CheckedChanged += rbRunOnService_CheckedChanged;
-            rbRunOnService.Enter += rbRunOnService_Enter;
+            rbRunOnService.Click += rbRunOnService_Enter;
             rbCopyAll.CheckedChanged += rbCopyAll_CheckedChanged;
             btnAddFileName.Click += btnFileInc_Click;
             btnAddFilePattern.Click += btnAddFile_Click;

@@ -25,7 +25,7 @@ namespace VelveVio
         {
             if (Task != null)
             {
-                chkStatus.Checked = false;
+                rbRunOnService.Checked = false;
                 txtJobName.Text = Task.IsNew ? "" : Task.Name.ToString();
                 txtSource.Text = Task.Source.ToString();
                 txtDescription.Text = Task.Description;
@@ -77,8 +77,8 @@ namespace VelveVio
                 chkRunOnce.Checked = !chkRunWRecurrence.Checked;
                 dtpSchDate.Value = Task.StartDateTime;
                 dtpSchTime.Value = Task.StartDateTime;
-                if (Task.RunManual) chkStatus.Checked = false; else
-                    chkStatus.Checked = Task.Status;
+                if (Task.RunManual) rbRunOnService.Checked = false; else
+                    rbRunOnService.Checked = Task.Status;
                 cboJobStatus.SelectedIndex = Task.JobStatus;
                 cboRecurrenceList.Visible = rdoRunSchedular.Checked;
                 LoadGrid();
@@ -349,7 +349,7 @@ namespace VelveVio
 
             task.RecurrenceScheduled = chkRunWRecurrence.Checked;
             task.StartDateTime = new DateTime(dtpSchDate.Value.Year, dtpSchDate.Value.Month, dtpSchDate.Value.Day, dtpSchTime.Value.Hour, dtpSchTime.Value.Minute, dtpSchTime.Value.Second);
-            task.Status = chkStatus.Checked;
+            task.Status = rbRunOnService.Checked;
             task.JobStatus = cboJobStatus.SelectedIndex;
 
             task.RunNow = false;

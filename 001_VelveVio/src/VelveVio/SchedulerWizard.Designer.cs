@@ -148,8 +148,8 @@ namespace VelveVio
             chkRunManual = Put(pnlNotification, new RadioButton(), "Run manually", 160, 186, 140);
             dtpDate = Put(pnlNotification, new DateTimePicker(), "", 10, 216, 150);
             dtpTime = Put(pnlNotification, new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true }, "", 170, 216, 110);
-            lblOnOFF = Put(pnlNotification, new Label(), "Job status", 300, 220, 70);
-            chkTaskonOff = Put(pnlNotification, new CheckBox { Checked = true }, "On", 374, 216, 60);
+            lblOnOFF = Put(pnlNotification, new Label(), "Run on the service", 300, 220, 120);
+            chkTaskonOff = Put(pnlNotification, new CheckBox(), "", 424, 216, 30);
             linkLabel1 = Put(pnlNotification, new LinkLabel(), "Recurrence...", 10, 252, 150);
 
             // 5: confirmation
