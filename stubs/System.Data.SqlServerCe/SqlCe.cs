@@ -19,7 +19,7 @@ namespace System.Data.SqlServerCe
         public SqlCeConnection(string connectionString)
         {
             _file = DataSource(connectionString);
-            Inner = new SqliteConnection("Data Source=" + _file + ";Version=3");
+            Inner = new SqliteConnection("Data Source=" + _file + ";Version=3;Journal Mode=WAL;Enlist=N");
         }
 
         internal static string DataSource(string connectionString)
@@ -60,7 +60,7 @@ namespace System.Data.SqlServerCe
         {
             if (File.Exists(_file))
                 throw new InvalidOperationException("File already exists. [ Data Source = " + _file + " ]");
-            using (var con = new SqliteConnection("Data Source=" + _file + ";Version=3"))
+            using (var con = new SqliteConnection("Data Source=" + _file + ";Version=3;Journal Mode=WAL;Enlist=N"))
             using (var cmd = con.CreateCommand())
             {
                 con.Open();
