@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VelveVio")]
+
 namespace App {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
@@ -8,20 +10,20 @@ namespace App {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    public class ImageResources {
+    internal class ImageResources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        public ImageResources() {
+        internal ImageResources() {
         }
         
         /// <summary>
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Resources.ResourceManager ResourceManager {
+        internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("App.ImageResources", typeof(ImageResources).Assembly);
@@ -36,7 +38,7 @@ namespace App {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
+        internal static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -45,238 +47,238 @@ namespace App {
             }
         }
 
-        public static global::System.Drawing.Bitmap _checked {
+        internal static global::System.Drawing.Bitmap _checked {
             get {
                 object obj = ResourceManager.GetObject("_checked", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap _new {
+        internal static global::System.Drawing.Bitmap _new {
             get {
                 object obj = ResourceManager.GetObject("_new", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap _unchecked {
+        internal static global::System.Drawing.Bitmap _unchecked {
             get {
                 object obj = ResourceManager.GetObject("_unchecked", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Icon app {
+        internal static global::System.Drawing.Icon app {
             get {
                 object obj = ResourceManager.GetObject("app", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap asstOff {
+        internal static global::System.Drawing.Bitmap asstOff {
             get {
                 object obj = ResourceManager.GetObject("asstOff", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap asstOn {
+        internal static global::System.Drawing.Bitmap asstOn {
             get {
                 object obj = ResourceManager.GetObject("asstOn", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap cancel {
+        internal static global::System.Drawing.Bitmap cancel {
             get {
                 object obj = ResourceManager.GetObject("cancel", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap delete {
+        internal static global::System.Drawing.Bitmap delete {
             get {
                 object obj = ResourceManager.GetObject("delete", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap disabled {
+        internal static global::System.Drawing.Bitmap disabled {
             get {
                 object obj = ResourceManager.GetObject("disabled", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap edit {
+        internal static global::System.Drawing.Bitmap edit {
             get {
                 object obj = ResourceManager.GetObject("edit", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap emailNo {
+        internal static global::System.Drawing.Bitmap emailNo {
             get {
                 object obj = ResourceManager.GetObject("emailNo", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap emailYes {
+        internal static global::System.Drawing.Bitmap emailYes {
             get {
                 object obj = ResourceManager.GetObject("emailYes", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Icon export_setting {
+        internal static global::System.Drawing.Icon export_setting {
             get {
                 object obj = ResourceManager.GetObject("export_setting", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap green {
+        internal static global::System.Drawing.Bitmap green {
             get {
                 object obj = ResourceManager.GetObject("green", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap grey {
+        internal static global::System.Drawing.Bitmap grey {
             get {
                 object obj = ResourceManager.GetObject("grey", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Icon import {
+        internal static global::System.Drawing.Icon import {
             get {
                 object obj = ResourceManager.GetObject("import", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        public static global::System.Drawing.Icon import1 {
+        internal static global::System.Drawing.Icon import1 {
             get {
                 object obj = ResourceManager.GetObject("import1", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap linkDown {
+        internal static global::System.Drawing.Bitmap linkDown {
             get {
                 object obj = ResourceManager.GetObject("linkDown", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap linkUp {
+        internal static global::System.Drawing.Bitmap linkUp {
             get {
                 object obj = ResourceManager.GetObject("linkUp", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap loggedinuserRecurrence {
+        internal static global::System.Drawing.Bitmap loggedinuserRecurrence {
             get {
                 object obj = ResourceManager.GetObject("loggedinuserRecurrence", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap manual {
+        internal static global::System.Drawing.Bitmap manual {
             get {
                 object obj = ResourceManager.GetObject("manual", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap noRecurrenceFound {
+        internal static global::System.Drawing.Bitmap noRecurrenceFound {
             get {
                 object obj = ResourceManager.GetObject("noRecurrenceFound", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap orange {
+        internal static global::System.Drawing.Bitmap orange {
             get {
                 object obj = ResourceManager.GetObject("orange", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap red {
+        internal static global::System.Drawing.Bitmap red {
             get {
                 object obj = ResourceManager.GetObject("red", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap save {
+        internal static global::System.Drawing.Bitmap save {
             get {
                 object obj = ResourceManager.GetObject("save", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap serviceRecurrence {
+        internal static global::System.Drawing.Bitmap serviceRecurrence {
             get {
                 object obj = ResourceManager.GetObject("serviceRecurrence", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap taskOver {
+        internal static global::System.Drawing.Bitmap taskOver {
             get {
                 object obj = ResourceManager.GetObject("taskOver", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Icon Uninstall {
+        internal static global::System.Drawing.Icon Uninstall {
             get {
                 object obj = ResourceManager.GetObject("Uninstall", resourceCulture);
                 return ((global::System.Drawing.Icon)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap yellow {
+        internal static global::System.Drawing.Bitmap yellow {
             get {
                 object obj = ResourceManager.GetObject("yellow", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap zoom_in {
+        internal static global::System.Drawing.Bitmap zoom_in {
             get {
                 object obj = ResourceManager.GetObject("zoom_in", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap zoom_in_16 {
+        internal static global::System.Drawing.Bitmap zoom_in_16 {
             get {
                 object obj = ResourceManager.GetObject("zoom_in_16", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap zoom_in_24 {
+        internal static global::System.Drawing.Bitmap zoom_in_24 {
             get {
                 object obj = ResourceManager.GetObject("zoom_in_24", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
 
-        public static global::System.Drawing.Bitmap zoom_out_16 {
+        internal static global::System.Drawing.Bitmap zoom_out_16 {
             get {
                 object obj = ResourceManager.GetObject("zoom_out_16", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
         
-        public static global::System.Drawing.Bitmap zoom_out_24 {
+        internal static global::System.Drawing.Bitmap zoom_out_24 {
             get {
                 object obj = ResourceManager.GetObject("zoom_out_24", resourceCulture);
                 return ((global::System.Drawing.Bitmap)(obj));
