@@ -59,12 +59,19 @@ namespace VelveVio.Tests
 
         void AnswerMessage() => OnModal(box => { _messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
 
-        static void AnswerFileDialog(string path) => OnModal(dialog =>
+        // Mono's file dialog opens in the folder that ~/.mono/mwf_config remembers; one that is gone (a former run's
+        // temp folder) falls back to ~/Desktop, missing under a bare HOME, and OK then stops on a message box. Open in path's folder.
+        static void AnswerFileDialog(string path)
         {
-            object fileDialog = dialog.GetType().GetField("owner", Any).GetValue(dialog);
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(fileDialog)).Text = path;
-            ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(fileDialog)).PerformClick();
-        });
+            typeof(FileDialog).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue")
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetDirectoryName(path) });
+            OnModal(dialog =>
+            {
+                object fileDialog = dialog.GetType().GetField("owner", Any).GetValue(dialog);
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(fileDialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(fileDialog)).PerformClick();
+            });
+        }
 
         static void AddFilter(Scheduler editor, string button, string name)
         {
