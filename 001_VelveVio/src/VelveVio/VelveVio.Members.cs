@@ -80,7 +80,7 @@ namespace VelveVio
         {
             InitializeComponent();
             Text = Singleton.applicationName;
-            DatabasePath = BaseRepository.ConnectionString.Split(';')[0].Split('=')[1].Trim().Replace('/', '\\');
+            DatabasePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, BaseRepository.ConnectionString.Split(';')[0].Split('=')[1].Trim())).Replace('/', '\\');
 
             VelveVioRepository repository = new VelveVioRepository();
             RunAsAccountType = (repository.GetSystemConfig("RunAsAccountType") ?? new List<SystemConfig>()).FirstOrDefault() ?? new SystemConfig() { Name = "RunAsAccountType", Value = "0" };

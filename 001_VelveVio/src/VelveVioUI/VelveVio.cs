@@ -98,7 +98,7 @@ namespace VelveVio
 
                         File.Copy(dbFilePath, destinationPath, true);
 
-                        FileInfo backupFileInfo = new FileInfo(destinationPath);
+                        FileInfo backupFileInfo = new FileInfo(dbFilePath);
                         FileInfo destFileInfo = new FileInfo(destinationPath);
 
 

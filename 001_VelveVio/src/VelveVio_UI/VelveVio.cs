@@ -662,7 +662,7 @@ namespace VelveVio
                 openFileRestore.CheckFileExists = true;
                 if (!IsAbortNeeded)
                 {
-                    displayMsg = (IsRestoringDB) ? "The Database Restoration has been done successfully, " + global::VelveVio.Common.Singleton.RichCopyServiceName + " is going to re-start. Please be patient" : "The Database Restoration failed, Please contact administrator";
+                    displayMsg = (IsRestoringDB) ? "The Database Restoration has been done successfully, " + global::VelveVio.Common.Singleton.applicationName + " is going to re-start. Please be patient" : "The Database Restoration failed, Please contact administrator";
                     MessageBox.Show(displayMsg, Singleton.applicationName);
                     if (IsRestoringDB)
                     {
