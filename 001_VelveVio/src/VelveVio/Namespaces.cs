@@ -1,6 +1,5 @@
 // Namespaces the GUI's files import and that hold nothing the GUI uses.
 namespace VelveVio.AdUsers { }
-namespace VelveVio.BlockCopyEngine { }
 namespace VelveVio.BlockCopyEngine.Services { }
 namespace VelveVio.BlockCopyEngine.ClientProxies { }
 namespace VelveVio.BlockCopyEngine.RemotableObjects { }
