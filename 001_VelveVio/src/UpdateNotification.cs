@@ -256,7 +256,7 @@ namespace VelveVio
         }
         private void Updator_FormClosing(object sender, FormClosingEventArgs e)
         {
-            e.Cancel = true;
+            e.Cancel = e.CloseReason != CloseReason.ApplicationExitCall;
             this.Hide();
         }
 
