@@ -37,7 +37,7 @@ namespace System.Data.SqlServerCe
             Inner.Open();
             using (var pragma = Inner.CreateCommand())
             {
-                pragma.CommandText = "PRAGMA busy_timeout=10000; PRAGMA journal_mode=WAL;";
+                pragma.CommandText = "PRAGMA busy_timeout=10000; PRAGMA journal_mode=WAL; PRAGMA wal_autocheckpoint=1;";
                 pragma.ExecuteNonQuery();
             }
         }

@@ -20,6 +20,7 @@ namespace VelveVio
             XmlConfigurator.Configure();
             try
             {
+                new global::VelveVio.DAL.VelveVioRepository().UpdateSchema();
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 Application.Run(new VelveVio());
