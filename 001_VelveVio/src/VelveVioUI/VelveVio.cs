@@ -290,7 +290,7 @@ namespace VelveVio
                 appVer = Convert.ToDouble(Singleton.ApplicationProductionVersion);
                 RegServiceReference.VelveVioRegServiceClient serviceClient = new RegServiceReference.VelveVioRegServiceClient();
                 
-                if (IsRunningWindowsService(Singleton.RichCopyServiceName))
+                if (Function.IsRegistrationServiceAvailable(serviceClient))
                 {
                     if (s != null && s.Length > 0)
                         regMesage = s[1] + ";;" + s[0] + ";;" + s[2] + ";;" + appVer + ";;" + s[3].ToUpper();
