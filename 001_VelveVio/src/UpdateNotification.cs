@@ -353,7 +353,7 @@ namespace VelveVio
             {
                 if (File.Exists(setupfilename)) File.Delete(setupfilename);
 
-                using (WebClient webClient = new WebClient())
+                WebClient webClient = new WebClient();
                 {
                     webClient.DownloadFileCompleted -= new System.ComponentModel.AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
                     webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(webClient_DownloadFileCompleted);

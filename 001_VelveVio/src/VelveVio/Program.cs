@@ -22,6 +22,9 @@ namespace VelveVio
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
+                // Under Mono, WCF calls made on the UI thread (update check, registration) can deadlock on the
+                // Windows Forms synchronization context; the GUI's code does not rely on that context.
+                WindowsFormsSynchronizationContext.AutoInstall = false;
                 Application.Run(new VelveVio());
             }
             catch (Exception ex)

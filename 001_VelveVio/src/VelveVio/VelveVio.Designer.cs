@@ -303,6 +303,7 @@ namespace VelveVio
             this.tmrTaskExe.Enabled = true;
             this.tmrTaskExe.Tick += new System.EventHandler(this.tmrTaskExe_Tick);
             this.autoUpdateuPDATETimer.Interval = 60000;
+            this.autoUpdateuPDATETimer.Enabled = true;
             this.autoUpdateuPDATETimer.Tick += new System.EventHandler(this.autoUpdateuPDATETimer_Tick);
             // 
             // VelveVio

@@ -263,7 +263,7 @@ namespace VelveVio
                 {
                     //a newer version is available
                     this.notifyIconCon360AutoUpdater = new UpdateNotification();
-                    this.notifyIconCon360AutoUpdater.ShowDialog();
+                    this.notifyIconCon360AutoUpdater.Show();
                 }
                 else
                 {
@@ -319,14 +319,12 @@ namespace VelveVio
                 DateTime lastCheckedDateTime;
                 DateTime.TryParseExact(tmpLastCheckedTime.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedDateTime);
 
-                if (lastCheckedDateTime == DateTime.MinValue)
-                    lastCheckedDateTime = DateTime.Now;
-
                 if ((DateTime.Now - lastCheckedDateTime).TotalHours > 24)  //1 day
                 {
                     IsAutoChecking(false);
                 }
             }
+            autoUpdateuPDATETimer.Enabled = true;
         }
 
         private string CreateNewKeys(int lblFrom, int ValidKeyCount, int AllowedLicenseCount, bool IsIssued, int ValidforVersionStart, int ValidforVersionEnd)
