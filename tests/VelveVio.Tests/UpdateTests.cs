@@ -41,6 +41,10 @@ namespace VelveVio.Tests
             UpdateNotification updater = Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater");
             if (updater != null) updater.notifyAutoUpdater.Visible = false; // as the window's closing does; it also takes the balloon down
             updater?.Dispose();
+            // the window's own scheduler would go on polling the next test's database
+            Get<System.Windows.Forms.Timer>(_window, "tmrTaskExe").Enabled = Get<System.Windows.Forms.Timer>(_window, "tmrServiceStatus").Enabled = false;
+            MelneRia.TaskScheduler scheduler = Get<MelneRia.TaskScheduler>(_window, "_taskScheduler");
+            if (scheduler != null) scheduler.Enabled = false;
             _window.Dispose();
             WindowsFormsSynchronizationContext.AutoInstall = true;
             ResetConnection();
