@@ -63,6 +63,7 @@ namespace VelveVio.Common
             {
                 log4net.Repository.Hierarchy.Logger log = (log4net.Repository.Hierarchy.Logger)this.coreLoggerObject.Logger;
                 log.RemoveAppender(appender);
+                appender.Close();
             }
         }
 
