@@ -18,24 +18,18 @@ namespace VelveVio.Tests
         public DalTests()
         {
             Directory.CreateDirectory(_folder);
-            ResetConnection();
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
             _repository = new VelveVioRepository();
         }
 
         public void Dispose()
         {
-            ResetConnection();
+            TestSupport.ResetConnection();
             Directory.Delete(_folder, true);
         }
 
         // SqlDbLayer keeps one connection for the process; drop it so the next test opens its own file.
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
         Task SavedTask()
         {

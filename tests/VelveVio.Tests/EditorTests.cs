@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using VelveVio.DAL;
 using Xunit;
+using static VelveVio.Tests.TestSupport;
 
 namespace VelveVio.Tests
 {
@@ -31,31 +32,11 @@ namespace VelveVio.Tests
             Directory.Delete(_folder, true);
         }
 
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
-        static T Get<T>(object form, string name) => (T)form.GetType().GetField(name, Any).GetValue(form);
         static void Click(Form form, string button) => Get<Button>(form, button).PerformClick();
 
         string Folder(string name) => Directory.CreateDirectory(Path.Combine(_folder, name)).FullName;
 
-        // Runs answer on the next modal window (dialog or message box) once it is open.
-        static void OnModal(Action<Form> answer)
-        {
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (modal == null) return;
-                timer.Dispose();
-                answer(modal);
-            };
-            timer.Start();
-        }
 
         void AnswerMessage() => OnModal(box => { _messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
 

@@ -26,7 +26,7 @@ namespace VelveVio.Tests
             _source = Path.Combine(_folder, "src");
             _target = Path.Combine(_folder, "dst");
             Directory.CreateDirectory(Path.Combine(_source, "sub", "deep"));
-            ResetConnection();
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
             CommonFunction.ResetSettings();
             // the programs configure log4net at start; the job log's appender is added by the Logger
@@ -37,16 +37,10 @@ namespace VelveVio.Tests
 
         public void Dispose()
         {
-            ResetConnection();
+            TestSupport.ResetConnection();
             Directory.Delete(_folder, true);
         }
 
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
         void Write(params string[] files)
         {

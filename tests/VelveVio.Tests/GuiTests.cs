@@ -21,7 +21,7 @@ namespace VelveVio.Tests
             Directory.CreateDirectory(Path.Combine(_folder, "src", "sub"));
             File.WriteAllText(Path.Combine(_folder, "src", "a.txt"), "a");
             File.WriteAllText(Path.Combine(_folder, "src", "sub", "b.txt"), "b");
-            ResetConnection();
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
             string err = "";
             _job = new Task { Name = "Job1", Source = Path.Combine(_folder, "src"), Destination = Path.Combine(_folder, "dst"), OptionKey = "0", RunManual = true, IsNew = true };
@@ -39,16 +39,10 @@ namespace VelveVio.Tests
             MelneRia.TaskScheduler scheduler = Get<MelneRia.TaskScheduler>("_taskScheduler");
             if (scheduler != null) scheduler.Enabled = false;
             _window.Dispose();
-            ResetConnection();
+            TestSupport.ResetConnection();
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
         T Get<T>(string name) => (T)typeof(VelveVio).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_window);
 
@@ -225,7 +219,7 @@ namespace VelveVio.Tests
             Click("btnBackUp_Click");
             string backup = Path.Combine(_folder, "BackUp", "VelveVio_" + DateTime.Now.ToString("yyyyMMdd") + ".sdf");
             Assert.True(File.Exists(backup));
-            ResetConnection();
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + backup;
             // The copy is the database file itself (rows still in its -wal file are not in it).
             Assert.Equal("6", new VelveVioRepository().GetSystemConfig("AppConcurrentThread").Single().Value);

@@ -22,7 +22,7 @@ namespace VelveVio.Tests
         {
             Directory.CreateDirectory(Path.Combine(_folder, "src"));
             File.WriteAllText(Path.Combine(_folder, "src", "a.txt"), "a");
-            ResetConnection();
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = "Data Source=" + Path.Combine(_folder, "VelveVio.sdf");
             ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
             _repository = new VelveVioRepository();
@@ -34,16 +34,10 @@ namespace VelveVio.Tests
             if (_scheduler != null)
                 _scheduler.Enabled = false;
             Thread.Sleep(200);
-            ResetConnection();
+            TestSupport.ResetConnection();
             Directory.Delete(_folder, true);
         }
 
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
         Task Save(Action<Task> setup)
         {

@@ -128,13 +128,11 @@ namespace VelveVio.Tests
             });
         }
 
-        // SqlDbLayer keeps one connection for the process: drop it so that the next call opens the given database.
+        // Points the DAL at the given database.
         static string UseDatabase(string connectionString)
         {
             string previous = BaseRepository.ConnectionString;
-            FieldInfo connection = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)connection.GetValue(null))?.Dispose();
-            connection.SetValue(null, null);
+            TestSupport.ResetConnection();
             BaseRepository.ConnectionString = connectionString;
             return previous;
         }

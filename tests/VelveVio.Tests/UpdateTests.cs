@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using VelveVio.DAL;
 using Xunit;
+using static VelveVio.Tests.TestSupport;
 
 namespace VelveVio.Tests
 {
@@ -52,12 +53,6 @@ namespace VelveVio.Tests
             Directory.Delete(_folder, true);
         }
 
-        static void ResetConnection()
-        {
-            FieldInfo instance = typeof(SqlDbLayer).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            ((SqlDbLayer)instance.GetValue(null))?.Dispose();
-            instance.SetValue(null, null);
-        }
 
         // Starts the stand-in with the newest version it offers, and waits until it listens.
         void StartServer(string newestVersion)
@@ -76,24 +71,10 @@ namespace VelveVio.Tests
             _server = null;
         }
 
-        static T Get<T>(object form, string name) => (T)form.GetType().GetField(name, Any).GetValue(form);
 
         static void Click(object form, string handler, EventArgs e = null) =>
             form.GetType().GetMethod(handler, Any).Invoke(form, new object[] { form, e ?? EventArgs.Empty });
 
-        // Runs answer on the next modal window (dialog or message box) once it is open.
-        static void OnModal(Action<Form> answer)
-        {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (modal == null) return;
-                timer.Dispose();
-                answer(modal);
-            };
-            timer.Start();
-        }
 
         void AnswerMessage() => OnModal(box => { _messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
 
