@@ -108,25 +108,24 @@ namespace VelveVio.Tests
         [Fact]
         public void KillTaskStopsRunningJobAndHistorySaysStopped()
         {
-            Task manual = Save(t => t.RunManual = true);
-            var started = new ManualResetEvent(false);
-            Start(Enums.TaskExecutionWay.LoggedInUser).OnProgress += (sender, e) =>
+            // unregistered: five files a folder, so many folders make a copy that lasts
+            for (int d = 0; d < 400; d++)
             {
-                // hold the run at its start as a long copy would
-                if (e.FileCopyArg != null && e.FileCopyArg.status == "Queued")
-                {
-                    started.Set();
-                    Thread.Sleep(Timeout.Infinite);
-                }
-            };
-            _scheduler.CreateSchedulerItem(manual);
-            Assert.True(started.WaitOne(20000));
+                Directory.CreateDirectory(Path.Combine(_folder, "src", "d" + d));
+                for (int f = 0; f < 5; f++)
+                    File.WriteAllBytes(Path.Combine(_folder, "src", "d" + d, f + ".bin"), new byte[20000]);
+            }
+            Task manual = Save(t => t.RunManual = true);
+            Start(Enums.TaskExecutionWay.LoggedInUser).CreateSchedulerItem(manual);
+            string destination = Path.Combine(_folder, "dst");
+            Assert.True(SpinWait.SpinUntil(() => Directory.Exists(destination) && Directory.EnumerateFiles(destination, "*.bin", SearchOption.AllDirectories).Any(), 20000));
             _scheduler.KillTask(manual);
 
             FileCopyArg completed;
             Assert.True(_completed.TryTake(out completed, 20000));
             Assert.Equal("Stopped", completed.status);
             Assert.Equal(new[] { "Stopped" }, History(manual));
+            Assert.True(Directory.EnumerateFiles(destination, "*.bin", SearchOption.AllDirectories).Count() < 2000);
         }
     }
 }

@@ -282,6 +282,8 @@ namespace MelneRia
 
 
                 status = copy.CopyAllfilesofDirectory();
+                // a kill cancels the copy (TaskScheduler.KillTask), which then ends without an abort
+                IsJobAborted = copy.cts.IsCancellationRequested;
 
             }
             catch (System.Threading.ThreadAbortException)

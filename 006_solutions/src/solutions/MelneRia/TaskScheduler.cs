@@ -49,7 +49,7 @@ namespace MelneRia
         readonly object _sync = new object();
         readonly Dictionary<int, Task> _tasks = new Dictionary<int, Task>();
         readonly Dictionary<int, TriggerItem> _triggers = new Dictionary<int, TriggerItem>();
-        readonly Dictionary<int, Thread> _running = new Dictionary<int, Thread>();
+        readonly Dictionary<int, Task> _running = new Dictionary<int, Task>();
         readonly Dictionary<int, DateTime> _runNowServed = new Dictionary<int, DateTime>();
         readonly HashSet<int> _runNow = new HashSet<int>();
         readonly List<QueuedRun> _queue = new List<QueuedRun>();
@@ -111,14 +111,14 @@ namespace MelneRia
         /// </summary>
         public void KillTask(Task task)
         {
-            Thread thread;
+            Task running;
             lock (_sync)
             {
                 _queue.RemoveAll(q => q.Task.TaskID == task.TaskID);
-                if (!_running.TryGetValue(task.TaskID, out thread))
+                if (!_running.TryGetValue(task.TaskID, out running))
                     return;
             }
-            thread.Abort();
+            Stop(running);
         }
         #endregion
 
@@ -130,7 +130,7 @@ namespace MelneRia
             try
             {
                 var events = new List<TaskSchedulerEventArgs>();
-                var withdrawn = new List<Thread>();
+                var withdrawn = new List<Task>();
                 DateTime loadTime = DateTime.Now;
                 // Rows changed since the last look (a margin covers the database's rounding of GetDate())
                 BindingList<Task> changed = _lastTaskLoadingTime == DateTime.MinValue ? new VelveVioRepository().GetAllTasks("", _lastTaskLoadingTime)
@@ -150,8 +150,8 @@ namespace MelneRia
                     foreach (Task task in changed)
                         LoadTask(task, events, withdrawn);
                 }
-                foreach (Thread thread in withdrawn)
-                    thread.Abort();
+                foreach (Task running in withdrawn)
+                    Stop(running);
                 foreach (var e in events)
                     Raise(OnProgress, e);
                 StartQueued();
@@ -169,7 +169,7 @@ namespace MelneRia
         /// <summary>
         /// Takes in a job read from the database: its trigger, a RunNow asked for or withdrawn.
         /// </summary>
-        void LoadTask(Task task, List<TaskSchedulerEventArgs> events, List<Thread> withdrawn)
+        void LoadTask(Task task, List<TaskSchedulerEventArgs> events, List<Task> withdrawn)
         {
             int id = task.TaskID;
             if (task.Status != (_taskExecutionWay == TaskExecutionWay.OnService))
@@ -333,7 +333,7 @@ namespace MelneRia
                         continue;
                     var thread = new Thread(() => RunTask(task)) { IsBackground = true };
                     task.TaskThread = thread;
-                    _running[task.TaskID] = thread;
+                    _running[task.TaskID] = task;
                     if (run.RunNow)
                         _runNow.Add(task.TaskID);
                     thread.Start();
@@ -395,6 +395,20 @@ namespace MelneRia
                 });
                 StartQueued();
             }
+        }
+
+        /// <summary>
+        /// Cancels the running job's copy and aborts its thread, so that its run ends as Stopped.
+        /// </summary>
+        static void Stop(Task running)
+        {
+            Thread thread = running.TaskThread;
+            var copy = running.FileOperation as FileOperation;
+            CancellationTokenSource cts = copy == null ? null : copy.cts;
+            if (cts != null)
+                cts.Cancel();
+            if (thread != null)
+                thread.Abort();
         }
 
         void Raise(TaskSchedulerProgressEventHandler handler, TaskSchedulerEventArgs e)
