@@ -65,15 +65,25 @@ namespace VelveVio.Tests
         [Fact]
         public void DueServiceJobRunsOnceButNotDisabledManualOrLoggedInUserJobs()
         {
-            Task due = Save(t => { });
+            // four jobs due at the same moment, each over its own number of files
+            DateTime at = DateTime.Now.AddSeconds(2);
+            Task[] due = Enumerable.Range(1, 4).Select(n => Save(t =>
+            {
+                t.StartDateTime = at;
+                t.Source = Directory.CreateDirectory(Path.Combine(_folder, "src" + n)).FullName;
+                t.Destination = Path.Combine(_folder, "dst" + n);
+                for (int f = 0; f < n; f++)
+                    File.WriteAllText(Path.Combine(t.Source, f + ".txt"), "f");
+            })).ToArray();
             Task disabled = Save(t => t.JobStatus = 1), manual = Save(t => t.RunManual = true), guiJob = Save(t => t.Status = false);
             Start(Enums.TaskExecutionWay.OnService);
 
             FileCopyArg completed;
-            Assert.True(_completed.TryTake(out completed, 20000));
-            Assert.Equal(due.TaskID, completed.taskID);
+            Assert.Equal(due.Select(t => t.TaskID).OrderBy(id => id), Enumerable.Range(0, 4).Select(i => _completed.TryTake(out completed, 20000) ? completed.taskID : 0).OrderBy(id => id));
             Assert.False(_completed.TryTake(out completed, 3000));
-            Assert.Equal(new[] { "Successful" }, History(due));
+            for (int n = 1; n <= 4; n++)
+                Assert.Equal(new[] { "Successful|" + n }, _repository.RunQueryandReturnTable("select Status, FileCopiedMoved from TaskRunHistory where TaskID=" + due[n - 1].TaskID)
+                    .Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "|" + r[1]));
             Assert.Empty(History(disabled).Concat(History(manual)).Concat(History(guiJob)));
         }
 

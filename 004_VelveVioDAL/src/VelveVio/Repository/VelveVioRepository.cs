@@ -950,7 +950,8 @@ namespace VelveVio.DAL
 
                         if (taskRunHistory.IsNew == true)
                         {
-                            command.CommandText = "SELECT @@IDENTITY";
+                            // the job's own newest row: @@IDENTITY of the shared connection may be another job's insert
+                            command.CommandText = "SELECT MAX(TaskRunHistoryID) FROM TaskRunHistory WHERE TaskID=@TaskID";
                         }
                     }
 
