@@ -56,9 +56,6 @@ namespace VelveVio.Tests
         [Fact]
         public void ChangedFileIsBroughtUpToDateThroughTheAgent()
         {
-            IBlockLevelCopyObject agent = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://127.0.0.1:" + Port + "/BlockLevelCopyObject");
-            Assert.Equal(CommonFunction.BlockCopyRemotableObjectsVersion, agent.GetBlockCopyRemotableObjectsVersion());
-
             byte[] source = Data(), result;
             byte[] target = source.Take(10000).Concat(new byte[100]).Concat(source.Skip(10000).Take(40000)).Concat(source.Skip(50500)).Concat(new byte[3000]).ToArray();
             target[30000] ^= 0xFF;

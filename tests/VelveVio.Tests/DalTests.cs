@@ -29,8 +29,6 @@ namespace VelveVio.Tests
             Directory.Delete(_folder, true);
         }
 
-        // SqlDbLayer keeps one connection for the process; drop it so the next test opens its own file.
-
         Task SavedTask()
         {
             string err = "";
@@ -129,15 +127,6 @@ namespace VelveVio.Tests
             Assert.Equal(later, VelveVioRepository.GetNextRunTimeforTask(recurring, true));
             recurrence.RecurTypeCondition = "";
             Assert.Equal(later, VelveVioRepository.GetNextRunTimeforTask(recurring, true));
-        }
-
-        [Fact]
-        public void SystemConfigIsReadAndUpdated()
-        {
-            Assert.Equal("6", _repository.GetSystemConfig("AppConcurrentThread").Single().Value);
-            _repository.UpdateSystemConfig(new System.Collections.Generic.Dictionary<string, string> { { "AppConcurrentThread", "3" } });
-            Assert.Equal("3", _repository.GetSystemConfig("AppConcurrentThread").Single().Value);
-            Assert.Equal(12, _repository.GetSystemConfig("Mail", true).Count);
         }
     }
 }

@@ -15,7 +15,6 @@ namespace VelveVio.Tests
     // (needs an X display, e.g. Xvfb). Modal dialogs and message boxes are answered by a timer.
     public class EditorTests : IDisposable
     {
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
         readonly string _folder = Path.Combine(Path.GetTempPath(), "VelveVioEditors" + Guid.NewGuid().ToString("N"));
         readonly List<string> _messages = new List<string>();
 
@@ -37,8 +36,6 @@ namespace VelveVio.Tests
 
         string Folder(string name) => Directory.CreateDirectory(Path.Combine(_folder, name)).FullName;
 
-
-        void AnswerMessage() => OnModal(box => { _messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
 
         // Mono's file dialog opens in the folder that ~/.mono/mwf_config remembers; one that is gone (a former run's
         // temp folder) falls back to ~/Desktop, missing under a bare HOME, and OK then stops on a message box. Open in path's folder.
@@ -83,7 +80,7 @@ namespace VelveVio.Tests
             Assert.Equal(2, wizard.PanelIndex);
 
             Get<TextBox>(wizard, "txtSource").Text = Get<TextBox>(wizard, "txtDestination").Text = Folder("src");
-            AnswerMessage();
+            AnswerMessage(_messages);
             Click(wizard, "btnNext");
             Assert.Equal(2, wizard.PanelIndex);
             Assert.Contains("Please enter a Job Name", _messages.Single());

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using VelveVio.DAL;
 using Xunit;
+using static VelveVio.Tests.TestSupport;
 
 namespace VelveVio.Tests
 {
@@ -15,6 +16,7 @@ namespace VelveVio.Tests
         readonly Task _job;
         readonly VelveVio _window;
         readonly DataGridView _grid;
+        readonly System.Collections.Generic.List<string> _messages = new System.Collections.Generic.List<string>();
 
         public GuiTests()
         {
@@ -35,16 +37,13 @@ namespace VelveVio.Tests
 
         public void Dispose()
         {
-            Get<Timer>("tmrTaskExe").Enabled = Get<Timer>("tmrServiceStatus").Enabled = false;
-            MelneRia.TaskScheduler scheduler = Get<MelneRia.TaskScheduler>("_taskScheduler");
-            if (scheduler != null) scheduler.Enabled = false;
-            _window.Dispose();
+            DisposeWindow(_window);
             TestSupport.ResetConnection();
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
 
-        T Get<T>(string name) => (T)typeof(VelveVio).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_window);
+        T Get<T>(string name) => TestSupport.Get<T>(_window, name);
 
         void Click(string handler, object sender = null, EventArgs e = null) =>
             typeof(VelveVio).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), e == null ? typeof(EventArgs) : e.GetType() }, null)
@@ -65,37 +64,6 @@ namespace VelveVio.Tests
             while (!condition() && DateTime.Now < end) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
             return condition();
         }
-
-        // Answers the next message boxes with the given button, handing their text to the optional action.
-        static void Answer(DialogResult result, int boxes = 1, Action<string> text = null)
-        {
-            var answered = new System.Collections.Generic.List<Form>();
-            Timer timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && !answered.Contains(f));
-                if (box == null) return;
-                answered.Add(box);
-                text?.Invoke(Convert.ToString(Field(box, "msgbox_text")));
-                box.DialogResult = result;
-                if (answered.Count == boxes) timer.Stop();
-            };
-            timer.Start();
-        }
-
-        // Runs the action on the next dialog of type T once it is shown (the dialogs are modal).
-        static void OnDialog<T>(Action<T> action) where T : Form
-        {
-            Timer timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog != null) { timer.Stop(); action(dialog); }
-            };
-            timer.Start();
-        }
-
-        static object Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         [Fact]
         public void WindowOpensWithItsTabsAndTheJobsTabShowsTheSavedJob()
@@ -125,7 +93,7 @@ namespace VelveVio.Tests
             Assert.Equal("Copy of Job1", ((Task)_grid.Rows[0].DataBoundItem).Name);
 
             Select("Copy of Job1");
-            Answer(DialogResult.Yes);
+            OnModal(box => box.DialogResult = DialogResult.Yes);
             Click("dgvJobs_CellContentClick", _grid, new DataGridViewCellEventArgs(_grid.Columns["Del"].Index, _grid.CurrentRow.Index));
             Assert.Equal(new[] { "Job1" }, new VelveVioRepository().GetAllTasks(true).Select(t => t.Name));
             Assert.Equal(new[] { "Job1" }, _grid.Rows.Cast<DataGridViewRow>().Select(r => ((Task)r.DataBoundItem).Name));
@@ -147,21 +115,21 @@ namespace VelveVio.Tests
 
         // Configuration tab
 
-        void FillCredentials(Credentials dialog, string user, string password, bool serviceAccount)
+        void FillCredentials(Form dialog, string user, string password, bool serviceAccount)
         {
-            ((TextBox)Field(dialog, "txtUserName")).Text = user;
-            ((TextBox)Field(dialog, "txtPassword")).Text = password;
-            ((CheckBox)Field(dialog, "chkServiceAccount")).Checked = serviceAccount;
-            ((Button)Field(dialog, "btnSave")).PerformClick();
+            TestSupport.Get<TextBox>(dialog, "txtUserName").Text = user;
+            TestSupport.Get<TextBox>(dialog, "txtPassword").Text = password;
+            TestSupport.Get<CheckBox>(dialog, "chkServiceAccount").Checked = serviceAccount;
+            TestSupport.Get<Button>(dialog, "btnSave").PerformClick();
         }
 
         [Fact]
         public void RunAsUsersAreAddedEditedAndDeletedWithTheirPasswordsEncrypted()
         {
             Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
-            OnDialog<Credentials>(d => FillCredentials(d, "alice", "secret", true));
+            OnModal(d => FillCredentials(d, "alice", "secret", true));
             Click("btnAddNewRunAsUser_Click");
-            OnDialog<Credentials>(d => FillCredentials(d, "bob", "pw2", true));
+            OnModal(d => FillCredentials(d, "bob", "pw2", true));
             Click("btnAddNewRunAsUser_Click");
 
             var users = new VelveVioRepository().GetRunAsAccount();
@@ -172,12 +140,12 @@ namespace VelveVio.Tests
 
             DataGridView grid = Get<DataGridView>("dgvRunAsAccounts");
             grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((RunAsUser)r.DataBoundItem).UserName == "alice").Cells["UserName"];
-            OnDialog<Credentials>(d => FillCredentials(d, "alice2", "secret", false));
+            OnModal(d => FillCredentials(d, "alice2", "secret", false));
             Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["EditAcc"].Index, grid.CurrentRow.Index));
             Assert.Equal(new[] { "alice2", "bob" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName).OrderBy(n => n));
 
             grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((RunAsUser)r.DataBoundItem).UserName == "bob").Cells["UserName"];
-            Answer(DialogResult.Yes, 2);
+            OnModal(box => { box.DialogResult = DialogResult.Yes; AnswerMessage(_messages); });
             Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["DelAcc"].Index, grid.CurrentRow.Index));
             Assert.Equal(new[] { "alice2" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName));
         }
@@ -185,29 +153,28 @@ namespace VelveVio.Tests
         [Fact]
         public void EmptyUserNameIsRefused()
         {
-            string message = null;
             Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
-            OnDialog<Credentials>(d =>
+            OnModal(d =>
             {
-                Answer(DialogResult.OK, 1, text => message = text);
+                AnswerMessage(_messages);
                 FillCredentials(d, "", "pw", false);
                 d.Close();
             });
             Click("btnAddNewRunAsUser_Click");
-            Assert.Equal("Please enter the user name.", message);
+            Assert.Equal("Please enter the user name.", _messages.Single());
             Assert.Empty(new VelveVioRepository().GetRunAsAccount());
         }
 
         [Fact]
         public void MailSettingsAndConcurrencyAreSavedAndReadBack()
         {
-            OnDialog<MailConfig>(d => { ((TextBox)d.Controls["MailServer"]).Text = "smtp.local"; d.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick(); });
+            OnModal(d => { ((TextBox)d.Controls["MailServer"]).Text = "smtp.local"; d.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick(); });
             Click("creatToolStripMenuItem_Click");
             Assert.Equal("smtp.local", Function.MailSystemConfig["MAILSERVER"]);
 
             Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
             Get<NumericUpDown>("numericUpConcurrent").Value = 3;
-            Answer(DialogResult.OK);
+            AnswerMessage(_messages);
             Click("btnChangeConcurrency_Click");
             Assert.Equal("3", new VelveVioRepository().GetSystemConfig("AppConcurrentThread").Single().Value);
         }
@@ -215,7 +182,7 @@ namespace VelveVio.Tests
         [Fact]
         public void BackupNowWritesACopyOfTheDatabase()
         {
-            Answer(DialogResult.OK);
+            AnswerMessage(_messages);
             Click("btnBackUp_Click");
             string backup = Path.Combine(_folder, "BackUp", "VelveVio_" + DateTime.Now.ToString("yyyyMMdd") + ".sdf");
             Assert.True(File.Exists(backup));

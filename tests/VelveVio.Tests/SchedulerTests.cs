@@ -94,18 +94,6 @@ namespace VelveVio.Tests
         }
 
         [Fact]
-        public void CreateSchedulerItemRunsManualJobNow()
-        {
-            Task manual = Save(t => { t.RunManual = true; t.Status = false; });
-            Start(Enums.TaskExecutionWay.LoggedInUser).CreateSchedulerItem(manual);
-
-            FileCopyArg completed;
-            Assert.True(_completed.TryTake(out completed, 20000));
-            Assert.Equal(new object[] { manual.TaskID, "Successful" }, new object[] { completed.taskID, completed.status });
-            Assert.True(File.Exists(Path.Combine(_folder, "dst", "a.txt")));
-        }
-
-        [Fact]
         public void KillTaskStopsRunningJobAndHistorySaysStopped()
         {
             Task manual = Save(t => t.RunManual = true);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -9,7 +10,7 @@ namespace VelveVio.Tests
     // Helpers the test classes share.
     static class TestSupport
     {
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        public const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
         // SqlDbLayer keeps one connection for the process: drop it so that the next call opens BaseRepository.ConnectionString.
         public static void ResetConnection()
@@ -33,6 +34,18 @@ namespace VelveVio.Tests
                 answer(modal);
             };
             timer.Start();
+        }
+
+        // Closes the next message box, adding its text to messages.
+        public static void AnswerMessage(List<string> messages) => OnModal(box => { messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
+
+        // Stops the main window's scheduler and timers, which would go on polling the next test's database, and disposes it.
+        public static void DisposeWindow(VelveVio window)
+        {
+            Get<Timer>(window, "tmrTaskExe").Enabled = Get<Timer>(window, "tmrServiceStatus").Enabled = false;
+            MelneRia.TaskScheduler scheduler = Get<MelneRia.TaskScheduler>(window, "_taskScheduler");
+            if (scheduler != null) scheduler.Enabled = false;
+            window.Dispose();
         }
     }
 }

@@ -16,7 +16,6 @@ namespace VelveVio.Tests
     // stand-in (stubs/VelveVioRegServer) started on 127.0.0.1:8733, the address of the client endpoint in App.config.
     public class UpdateTests : IDisposable
     {
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
         readonly string _folder = Path.Combine(Path.GetTempPath(), "VelveVioUpdate" + Guid.NewGuid().ToString("N"));
         readonly string _setup = Path.Combine(Application.StartupPath, "IxviVex.exe");
         readonly List<string> _messages = new List<string>();
@@ -42,11 +41,7 @@ namespace VelveVio.Tests
             UpdateNotification updater = Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater");
             if (updater != null) updater.notifyAutoUpdater.Visible = false; // as the window's closing does; it also takes the balloon down
             updater?.Dispose();
-            // the window's own scheduler would go on polling the next test's database
-            Get<System.Windows.Forms.Timer>(_window, "tmrTaskExe").Enabled = Get<System.Windows.Forms.Timer>(_window, "tmrServiceStatus").Enabled = false;
-            MelneRia.TaskScheduler scheduler = Get<MelneRia.TaskScheduler>(_window, "_taskScheduler");
-            if (scheduler != null) scheduler.Enabled = false;
-            _window.Dispose();
+            DisposeWindow(_window);
             WindowsFormsSynchronizationContext.AutoInstall = true;
             ResetConnection();
             File.Delete(_setup);
@@ -76,8 +71,6 @@ namespace VelveVio.Tests
             form.GetType().GetMethod(handler, Any).Invoke(form, new object[] { form, e ?? EventArgs.Empty });
 
 
-        void AnswerMessage() => OnModal(box => { _messages.Add(Get<string>(box, "msgbox_text")); box.Close(); });
-
         [Fact]
         public void OlderVersionIsOfferedThePackageAndInstallNowDownloadsItIntoTheApplicationFolder()
         {
@@ -88,7 +81,7 @@ namespace VelveVio.Tests
 
             Click(updater, "notifyAutoUpdater_BalloonTipClicked");
             Assert.True(updater.Visible);
-            AnswerMessage();
+            AnswerMessage(_messages);
             Click(updater, "btnInstallNow_Click");
             Assert.Contains(_setup + " is downloaded", _messages.Single());
             Assert.Equal(File.ReadAllBytes(Path.Combine(_folder, "IxviVex.exe")), File.ReadAllBytes(_setup));
@@ -107,7 +100,7 @@ namespace VelveVio.Tests
         public void CurrentVersionIsToldItIsUpToDate()
         {
             StartServer(global::VelveVio.Common.Singleton.ApplicationProductionVersion);
-            AnswerMessage();
+            AnswerMessage(_messages);
             Click(_window, "checkForUpdateButton_Click");
             Assert.Equal("You are running the latest version of this application.", _messages.Single());
             Assert.Null(Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater"));
@@ -116,13 +109,13 @@ namespace VelveVio.Tests
         [Fact]
         public void WithTheServerStoppedNoUpdateIsFoundAndNothingIsDownloaded()
         {
-            AnswerMessage();
+            AnswerMessage(_messages);
             Click(_window, "checkForUpdateButton_Click");
             Assert.Null(Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater"));
 
             // an offer made before the server stopped
             UpdateNotification updater = new UpdateNotification();
-            AnswerMessage();
+            AnswerMessage(_messages);
             Click(updater, "btnInstallNow_Click");
             updater.Dispose();
             Assert.Equal(new[] { "You are running the latest version of this application.", "No updates found" }, _messages);
@@ -136,7 +129,7 @@ namespace VelveVio.Tests
             OnModal(register =>
             {
                 Get<TextBox>(register, "txtLicenseKey").Text = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
-                AnswerMessage();
+                AnswerMessage(_messages);
                 Get<Button>(register, "btnRegister").PerformClick();
                 register.Close();
             });
