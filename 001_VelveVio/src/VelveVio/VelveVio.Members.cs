@@ -83,9 +83,9 @@ namespace VelveVio
             DatabasePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, BaseRepository.ConnectionString.Split(';')[0].Split('=')[1].Trim())).Replace('/', '\\');
 
             VelveVioRepository repository = new VelveVioRepository();
-            RunAsAccountType = (repository.GetSystemConfig("RunAsAccountType") ?? new List<SystemConfig>()).FirstOrDefault() ?? new SystemConfig() { Name = "RunAsAccountType", Value = "0" };
-            AppConcurrentThread = (repository.GetSystemConfig("AppConcurrentThread") ?? new List<SystemConfig>()).FirstOrDefault();
-            AutoBackUpInfo = repository.GetSystemConfig("AutoBackUp", true) ?? new List<SystemConfig>();
+            RunAsAccountType = repository.GetSystemConfig("RunAsAccountType").FirstOrDefault();
+            AppConcurrentThread = repository.GetSystemConfig("AppConcurrentThread").FirstOrDefault();
+            AutoBackUpInfo = repository.GetSystemConfig("AutoBackUp", true);
 
             LoadCredentials();
             BindTaskGrid(true);
@@ -199,7 +199,7 @@ namespace VelveVio
         {
             if (reload)
             {
-                Tasks = new BindingList<Task>((new VelveVioRepository().GetAllTasks(true) ?? new BindingList<Task>()).ToList());
+                Tasks = new BindingList<Task>(new VelveVioRepository().GetAllTasks(true).ToList());
                 _lastTaskLoadingTime = DateTime.Now;
             }
             dataGridViewJobTasks.DataSource = Tasks;
@@ -232,7 +232,7 @@ namespace VelveVio
 
         private void LoadLogFileTree()
         {
-            dataGridView1.DataSource = (new VelveVioRepository().GetTaskRunHistory() ?? new List<TaskRunHistory>()).OrderByDescending(h => h.TaskRunHistoryID).ToList();
+            dataGridView1.DataSource = new VelveVioRepository().GetTaskRunHistory().OrderByDescending(h => h.TaskRunHistoryID).ToList();
         }
 
         private void WriteToLogFile(Task task, bool isDeleted)
@@ -263,7 +263,7 @@ namespace VelveVio
 
         private void LoadCredentials()
         {
-            RunAsUsers = new VelveVioRepository().GetRunAsAccount() ?? new List<RunAsUser>();
+            RunAsUsers = new VelveVioRepository().GetRunAsAccount();
             BindRunAsUserGrid();
         }
 

@@ -14,7 +14,6 @@ namespace VelveVio
     public class Credentials : Form
     {
         private RunAsUser _runAsUser;
-        private List<RunAsUser> _runAsUsers;
         private ILog _log;
         private TextBox txtAccountName = new TextBox();
         private TextBox txtUserName = new TextBox();
@@ -28,7 +27,6 @@ namespace VelveVio
         public Credentials(string actionType, ref RunAsUser runAsUser, List<RunAsUser> runAsUsers, ILog log, bool isServiceAccountSelected)
         {
             _runAsUser = runAsUser;
-            _runAsUsers = runAsUsers;
             _log = log;
             Text = Singleton.applicationName + " - Credentials";
             ClientSize = new System.Drawing.Size(360, 230);
@@ -61,11 +59,6 @@ namespace VelveVio
             if (string.IsNullOrEmpty(txtUserName.Text.Trim()))
             {
                 MessageBox.Show("Please enter the user name.", Singleton.applicationName + "-Credentials");
-                return;
-            }
-            if (_runAsUsers != null && _runAsUsers.Any(u => u != _runAsUser && u.RunAsUserID != _runAsUser.RunAsUserID && string.Equals(u.AccountName, txtAccountName.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
-            {
-                MessageBox.Show("An account named '" + txtAccountName.Text.Trim() + "' already exists.", Singleton.applicationName + "-Credentials");
                 return;
             }
             _runAsUser.AccountName = string.IsNullOrEmpty(txtAccountName.Text.Trim()) ? txtUserName.Text.Trim() : txtAccountName.Text.Trim();

@@ -22,7 +22,7 @@ namespace VelveVio
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             int top = 12;
-            foreach (SystemConfig config in (new VelveVioRepository().GetSystemConfig("Mail", true) ?? new List<SystemConfig>()).OrderBy(c => c.Name))
+            foreach (SystemConfig config in new VelveVioRepository().GetSystemConfig("Mail", true).OrderBy(c => c.Name))
             {
                 Controls.Add(new Label() { Text = config.Name, Left = 12, Top = top + 3, Width = 150 });
                 TextBox textBox = new TextBox() { Left = 170, Top = top, Width = 220, Text = config.Value, Name = config.Name };

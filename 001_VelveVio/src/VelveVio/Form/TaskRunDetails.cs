@@ -46,7 +46,7 @@ namespace VelveVio
             int percent;
             if (int.TryParse(progress[0], out percent)) progressBar.Value = Math.Max(0, Math.Min(100, percent));
             lblActivity.Text = progress.Length > 1 ? progress[1] : string.Empty;
-            dgvHistory.DataSource = (new VelveVioRepository().GetTaskRunHistory() ?? new List<TaskRunHistory>())
+            dgvHistory.DataSource = new VelveVioRepository().GetTaskRunHistory()
                 .Where(h => h.TaskID == CurrentTask.TaskID).OrderByDescending(h => h.TaskRunHistoryID)
                 .Select(h => new { h.StartTime, h.EndTime, h.Status, h.Error }).ToList();
         }
