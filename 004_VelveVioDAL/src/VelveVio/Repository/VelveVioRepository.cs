@@ -723,7 +723,6 @@ namespace VelveVio.DAL
 
                     if (runAsUser.IsServiceAccount == true)
                     {
-                        if (command == null) command = dal.Connection.CreateCommand();
                         command.CommandText = "Update RunAsUser Set IsServiceAccount=0 Where RunAsUserID<>'" + runAsUser.RunAsUserID.ToString() + @"'";
                         command.ExecuteScalar();
 

@@ -7,7 +7,7 @@ namespace VelveVio.DAL
     /// <summary>
     /// A job notification mail: senders and receivers from the SystemConfig mail settings, and when to send it.
     /// </summary>
-    public class EMail : ICloneable
+    public class EMail
     {
         public EMail(string from, string to, string cc, string bcc, bool isNotifyForSuccess, bool isNotifyForError)
         {
@@ -32,11 +32,6 @@ namespace VelveVio.DAL
         public EMail Clone()
         {
             return (EMail)MemberwiseClone();
-        }
-
-        object ICloneable.Clone()
-        {
-            return Clone();
         }
     }
 
