@@ -32,14 +32,11 @@ namespace VelveVioRegServer
 		}
 
 		/// <summary>
-		/// The parameter is "key;;machine;;name;;version;;edition", encrypted or plain; answers the package URL or "" when up to date.
+		/// The parameter is "key;;machine;;name;;version;;edition", encrypted; answers the package URL or "" when up to date.
 		/// </summary>
 		public string GetUpdatePackageUrl(string parameter)
 		{
-			string text;
-			try { text = Encryption.Decrypt(parameter); }
-			catch (FormatException) { text = parameter; }
-			double version = double.Parse(text.Split(new[] { ";;" }, StringSplitOptions.None)[3]);
+			double version = double.Parse(Encryption.Decrypt(parameter).Split(new[] { ";;" }, StringSplitOptions.None)[3]);
 			return version < newestVersion ? baseAddress + "Packages/" + Path.GetFileName(packageFile) : "";
 		}
 

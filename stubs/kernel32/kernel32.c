@@ -42,8 +42,8 @@ static int win32_error(int error)
     }
 }
 
-int32_t CopyFileExW(const char *existing, const char *target, progress_routine progress, void *data,
-                    int32_t *cancel, int32_t flags)
+int32_t CopyFileEx(const char *existing, const char *target, progress_routine progress, void *data,
+                   int32_t *cancel, int32_t flags)
 {
     char *source = local_path(existing), *destination = local_path(target);
     int in = -1, out = -1, error = 0, answer = PROGRESS_CONTINUE;
@@ -77,10 +77,4 @@ end:
     free(destination);
     errno = error;
     return error == 0;
-}
-
-int32_t CopyFileEx(const char *existing, const char *target, progress_routine progress, void *data,
-                   int32_t *cancel, int32_t flags)
-{
-    return CopyFileExW(existing, target, progress, data, cancel, flags);
 }
