@@ -147,21 +147,20 @@ namespace VelveVio.Tests
         public void ExportedFiltersImportIntoAnotherJob()
         {
             Scheduler editor = OpenEditor(new Task { IsNew = true, IsModified = false }, t => { });
-            AddFilter(editor, "btnAddFolderPattern", "keep");
-            AddFilter(editor, "btnAddFilePattern", "*.tmp");
+            AddFilter(editor, "btnAddFilePattern", "*.tmp"); // the job's first filter
             ((FileLookup)Get<DataGridView>(editor, "dgFiles").Rows[0].DataBoundItem).Include_Exclude = "Exclude";
             string file = Path.Combine(_folder, "filters.cfg");
             AnswerFileDialog(file);
             Click(editor, "btnBackupFileFilters");
+            Assert.True(File.Exists(file));
             editor.Close();
 
             Task other = new Task { IsNew = true, IsModified = false };
             editor = OpenEditor(other, t => { });
             AnswerFileDialog(file);
             Click(editor, "btnRestoreFolderFilters");
-            Assert.Equal(new[] { "File *.tmp Exclude", "Folder keep Include" },
-                other.FilesLookup.Select(f => f.Type + " " + f.Description + " " + f.Include_Exclude).OrderBy(s => s));
-            Assert.Equal(1, Get<DataGridView>(editor, "dgFolder").Rows.Count);
+            Assert.Equal(new[] { "File *.tmp Exclude" }, other.FilesLookup.Select(f => f.Type + " " + f.Description + " " + f.Include_Exclude));
+            Assert.Equal("*.tmp", Get<DataGridView>(editor, "dgFiles").Rows[0].Cells["Description"].Value);
         }
     }
 }

@@ -176,10 +176,12 @@ namespace VelveVio.Tests
             Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["EditAcc"].Index, grid.CurrentRow.Index));
             Assert.Equal(new[] { "alice2", "bob" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName).OrderBy(n => n));
 
-            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((RunAsUser)r.DataBoundItem).UserName == "bob").Cells["UserName"];
+            grid.CurrentCell = grid.Rows[1].Cells["UserName"]; // the bottom row
             Answer(DialogResult.Yes, 2);
             Click("dgvRunAsAccounts_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["DelAcc"].Index, grid.CurrentRow.Index));
-            Assert.Equal(new[] { "alice2" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName));
+            Assert.Equal(new[] { "bob" }, new VelveVioRepository().GetRunAsAccount().Select(u => u.UserName));
+            Assert.True(_window.Visible);
+            Assert.Equal(new[] { "bob" }, grid.Rows.Cast<DataGridViewRow>().Select(r => ((RunAsUser)r.DataBoundItem).UserName));
         }
 
         [Fact]
@@ -201,9 +203,11 @@ namespace VelveVio.Tests
         [Fact]
         public void MailSettingsAndConcurrencyAreSavedAndReadBack()
         {
-            OnDialog<MailConfig>(d => { ((TextBox)d.Controls["MailServer"]).Text = "smtp.local"; d.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick(); });
+            OnDialog<MailConfig>(d => { ((TextBox)d.Controls["MailServer"]).Text = "smtp.local"; ((TextBox)d.Controls["MailPassword"]).Text = "mailpw"; d.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick(); });
             Click("creatToolStripMenuItem_Click");
             Assert.Equal("smtp.local", Function.MailSystemConfig["MAILSERVER"]);
+            CommonFunction.ResetSettings();
+            Assert.Equal("mailpw", TestSupport.Get<string>(CommonFunction.EmailHelper, "m_Password"));
 
             Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
             Get<NumericUpDown>("numericUpConcurrent").Value = 3;

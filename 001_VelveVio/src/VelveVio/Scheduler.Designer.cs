@@ -103,12 +103,12 @@ namespace VelveVio
             // Filters: file and folder inclusion/exclusion
             dgFiles = Put(tabPage2, new DataGridView(), "", 8, 8, 480);
             dgFolder = Put(tabPage2, new DataGridView(), "", 8, 220, 480);
-            dataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn { Name = "ID", HeaderText = "ID", ReadOnly = true, Width = 40 };
-            dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn { Name = "Description", HeaderText = "File", ReadOnly = true, Width = 280 };
-            dataGridViewComboBoxColumn1 = new DataGridViewComboBoxColumn { Name = "Inc_Exc", HeaderText = "Include/Exclude", Width = 120 };
-            dataGridViewTextBoxColumn3 = new DataGridViewTextBoxColumn { Name = "FID", HeaderText = "ID", ReadOnly = true, Width = 40 };
-            dataGridViewTextBoxColumn4 = new DataGridViewTextBoxColumn { Name = "FDescription", HeaderText = "Folder", ReadOnly = true, Width = 280 };
-            dataGridViewComboBoxColumn2 = new DataGridViewComboBoxColumn { Name = "FInc_Exc", HeaderText = "Include/Exclude", Width = 120 };
+            dataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn { Name = "ID", DataPropertyName = "ID", HeaderText = "ID", ReadOnly = true, Width = 40 };
+            dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn { Name = "Description", DataPropertyName = "Description", HeaderText = "File", ReadOnly = true, Width = 280 };
+            dataGridViewComboBoxColumn1 = new DataGridViewComboBoxColumn { Name = "Inc_Exc", DataPropertyName = "Include_Exclude", HeaderText = "Include/Exclude", Width = 120 };
+            dataGridViewTextBoxColumn3 = new DataGridViewTextBoxColumn { Name = "FID", DataPropertyName = "ID", HeaderText = "ID", ReadOnly = true, Width = 40 };
+            dataGridViewTextBoxColumn4 = new DataGridViewTextBoxColumn { Name = "FDescription", DataPropertyName = "Description", HeaderText = "Folder", ReadOnly = true, Width = 280 };
+            dataGridViewComboBoxColumn2 = new DataGridViewComboBoxColumn { Name = "FInc_Exc", DataPropertyName = "Include_Exclude", HeaderText = "Include/Exclude", Width = 120 };
             dataGridViewComboBoxColumn1.Items.AddRange("Include", "Exclude");
             dataGridViewComboBoxColumn2.Items.AddRange("Include", "Exclude");
             dgFiles.Columns.AddRange(dataGridViewTextBoxColumn1, dataGridViewTextBoxColumn2, dataGridViewComboBoxColumn1);

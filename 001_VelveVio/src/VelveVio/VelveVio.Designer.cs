@@ -165,8 +165,8 @@ namespace VelveVio
                 NewColumn(new System.Windows.Forms.DataGridViewTextBoxColumn(), "LastRun", "LastRun", "Last Run"),
                 NewColumn(new System.Windows.Forms.DataGridViewTextBoxColumn(), "NextRunSchedule", "NextRunSchedule", "Next Run"),
                 NewColumn(new System.Windows.Forms.DataGridViewLinkColumn(), "LogFile", "LogPath", "Log File"),
-                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "Edit", "EditImage", ""),
-                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "Del", "DelImage", "")});
+                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "Edit", "EditImage", "Edit"),
+                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "Del", "DelImage", "Delete")});
             this.dataGridViewJobTasks.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvJobs_CellContentClick);
             this.dataGridViewJobTasks.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.DisplayLogFile);
             this.dataGridViewJobTasks.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridViewJobTasks_CellMouseClick);
@@ -228,7 +228,7 @@ namespace VelveVio
             this.RegLinkLabel.Text = "Set service account";
             this.RegLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.RegLinkLabel_LinkClicked);
             this.dgvRunAsAccounts.Location = new System.Drawing.Point(10, 150);
-            this.dgvRunAsAccounts.Size = new System.Drawing.Size(460, 200);
+            this.dgvRunAsAccounts.Size = new System.Drawing.Size(665, 200);
             this.dgvRunAsAccounts.Name = "dgvRunAsAccounts";
             this.dgvRunAsAccounts.AutoGenerateColumns = false;
             this.dgvRunAsAccounts.AllowUserToAddRows = false;
@@ -239,8 +239,8 @@ namespace VelveVio
                 NewColumn(new System.Windows.Forms.DataGridViewTextBoxColumn(), "UserName", "UserName", "User"),
                 NewColumn(new System.Windows.Forms.DataGridViewTextBoxColumn(), "Domain", "Domain", "Domain"),
                 NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "IsActive", "IsActiveImage", "Service"),
-                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "EditAcc", "EditImage", ""),
-                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "DelAcc", "DelImage", "")});
+                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "EditAcc", "EditImage", "Edit"),
+                NewColumn(new System.Windows.Forms.DataGridViewImageColumn(), "DelAcc", "DelImage", "Delete")});
             this.dgvRunAsAccounts.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvRunAsAccounts_CellContentClick);
             this.btnAddNewRunAsUser.Location = new System.Drawing.Point(10, 356);
             this.btnAddNewRunAsUser.Size = new System.Drawing.Size(120, 26);
@@ -274,16 +274,16 @@ namespace VelveVio
             this.btnSetAutoBackUpFolder.Size = new System.Drawing.Size(60, 24);
             this.btnSetAutoBackUpFolder.Text = "...";
             this.btnSetAutoBackUpFolder.Click += new System.EventHandler(this.btnSetAutoBackUpFolder_Click);
-            this.lblConcurrent.Location = new System.Drawing.Point(490, 196);
+            this.lblConcurrent.Location = new System.Drawing.Point(490, 124);
             this.lblConcurrent.Size = new System.Drawing.Size(200, 20);
             this.lblConcurrent.Text = "Concurrent jobs";
-            this.numericUpConcurrent.Location = new System.Drawing.Point(700, 194);
+            this.numericUpConcurrent.Location = new System.Drawing.Point(700, 122);
             this.numericUpConcurrent.Size = new System.Drawing.Size(60, 22);
             this.numericUpConcurrent.Minimum = 1;
             this.numericUpConcurrent.Maximum = 64;
             this.numericUpConcurrent.Value = 6;
             this.numericUpConcurrent.ValueChanged += (s, e) => this._isConcurrencyChanged = this.IsListGridLoaded;
-            this.btnChangeConcurrency.Location = new System.Drawing.Point(770, 192);
+            this.btnChangeConcurrency.Location = new System.Drawing.Point(770, 120);
             this.btnChangeConcurrency.Size = new System.Drawing.Size(80, 26);
             this.btnChangeConcurrency.Text = "Apply";
             this.btnChangeConcurrency.Click += new System.EventHandler(this.btnChangeConcurrency_Click);

@@ -270,7 +270,7 @@ namespace VelveVio
         private void BindRunAsUserGrid()
         {
             dgvRunAsAccounts.DataSource = null;
-            dgvRunAsAccounts.DataSource = RunAsUsers;
+            dgvRunAsAccounts.DataSource = RunAsUsers.ToList();
         }
 
         private void showSoftwareRegDetails()

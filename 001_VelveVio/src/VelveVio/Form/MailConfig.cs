@@ -25,7 +25,7 @@ namespace VelveVio
             foreach (SystemConfig config in (new VelveVioRepository().GetSystemConfig("Mail", true) ?? new List<SystemConfig>()).OrderBy(c => c.Name))
             {
                 Controls.Add(new Label() { Text = config.Name, Left = 12, Top = top + 3, Width = 150 });
-                TextBox textBox = new TextBox() { Left = 170, Top = top, Width = 220, Text = config.Value, Name = config.Name };
+                TextBox textBox = new TextBox() { Left = 170, Top = top, Width = 220, Text = config.Name == "MailPassword" ? Encryption.Decrypt(config.Value) : config.Value, Name = config.Name };
                 textBox.UseSystemPasswordChar = config.Name.IndexOf("Password", StringComparison.OrdinalIgnoreCase) >= 0;
                 Controls.Add(textBox);
                 _fields.Add(config.Name, textBox);
@@ -41,7 +41,7 @@ namespace VelveVio
 
         private void btnSave_Click(object sender, EventArgs e)
         {
-            new VelveVioRepository().UpdateSystemConfig(_fields.ToDictionary(f => f.Key, f => f.Value.Text.Trim()));
+            new VelveVioRepository().UpdateSystemConfig(_fields.ToDictionary(f => f.Key, f => f.Key == "MailPassword" ? Encryption.Encrypt(f.Value.Text) : f.Value.Text.Trim()));
             DialogResult = DialogResult.OK;
             Close();
         }
