@@ -217,7 +217,11 @@ namespace VelveVio
                 if (current == null)
                     Tasks.Insert(0, changed);
                 else if (!_taskRunList.Contains(current))
+                {
+                    // the last run's progress (e.g. Stopped) is the window's own, not the database's
+                    changed.Progress = current.Progress;
                     Tasks[Tasks.IndexOf(current)] = changed;
+                }
             }
             _lastTaskLoadingTime = loadingTime;
         }
