@@ -30,7 +30,7 @@ namespace MelneRia
             foreach (string entry in excludeList)
             {
                 List<DirectoryInfo> found;
-                if (entry.Contains("\\"))
+                if (entry.Contains("\\") || entry.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     found = GetSubDirectories(entry, true);
                     if (found != null && found.Count > 0)
@@ -92,7 +92,7 @@ namespace MelneRia
             foreach (string entry in includeList)
             {
                 List<DirectoryInfo> found;
-                if (entry.Contains("\\"))
+                if (entry.Contains("\\") || entry.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     found = GetSubDirectories(entry, true);
                     if (found != null && found.Count > 0)
@@ -127,7 +127,7 @@ namespace MelneRia
             for (int index = 0; index < paths.Length; index++)
             {
                 string path = paths[index];
-                if (path.Contains("\\"))
+                if (path.Contains("\\") || path.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     if (!(System.IO.Directory.Exists(path) && path.ToLower().StartsWith(thesourceDir.ToLower())))
                         paths[index] = string.Empty;

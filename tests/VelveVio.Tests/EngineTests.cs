@@ -125,7 +125,7 @@ namespace VelveVio.Tests
         public void FileAndFolderFiltersChooseWhatIsCopied()
         {
             Write("a.txt", "a.tmp", "sub/b.txt", "sub/b.tmp", "skip/c.txt", "other/d.txt");
-            Run(TaskCopyOption.COPYALL, setup: t => { t.FileInc = "*.txt"; t.FolderExc = "skip"; });
+            Run(TaskCopyOption.COPYALL, setup: t => { t.FileInc = "*.txt"; t.FolderExc = Path.Combine(_source, "skip"); });
             Assert.True(InTarget("a.txt") && InTarget("sub/b.txt") && InTarget("other/d.txt"));
             Assert.False(InTarget("a.tmp") || InTarget("sub/b.tmp") || InTarget("skip/c.txt"));
 
