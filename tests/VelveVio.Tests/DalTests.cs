@@ -60,6 +60,8 @@ namespace VelveVio.Tests
             Assert.True(_repository.DeleteTask(ref err, loaded), err);
             Assert.Empty(_repository.GetAllTasks(true));
             Assert.Null(_repository.GetTaskRecurrence(task.TaskID));
+            // a new job never takes a deleted job's id (nor its run history), as with SQL Server Compact's identity
+            Assert.NotEqual(task.TaskID, SavedTask().TaskID);
         }
 
         [Fact]

@@ -2,7 +2,7 @@
 -- BaseRepository runs it, statement by statement, when the database file does not exist yet;
 -- VelveVioRepository.UpdateSchema adds the progress columns of TaskRunHistory and the ApplicationId row.
 CREATE TABLE Task (
-    TaskID INTEGER PRIMARY KEY,
+    TaskID INTEGER PRIMARY KEY AUTOINCREMENT,
     Name nvarchar(256), Description nvarchar(1000), Source nvarchar(4000), SourceRunAsUserID int,
     Destination nvarchar(4000), DestinationRunAsUserID int, StartDateTime datetime, Status bit, RunAsUserID int,
     OptionKey nvarchar(100), OptionFlagValue nvarchar(100), OptionMiscValue nvarchar(100), LogSize int, LogPath nvarchar(4000),
@@ -13,24 +13,24 @@ CREATE TABLE Task (
     ManualRunningState int NOT NULL DEFAULT 0, IpAddress nvarchar(256), Port int, MinBlockSizeKB int, UseEncryption int, UseCompression int);
 
 CREATE TABLE Recurrence (
-    RecurrenceID INTEGER PRIMARY KEY, TaskID int,
+    RecurrenceID INTEGER PRIMARY KEY AUTOINCREMENT, TaskID int,
     StartTime datetime, EndTime datetime, Interval int, Recur nvarchar(10), RecurValue nvarchar(100),
     RecurKey nvarchar(10), RecurKeyValue nvarchar(100), RecurKeyValueCondition nvarchar(100), RecurStartDate datetime,
     RecurType nvarchar(10), RecurTypeCondition nvarchar(20),
     CreatedBy nvarchar(100), CreatedOn datetime, ModifiedBy nvarchar(100), ModifiedOn datetime, RecurrenceCompleted int NOT NULL DEFAULT 0);
 
 CREATE TABLE RunAsUser (
-    RunAsUserID INTEGER PRIMARY KEY,
+    RunAsUserID INTEGER PRIMARY KEY AUTOINCREMENT,
     AccountName nvarchar(256), UserName nvarchar(256), Password nvarchar(1000), Domain nvarchar(256), IsServiceAccount bit,
     CreatedBy nvarchar(100), CreatedOn datetime, ModifiedBy nvarchar(100), ModifiedOn datetime);
 
 CREATE TABLE SystemConfig (
-    SystemConfigID INTEGER PRIMARY KEY,
+    SystemConfigID INTEGER PRIMARY KEY AUTOINCREMENT,
     Name nvarchar(100), Value nvarchar(4000), IsActive bit,
     CreatedBy nvarchar(100), CreatedOn datetime, ModifiedBy nvarchar(100), ModifiedOn datetime);
 
 CREATE TABLE TaskRunHistory (
-    TaskRunHistoryID INTEGER PRIMARY KEY,
+    TaskRunHistoryID INTEGER PRIMARY KEY AUTOINCREMENT,
     TaskID int, StartTime datetime, EndTime datetime, Status nvarchar(20), Error nvarchar(4000),
     CreatedBy nvarchar(100), CreatedOn datetime);
 
