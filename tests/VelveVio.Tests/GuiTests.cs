@@ -49,6 +49,9 @@ namespace VelveVio.Tests
             typeof(VelveVio).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), e == null ? typeof(EventArgs) : e.GetType() }, null)
                 .Invoke(_window, new[] { sender ?? _window, e ?? EventArgs.Empty });
 
+        // Takes in the jobs changed in the database, as the window's timer does.
+        void Refresh() => typeof(VelveVio).GetMethod("RefreshTaskList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_window, null);
+
         // Selects the job's row as a click on it does.
         void Select(string name)
         {
@@ -102,6 +105,15 @@ namespace VelveVio.Tests
         [Fact]
         public void DisabledJobIsNotRun()
         {
+            // a scheduled job run now, then disabled once the window has taken in the end of that run, is not run again
+            new VelveVioRepository().RunQuery("Update Task Set RunManual=0,StartDateTime='2099-01-01 00:00:00',ModifiedOn=GetDate() Where TaskID=" + _job.TaskID);
+            Refresh();
+            Select("Job1");
+            Click("btnStart_Click");
+            Refresh();
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(_folder, "dst", "sub", "b.txt")) && !new VelveVioRepository().GetAllTasks(true).Single().RunNow));
+            Refresh();
+            Directory.Delete(Path.Combine(_folder, "dst"), true);
             Select("Job1");
             Click("disableJobButton_Click", new ToolStripMenuItem("Disable Job"));
             Assert.Equal(1, new VelveVioRepository().GetAllTasks(true).Single().JobStatus);

@@ -375,7 +375,7 @@ namespace MelneRia
                 lock (_sync)
                     wasRunNow = _runNow.Remove(id);
                 if (wasRunNow)
-                    new VelveVioRepository().RunQuery("Update Task Set RunNow=0 Where TaskID=" + id.ToString());
+                    new VelveVioRepository().RunQuery("Update Task Set ModifiedOn=GetDate(),RunNow=0 Where TaskID=" + id.ToString());
                 // Read again: the run may have used up an end-after-N recurrence
                 var events = new List<TaskSchedulerEventArgs>();
                 var fresh = new VelveVioRepository().GetAllTasks(id);
