@@ -26,13 +26,20 @@ namespace VelveVio
                 // Under Mono, WCF calls made on the UI thread (update check, registration) can deadlock on the
                 // Windows Forms synchronization context; the GUI's code does not rely on that context.
                 WindowsFormsSynchronizationContext.AutoInstall = false;
+                // As on Windows, an error left in an event handler is shown and the window stays (Mono would end Application.Run)
+                Application.ThreadException += (sender, e) => ShowError(e.Exception);
                 Application.Run(new VelveVio());
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, Singleton.applicationName);
-                Logger.Error("VelveVio:Main()" + Environment.NewLine + LoggerDetailedError.GetDetailedErrorMessage(ex));
+                ShowError(ex);
             }
+        }
+
+        private static void ShowError(Exception ex)
+        {
+            MessageBox.Show(ex.Message, Singleton.applicationName);
+            Logger.Error("VelveVio:Main()" + Environment.NewLine + LoggerDetailedError.GetDetailedErrorMessage(ex));
         }
     }
 }
