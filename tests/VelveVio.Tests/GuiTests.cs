@@ -207,5 +207,15 @@ namespace VelveVio.Tests
             // The copy is the database file itself (rows still in its -wal file are not in it).
             Assert.Equal("6", new VelveVioRepository().GetSystemConfig("AppConcurrentThread").Single().Value);
         }
+
+        [Fact]
+        public void BackupFolderPickedWithTheButtonIsSaved()
+        {
+            Get<TabControl>("tabsConfigurations").SelectedIndex = 3;
+            Get<FolderBrowserDialog>("folderBrowserBackUp").SelectedPath = _folder;
+            OnModal(dialog => dialog.AcceptButton.PerformClick());
+            Click("btnSetAutoBackUpFolder_Click");
+            Assert.Equal(_folder, new VelveVioRepository().GetSystemConfig("AutoBackUpFolder").Single().Value);
+        }
     }
 }

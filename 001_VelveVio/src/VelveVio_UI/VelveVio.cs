@@ -533,6 +533,7 @@ namespace VelveVio
             if (!string.IsNullOrEmpty(selectedFolder))
             {
                 txtboxLoggingRetention.Text = selectedFolder;
+                SaveConfigurationValue("AutoBackUpFolder", selectedFolder);
             }
         }
 
