@@ -90,9 +90,14 @@ namespace VelveVio.Tests
         [Fact]
         public void DuplicateGivesANewNameAndDeleteRemovesIt()
         {
+            // a job with a recurrence that has run once: the copy gets a recurrence of its own, the original keeps its count
+            new VelveVioRepository().RunQuery("Insert into Recurrence (TaskID,RecurrenceCompleted) values (" + _job.TaskID + ",1)");
+            new VelveVioRepository().RunQuery("Update Task Set ModifiedOn=GetDate() Where TaskID=" + _job.TaskID);
+            Refresh();
             Select("Job1");
             Click("bt_Duplicate_Click");
             Assert.Equal(new[] { "Copy of Job1", "Job1" }, new VelveVioRepository().GetAllTasks(true).Select(t => t.Name).OrderBy(n => n));
+            Assert.Equal(new[] { 1, 0 }, new VelveVioRepository().GetAllTasks(true).OrderBy(t => t.TaskID).Select(t => t.TaskRecurrence.RecurrenceCompleted));
             Assert.Equal("Copy of Job1", ((Task)_grid.Rows[0].DataBoundItem).Name);
 
             Select("Copy of Job1");

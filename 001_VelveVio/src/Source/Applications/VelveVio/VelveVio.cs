@@ -395,19 +395,16 @@ namespace VelveVio
         task.Progress = "";
         task.FileOperation = null;
 
-        bool isSaved = new VelveVioRepository().SaveTask(ref message, task);
-        task.IsNew = false;
-
         if (task.TaskRecurrence != null)
         {
-          task.TaskRecurrence.TaskID = task.TaskID;
           task.TaskRecurrence.RecurrenceID = -1;
           task.TaskRecurrence.IsNew = true;
           task.TaskRecurrence.IsModified = false;
-
-          new VelveVioRepository().SaveTaskRecurrence(task.TaskRecurrence);
-
         }
+
+        // saves the copy's recurrence as a new row too (not over the original's)
+        bool isSaved = new VelveVioRepository().SaveTask(ref message, task);
+        task.IsNew = false;
 
         SchArg args = new SchArg();
         args.Task = task;
