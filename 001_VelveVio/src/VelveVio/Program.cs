@@ -36,6 +36,9 @@ namespace VelveVio
             }
         }
 
+        /// <summary>
+        /// Shows the error with the application's name and logs it.
+        /// </summary>
         private static void ShowError(Exception ex)
         {
             MessageBox.Show(ex.Message, Singleton.applicationName);
