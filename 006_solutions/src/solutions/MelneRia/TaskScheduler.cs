@@ -398,7 +398,9 @@ namespace MelneRia
         }
 
         /// <summary>
-        /// Cancels the running job's copy and aborts its thread, so that its run ends as Stopped.
+        /// Cancels the running job's copy (its listing and copying check the token), or aborts its thread
+        /// before the copy starts, so that its run ends as Stopped. Mono may end a thread aborted inside the
+        /// copy's parallel loops without running its handlers, so the copy is not aborted.
         /// </summary>
         static void Stop(Task running)
         {
@@ -407,7 +409,7 @@ namespace MelneRia
             CancellationTokenSource cts = copy == null ? null : copy.cts;
             if (cts != null)
                 cts.Cancel();
-            if (thread != null)
+            else if (thread != null)
                 thread.Abort();
         }
 
