@@ -113,9 +113,11 @@ namespace VelveVio.Tests
                 for (int f = 0; f < 5; f++)
                     File.WriteAllBytes(Path.Combine(_folder, "src", "d" + d, f + ".bin"), new byte[20000]);
             }
-            Task manual = Save(t => t.RunManual = true);
+            // a mirror job: a stopped run must not go on to delete what the source doesn't hold
+            string destination = Directory.CreateDirectory(Path.Combine(_folder, "dst")).FullName, extra = Path.Combine(destination, "extra.txt");
+            File.WriteAllText(extra, "kept");
+            Task manual = Save(t => { t.RunManual = true; t.OptionKey = ((int)Enums.TaskCopyOption.MIRROR).ToString(); });
             Start(Enums.TaskExecutionWay.LoggedInUser).CreateSchedulerItem(manual);
-            string destination = Path.Combine(_folder, "dst");
             Assert.True(SpinWait.SpinUntil(() => Directory.Exists(destination) && Directory.EnumerateFiles(destination, "*.bin", SearchOption.AllDirectories).Any(), 20000));
             _scheduler.KillTask(manual);
 
@@ -124,6 +126,7 @@ namespace VelveVio.Tests
             Assert.Equal("Stopped", completed.status);
             Assert.Equal(new[] { "Stopped" }, History(manual));
             Assert.True(Directory.EnumerateFiles(destination, "*.bin", SearchOption.AllDirectories).Count() < 2000);
+            Assert.True(File.Exists(extra));
         }
     }
 }
