@@ -232,6 +232,7 @@ namespace MelneRia
                 fileCopyArg.CurrentActivity = "Copying Attributes of directories from source to destination";
                 foreach (VelveVioLongPath.DirectoryInfo dirInfo in sourceDirectories)
                 {
+                    if (para.CancellationToken.IsCancellationRequested) break;
                     string replacedDestPath = FindValidTempInntermediateRoot(dirInfo.FullName, sourcePath, destPath).FullName;
                     SetAttributesNormal(dirInfo.FullName, replacedDestPath);
                 }
@@ -250,6 +251,7 @@ namespace MelneRia
                 }
                 foreach (VelveVioLongPath.DirectoryInfo dirInfo in sourceDirectories)
                 {
+                    if (para.CancellationToken.IsCancellationRequested) break;
                     string replacedDestPath = FindValidTempInntermediateRoot(dirInfo.FullName, sourcePath, destPath).FullName;
                     if (wasBackupRestorePrivilageApplied)
                     {

@@ -27,6 +27,7 @@ namespace MelneRia
                 string fullName = "";
                 foreach (DirectoryInfo current in source)
                 {
+                    if (this.para.CancellationToken.IsCancellationRequested) break;
                     try
                     {
                         fullName = current.FullName;
@@ -58,6 +59,7 @@ namespace MelneRia
             {
                 foreach (DirectoryInfo current in this.sourceDirectories)
                 {
+                    if (this.para.CancellationToken.IsCancellationRequested) break;
                     DirectoryInfo destDir = this.FindValidTempInntermediateRoot(current.FullName, this.thesourceDir, this.thedestainationDir);
                     this.CreateDirectory(destDir, true);
                 }

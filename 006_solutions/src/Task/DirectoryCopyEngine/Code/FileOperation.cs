@@ -313,6 +313,7 @@ namespace MelneRia
         private void SyncAll(string destPath, string sourcePath)
         {
             string filename = "";
+            if (para.CancellationToken.IsCancellationRequested) return;
 
             try
             {
