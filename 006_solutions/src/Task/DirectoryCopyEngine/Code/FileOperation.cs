@@ -322,6 +322,7 @@ namespace MelneRia
 
                 foreach (string file in files)
                 {
+                    if (para.CancellationToken.IsCancellationRequested) break;
                     filename = file;
 
                     string targetfile = destPath + "\\" + VelveVioLongPath.Path.GetFileName(file);
