@@ -315,17 +315,14 @@ namespace MelneRia
                 aTimer.Elapsed += ProgressTimer_Elapsed;
                 aTimer.Start();
                 fileCopyArg.CurrentActivity = "Creating directories on destination";
-                // a stopped job (cts cancelled) writes and deletes nothing more on the destination
-                if (!para.CancellationToken.IsCancellationRequested)
-                    CreateDirPath();
+                CreateDirPath();
                 if (thecopyKeyOptions != "/DIR")
                 {
                     fileCopyArg.CurrentActivity = "Copying files to destination";
                     CopyFiles(flags, thecopyKeyOptions);
                 }
-                if (!para.CancellationToken.IsCancellationRequested)
-                    CopySecurityAndDirTimeStamp(thesourceDir, thedestainationDir, flags.Contains("DATE"), flags.Contains("SEC"), flags.Contains("SEC"), flags.Contains("ATTRIBUTE"));
-                if (thecopyKeyOptions == "/MIRROR" && !para.CancellationToken.IsCancellationRequested)
+                CopySecurityAndDirTimeStamp(thesourceDir, thedestainationDir, flags.Contains("DATE"), flags.Contains("SEC"), flags.Contains("SEC"), flags.Contains("ATTRIBUTE"));
+                if (thecopyKeyOptions == "/MIRROR")
                 {
                     fileCopyArg.CurrentActivity = "Removing from destination what the source no longer holds";
                     SyncDirPath();
