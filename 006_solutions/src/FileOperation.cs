@@ -58,7 +58,7 @@ namespace MelneRia
                 {
                     string dirName = dir.FullName.ToString().ToLower();
                     string exName = ex.FullName.ToString().ToLower();
-                    if (dirName == exName || dirName.IndexOf(exName) == 0)
+                    if (dirName == exName || dirName.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceDirectories[index] = null;
                 }
             }
@@ -73,7 +73,7 @@ namespace MelneRia
                 {
                     string fileDir = file.DirectoryName.ToString().ToLower();
                     string exName = ex.FullName.ToString().ToLower();
-                    if (fileDir == exName || fileDir.IndexOf(exName) == 0)
+                    if (fileDir == exName || fileDir.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceFiles[index] = null;
                 }
             }
@@ -112,9 +112,10 @@ namespace MelneRia
                 targetDirectories.AddRange(sourceDirectories.ConvertAll<DirectoryInfo>(ConvertDirectory));
 
             logInfo.WriteAlways("Including all files from source folder and sub folders " + thesourceDir, false);
+            // each listed folder gives its own files: the folders under it are listed too, or left out by keepFilesOfListedFolders
             foreach (DirectoryInfo dir in sourceDirectories)
             {
-                sourceFiles.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(dir.FullName, "*.*", VelveVioLongPath.SearchOption.AllDirectories)));
+                sourceFiles.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(dir.FullName, "*.*", VelveVioLongPath.SearchOption.TopDirectoryOnly)));
             }
             sourceFiles.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(thesourceDir, "*.*", VelveVioLongPath.SearchOption.TopDirectoryOnly)));
         }

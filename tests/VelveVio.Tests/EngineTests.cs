@@ -136,6 +136,26 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void FolderExcludeKeepsASiblingWhoseNameStartsTheSame()
+        {
+            Write("skip/c.txt", "skipped/d.txt");
+            Run(TaskCopyOption.COPYALL, setup: t => t.FolderExc = Path.Combine(_source, "skip"));
+            Assert.True(InTarget("skipped/d.txt"));
+            Assert.False(InTarget("skip/c.txt"));
+        }
+
+        [Fact]
+        public void ExecuteProcessEndsAProcessThatOutlastsItsTimeout()
+        {
+            var copy = new FileOperation(null, 1, _source, _target, "", "", "", "", "/COPYALL", "", 1, "", "", "", "", "", "", TaskExecutionWay.Manually, "", 0, 0, false, false, false, "job", _folder);
+            string output;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            copy.ExecuteProcess("sleep", "20", _folder, 500, out output);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+            Assert.Empty(copy.ProcessIds);
+        }
+
+        [Fact]
         public void UnregisteredCopyKeepsFiveFilesPerFolder()
         {
             Write(Enumerable.Range(1, 6).Select(i => "sub/f" + i + ".txt").ToArray());

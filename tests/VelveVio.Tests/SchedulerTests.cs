@@ -104,6 +104,12 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void AgeOnTheBirthdayCountsTheWholeYears()
+        {
+            Assert.Equal(new[] { 1, 2, 3 }, new[] { 1, 2, 3 }.Select(years => MelneRia.Helper.DateTimeHelper.Age(DateTime.Today.AddYears(-years))));
+        }
+
+        [Fact]
         public void KillTaskStopsRunningJobAndHistorySaysStopped()
         {
             // unregistered: five files a folder, so many folders make a copy that lasts

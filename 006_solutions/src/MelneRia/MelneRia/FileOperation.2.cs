@@ -434,17 +434,25 @@ namespace MelneRia
             pProcess.Start();
 
             TaskProcessIds.Add(pProcess.Id);
+            try
+            {
+                //Get program output
+                System.Threading.Tasks.Task<string> output = pProcess.StandardOutput.ReadToEndAsync();
 
-            //Get program output
-            stdOutput = pProcess.StandardOutput.ReadToEnd();
+                //Wait for process to finish: at most timeout milliseconds (0 or less: until it ends), then it is ended
+                if (!pProcess.WaitForExit(timeout > 0 ? timeout : -1))
+                    pProcess.Kill();
+                pProcess.WaitForExit();
+                stdOutput = output.Result;
 
-            //Wait for process to finish
-            pProcess.WaitForExit();
-
-            TaskProcessIds.Remove(pProcess.Id);
-
-            //Receive the exit code
-            return pProcess.ExitCode;
+                //Receive the exit code
+                return pProcess.ExitCode;
+            }
+            finally
+            {
+                TaskProcessIds.Remove(pProcess.Id);
+                pProcess.Dispose();
+            }
         }
 
         private bool CheckIfFileInUseByAnotherProcess(string filePath)

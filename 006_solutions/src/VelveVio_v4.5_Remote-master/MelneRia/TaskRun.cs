@@ -265,7 +265,7 @@ namespace MelneRia
                 bool splitLogFiles = false;
                 bool.TryParse(Convert.ToString(ConfigurationManager.AppSettings["SplitLogFiles"]), out splitLogFiles);
 
-                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, _currentTask.OptionMiscValue.Contains("0"), logErrorsOnly);
+                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, (_currentTask.OptionMiscValue ?? "").Split(',').Contains(((int)TaskMisc.LOG).ToString()), logErrorsOnly);
 
                 //if _logPath empty or unavailable use default
                 string logFilePath = string.IsNullOrEmpty(_logPath) ? @"C:\GSRichCopy360Log" : new FileInfo(_logPath).DirectoryName;
@@ -304,7 +304,8 @@ namespace MelneRia
                 {
                     copy.cts = null;
                 }
-                if (TaskRunCompleted != null) TaskRunCompleted(this, estoppedEvent);
+                // the finally raises it once the run history is saved
+                if (TaskRunCompleted != null && _taskRunHistory == null) TaskRunCompleted(this, estoppedEvent);
             }
             catch (Exception ex)
             {
@@ -441,11 +442,11 @@ namespace MelneRia
                 strBody = strBody.Replace("TotalCopiedTotalCopied", fileCopyArg.GetBytesinGBMB(fileCopyArg.totalCopiedSize));
                 strBody = strBody.Replace("TotalBlockCopyTotalBlockCopy",
                                           fileCopyArg.GetBytesinGBMB(Math.Max(fileCopyArg.totalBytesSavedinBlockCopy, 0)));
-                strBody = strBody.Replace("TimeStartedTimeStarted", fileCopyArg.startTime.ToString("MM/dd/yyyy HH:mm:ss tt"));
-                strBody = strBody.Replace("TimeFinishedTimeFinished", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss tt"));
+                strBody = strBody.Replace("TimeStartedTimeStarted", fileCopyArg.startTime.ToString("MM/dd/yyyy hh:mm:ss tt"));
+                strBody = strBody.Replace("TimeFinishedTimeFinished", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"));
                 long elapsedTicks = DateTime.Now.Ticks - fileCopyArg.startTime.Ticks;
                 TimeSpan elapsedSpan = new TimeSpan(elapsedTicks);
-                strBody = strBody.Replace("ElapsedTimeElapsedTime", string.Format("{0} Hr:{1} Min:{2} Sec", elapsedSpan.Hours, elapsedSpan.Minutes, elapsedSpan.Seconds));
+                strBody = strBody.Replace("ElapsedTimeElapsedTime", string.Format("{0} Hr:{1} Min:{2} Sec", (int)elapsedSpan.TotalHours, elapsedSpan.Minutes, elapsedSpan.Seconds));
 
                 strBody = strBody.Replace("NextRunTimeNextRunTime", "");
                 strBody = strBody.Replace("Next Run Time:", "");

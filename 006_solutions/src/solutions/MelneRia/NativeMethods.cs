@@ -55,6 +55,9 @@ namespace MelneRia
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern int DeviceIoControl(SafeFileHandle hDevice, uint dwIoControlCode, ref short lpInBuffer, int nInBufferSize, IntPtr lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr handle);
+
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         public static extern SafeFileHandle CreateFile(string lpFileName, VelveVioLongPath.FileAccess dwDesiredAccess, VelveVioLongPath.FileShare dwShareMode, IntPtr lpSecurityAttributes, VelveVioLongPath.FileMode dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
     }
@@ -128,10 +131,17 @@ namespace MelneRia
         {
             IntPtr token;
             if (!OpenProcessToken(GetCurrentProcess(), 0x28, out token)) throw new Win32Exception();
-            TokenPrivileges previous = new TokenPrivileges();
-            int length = 0;
-            if (!AdjustTokenPrivileges(token, false, ref state, Marshal.SizeOf(state), ref previous, ref length)) throw new Win32Exception();
-            return previous;
+            try
+            {
+                TokenPrivileges previous = new TokenPrivileges();
+                int length = 0;
+                if (!AdjustTokenPrivileges(token, false, ref state, Marshal.SizeOf(state), ref previous, ref length)) throw new Win32Exception();
+                return previous;
+            }
+            finally
+            {
+                StaticObjects.CloseHandle(token);
+            }
         }
     }
 
@@ -174,7 +184,16 @@ namespace MelneRia
         {
             IntPtr token;
             if (!LogonUser(user, domain, password, 9, 0, out token)) return false;
-            context = new WindowsIdentity(token).Impersonate();
+            // the thread keeps its own reference to the token: the handles are closed here
+            try
+            {
+                using (WindowsIdentity identity = new WindowsIdentity(token))
+                    context = identity.Impersonate();
+            }
+            finally
+            {
+                StaticObjects.CloseHandle(token);
+            }
             return true;
         }
 

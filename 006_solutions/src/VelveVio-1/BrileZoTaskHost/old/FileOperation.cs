@@ -79,6 +79,7 @@ namespace MelneRia
                     }
                     catch (Exception ex)
                     {
+                        errors = errors + "Could not create " + _destination + " using credentials: " + ex.Message + Environment.NewLine;
                     }
                     //Validate we can get the directory contents.
                     if (Directory.Exists(_destination))
@@ -128,9 +129,11 @@ namespace MelneRia
             bool isAdmin;
             try
             {
-                WindowsIdentity user = WindowsIdentity.GetCurrent();
-                WindowsPrincipal principal = new WindowsPrincipal(user);
-                isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
+                using (WindowsIdentity user = WindowsIdentity.GetCurrent())
+                {
+                    WindowsPrincipal principal = new WindowsPrincipal(user);
+                    isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
+                }
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -240,8 +243,8 @@ namespace MelneRia
             bool ServiceExist = false;
             try
             {
-                ServiceController availableServiceController = new ServiceController(ServiceName);
-                ServiceExist = availableServiceController.Status == ServiceControllerStatus.Running;
+                using (ServiceController availableServiceController = new ServiceController(ServiceName))
+                    ServiceExist = availableServiceController.Status == ServiceControllerStatus.Running;
 
             }
             catch (Exception ex)
@@ -464,16 +467,11 @@ namespace MelneRia
         /// <returns></returns>
         private bool IsAttribVirtual(System.IO.Stream streamReader)
         {
-            System.IO.BinaryReader reader = new System.IO.BinaryReader(streamReader);
-            if (reader.ReadInt16() != 0x5A4D)
+            // the file system attributes of the stream's file
+            System.IO.FileStream fileStream = streamReader as System.IO.FileStream;
+            if (fileStream == null)
                 return false;
-            reader.BaseStream.Position = 60;
-            int num = reader.ReadInt32();
-            reader.BaseStream.Position = num;
-            if (reader.ReadInt32() != 0x4550)
-                return false;
-            reader.BaseStream.Position += 18; // skip to the attributes
-            return (reader.ReadInt16() & FILE_ATTRIBUTE_REPARSE_POINT) == FILE_ATTRIBUTE_REPARSE_POINT;
+            return ((int)new FileInfo(fileStream.Name).Attributes & FILE_ATTRIBUTE_REPARSE_POINT) == FILE_ATTRIBUTE_REPARSE_POINT;
         }
     }
 }

@@ -9,7 +9,10 @@ namespace MelneRia.Helper
 
         public static int Age(this DateTime dob)
         {
-            int age = (int)((DateTime.Now - dob).Days / 365.25);
+            // whole years: one less when this year's birthday is still to come
+            int age = DateTime.Today.Year - dob.Year;
+            if (dob.Date > DateTime.Today.AddYears(-age))
+                age--;
             return age;
         }
 
@@ -25,7 +28,7 @@ namespace MelneRia.Helper
 
         public static DateTime StartOfNextHour(this DateTime time)
         {
-            DateTime result = time.AddHours(1).AddMinutes(-time.Minute).AddSeconds(-time.Second);
+            DateTime result = time.Date.AddHours(time.Hour + 1);
             return result;
         }
 
@@ -108,7 +111,7 @@ namespace MelneRia.Helper
         public static void MiliSecParse(double inputMiliSecs, out int days, out int hours, out int minutes, out int seconds, out int miliSeconds)
         {
             // Initialize 
-            TimeSpan ts = new TimeSpan(0, 0, 0, 0, (int)inputMiliSecs);
+            TimeSpan ts = new TimeSpan((long)inputMiliSecs * TimeSpan.TicksPerMillisecond);
 
             MiliSecParse(ts, out days, out hours, out minutes, out seconds, out miliSeconds);
         }

@@ -95,6 +95,7 @@ namespace MelneRia
             if (bytes < 0) bytes = 0;
             decimal gb = Math.Floor(bytes / 1073741824m);
             decimal mb = Math.Ceiling((bytes - (gb * 1073741824m)) / 1048576m);
+            if (mb == 1024m) { gb++; mb = 0m; }
 
             return gb.ToString() + " GB and " + mb.ToString() + " MB";
         }
