@@ -65,12 +65,37 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void FilterLookupFollowsTheFiltersOfACopyAndOfAnEdit()
+        {
+            SavedTask();
+            Task loaded = _repository.GetAllTasks(true).Single();
+            Func<Task, string[]> lookup = t => t.FilesLookup.Select(f => f.Type + " " + f.Description + " " + f.Include_Exclude).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { "File *.bak Exclude", "File *.tmp Exclude", "Folder docs Include" }, lookup((Task)loaded.Clone()));
+
+            loaded.FileExc = "*.tmp";
+            Assert.Equal(new[] { "File *.tmp Exclude", "Folder docs Include" }, lookup(loaded));
+        }
+
+        [Fact]
+        public void JobLogGivesTheReasonOfAMissingFile()
+        {
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
+            string log = Path.Combine(_folder, "job.log");
+            Logger logger = new Logger("job" + Guid.NewGuid().ToString("N"), log, true, 0, true, true);
+            try { File.ReadAllText(Path.Combine(_folder, "missing.txt")); }
+            catch (FileNotFoundException ex) { logger.WriteError(ex, ""); }
+            Assert.Contains("Reason : This file/folder may be deleted", File.ReadAllText(log));
+        }
+
+        [Fact]
         public void ServiceAccountFlagMovesToTheLastSavedServiceAccount()
         {
             string err = "";
             _repository.SaveRunAsUser(ref err, new RunAsUser { AccountName = "first", IsServiceAccount = true, IsNew = true });
             RunAsUser second = _repository.SaveRunAsUser(ref err, new RunAsUser { AccountName = "second", IsServiceAccount = true, IsNew = true });
             Assert.Equal(new[] { "second" }, _repository.GetRunAsAccount().Where(u => u.IsServiceAccount).Select(u => u.AccountName));
+            // saving the service account again, unchanged
+            Assert.NotNull(_repository.SaveRunAsUser(ref err, _repository.GetRunAsAccount().Single(u => u.IsServiceAccount)));
 
             Assert.True(_repository.DeleteRunAsUser(ref err, second), err);
             Assert.Equal("first", _repository.GetRunAsAccount().Single().AccountName);

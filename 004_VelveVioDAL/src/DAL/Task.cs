@@ -384,6 +384,9 @@ namespace VelveVio.DAL
 
         internal void AddFilesLookup(string value, string type, string include_exclude)
         {
+            // the patterns no more in the value leave the lookup
+            if (this.FilesLookup != null)
+                this.FilesLookup.RemoveAll(i => i.Type.Equals(type) && i.Include_Exclude.Equals(include_exclude) && !value.Split(',').Contains(i.Description));
             if (value.Length == 0) return;
 
             int maxID = 0;
@@ -398,7 +401,7 @@ namespace VelveVio.DAL
                     if (this.FilesLookup == null)
                         this.FilesLookup = new List<FileLookup>();
 
-                    fl = this.FilesLookup.Where(i => i.Description.Equals(val) && i.Type.Equals(type)).FirstOrDefault();
+                    fl = this.FilesLookup.Where(i => i.Description.Equals(val) && i.Type.Equals(type) && i.Include_Exclude.Equals(include_exclude)).FirstOrDefault();
                     if (fl == null)
                     {
                         FileLookup flTemp = new FileLookup()
@@ -647,6 +650,10 @@ namespace VelveVio.DAL
             cTask._FileInc = this._FileInc;
             cTask._FolderExc = this._FolderExc;
             cTask._FolderInc = this._FolderInc;
+            cTask.AddFilesLookup(cTask._FileExc, "File", "Exclude");
+            cTask.AddFilesLookup(cTask._FileInc, "File", "Include");
+            cTask.AddFilesLookup(cTask._FolderExc, "Folder", "Exclude");
+            cTask.AddFilesLookup(cTask._FolderInc, "Folder", "Include");
             cTask._TaskThread = null;
 
             if (this.TaskRecurrence != null)

@@ -18,6 +18,7 @@ namespace VelveVio.DAL
 
         static string _connectionString;
         static string _checkedConnectionString;
+        static string _databaseConnectionString;
         static readonly object _sync = new object();
 
         #endregion
@@ -44,7 +45,7 @@ namespace VelveVio.DAL
         }
 
         /// <summary>
-        /// The connection string of the job database; the database is created first if its file is missing.
+        /// The connection string of the job database, with its file's full path; the database is created first if its file is missing.
         /// </summary>
         protected string connectionString
         {
@@ -55,11 +56,11 @@ namespace VelveVio.DAL
                 {
                     if (cs != _checkedConnectionString)
                     {
-                        CreateDatabase(cs);
+                        _databaseConnectionString = CreateDatabase(cs);
                         _checkedConnectionString = cs;
                     }
+                    return _databaseConnectionString;
                 }
-                return cs;
             }
         }
 
@@ -68,13 +69,16 @@ namespace VelveVio.DAL
         #region Supported Method
 
         /// <summary>
-        /// Creates the database file from the shipped schema (Schema.sql) when it does not exist yet.
+        /// Creates the database file from the shipped schema (Schema.sql) when it does not exist yet; returns the
+        /// connection string with the file's full path (a service's working and base folder need not be the program's).
         /// </summary>
-        static void CreateDatabase(string cs)
+        static string CreateDatabase(string cs)
         {
             DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = cs };
-            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Convert.ToString(builder["Data Source"]))))
-                return;
+            builder["Data Source"] = Path.Combine(Path.GetDirectoryName(typeof(BaseRepository).Assembly.Location), Convert.ToString(builder["Data Source"]));
+            cs = builder.ConnectionString;
+            if (File.Exists(Convert.ToString(builder["Data Source"])))
+                return cs;
 
             using (SqlCeEngine engine = new SqlCeEngine(cs))
                 engine.CreateDatabase();
@@ -91,6 +95,7 @@ namespace VelveVio.DAL
                     command.ExecuteNonQuery();
                 }
             }
+            return cs;
         }
 
         /// <summary>

@@ -4,15 +4,18 @@ using System.Data;
 namespace VelveVio.DAL
 {
     /// <summary>
-    /// A data reader that returns null for database nulls, and closes the reader it wraps when disposed.
+    /// A data reader that returns null for database nulls, and closes the reader it wraps (and the command
+    /// that reader came from, when given) when disposed.
     /// </summary>
     public class SafeDataReader : IDisposable
     {
         IDataReader m_DataReader;
+        IDisposable m_Command;
 
-        public SafeDataReader(IDataReader dataReader)
+        public SafeDataReader(IDataReader dataReader, IDisposable command = null)
         {
             m_DataReader = dataReader;
+            m_Command = command;
         }
 
         public int FieldCount
@@ -43,6 +46,8 @@ namespace VelveVio.DAL
         public void Dispose()
         {
             m_DataReader.Dispose();
+            if (m_Command != null)
+                m_Command.Dispose();
         }
     }
 }

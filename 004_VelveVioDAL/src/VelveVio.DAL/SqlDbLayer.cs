@@ -26,7 +26,12 @@ namespace VelveVio.DAL
         public static SqlDbLayer GetInstance(string connString)
         {
             if (m_Instance == null)
-                System.Threading.Interlocked.CompareExchange(ref m_Instance, new SqlDbLayer(connString), null);
+            {
+                // the instance of a thread that comes second is closed again
+                SqlDbLayer instance = new SqlDbLayer(connString);
+                if (System.Threading.Interlocked.CompareExchange(ref m_Instance, instance, null) != null)
+                    instance.Dispose();
+            }
             return m_Instance;
         }
 
@@ -82,7 +87,7 @@ namespace VelveVio.DAL
             {
                 SqlCeCommand cmd = Connection.CreateCommand();
                 cmd.CommandText = query;
-                return new SafeDataReader(cmd.ExecuteReader());
+                return new SafeDataReader(cmd.ExecuteReader(), cmd);
             }
             catch (Exception)
             {

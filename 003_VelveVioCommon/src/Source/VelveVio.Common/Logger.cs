@@ -124,7 +124,7 @@ namespace VelveVio.Common
 			roller.ActivateOptions();
 
 			PatternLayout patternLayout = new PatternLayout();
-			patternLayout.ConversionPattern = "%-5p%d{yyyy-MM-dd hh:mm:ss}-[%level]- %m%n";
+			patternLayout.ConversionPattern = "%-5p%d{yyyy-MM-dd HH:mm:ss}-[%level]- %m%n";
 			patternLayout.ActivateOptions();
 
 			roller.Layout = patternLayout;
@@ -225,8 +225,12 @@ namespace VelveVio.Common
 
             System.Text.StringBuilder error = new System.Text.StringBuilder();
 
-            string callingMethodName = new StackFrame(1, true).GetMethod().Name;
-            string callingMethodNamespace = new StackFrame(1, true).GetMethod().ReflectedType.FullName;
+            // the first frame outside the logger is the caller
+            StackFrame callingFrame = new StackFrame(1, true);
+            for (int frame = 2; callingFrame.GetMethod().DeclaringType == typeof(Logger); frame++)
+                callingFrame = new StackFrame(frame, true);
+            string callingMethodName = callingFrame.GetMethod().Name;
+            string callingMethodNamespace = callingFrame.GetMethod().ReflectedType.FullName;
 
             string errorlinenumber = ex.StackTrace != null ? ex.StackTrace.Substring(ex.StackTrace.Length - 5) : "";
 
@@ -252,7 +256,7 @@ namespace VelveVio.Common
 
                 if (ex is SocketException)
                     coreLoggerObject.Error(detailedErrorMessage + "Reason : Remote Block Copy Agent service is not up on target machine.");
-                else if ((ex is System.IO.IOException) || ex.Message.Contains("The process cannot access the file because it is being used by another process") || ex.Message.Contains("Le processus ne peut pas accéder au fichier car ce fichier est utilisé par un autre processus"))
+                else if ((ex.GetType() == typeof(System.IO.IOException)) || ex.Message.Contains("The process cannot access the file because it is being used by another process") || ex.Message.Contains("Le processus ne peut pas accéder au fichier car ce fichier est utilisé par un autre processus"))
                     coreLoggerObject.Error(detailedErrorMessage + "Reason : The process cannot access the file because it is being used by another process");
                 else if ((ex is SecurityException) || (ex is UnauthorizedAccessException) || ex.Message.Contains("Access to the path") || ex.Message.Contains("Attempted to perform an unauthorized operation")
                     || (ex.Message.Contains("Access to the path") && ex.Message.Contains("is denied")) || ex.Message.Contains("Access is denied : ") || ex.Message.Contains("L'accès au chemin") || ex.Message.Contains("Tentative d'effectuer une opération non autorisée")

@@ -28,7 +28,7 @@ namespace VelveVio.DAL
 
         protected static readonly ILog log = LogManager.GetLogger(typeof(VelveVioRepository));
         static BindingList<Task> _tasks;
-        private readonly object _obj4GetAllTasks = new object();
+        private static readonly object _obj4GetAllTasks = new object();
         int _jobHistoryAutoPurgeLevel = 2500;
 
         #endregion
@@ -688,11 +688,10 @@ namespace VelveVio.DAL
 
                 using (SqlDal dal = new SqlDal(connectionString))
                 {
-                    SqlCeCommand command = null;
+                    SqlCeCommand command = dal.Connection.CreateCommand();
 
                     if (isproceed == true)
                     {
-                        command = dal.Connection.CreateCommand();
                         command.CommandText = sqlQuery;
 
                         command.Parameters.AddWithValue("AccountName", runAsUser.AccountName);

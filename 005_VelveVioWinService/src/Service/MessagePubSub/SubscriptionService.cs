@@ -42,7 +42,11 @@ namespace CyveDor.Service
             lock (_sync)
             {
                 if (client == null || client.State == CommunicationState.Faulted || client.State == CommunicationState.Closed)
+                {
+                    if (client != null)
+                        client.Abort();
                     client = new SubscriptionCallbackClient();
+                }
                 client.PublishTaskProgress(key, payload);
             }
         }

@@ -60,7 +60,10 @@ namespace Startup
 
         private static String GetSubscribersCount(String c_strTopicName)
         {
-            return !m_subscribers.ContainsKey(c_strTopicName) ? "0" : (m_subscribers[c_strTopicName] == null ? "0" : m_subscribers[c_strTopicName].Count.ToString());
+            lock (m_syncRoot)
+            {
+                return !m_subscribers.ContainsKey(c_strTopicName) ? "0" : (m_subscribers[c_strTopicName] == null ? "0" : m_subscribers[c_strTopicName].Count.ToString());
+            }
         }
 
 

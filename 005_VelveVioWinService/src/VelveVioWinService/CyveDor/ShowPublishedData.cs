@@ -14,6 +14,7 @@ namespace CyveDor
     {
         private System.Windows.Forms.RichTextBox txtOutput;
         private ISubscription subscription;
+        private DuplexChannelFactory<ISubscription> factory;
         private System.ComponentModel.IContainer components = null;
         private bool IsConnected = false;
         private readonly object _sync = new object();
@@ -35,6 +36,10 @@ namespace CyveDor
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (factory != null))
+            {
+                factory.Abort();
             }
             base.Dispose(disposing);
         }
@@ -143,7 +148,9 @@ namespace CyveDor
 
             EndpointAddress address = new EndpointAddress(strClient);
             InstanceContext context = new InstanceContext(this);
-            DuplexChannelFactory<ISubscription> factory = new DuplexChannelFactory<ISubscription>(context, binding, address);
+            if (factory != null)
+                factory.Abort();
+            factory = new DuplexChannelFactory<ISubscription>(context, binding, address);
             subscription = factory.CreateChannel();
         }
 

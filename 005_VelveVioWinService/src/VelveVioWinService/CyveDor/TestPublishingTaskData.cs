@@ -22,6 +22,7 @@ namespace CyveDor
         string clientKey = string.Empty;
         System.Timers.Timer tmr = null;
         int TaskID = 0;
+        private readonly object _sync = new object();
 
         //Application Name - used to fill the status bars etc
         private string g_applicationName = Singleton.applicationName;
@@ -40,6 +41,10 @@ namespace CyveDor
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (tmr != null))
+            {
+                tmr.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -106,20 +111,24 @@ namespace CyveDor
         {
             try
             {
-                if (publishingService == null)
+                // the timer's ticks may overlap on pool threads
+                lock (_sync)
                 {
-                    publishingService = new SubscriptionCallbackPublishingEventHandler();
+                    if (publishingService == null)
+                    {
+                        publishingService = new SubscriptionCallbackPublishingEventHandler();
+                    }
+
+                    var testPayload = new Payload<TaskData>();
+                    TaskID++;
+
+                    MelneRia.FileCopyArg oFileCopyArg = new MelneRia.FileCopyArg(VelveVio.DAL.Enums.TaskExecutionWay.OnService);
+                    oFileCopyArg.taskID = TaskID;
+                    var objTaskData = new TaskData(oFileCopyArg);
+
+                    testPayload.Items.Add(objTaskData);
+                    publishingService.ProcessTaskData(clientKey, testPayload);                
                 }
-
-                var testPayload = new Payload<TaskData>();
-                TaskID++;
-
-                MelneRia.FileCopyArg oFileCopyArg = new MelneRia.FileCopyArg(VelveVio.DAL.Enums.TaskExecutionWay.OnService);
-                oFileCopyArg.taskID = TaskID;
-                var objTaskData = new TaskData(oFileCopyArg);
-
-                testPayload.Items.Add(objTaskData);
-                publishingService.ProcessTaskData(clientKey, testPayload);                
             }
             catch (Exception ex)
             {
