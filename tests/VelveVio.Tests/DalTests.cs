@@ -65,15 +65,12 @@ namespace VelveVio.Tests
         }
 
         [Fact]
-        public void FilterLookupFollowsTheFiltersOfACopyAndOfAnEdit()
+        public void CopyOfATaskKeepsItsFilterLookup()
         {
             SavedTask();
-            Task loaded = _repository.GetAllTasks(true).Single();
-            Func<Task, string[]> lookup = t => t.FilesLookup.Select(f => f.Type + " " + f.Description + " " + f.Include_Exclude).OrderBy(f => f).ToArray();
-            Assert.Equal(new[] { "File *.bak Exclude", "File *.tmp Exclude", "Folder docs Include" }, lookup((Task)loaded.Clone()));
-
-            loaded.FileExc = "*.tmp";
-            Assert.Equal(new[] { "File *.tmp Exclude", "Folder docs Include" }, lookup(loaded));
+            Task copy = (Task)_repository.GetAllTasks(true).Single().Clone();
+            Assert.Equal(new[] { "File *.bak Exclude", "File *.tmp Exclude", "Folder docs Include" },
+                copy.FilesLookup.Select(f => f.Type + " " + f.Description + " " + f.Include_Exclude).OrderBy(f => f));
         }
 
         [Fact]

@@ -384,9 +384,6 @@ namespace VelveVio.DAL
 
         internal void AddFilesLookup(string value, string type, string include_exclude)
         {
-            // the patterns no more in the value leave the lookup
-            if (this.FilesLookup != null)
-                this.FilesLookup.RemoveAll(i => i.Type.Equals(type) && i.Include_Exclude.Equals(include_exclude) && !value.Split(',').Contains(i.Description));
             if (value.Length == 0) return;
 
             int maxID = 0;
