@@ -145,6 +145,32 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void FailedCopyIsLoggedAndNotTakenAsMoved()
+        {
+            // a file where the target's folder goes: the copy into it fails, and the log says why
+            Write("a.txt", "sub/b.txt");
+            Directory.CreateDirectory(_target);
+            File.WriteAllText(Path.Combine(_target, "sub"), "file");
+            Run(TaskCopyOption.COPYALL);
+            Assert.Contains("Error in Copying file " + Path.Combine(_source, "sub", "b.txt"), File.ReadAllText(Path.Combine(_folder, "logs", "job.log")));
+
+            // a move with locked-file copy onto a target that cannot be replaced (immutable here): the source stays
+            Directory.Delete(_target, true);
+            Directory.CreateDirectory(_target);
+            string old = Path.Combine(_target, "a.txt");
+            File.WriteAllText(old, "old");
+            Chattr("+i", old);
+            try { Run(TaskCopyOption.MOVE, ((int)TaskCopyFlag.LOCKED).ToString()); }
+            finally { Chattr("-i", old); }
+            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(_source, "a.txt")));
+        }
+
+        static void Chattr(string change, string file)
+        {
+            using (var chattr = System.Diagnostics.Process.Start("chattr", change + " \"" + file + "\"")) chattr.WaitForExit();
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task MailOfTheJobReachesTheSmtpServer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -61,7 +61,14 @@ namespace MelneRia
                 {
                     if (this.para.CancellationToken.IsCancellationRequested) break;
                     DirectoryInfo destDir = this.FindValidTempInntermediateRoot(current.FullName, this.thesourceDir, this.thedestainationDir);
-                    this.CreateDirectory(destDir, true);
+                    try
+                    {
+                        this.CreateDirectory(destDir, true);
+                    }
+                    catch (Exception exception)
+                    {
+                        this.logInfo.WriteError(exception, "Error in creating directory " + destDir.FullName);
+                    }
                 }
             }
             catch (Exception exception)
@@ -105,6 +112,7 @@ namespace MelneRia
                 }
                 catch (Exception)
                 {
+                    countStats = false;
                 }
                 StaticObjects.GetLastError();
                 if (countStats)

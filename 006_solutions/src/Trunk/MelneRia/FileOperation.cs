@@ -155,7 +155,7 @@ namespace MelneRia
         private List<DirectoryInfo> GetSubDirectories(string path, string regex, Boolean addFirst)
         {
             DirectoryInfo rootDirInfo = new DirectoryInfo(path);
-            Regex re = new Regex(regex.ToLower());
+            Regex re = new Regex(regex, RegexOptions.IgnoreCase);
             if (addFirst)
                 processedDirectories = new List<DirectoryInfo>();
             try
@@ -222,7 +222,7 @@ namespace MelneRia
 
                                 if (openFileExePath.Length > 0)
                                 {
-                                    Mutex mut = new Mutex(false, @"Global\GSRichCopy360LockFile");
+                                    using (Mutex mut = new Mutex(false, @"Global\GSRichCopy360LockFile"))
                                     try
                                     {
                                         try
@@ -234,9 +234,9 @@ namespace MelneRia
                                         {
                                             ExecuteProcess(openFileExePath + ".dll", "\"" + fiSource.DirectoryName + "\" \"" + fiTarget.DirectoryName + "\" \"" + fiSource.Name + "\"", Environment.CurrentDirectory, 0, out errMsg);
                                         }
-                                        catch (Exception)
+                                        catch (Exception ex)
                                         {
-                                            logInfo.WriteError(e);
+                                            logInfo.WriteError(ex);
                                         }
                                     }
                                     finally
@@ -353,10 +353,13 @@ namespace MelneRia
             {
                 if(!File.Exists(sourcePath))
                 {
-                    if(!this.sourceFilesDeleted.Contains(sourcePath))
+                    lock (lock1)
                     {
-                        this.sourceFilesDeleted.Add(sourcePath);
-                        logInfo.WriteError(ex,"File not exists : "+sourcePath);
+                        if(!this.sourceFilesDeleted.Contains(sourcePath))
+                        {
+                            this.sourceFilesDeleted.Add(sourcePath);
+                            logInfo.WriteError(ex,"File not exists : "+sourcePath);
+                        }
                     }
                 }
                 else if (!ex.Message.Contains(" is not valid for this usage of the type FileSystemRights"))

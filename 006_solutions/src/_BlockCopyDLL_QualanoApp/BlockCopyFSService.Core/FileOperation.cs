@@ -20,6 +20,8 @@ namespace MelneRia
             FileInfo fileInfo = null;
             try
             {
+                Interlocked.Increment(ref filesInProgress);
+
                 //Make sure we aren't Canceled
                 para.CancellationToken.ThrowIfCancellationRequested();
 
@@ -27,8 +29,6 @@ namespace MelneRia
                 {
                     lock (lock12)
                     {
-                        Interlocked.Increment(ref filesInProgress);
-
                         fileInfo = new FileInfo(file);
 
                         var fileProgress = new FileProgress();
@@ -169,13 +169,19 @@ namespace MelneRia
                                     logInfo.WriteError("Error in Copying Locked file " + fileInfo.FullName, false);
                                     Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
                                 }
-                                else
+                                if (File.Exists(destinationFile))
                                 {
-                                    if (File.Exists(destinationFile))
-                                    {
-                                        new FileInfo(destinationFile).IsReadOnly = false;
-                                        File.Delete(destinationFile);
-                                    }
+                                    new FileInfo(destinationFile).IsReadOnly = false;
+                                    File.Delete(destinationFile);
+                                }
+                            }
+                            else
+                            {
+                                logInfo.WriteError(Win32ex, "Error in Copying file " + fileInfo.FullName);
+                                if (File.Exists(destinationFile))
+                                {
+                                    new FileInfo(destinationFile).IsReadOnly = false;
+                                    File.Delete(destinationFile);
                                 }
                             }
                         }
@@ -207,9 +213,12 @@ namespace MelneRia
 
                             CopyLockedFile(fileInfo.FullName, destinationFile, currentDirectory);
 
-                            if (filesNotCopiedInBlockCopy.Contains(fileInfo.FullName) && File.Exists(destinationFile))
+                            lock (lock12)
                             {
-                                filesNotCopiedInBlockCopy.Remove(fileInfo.FullName);
+                                if (filesNotCopiedInBlockCopy.Contains(fileInfo.FullName) && File.Exists(destinationFile))
+                                {
+                                    filesNotCopiedInBlockCopy.Remove(fileInfo.FullName);
+                                }
                             }
                         }
                         if (File.Exists(destinationFile))
@@ -305,6 +314,15 @@ namespace MelneRia
                                 Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
                             }
                         }
+                        else
+                            logInfo.WriteError(Win32ex, "Error in Copying file " + fileInfo.FullName);
+
+                        // a target left by the failed copy is not the source's copy: remove it, so the source is not taken as moved
+                        if (File.Exists(destinationFile))
+                        {
+                            new FileInfo(destinationFile).IsReadOnly = false;
+                            File.Delete(destinationFile);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -353,33 +371,40 @@ namespace MelneRia
             }
             catch (System.IO.PathTooLongException ptle)
             {
-                if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName))
+                lock (lock1)
                 {
-                    skippedTargetNodes.Add(fileInfo.FullName);
-                    Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
+                    if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName))
+                    {
+                        skippedTargetNodes.Add(fileInfo.FullName);
+                        Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
+                    }
                 }
             }
             catch (Exception ex)
             {
                 try
                 {
-                    if (!File.Exists(fileInfo.FullName))
+                    lock (lock1)
                     {
-                        if (!sourceFilesDeleted.Contains(fileInfo.FullName))
+                        if (!File.Exists(file))
                         {
-                            sourceFilesDeleted.Add(fileInfo.FullName);
+                            if (!sourceFilesDeleted.Contains(file))
+                            {
+                                sourceFilesDeleted.Add(file);
+                            }
                         }
-                    }
-                    else
-                    {
-                        if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName) && File.Exists(fileInfo.FullName))
+                        else
                         {
-                            if (!filesNotCopiedInBlockCopy.Contains(fileInfo.FullName))
-                                skippedTargetNodes.Add(fileInfo.FullName);
+                            if (!skippedTargetNodes.Contains(file) && File.Exists(file))
+                            {
+                                if (!filesNotCopiedInBlockCopy.Contains(file))
+                                    skippedTargetNodes.Add(file);
 
-                            Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
+                                if (fileInfo != null)
+                                    Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
 
-                            logInfo.WriteError(ex, "");
+                                logInfo.WriteError(ex, "");
+                            }
                         }
                     }
                 }

@@ -323,8 +323,10 @@ namespace MelneRia
 
                             // Get Source File Bytes which last to up his file lenght.. we want to make sure that we extend our Search Byte Array upto Target Byte Array Length -- for proper cross matching -- hash issue
                             bool extendResult = false;
-                            localSeqData = new byte[numberOfBytes * 3];
-                            localSeqData = VelveVio.BlockCopyEngine.FileHelper.GetBytes(sourcefile.FullName, offset, numberOfBytes * 3, ref extendResult, ref numberDataTransfered);
+                            // three blocks, at most 1 GB, so that the length stays within an int
+                            int seqLength = Math.Min(numberOfBytes, maxLargeCopyBuffer / 3) * 3;
+                            localSeqData = new byte[seqLength];
+                            localSeqData = VelveVio.BlockCopyEngine.FileHelper.GetBytes(sourcefile.FullName, offset, seqLength, ref extendResult, ref numberDataTransfered);
                             string seqstr = VelveVio.BlockCopyEngine.FileHelper.GetString(localSeqData);
 
                             int pos = 0;

@@ -355,7 +355,7 @@ namespace MelneRia
                 }
                 else
                 {
-                    filesNotSyncedOnTarget.Add(filename);
+                    filesNotSyncedOnTarget.Add(filename != "" ? filename : sourcePath);
 
                     Interlocked.Increment(ref fileCopyArg.totalFilesnotSyncDuetoError);
                     logInfo.WriteError(e, "Error in syncing directory - " + destPath);
