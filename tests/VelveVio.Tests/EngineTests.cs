@@ -179,15 +179,19 @@ namespace VelveVio.Tests
             Directory.CreateDirectory(_target);
             string old = Path.Combine(_target, "a.txt");
             File.WriteAllText(old, "old");
-            Chattr("+i", old);
+            if (!Chattr("+i", old)) return; // chattr needs root and a file system that keeps the flag
             try { Run(TaskCopyOption.MOVE, ((int)TaskCopyFlag.LOCKED).ToString()); }
             finally { Chattr("-i", old); }
             Assert.Equal("a.txt", File.ReadAllText(Path.Combine(_source, "a.txt")));
         }
 
-        static void Chattr(string change, string file)
+        static bool Chattr(string change, string file)
         {
-            using (var chattr = System.Diagnostics.Process.Start("chattr", change + " \"" + file + "\"")) chattr.WaitForExit();
+            using (var chattr = System.Diagnostics.Process.Start("chattr", change + " \"" + file + "\""))
+            {
+                chattr.WaitForExit();
+                return chattr.ExitCode == 0;
+            }
         }
 
         [Fact]

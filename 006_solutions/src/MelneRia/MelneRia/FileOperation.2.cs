@@ -213,10 +213,13 @@ namespace MelneRia
             {
                 if (!VelveVioLongPath.File.Exists(dest))
                 {
-                    if (!sourceFilesDeleted.Contains(dest))
+                    lock (lock1)
                     {
-                        sourceFilesDeleted.Add(dest);
-                        logInfo.WriteError(ex, "File not exists : " + dest);
+                        if (!sourceFilesDeleted.Contains(dest))
+                        {
+                            sourceFilesDeleted.Add(dest);
+                            logInfo.WriteError(ex, "File not exists : " + dest);
+                        }
                     }
                 }
                 else
