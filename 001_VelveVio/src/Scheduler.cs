@@ -277,8 +277,9 @@ namespace VelveVio
                 sfNew.Filter = "Config Files (*.cfg)|*.cfg";
                 if (sfNew.ShowDialog() == DialogResult.OK) File.WriteAllText(sfNew.FileName, szBuild.ToString());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error Occurred =" + Environment.NewLine + ex.Message, messageTitle + "-Schedule");
             }
         }
 
@@ -329,8 +330,9 @@ namespace VelveVio
                     LoadGrid();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error Occurred =" + Environment.NewLine + ex.Message, messageTitle + "-Schedule");
             }
         }
         #region RunTask

@@ -256,7 +256,7 @@ namespace VelveVio
         }
         private void Updator_FormClosing(object sender, FormClosingEventArgs e)
         {
-            e.Cancel = e.CloseReason != CloseReason.ApplicationExitCall;
+            e.Cancel = e.CloseReason != CloseReason.ApplicationExitCall && e.CloseReason != CloseReason.WindowsShutDown;
             this.Hide();
         }
 
@@ -286,9 +286,10 @@ namespace VelveVio
                     if (isenable)
                         System.Diagnostics.Process.Start(setupfilename);
                 }
-
+                this.progressIndicator.Stop();
+                this.pnlProcess.Visible = !(this.pnlConfirmation.Visible = true);
             }
-            else
+            else if (downloadupdateuri != null)
                 MessageBox.Show("No updates found", Singleton.applicationName);
             Close();
         }
@@ -322,9 +323,10 @@ namespace VelveVio
                     downloaduri = client.GetUpdatePackageUrl(version);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                downloaduri = null;
+                MessageBox.Show("Error occurred while checking for updates. Error = " + ex.Message, Singleton.applicationName);
             }
             return downloaduri;
         }

@@ -34,6 +34,9 @@ namespace ProgressControls
         /// <summary>Starts spinning.</summary>
         public void Start() { _timer.Start(); }
 
+        /// <summary>Stops spinning.</summary>
+        public void Stop() { _timer.Stop(); Invalidate(); }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             Rectangle ring = new Rectangle(4, 4, Width - 9, Height - 9);

@@ -39,7 +39,7 @@ namespace VelveVio.Tests
 
         // Mono's file dialog opens in the folder that ~/.mono/mwf_config remembers; one that is gone (a former run's
         // temp folder) falls back to ~/Desktop, missing under a bare HOME, and OK then stops on a message box. Open in path's folder.
-        static void AnswerFileDialog(string path)
+        static void AnswerFileDialog(string path, Action then = null)
         {
             typeof(FileDialog).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue")
                 .Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetDirectoryName(path) });
@@ -48,6 +48,7 @@ namespace VelveVio.Tests
                 object fileDialog = dialog.GetType().GetField("owner", Any).GetValue(dialog);
                 ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(fileDialog)).Text = path;
                 ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(fileDialog)).PerformClick();
+                then?.Invoke();
             });
         }
 
@@ -101,6 +102,19 @@ namespace VelveVio.Tests
             Task stored = new VelveVioRepository().GetAllTasks(saved.TaskID).Single();
             Assert.Equal(new[] { "Wizard job", Folder("src"), Folder("dst"), "1", Path.Combine(_folder, "log", "wizard.txt") },
                 new[] { stored.Name, stored.Source, stored.Destination, stored.OptionKey, stored.LogPath });
+        }
+
+        [Fact]
+        public void WizardImportOfAFileWithABlankLineSaysItFailed()
+        {
+            SchedulerWizard wizard = new SchedulerWizard(new Task { IsNew = true, IsModified = false }, new BindingList<Task>());
+            wizard.Show();
+            string file = Path.Combine(_folder, "filters.cfg");
+            File.WriteAllLines(file, new[] { "File,1,*.tmp,Exclude", "", "Folder,1,keep,Include" });
+            AnswerFileDialog(file, () => AnswerMessage(_messages));
+            wizard.GetType().GetMethod("cb_BtnImport_Click", Any).Invoke(wizard, new object[] { wizard, EventArgs.Empty });
+            wizard.Close();
+            Assert.StartsWith("Error Occurred =", _messages.Single());
         }
 
         [Fact]

@@ -77,6 +77,14 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void GridFormattingTipsTheFirstCellAndPassesOverTheHeaders()
+        {
+            Function.GridView_CellFormatting(_grid, new DataGridViewCellFormattingEventArgs(0, 0, _job.TaskID, typeof(string), new DataGridViewCellStyle()));
+            Function.GridView_CellFormatting(_grid, new DataGridViewCellFormattingEventArgs(3, -1, "Job", typeof(string), new DataGridViewCellStyle()));
+            Assert.Equal(_job.TaskID.ToString(), _grid.Rows[0].Cells[0].ToolTipText);
+        }
+
+        [Fact]
         public void RunNowCopiesTheFilesAndTheGridShowsTheJobDone()
         {
             Select("Job1");

@@ -85,6 +85,13 @@ namespace VelveVio.Tests
             Click(updater, "btnInstallNow_Click");
             Assert.Contains(_setup + " is downloaded", _messages.Single());
             Assert.Equal(File.ReadAllBytes(Path.Combine(_folder, "IxviVex.exe")), File.ReadAllBytes(_setup));
+
+            // reopened from the tray icon it offers the update again; a Windows shutdown closes it
+            Click(updater, "notifyAutoUpdater_Click");
+            Assert.True(Get<Panel>(updater, "pnlConfirmation").Visible);
+            FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            Click(updater, "Updator_FormClosing", shutdown);
+            Assert.False(shutdown.Cancel);
         }
 
         [Fact]

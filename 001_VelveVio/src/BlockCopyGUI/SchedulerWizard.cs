@@ -56,16 +56,19 @@ namespace VelveVio
                 this.MailSystemConfig = Function.MailSystemConfig;
                 this.RunAsAccountType = new VelveVioRepository().GetSystemConfig("RunAsAccountType").FirstOrDefault();
 
-                chkEmail.Checked = TaskModel.IsMailActive;
-                txtToAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILTO"].ToString() : TaskModel.MailTO;
-                txtCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILCC"].ToString() : TaskModel.MailCC;
-                txtBCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILBCC"].ToString() : TaskModel.MailBCC;
+                if (TaskModel != null)
+                {
+                    chkEmail.Checked = TaskModel.IsMailActive;
+                    txtToAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILTO"].ToString() : TaskModel.MailTO;
+                    txtCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILCC"].ToString() : TaskModel.MailCC;
+                    txtBCCAddress.Text = TaskModel.IsNew ? this.MailSystemConfig["MAILBCC"].ToString() : TaskModel.MailBCC;
 
-                if (TaskModel.IsNew && (txtToAddress.Text != "" || txtCCAddress.Text != "" || txtBCCAddress.Text != ""))
-                    chkEmail.Checked = true;
+                    if (TaskModel.IsNew && (txtToAddress.Text != "" || txtCCAddress.Text != "" || txtBCCAddress.Text != ""))
+                        chkEmail.Checked = true;
 
-                chkLoggingOn.Checked = TaskModel.IsNew || chkLoggingOn.Checked;
-                txtLogFile.Text = Convert.ToString(TaskModel.LogPath);
+                    chkLoggingOn.Checked = TaskModel.IsNew || chkLoggingOn.Checked;
+                    txtLogFile.Text = Convert.ToString(TaskModel.LogPath);
+                }
 
 
                 this.dtpDate.Enabled = this.dtpTime.Enabled = rbOnSchedule.Checked;
@@ -87,6 +90,7 @@ namespace VelveVio
                 Log.Fatal(ex.Source, ex);
                 Log.Fatal(ex.StackTrace, ex);
                 Log.Fatal(ex.TargetSite.ToString(), ex);
+                MessageBox.Show("Error Occurred =" + Environment.NewLine + ex.Message, Caption);
             }
         }
 

@@ -61,7 +61,10 @@ namespace VelveVio
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error Occurred =" + Environment.NewLine + ex.Message, Caption + "-Schedule");
+            }
         }
 
         private void cb_BtnExport_Click(object sender, EventArgs e)

@@ -58,6 +58,7 @@ namespace VelveVio
 			objFileForm.ShowDialog(this);
 
 			string sPath = objFileForm.FileName.Trim();
+			objFileForm.Dispose();
 
 			if (sPath.Length > 0)
 			{
@@ -71,6 +72,7 @@ namespace VelveVio
 			objFileForm.DialogBoxType = global::VelveVio.DAL.Enums.DialogType.File;
 			objFileForm.ShowDialog(this);
 			string sPath = objFileForm.FileName.Trim();
+			objFileForm.Dispose();
 
 			if (sPath.Length > 0)
 			{

@@ -246,11 +246,16 @@ namespace VelveVio
             grid.RowHeadersWidth = 90;
             grid.Refresh();
         }
+        /// <summary>
+        /// The font of a selected row's cells, made once: one per formatted cell would use up the GDI handles.
+        /// </summary>
+        private static readonly Font SelectedRowFont = new Font("Microsoft Sans Serif", 10.5f, FontStyle.Bold);
+
         public static void GridView_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
             //use this to make the display user friendly
             DataGridView grid = (DataGridView)sender;
-            if (e.RowIndex > 0 || e.ColumnIndex > 0)
+            if (e.RowIndex >= 0 && e.ColumnIndex >= 0)
             {
                 DataGridViewCell cellValue = grid.Rows[e.RowIndex].Cells[e.ColumnIndex];
                 if (cellValue != null && grid.Columns[e.ColumnIndex].CellType.Name.Equals("DataGridViewTextBoxCell"))
@@ -259,9 +264,9 @@ namespace VelveVio
                 }
             }
 
-            if (grid.Rows[e.RowIndex].Selected)
+            if (e.RowIndex >= 0 && grid.Rows[e.RowIndex].Selected)
             {
-                e.CellStyle.Font = new Font("Microsoft Sans Serif", 10.5f, FontStyle.Bold);
+                e.CellStyle.Font = SelectedRowFont;
             }
         }
         public static bool IsRegistrationServiceAvailable(RegServiceReference.VelveVioRegServiceClient richCopyWebService)
