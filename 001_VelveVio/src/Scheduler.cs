@@ -332,6 +332,7 @@ namespace VelveVio
             }
             catch (Exception ex)
             {
+                LoadGrid();
                 MessageBox.Show("Error Occurred =" + Environment.NewLine + ex.Message, messageTitle + "-Schedule");
             }
         }
