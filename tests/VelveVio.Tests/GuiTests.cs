@@ -108,6 +108,25 @@ namespace VelveVio.Tests
         }
 
         [Fact]
+        public void DuplicateTheDatabaseRefusesIsNotAdded()
+        {
+            new VelveVioRepository().RunQuery("Create Trigger NoNewJob Before Insert On Task Begin Select Raise(Abort, 'database is full'); End");
+            Select("Job1");
+            AnswerMessage(_messages);
+            Click("bt_Duplicate_Click");
+            Assert.Contains("database is full", _messages.Single());
+            Assert.Equal(new[] { "Job1" }, _grid.Rows.Cast<DataGridViewRow>().Select(r => ((Task)r.DataBoundItem).Name));
+        }
+
+        [Fact]
+        public void LogFileColumnTakesAJobWithoutALogFileAndAClickOnItsHeader()
+        {
+            ((Task)_grid.Rows[0].DataBoundItem).LogPath = null;
+            Assert.Equal("", _grid.Rows[0].Cells["LogFile"].FormattedValue);
+            Click("DisplayLogFile", _grid, new DataGridViewCellEventArgs(_grid.Columns["LogFile"].Index, -1));
+        }
+
+        [Fact]
         public void DisabledJobIsNotRun()
         {
             // a scheduled job run now, then disabled once the window has taken in the end of that run, is not run again

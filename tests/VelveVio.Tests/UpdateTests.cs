@@ -94,6 +94,11 @@ namespace VelveVio.Tests
             Click(_window, "autoUpdateuPDATETimer_Tick");
             Assert.NotNull(Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater"));
             Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateuPDATETimer").Enabled);
+
+            // without its settings rows the check counts as on and never run
+            new VelveVioRepository().RunQuery("Delete From SystemConfig Where Name In ('IsCheckforUpdateAuto', 'lastTimeWhenChecked')");
+            Click(_window, "autoUpdateuPDATETimer_Tick");
+            Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateuPDATETimer").Enabled);
         }
 
         [Fact]

@@ -341,7 +341,8 @@ namespace VelveVio
 
         private void RestartRichCopy360Service()
         {
-            int timeOutMillisec = 1000;
+            // for the stop and the start together; the service manager itself waits up to 30 seconds for a service to start
+            int timeOutMillisec = 60000;
 
             var svcController = new ServiceController(Singleton.RichCopyServiceName);
             try
@@ -361,6 +362,10 @@ namespace VelveVio
             {
                 MessageBox.Show(string.Format("Error occurred while re-starting \"" + Singleton.RichCopyServiceName + "\" service. Error = {0}", ex.Message.ToString()), ProductName + "-Configuration");
             }
+            finally
+            {
+                svcController.Dispose();
+            }
         }
 
         private void ShowSchedulerWizardForTask(Task chosenTask, bool popup = false)
@@ -373,6 +378,7 @@ namespace VelveVio
                 _schedulerWizard.SavedNotification += new SchedulerWizard.SavedEventHandler(_schedulerWizard_Saved);
                 _schedulerWizard.ShowDialog(this);
                 runSchedularManually = _schedulerWizard.RunSchedularManually;
+                _schedulerWizard.Dispose();
             }
             else runSchedularManually = true;
 
@@ -382,14 +388,14 @@ namespace VelveVio
                 _scheduler.SavedNotification -= new Scheduler.SavedEventHandler(_schedulerWizard_Saved);
                 _scheduler.SavedNotification += new Scheduler.SavedEventHandler(_schedulerWizard_Saved);
                 _scheduler.ShowDialog(this);
+                _scheduler.Dispose();
             }
         }
 
         private void ShowCredentialsPopup(RunAsUser newRunAsUser, string actType)
         {
-            Credentials credentials = new Credentials(actType, ref newRunAsUser, RunAsUsers, log,RadDefaultCompanyAccount.Checked);
-
-            credentials.ShowDialog();
+            using (Credentials credentials = new Credentials(actType, ref newRunAsUser, RunAsUsers, log,RadDefaultCompanyAccount.Checked))
+                credentials.ShowDialog();
 
             LoadCredentials();
         }

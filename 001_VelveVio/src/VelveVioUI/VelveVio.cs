@@ -150,11 +150,18 @@ namespace VelveVio
         {
             int taskId = (int)(this.dataGridViewJobTasks.SelectedRows[0].Cells["ID"].Value);
             Task curTask = this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task;
+            int oldJobStatus = curTask.JobStatus;
             curTask.JobStatus = ((sender as ToolStripItem).Text == "Enable Job" ? 0 : 1);  //Enable Job or Disable Job
             curTask.ModifiedOn = DateTime.Now;
 
             String message = string.Empty;
             bool isAddOrEditSuccussed = new VelveVioRepository().SaveTask(ref message, curTask);
+            if (!isAddOrEditSuccussed)
+            {
+                curTask.JobStatus = oldJobStatus;
+                MessageBox.Show(message, Singleton.applicationName);
+                return;
+            }
             SchArg schArg = new SchArg();
             schArg.Task = curTask;
             _schedulerWizard_Saved(sender, schArg);
@@ -282,13 +289,14 @@ namespace VelveVio
             string ActivationKey = string.Empty;
             string regMesage = string.Empty;
             double appVer = 0;
+            RegServiceReference.VelveVioRegServiceClient serviceClient = null;
 
             try
             {
                 string[] s = Encryption.GetRegistrationInformation(ref ActivationKey);
 
                 appVer = Convert.ToDouble(Singleton.ApplicationProductionVersion);
-                RegServiceReference.VelveVioRegServiceClient serviceClient = new RegServiceReference.VelveVioRegServiceClient();
+                serviceClient = new RegServiceReference.VelveVioRegServiceClient();
                 
                 if (Function.IsRegistrationServiceAvailable(serviceClient))
                 {
@@ -301,8 +309,15 @@ namespace VelveVio
                     tmpUrlnewZipArchive = serviceClient.GetUpdatePackageUrl(regMesage);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog("CheckSoftwareVersion()", ex);
+            }
+            finally
+            {
+                // the channel is released whether the call succeeded or not
+                if (serviceClient != null)
+                    serviceClient.Abort();
             }
             return tmpUrlnewZipArchive;
         }
@@ -314,10 +329,10 @@ namespace VelveVio
             SystemConfig tmpIsCheckforUpdateAuto = new VelveVioRepository().GetSystemConfig("IsCheckforUpdateAuto", false).FirstOrDefault();
             SystemConfig tmpLastCheckedTime = new VelveVioRepository().GetSystemConfig("lastTimeWhenChecked", false).FirstOrDefault();
             
-            if (tmpIsCheckforUpdateAuto.Value.ToString().ToUpper() == "TRUE")
+            if (tmpIsCheckforUpdateAuto == null || tmpIsCheckforUpdateAuto.Value.ToString().ToUpper() == "TRUE")
             {
                 DateTime lastCheckedDateTime;
-                DateTime.TryParseExact(tmpLastCheckedTime.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedDateTime);
+                DateTime.TryParseExact(tmpLastCheckedTime == null ? null : tmpLastCheckedTime.Value, "MM-dd-yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedDateTime);
 
                 if ((DateTime.Now - lastCheckedDateTime).TotalHours > 24)  //1 day
                 {

@@ -152,8 +152,8 @@ namespace VelveVio
             bool isRunning = false;
             try
             {
-                ServiceController controller = new ServiceController(ServiceName);
-                isRunning = (controller.Status == ServiceControllerStatus.Running);
+                using (ServiceController controller = new ServiceController(ServiceName))
+                    isRunning = (controller.Status == ServiceControllerStatus.Running);
             }
             catch (Exception)
             {

@@ -69,7 +69,8 @@ namespace VelveVio
                 #region GridClickEvent
 
                 Task task = (Task)dataGridViewJobTasks.CurrentRow.DataBoundItem;
-                UpdateStartStopButton(task);
+                if (task != null)
+                    UpdateStartStopButton(task);
                 _selectedRowIndex = dataGridViewJobTasks.CurrentRow.Index;
                 if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Edit"].Index) ||
                     e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Del"].Index) ||
@@ -88,7 +89,7 @@ namespace VelveVio
                         }
                         #endregion
                     }
-                    else if (e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Del"].Index))
+                    else if (task != null && e.ColumnIndex.Equals(dataGridViewJobTasks.Columns["Del"].Index))
                     {
                         #region Delete
 
@@ -117,6 +118,7 @@ namespace VelveVio
             catch (Exception ex)
             {
                 WriteLog("", ex);
+                EnableForm(true);
             }
         }
 
@@ -124,7 +126,8 @@ namespace VelveVio
         {
 
             Task task = (Task)dataGridViewJobTasks.CurrentRow.DataBoundItem;
-            UpdateStartStopButton(task);
+            if (task != null)
+                UpdateStartStopButton(task);
             EnableForm(false);
             if (task != null)
             {
@@ -152,7 +155,7 @@ namespace VelveVio
                         ShowCredentialsPopup(_currRunAsUser, "Normal");
                     }
                 }
-                else if (e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["DelAcc"].Index))
+                else if (rsUser != null && e.ColumnIndex.Equals(dgvRunAsAccounts.Columns["DelAcc"].Index))
                 {
                     DialogResult result = MessageBox.Show("Are you sure, you want to delete account '" + rsUser.AccountName.ToString() + "' permanently, deleting an  account can not be recovered.", Singleton.applicationName + "-Delete Account", MessageBoxButtons.YesNo);
                     if (result == DialogResult.Yes)
@@ -240,18 +243,20 @@ namespace VelveVio
         }
         private bool ChangeStartMode(ServiceStartMode startMode)
         {
+            bool changed = false;
             try
             {
                 using (ServiceController serviceController = new ServiceController(Singleton.RichCopyServiceName))
                 {
-                    bool changed = ServiceHelper.ChangeStartMode(serviceController, startMode);
+                    changed = ServiceHelper.ChangeStartMode(serviceController, startMode);
                 }
             }
             catch (Exception exc)
             {
+                WriteLog("ChangeStartMode()", exc);
                 return false;
             }
-            return true;
+            return changed;
         }
 
         private void rbtnServiceAccount_CheckedChanged(object sender, EventArgs e)

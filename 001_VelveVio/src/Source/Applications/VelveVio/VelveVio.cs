@@ -117,6 +117,7 @@ namespace VelveVio
       }
       catch(Exception ex)
       {
+        WriteLog("OnProgressChanged()", ex);
       }
     }
 
@@ -200,7 +201,7 @@ namespace VelveVio
     {
       var column = this.dataGridViewJobTasks.Columns["LogFile"].Index;
 
-      if (e.ColumnIndex == column)
+      if (e.ColumnIndex == column && e.RowIndex >= 0)
       {
         if (this.dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewLinkCell)
         {
@@ -230,7 +231,7 @@ namespace VelveVio
         }
       }
 
-      if (dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("1/0001 ") || dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value.ToString().Contains("/9999 "))
+      if (Convert.ToString(dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value).Contains("1/0001 ") || Convert.ToString(dataGridViewJobTasks[e.ColumnIndex, e.RowIndex].Value).Contains("/9999 "))
       {
         e.Value = null;
       }
@@ -404,6 +405,11 @@ namespace VelveVio
 
         // saves the copy's recurrence as a new row too (not over the original's)
         bool isSaved = new VelveVioRepository().SaveTask(ref message, task);
+        if (!isSaved)
+        {
+          MessageBox.Show(message, Singleton.applicationName + "-Duplicate Job");
+          return;
+        }
         task.IsNew = false;
 
         SchArg args = new SchArg();
