@@ -21,7 +21,7 @@ namespace CyveDor
         private readonly object _sync = new object();
         TaskScheduler _TaskScheduler = null;
         string clientKey = string.Empty;
-        DateTime isLastPublishedNull = DateTime.MinValue;
+        DateTime lastPublishedOn = DateTime.MinValue;
         SubscriptionCallbackService objSubscriptionCallbackService = null;
 
         public CyveDor()
@@ -114,7 +114,7 @@ namespace CyveDor
                         payloadArg.Items.Add(new TaskData(args.FileCopyArg));
 
                     objSubscriptionCallbackService.PublishTaskProgress(clientKey, payloadArg);
-                    isLastPublishedNull = DateTime.Now;
+                    lastPublishedOn = DateTime.Now;
                 }
             }
             catch (Exception oException)

@@ -18,8 +18,8 @@ namespace CyveDor
         }
         private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e)
         {
-            using (System.ServiceProcess.ServiceController scVelveVio2 = new System.ServiceProcess.ServiceController(VelveVio.Common.Singleton.RichCopyServiceName))
-                scVelveVio2.Start();
+            using (System.ServiceProcess.ServiceController scVelveVio = new System.ServiceProcess.ServiceController(VelveVio.Common.Singleton.RichCopyServiceName))
+                scVelveVio.Start();
         }
         protected override void Dispose(bool disposing)
         {
