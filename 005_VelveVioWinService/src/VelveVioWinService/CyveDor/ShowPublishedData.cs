@@ -71,11 +71,11 @@ namespace CyveDor
         /// <param name="e"></param>
         private void ShowPublishedData_Load(object sender, EventArgs e)
         {
-            string s = System.Convert.ToString(ConfigurationManager.AppSettings["PublishingKey"]);
-            if (!string.IsNullOrEmpty(s))
+            string publishingKey = ConfigurationManager.AppSettings["PublishingKey"];
+            if (!string.IsNullOrEmpty(publishingKey))
             {
                 //Subscribe the key by default.
-                Subscribe(s);
+                Subscribe(publishingKey);
             }
         }
 
@@ -174,9 +174,7 @@ namespace CyveDor
                 { //the client only processes data if it is conencted to the server.
                     if (payload != null)
                     {
-                        string s = payload.Items[0].FileCopyArg.taskID.ToString();
-
-                        txtOutput.Text = txtOutput.Text + string.Format("Key= {0} , TaskID {1} ,Published DateTime {2} {3}", topic, s, payload.SentDateTime,Environment.NewLine); 
+                        txtOutput.Text = txtOutput.Text + string.Format("Key= {0} , TaskID {1} ,Published DateTime {2} {3}", topic, payload.Items[0].FileCopyArg.taskID, payload.SentDateTime,Environment.NewLine); 
                     }
                 }
             }
