@@ -45,7 +45,7 @@ namespace Startup
             catch (Exception ex)
             {                
                 if (IsRunAsWindow == true) {
-                    MessageBox.Show(ex.Message.ToString(), g_applicationName);
+                    MessageBox.Show(ex.Message, g_applicationName);
                 }
                 LogMessage("CyveDor:Main()", ex);
             }

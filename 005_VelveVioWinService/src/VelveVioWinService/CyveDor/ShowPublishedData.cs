@@ -101,12 +101,12 @@ namespace CyveDor
                 catch (CommunicationException cex)
                 {
                     IsConnected = false;
-                    MessageBox.Show(cex.Message.ToString(), g_applicationName);
+                    MessageBox.Show(cex.Message, g_applicationName);
                 }
                 catch (Exception ex)
                 {
                     IsConnected = false;
-                    MessageBox.Show(ex.Message.ToString(), g_applicationName);
+                    MessageBox.Show(ex.Message, g_applicationName);
                 }
             }
         }
@@ -127,11 +127,11 @@ namespace CyveDor
                 }
                 catch (CommunicationException cex)
                 {
-                    MessageBox.Show(cex.Message.ToString(), g_applicationName);
+                    MessageBox.Show(cex.Message, g_applicationName);
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(ex.Message.ToString(), g_applicationName);
+                    MessageBox.Show(ex.Message, g_applicationName);
                 }
             }
         }

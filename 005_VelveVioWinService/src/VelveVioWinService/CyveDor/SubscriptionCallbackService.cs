@@ -34,7 +34,7 @@ namespace CyveDor
             //and can have different sets of subscribers
             for (var i = subscribers.Count - 1; i >= 0; i--)
             {
-                var callbackChannel = (ISubscriptionCallback)null;
+                ISubscriptionCallback callbackChannel = null;
                 try
                 {
                     //get a reference to the callback channel

@@ -132,7 +132,7 @@ namespace CyveDor
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error: " + ex.Message.ToString(), g_applicationName);
+                MessageBox.Show("Error: " + ex.Message, g_applicationName);
             }
         }
 
