@@ -27,8 +27,7 @@ namespace VelveVio.DAL
             {
                 if (emailConfigs == null)
                 {
-                    List<SystemConfig> _emailConfigs = new VelveVioRepository().GetSystemConfig("", false);
-                    emailConfigs = _emailConfigs.Where(s => s.Name.StartsWith("Mail")).ToList();
+                    emailConfigs = new VelveVioRepository().GetSystemConfig("", false).Where(s => s.Name.StartsWith("Mail")).ToList();
                 }
 
                 return emailConfigs;
@@ -47,12 +46,12 @@ namespace VelveVio.DAL
                         {
 
 
-                            string From = EmailConfigs.Find(s => s.Name.Equals("MailFrom")).Value.ToString();
-                            string To = EmailConfigs.Find(s => s.Name.Equals("MailTo")).Value.ToString();
-                            string CC = EmailConfigs.Find(s => s.Name.Equals("MailCC")).Value.ToString();
-                            string BCC = EmailConfigs.Find(s => s.Name.Equals("MailBCC")).Value.ToString();
-                            bool MailSuccessNotification = Convert.ToBoolean(EmailConfigs.Find(s => s.Name.Equals("MailSuccessNotification")).Value.ToString());
-                            bool MailErrorNotification = Convert.ToBoolean(EmailConfigs.Find(s => s.Name.Equals("MailErrorNotification")).Value.ToString());
+                            string From = EmailConfigs.Find(s => s.Name.Equals("MailFrom")).Value;
+                            string To = EmailConfigs.Find(s => s.Name.Equals("MailTo")).Value;
+                            string CC = EmailConfigs.Find(s => s.Name.Equals("MailCC")).Value;
+                            string BCC = EmailConfigs.Find(s => s.Name.Equals("MailBCC")).Value;
+                            bool MailSuccessNotification = Convert.ToBoolean(EmailConfigs.Find(s => s.Name.Equals("MailSuccessNotification")).Value);
+                            bool MailErrorNotification = Convert.ToBoolean(EmailConfigs.Find(s => s.Name.Equals("MailErrorNotification")).Value);
                             email = new EMail(From, To, CC, BCC, MailSuccessNotification, MailErrorNotification);
                         }
                     }
@@ -77,12 +76,12 @@ namespace VelveVio.DAL
                         {
 
 
-                            string MailServer = EmailConfigs.Find(s => s.Name.Equals("MailServer")).Value.ToString();
-                            string MailUser = EmailConfigs.Find(s => s.Name.Equals("MailUser")).Value.ToString();
-                            string MailPassword = VelveVio.Common.Encryption.Decrypt(EmailConfigs.Find(s => s.Name.Equals("MailPassword")).Value.ToString());
-                            string MailPort = EmailConfigs.Find(s => s.Name.Equals("MailPort")).Value.ToString();
-                            string MailUseDefaultCredentials = EmailConfigs.Find(s => s.Name.Equals("MailUseDefaultCredentials")).Value.ToString();
-                            string MailEnableSsl = EmailConfigs.Find(s => s.Name.Equals("MailEnableSsl")).Value.ToString();
+                            string MailServer = EmailConfigs.Find(s => s.Name.Equals("MailServer")).Value;
+                            string MailUser = EmailConfigs.Find(s => s.Name.Equals("MailUser")).Value;
+                            string MailPassword = VelveVio.Common.Encryption.Decrypt(EmailConfigs.Find(s => s.Name.Equals("MailPassword")).Value);
+                            string MailPort = EmailConfigs.Find(s => s.Name.Equals("MailPort")).Value;
+                            string MailUseDefaultCredentials = EmailConfigs.Find(s => s.Name.Equals("MailUseDefaultCredentials")).Value;
+                            string MailEnableSsl = EmailConfigs.Find(s => s.Name.Equals("MailEnableSsl")).Value;
                             
                             
                             emailHelper = new EmailHelper(MailServer, MailUser, MailPassword, MailPort ,MailUseDefaultCredentials, MailEnableSsl);

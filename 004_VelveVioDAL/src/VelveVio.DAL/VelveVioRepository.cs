@@ -37,7 +37,7 @@ namespace VelveVio.DAL
 
         public VelveVioRepository()
         {
-            int.TryParse(Convert.ToString(ConfigurationManager.AppSettings["JobHistoryAutoPurgeLevel"]), out _jobHistoryAutoPurgeLevel);
+            int.TryParse(ConfigurationManager.AppSettings["JobHistoryAutoPurgeLevel"], out _jobHistoryAutoPurgeLevel);
             if (_jobHistoryAutoPurgeLevel < 2500)
                 _jobHistoryAutoPurgeLevel = 2500;
             else if (_jobHistoryAutoPurgeLevel > 4000)
@@ -468,7 +468,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
@@ -619,7 +619,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
@@ -733,7 +733,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return null;
             }
         }
@@ -758,7 +758,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
@@ -826,9 +826,9 @@ namespace VelveVio.DAL
 
                         command.CommandText = sqlQuery;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@Value", (object)setting.Value ?? string.Empty);
-                        command.Parameters.AddWithValue("@ModifiedBy", (object)Environment.UserName ?? string.Empty);
-                        command.Parameters.AddWithValue("@Name", setting.Key.ToString());
+                        command.Parameters.AddWithValue("@Value", setting.Value ?? string.Empty);
+                        command.Parameters.AddWithValue("@ModifiedBy", Environment.UserName ?? string.Empty);
+                        command.Parameters.AddWithValue("@Name", setting.Key);
                         command.ExecuteNonQuery();
                     }
                 }
