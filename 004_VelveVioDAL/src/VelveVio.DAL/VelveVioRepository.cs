@@ -475,7 +475,7 @@ namespace VelveVio.DAL
             return true;
         }
 
-        private void SaveTaskRecurrence(int TaskId)
+        private void DeleteTaskRecurrence(int TaskId)
         {
             try
             {
@@ -506,7 +506,7 @@ namespace VelveVio.DAL
 
                 if (taskRecurrence.IsNew == true)
                 {
-                    SaveTaskRecurrence(taskRecurrence.TaskID);
+                    DeleteTaskRecurrence(taskRecurrence.TaskID);
                     sqlQuery = @"Insert into Recurrence (TaskID,StartTime,EndTime,Interval,Recur,RecurValue,RecurKey,RecurKeyValue,RecurKeyValueCondition,RecurStartDate,RecurType,RecurTypeCondition,CreatedBy,CreatedOn,ModifiedBy,ModifiedOn,RecurrenceCompleted) 
                               Values(@TaskID,@StartTime,@EndTime,@Interval,@Recur,@RecurValue,@RecurKey,@RecurKeyValue,@RecurKeyValueCondition,@RecurStartDate,@RecurType,@RecurTypeCondition,@CreatedBy,@CreatedOn,@ModifiedBy,@ModifiedOn,@RecurrenceCompleted)";
 
