@@ -1246,19 +1246,19 @@ namespace VelveVio.DAL
             }
             return nextTaskRun;
         }
-        static bool IsCurrentTimeInBetween(DateTime currTime, DateTime sTime, DateTime jTime)
+        static bool IsCurrentTimeInBetween(DateTime currTime, DateTime sTime, DateTime eTime)
         {
             var currTS = currTime.TimeOfDay;
             var sDt = new TimeSpan(sTime.Hour, sTime.Minute, sTime.Second);
-            var jDt = new TimeSpan(jTime.Hour, jTime.Minute, jTime.Second);
-            if (sDt < jDt)
+            var eDt = new TimeSpan(eTime.Hour, eTime.Minute, eTime.Second);
+            if (sDt < eDt)
             {
-                return (sDt <= currTS && currTS <= jDt);
+                return (sDt <= currTS && currTS <= eDt);
             }
             // cover overnight gap with reverse check
             else
             {
-                return (currTS <= jDt || sDt <= currTS);
+                return (currTS <= eDt || sDt <= currTS);
             }
         }
 
