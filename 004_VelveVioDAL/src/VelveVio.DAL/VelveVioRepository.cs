@@ -1209,7 +1209,7 @@ namespace VelveVio.DAL
                     {
 
                         DateTime EndDate = DateTime.Now;
-                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 2)
+                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY)
                         {
                             // Parse End Date
                             DateTime.TryParseExact(task.TaskRecurrence.RecurTypeCondition, "MM-dd-yyyy",
@@ -1219,15 +1219,15 @@ namespace VelveVio.DAL
                                 EndDate = DateTime.Now;
                         }
 
-                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 1)
+                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDAFTEROCCURANCE)
                             nextTaskRun = task.NextRunSchedule;
-                        else if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 2 && DateTime.Now.Date > EndDate.Date)
+                        else if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY && DateTime.Now.Date > EndDate.Date)
                         {
                             nextTaskRun = DateTime.MaxValue;
                         }
                         else
                         {
-                            bool valid = Convert.ToInt32(task.TaskRecurrence.RecurType) == 2 && DateTime.Now.Date == EndDate.Date
+                            bool valid = Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY && DateTime.Now.Date == EndDate.Date
                                                       && !IsCurrentTimeInBetween(DateTime.Now, task.TaskRecurrence.StartTime, task.TaskRecurrence.EndTime) ?
                                                       DateTime.Now.TimeOfDay <= task.TaskRecurrence.EndTime.TimeOfDay && DateTime.Now.TimeOfDay <= task.TaskRecurrence.StartTime.TimeOfDay : true;
 
