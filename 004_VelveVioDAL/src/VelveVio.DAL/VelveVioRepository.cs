@@ -37,7 +37,7 @@ namespace VelveVio.DAL
 
         public VelveVioRepository()
         {
-            int.TryParse(Convert.ToString(ConfigurationManager.AppSettings["JobHistoryAutoPurgeLevel"]), out _jobHistoryAutoPurgeLevel);
+            int.TryParse(ConfigurationManager.AppSettings["JobHistoryAutoPurgeLevel"], out _jobHistoryAutoPurgeLevel);
             if (_jobHistoryAutoPurgeLevel < 2500)
                 _jobHistoryAutoPurgeLevel = 2500;
             else if (_jobHistoryAutoPurgeLevel > 4000)
@@ -468,14 +468,14 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
             return true;
         }
 
-        private void SaveTaskRecurrence(int TaskId)
+        private void DeleteTaskRecurrence(int TaskId)
         {
             try
             {
@@ -506,7 +506,7 @@ namespace VelveVio.DAL
 
                 if (taskRecurrence.IsNew == true)
                 {
-                    SaveTaskRecurrence(taskRecurrence.TaskID);
+                    DeleteTaskRecurrence(taskRecurrence.TaskID);
                     sqlQuery = @"Insert into Recurrence (TaskID,StartTime,EndTime,Interval,Recur,RecurValue,RecurKey,RecurKeyValue,RecurKeyValueCondition,RecurStartDate,RecurType,RecurTypeCondition,CreatedBy,CreatedOn,ModifiedBy,ModifiedOn,RecurrenceCompleted) 
                               Values(@TaskID,@StartTime,@EndTime,@Interval,@Recur,@RecurValue,@RecurKey,@RecurKeyValue,@RecurKeyValueCondition,@RecurStartDate,@RecurType,@RecurTypeCondition,@CreatedBy,@CreatedOn,@ModifiedBy,@ModifiedOn,@RecurrenceCompleted)";
 
@@ -619,7 +619,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
@@ -733,7 +733,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return null;
             }
         }
@@ -758,7 +758,7 @@ namespace VelveVio.DAL
             catch (Exception ex)
             {
                 WriteInLogFile(ex);
-                errMessage = ex.Message.ToString();
+                errMessage = ex.Message;
                 return false;
             }
 
@@ -826,9 +826,9 @@ namespace VelveVio.DAL
 
                         command.CommandText = sqlQuery;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@Value", (object)setting.Value ?? string.Empty);
-                        command.Parameters.AddWithValue("@ModifiedBy", (object)Environment.UserName ?? string.Empty);
-                        command.Parameters.AddWithValue("@Name", setting.Key.ToString());
+                        command.Parameters.AddWithValue("@Value", setting.Value ?? string.Empty);
+                        command.Parameters.AddWithValue("@ModifiedBy", Environment.UserName ?? string.Empty);
+                        command.Parameters.AddWithValue("@Name", setting.Key);
                         command.ExecuteNonQuery();
                     }
                 }
@@ -1209,7 +1209,7 @@ namespace VelveVio.DAL
                     {
 
                         DateTime EndDate = DateTime.Now;
-                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 2)
+                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY)
                         {
                             // Parse End Date
                             DateTime.TryParseExact(task.TaskRecurrence.RecurTypeCondition, "MM-dd-yyyy",
@@ -1219,15 +1219,15 @@ namespace VelveVio.DAL
                                 EndDate = DateTime.Now;
                         }
 
-                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 1)
+                        if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDAFTEROCCURANCE)
                             nextTaskRun = task.NextRunSchedule;
-                        else if (Convert.ToInt32(task.TaskRecurrence.RecurType) == 2 && DateTime.Now.Date > EndDate.Date)
+                        else if (Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY && DateTime.Now.Date > EndDate.Date)
                         {
                             nextTaskRun = DateTime.MaxValue;
                         }
                         else
                         {
-                            bool valid = Convert.ToInt32(task.TaskRecurrence.RecurType) == 2 && DateTime.Now.Date == EndDate.Date
+                            bool valid = Convert.ToInt32(task.TaskRecurrence.RecurType) == (int)Enums.RecurType.ENDBY && DateTime.Now.Date == EndDate.Date
                                                       && !IsCurrentTimeInBetween(DateTime.Now, task.TaskRecurrence.StartTime, task.TaskRecurrence.EndTime) ?
                                                       DateTime.Now.TimeOfDay <= task.TaskRecurrence.EndTime.TimeOfDay && DateTime.Now.TimeOfDay <= task.TaskRecurrence.StartTime.TimeOfDay : true;
 
@@ -1246,19 +1246,19 @@ namespace VelveVio.DAL
             }
             return nextTaskRun;
         }
-        static bool IsCurrentTimeInBetween(DateTime currTime, DateTime sTime, DateTime jTime)
+        static bool IsCurrentTimeInBetween(DateTime currTime, DateTime sTime, DateTime eTime)
         {
             var currTS = currTime.TimeOfDay;
             var sDt = new TimeSpan(sTime.Hour, sTime.Minute, sTime.Second);
-            var jDt = new TimeSpan(jTime.Hour, jTime.Minute, jTime.Second);
-            if (sDt < jDt)
+            var eDt = new TimeSpan(eTime.Hour, eTime.Minute, eTime.Second);
+            if (sDt < eDt)
             {
-                return (sDt <= currTS && currTS <= jDt);
+                return (sDt <= currTS && currTS <= eDt);
             }
             // cover overnight gap with reverse check
             else
             {
-                return (currTS <= jDt || sDt <= currTS);
+                return (currTS <= eDt || sDt <= currTS);
             }
         }
 
