@@ -25,9 +25,9 @@ namespace MelneRia
                 //Make sure we aren't Canceled
                 para.CancellationToken.ThrowIfCancellationRequested();
 
-                lock (lock5)
+                lock (fileCopyArgLock)
                 {
-                    lock (lock12)
+                    lock (progressLock)
                     {
                         fileInfo = new FileInfo(file);
 
@@ -101,7 +101,7 @@ namespace MelneRia
                             bool obtaintargetLogFileLock = false;
                             try
                             {
-                                Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                                Monitor.Enter(listLock, ref obtaintargetLogFileLock);
                                 logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
                                 WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
                                 Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
@@ -110,7 +110,7 @@ namespace MelneRia
                             finally
                             {
                                 if (obtaintargetLogFileLock)
-                                    Monitor.Exit(lock1);
+                                    Monitor.Exit(listLock);
                             }
 
                             return;
@@ -213,7 +213,7 @@ namespace MelneRia
 
                             CopyLockedFile(fileInfo.FullName, destinationFile, currentDirectory);
 
-                            lock (lock12)
+                            lock (progressLock)
                             {
                                 if (filesNotCopiedInBlockCopy.Contains(fileInfo.FullName) && File.Exists(destinationFile))
                                 {
@@ -242,7 +242,7 @@ namespace MelneRia
                         else
                         {
                             logInfo.WriteError("File not copied " + fileInfo.FullName, false);
-                            lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                            lock (listLock) skippedTargetNodes.Add(fileInfo.FullName);
                             Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                         }
                     }
@@ -255,7 +255,7 @@ namespace MelneRia
                         bool obtaintargetLogFileLock = false;
                         try
                         {
-                            Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                            Monitor.Enter(listLock, ref obtaintargetLogFileLock);
                             logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
                             WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
                             Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
@@ -264,7 +264,7 @@ namespace MelneRia
                         finally
                         {
                             if (obtaintargetLogFileLock)
-                                Monitor.Exit(lock1);
+                                Monitor.Exit(listLock);
                         }
 
                         return;
@@ -358,20 +358,20 @@ namespace MelneRia
 
                         if (File.Exists(fileInfo.FullName))
                         {
-                            lock (lock1) completeSourceNodes.Add(fileInfo.FullName);
+                            lock (listLock) completeSourceNodes.Add(fileInfo.FullName);
                         }
                     }
                     else
                     {
                         logInfo.WriteError("File not moved " + fileInfo.FullName, false);
-                        lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                        lock (listLock) skippedTargetNodes.Add(fileInfo.FullName);
                         Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                     }
                 }
             }
             catch (System.IO.PathTooLongException ptle)
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName))
                     {
@@ -384,7 +384,7 @@ namespace MelneRia
             {
                 try
                 {
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if (!File.Exists(file))
                         {
@@ -420,7 +420,7 @@ namespace MelneRia
 
                 try
                 {
-                    Monitor.Enter(lock1, ref obtainLogFileLock);
+                    Monitor.Enter(listLock, ref obtainLogFileLock);
 
                     fileCopyArg.lastFileProcessed = file;
                     fileCopyArg.totalRemainingFilestoProcess = Interlocked.Read(ref fileCopyArg.totalRemainingFilestoProcess) - 1;
@@ -447,7 +447,7 @@ namespace MelneRia
                     if (skippedSourceNodes != null)
                         fileCopyArg.totalDirectoriesNotDiscovered = skippedSourceNodes.Count;
 
-                    lock (lock12)
+                    lock (progressLock)
                     {
                         FileProgress fileProgress = fileCopyArg.fileProgressList.Where(delegate(FileProgress f)
                         {
@@ -472,7 +472,7 @@ namespace MelneRia
                 finally
                 {
                     if (obtainLogFileLock)
-                        Monitor.Exit(lock1);
+                        Monitor.Exit(listLock);
                 }
             }
         }

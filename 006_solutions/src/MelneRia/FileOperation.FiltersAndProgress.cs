@@ -181,7 +181,7 @@ namespace MelneRia
 
         private void ProgressTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            lock (lock12)
+            lock (progressLock)
             {
                 try
                 {
@@ -200,7 +200,7 @@ namespace MelneRia
 
         private CopyFileCallbackAction BlockCopyProgressCallback(FileInfo file, long copiedBytes, long savedBytes, bool completed)
         {
-            lock (lock12)
+            lock (progressLock)
             {
                 if (savedBytes != 0L)
                     fileCopyArg.totalBytesSavedinBlockCopy += savedBytes;
@@ -222,7 +222,7 @@ namespace MelneRia
             FileOperation.FileProgressMatch closure = new FileOperation.FileProgressMatch();
             closure.source = source;
 
-            lock (lock12)
+            lock (progressLock)
             {
                 FileProgress fileProgress = fileCopyArg.fileProgressList.Where(closure.IsSameFile).FirstOrDefault();
 

@@ -258,14 +258,14 @@ namespace MelneRia
             para.CancellationToken.ThrowIfCancellationRequested();
             if (Directory.Exists(fullname))
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     directoryCollection.Add(fullname);
                 }
             }
             else
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     filesCollection.Add(fullname);
                 }
@@ -325,7 +325,7 @@ namespace MelneRia
             {
                 case "_filesNotAttributeSetOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesAttributesOrSecurityNotSetOnTarget);
-                    lock (lock2)
+                    lock (filesAttributesNotSetLock)
                     {
                         if (logInSplitFiles == false)
                         {
@@ -337,7 +337,7 @@ namespace MelneRia
                     break;
                 case "_filesNotSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesNotSyncedOnTarget);
-                    lock (lock3)
+                    lock (filesNotSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -347,7 +347,7 @@ namespace MelneRia
                     break;
                 case "_filesLockedOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesLockedOnTarget);
-                    lock (lock4)
+                    lock (filesLockedOnTargetLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -357,7 +357,7 @@ namespace MelneRia
                     break;
                 case "_dirsNotSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref totalDirectoriesNotSyncedOnTarget);
-                    lock (lock6)
+                    lock (dirsNotSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -367,7 +367,7 @@ namespace MelneRia
                     break;
                 case "_filesSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref TotalFilesSyncedOnTarget);
-                    lock (lock7)
+                    lock (filesSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -377,7 +377,7 @@ namespace MelneRia
                     break;
                 case "_dirsSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref TotalDirectoriesSyncedOnTarget);
-                    lock (lock8)
+                    lock (dirsSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -387,7 +387,7 @@ namespace MelneRia
                     break;
                 case "_filesNotDeleteOnSourceAfterMove":
                     System.Threading.Interlocked.Increment(ref totalFilesNotDeletedOnSource);
-                    lock (lock9)
+                    lock (filesNotDeletedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -397,7 +397,7 @@ namespace MelneRia
                     break;
                 case "_filesSecurityNotCopiedtoTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesSecurityNotAppliedOnTarget);
-                    lock (lock10)
+                    lock (filesSecurityNotAppliedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -407,7 +407,7 @@ namespace MelneRia
                     break;
                 case "_dirsSecurityNotCopiedtoTarget":
                     System.Threading.Interlocked.Increment(ref totalDirsSecurityNotAppliedOnTarget);
-                    lock (lock11)
+                    lock (dirsSecurityNotAppliedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);

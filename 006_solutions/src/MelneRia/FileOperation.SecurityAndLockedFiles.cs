@@ -124,7 +124,7 @@ namespace MelneRia
                 rootDirInfo = new DirectoryInfo(path);
 
                 DirectoryInfo[] subDirInfos = rootDirInfo.GetDirectories().Where(d => ((uint)d.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0).ToArray();
-                lock (lock1) processedDirectories.AddRange(subDirInfos);
+                lock (listLock) processedDirectories.AddRange(subDirInfos);
                 ParallelOptions po = new ParallelOptions();
                 po.MaxDegreeOfParallelism =Convert.ToInt32(this.thenumberofThreadAllowed);
                 System.Threading.Tasks.Parallel.ForEach(subDirInfos, po, (subDir, state) =>
@@ -143,7 +143,7 @@ namespace MelneRia
                         skippedSourceNodes.Add(path);
                         this.logInfo.WriteError(ex,"Access not provided to " + path);
                     }
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if (processedDirectories.Count > 0)
                             processedDirectories.RemoveAll(a => a.FullName == rootDirInfo.FullName);
@@ -353,7 +353,7 @@ namespace MelneRia
             {
                 if(!File.Exists(sourcePath))
                 {
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if(!this.sourceFilesDeleted.Contains(sourcePath))
                         {

@@ -213,7 +213,7 @@ namespace MelneRia
             {
                 if (!VelveVioLongPath.File.Exists(dest))
                 {
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if (!sourceFilesDeleted.Contains(dest))
                         {

@@ -60,7 +60,7 @@ namespace MelneRia
             {
                 para.CancellationToken.ThrowIfCancellationRequested();
                 Files = VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(FolderPath.FullName, "*.*", SearchOption.TopDirectoryOnly));
-                lock (lock1)
+                lock (listLock)
                 {
                     sourceFiles.AddRange(Files);
                 }
@@ -205,13 +205,13 @@ namespace MelneRia
             if (File.Exists(FilePath))
             {
                 long len = new FileInfo(FilePath).Length;
-                lock (lock1)
+                lock (listLock)
                 {
                     fileCopyArg.totalSize += len;
                 }
             }
             else {
-                lock (lock1) {
+                lock (listLock) {
                     sourceFilesDeleted.Add(FilePath);
                 }
             }

@@ -82,18 +82,18 @@ namespace MelneRia
         private volatile bool isCancelled = false;
         private VelveVio.Common.Logger logInfo = null;
 
-        private readonly object lock1 = new object();
-        private readonly object lock5 = new object();
-        private readonly object lock2 = new object();
-        private readonly object lock3 = new object();
-        private readonly object lock4 = new object();
-        private readonly object lock6 = new object();
-        private readonly object lock7 = new object();
-        private readonly object lock8 = new object();
-        private readonly object lock9 = new object();
-        private readonly object lock10 = new object();
-        private readonly object lock11 = new object();
-        private readonly object lock12 = new object();
+        private readonly object listLock = new object();
+        private readonly object fileCopyArgLock = new object();
+        private readonly object filesAttributesNotSetLock = new object();
+        private readonly object filesNotSyncedLock = new object();
+        private readonly object filesLockedOnTargetLock = new object();
+        private readonly object dirsNotSyncedLock = new object();
+        private readonly object filesSyncedLock = new object();
+        private readonly object dirsSyncedLock = new object();
+        private readonly object filesNotDeletedLock = new object();
+        private readonly object filesSecurityNotAppliedLock = new object();
+        private readonly object dirsSecurityNotAppliedLock = new object();
+        private readonly object progressLock = new object();
 
         private int hugetargetDirCount = 0;
         private List<VelveVioLongPath.DirectoryInfo> sourceDirectories = new List<VelveVioLongPath.DirectoryInfo>();
@@ -437,7 +437,7 @@ namespace MelneRia
         /// </summary>
         private void LogSkippedItemsOntheSource()
         {
-            lock (lock5)
+            lock (fileCopyArgLock)
             {
 
                 if (dirSecurityNotApply != null) fileCopyArg.totalDirsSecurityNotCopiedtoTarget = totalDirsSecurityNotAppliedOnTarget;
@@ -512,7 +512,7 @@ namespace MelneRia
         private VelveVioLongPath.DirectoryInfo CreateDirectoryOnTarget(string fullName, string source, string destination)
         {
             VelveVioLongPath.DirectoryInfo target = FindValidTempInntermediateRoot(fullName, source, destination);
-            lock (lock1) CreateDirectoryIgnoreErrors(target, false);
+            lock (listLock) CreateDirectoryIgnoreErrors(target, false);
             return target;
         }
 
