@@ -160,9 +160,9 @@ namespace MelneRia
                                     logInfo.WriteError("Socket Error - File not copied " + fileInfo.FullName, false);
                             }
                             else if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
+                                || Win32ex.NativeErrorCode == ERROR_SHARING_VIOLATION
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                                || Win32ex.NativeErrorCode == ERROR_LOCK_VIOLATION)
                             {
                                 if (!copyingAttributes.Contains("FL"))
                                 {
@@ -304,9 +304,9 @@ namespace MelneRia
                     catch (Win32Exception Win32ex)
                     {
                         if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
+                                || Win32ex.NativeErrorCode == ERROR_SHARING_VIOLATION
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                                || Win32ex.NativeErrorCode == ERROR_LOCK_VIOLATION)
                         {
                             if (!copyingAttributes.Contains("FL"))
                             {

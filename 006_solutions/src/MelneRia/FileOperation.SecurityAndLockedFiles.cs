@@ -210,7 +210,7 @@ namespace MelneRia
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {
-                    if (e.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK || e.NativeErrorCode == 5 || e.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                    if (e.NativeErrorCode == ERROR_SHARING_VIOLATION || e.NativeErrorCode == 5 || e.NativeErrorCode == ERROR_LOCK_VIOLATION)
                     {
                         logInfo.WriteAlways(e.Message + ". Invoking open file agent for copy file " + sourcePath,false);
                         Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);

@@ -469,7 +469,7 @@ namespace MelneRia
                 catch (Exception ex)
                 {
                     int errorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & ((1 << 16) - 1);
-                    if (ex.Message.Contains("The process cannot access the file because it is being used by another process") || (ex is IOException && (errorCode == COMPCP_FLAGS_DELSRC_ON_OK || errorCode == COMPCP_FLAGS_COPYFILE_BLOCK)))
+                    if (ex.Message.Contains("The process cannot access the file because it is being used by another process") || (ex is IOException && (errorCode == ERROR_SHARING_VIOLATION || errorCode == ERROR_LOCK_VIOLATION)))
                     {
                         return true;
                     }

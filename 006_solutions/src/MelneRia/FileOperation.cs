@@ -30,8 +30,8 @@ namespace MelneRia
         private const int MEGABYTE = 1048576;
         private const int GIGABYTE = 1073741824;
 
-        private const int COMPCP_FLAGS_DELSRC_ON_OK = 32;
-        private const int COMPCP_FLAGS_COPYFILE_BLOCK = 33;
+        private const int ERROR_SHARING_VIOLATION = 32;
+        private const int ERROR_LOCK_VIOLATION = 33;
 
         #endregion "Private constants"
 
