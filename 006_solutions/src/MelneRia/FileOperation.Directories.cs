@@ -15,17 +15,17 @@ namespace MelneRia
     {
         private void SyncDirPath()
         {
-            List<DirectoryInfo> source = new List<DirectoryInfo>();
+            List<DirectoryInfo> destinationDirectories = new List<DirectoryInfo>();
             try
             {
                 this.logInfo.WriteAlways("Syncing directories for MIRROR option, so following additional directories will be remove from destination ", false);
-                List<DirectoryInfo> list2 = this.GetSubDirectories(this.thedestainationDir, false);
-                if ((list2 != null) && (list2.Count > 0))
+                List<DirectoryInfo> foundDirectories = this.GetSubDirectories(this.thedestainationDir, false);
+                if ((foundDirectories != null) && (foundDirectories.Count > 0))
                 {
-                    source.AddRange(list2.ConvertAll<DirectoryInfo>(new Converter<DirectoryInfo, DirectoryInfo>(FileOperation.ConvertDirectory)));
+                    destinationDirectories.AddRange(foundDirectories.ConvertAll<DirectoryInfo>(new Converter<DirectoryInfo, DirectoryInfo>(FileOperation.ConvertDirectory)));
                 }
                 string fullName = "";
-                foreach (DirectoryInfo current in source)
+                foreach (DirectoryInfo current in destinationDirectories)
                 {
                     if (this.para.CancellationToken.IsCancellationRequested) break;
                     try
@@ -126,7 +126,7 @@ namespace MelneRia
             }
         }
 
-        private void CopyFiles(string[] patterns, string destination)
+        private void CopyFiles(string[] copyingAttributes, string copyOption)
         {
             try
             {
@@ -135,7 +135,7 @@ namespace MelneRia
                 this.para.MaxDegreeOfParallelism = Convert.ToInt32(this.thenumberofThreadAllowed);
                 Parallel.ForEach<FileInfo>(this.sourceFiles, this.para, delegate (FileInfo file)
                 {
-                    this.CopyFilesToDestination(file.FullName, patterns, destination, this.currentDirectory);
+                    this.CopyFilesToDestination(file.FullName, copyingAttributes, copyOption, this.currentDirectory);
                 });
                 this.logInfo.WriteAlways("Copying Files completed on various threads", false);
             }

@@ -198,7 +198,7 @@ namespace MelneRia
             }
         }
 
-        private CopyFileCallbackAction BlockCopyProgressCallback(FileInfo file, long copiedBytes, long savedBytes, bool completed)
+        private CopyFileCallbackAction BlockCopyProgressCallback(FileInfo file, long copiedBytes, long savedBytes, bool hasError)
         {
             lock (progressLock)
             {
@@ -208,7 +208,7 @@ namespace MelneRia
                 if (copiedBytes > 0L)
                     CopyProgressCallback(file, null, null, 0L, copiedBytes);
 
-                if (completed && !filesNotCopiedInBlockCopy.Contains(file.FullName))
+                if (hasError && !filesNotCopiedInBlockCopy.Contains(file.FullName))
                     filesNotCopiedInBlockCopy.Add(file.FullName);
 
                 if (cts != null && !cts.IsCancellationRequested)

@@ -38,7 +38,7 @@ namespace MelneRia
                 try
                 {
                     int i = 0;
-                    string c = RemoteAccess.connectToRemote(_source, string.IsNullOrEmpty(_nwdomain.Trim()) ? _credentialuser : _nwdomain + @"\" + _credentialuser, _credentialpassword);
+                    string connectError = RemoteAccess.connectToRemote(_source, string.IsNullOrEmpty(_nwdomain.Trim()) ? _credentialuser : _nwdomain + @"\" + _credentialuser, _credentialpassword);
                     DirectoryInfo dir = new DirectoryInfo(_source);
                     //validate we can get the directory contents.
                     i = dir.GetDirectories().Count();
@@ -68,7 +68,7 @@ namespace MelneRia
                     if (iu != null)
                         iu.Undo();
 
-                    string connetionString = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
+                    string connectError = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
 
                     thedestainationDir = _destination;
 
@@ -149,13 +149,13 @@ namespace MelneRia
         {
             try
             {
-                DirectoryInfo Srcdir = new DirectoryInfo(srcdir);
-                DirectoryInfo _DirectoryInfo = new DirectoryInfo(dir);
-                if ((Helpers.GetNormalPath(Srcdir.Root).ToUpper() == srcdir.ToUpper()) || (Helpers.GetNormalPath(_DirectoryInfo.Root).ToUpper() == dir.ToUpper()))
+                DirectoryInfo sourceFolder = new DirectoryInfo(srcdir);
+                DirectoryInfo targetFolder = new DirectoryInfo(dir);
+                if ((Helpers.GetNormalPath(sourceFolder.Root).ToUpper() == srcdir.ToUpper()) || (Helpers.GetNormalPath(targetFolder.Root).ToUpper() == dir.ToUpper()))
                     return;
                 /************************SYNCING DIRECTORY ATTRIBUTES********************/
-                _DirectoryInfo.Attributes = Srcdir.Attributes;
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed))
+                targetFolder.Attributes = sourceFolder.Attributes;
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed) && ((targetFolder.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed))
                 {
                     //Uncompress if there is a compress attribute
                     ManagementObject objDirectory = new ManagementObject("Win32_Directory.Name=\"" + dir.Replace(@"\", "/") + "\"");
@@ -164,21 +164,21 @@ namespace MelneRia
                         ManagementBaseObject outParams = objDirectory.InvokeMethod("Uncompress", null, null);
                         uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
                     }
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted) && ((targetFolder.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted))
                 {
                     new File().Decrypt(dir);
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
                 // if sorce has encryption but not the destination then encrypt
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted) && ((targetFolder.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted))
                 {
                     new File().Encrypt(dir);
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
 
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed) && ((targetFolder.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed))
                 {
                     using (Microsoft.Win32.SafeHandles.SafeFileHandle handle = StaticObjects.CreateFile(dir, VelveVioLongPath.FileAccess.GenericWrite,
                         VelveVioLongPath.FileShare.Read | VelveVioLongPath.FileShare.Write,
@@ -192,7 +192,7 @@ namespace MelneRia
                             uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
                         }
 
-                        _DirectoryInfo = new DirectoryInfo(dir);
+                        targetFolder = new DirectoryInfo(dir);
                     }
                 }
                 /***********************************************************************/
@@ -463,12 +463,12 @@ namespace MelneRia
         /// <summary>
         /// Check stream of file and test for virtual attributes.
         /// </summary>
-        /// <param name="streamReader">Provide a Stream to check info about file attribute </param>
+        /// <param name="inputStream">Provide a Stream to check info about file attribute </param>
         /// <returns></returns>
-        private bool IsAttribVirtual(System.IO.Stream streamReader)
+        private bool IsAttribVirtual(System.IO.Stream inputStream)
         {
             // the file system attributes of the stream's file
-            System.IO.FileStream fileStream = streamReader as System.IO.FileStream;
+            System.IO.FileStream fileStream = inputStream as System.IO.FileStream;
             if (fileStream == null)
                 return false;
             return ((int)new FileInfo(fileStream.Name).Attributes & FILE_ATTRIBUTE_REPARSE_POINT) == FILE_ATTRIBUTE_REPARSE_POINT;

@@ -28,22 +28,22 @@ namespace MelneRia
         #region Security
         private void CopySecurity(string sourcePath, string destinationPath)
         {
-            FileAttributes fa = new FileInfo(sourcePath).Attributes;
+            FileAttributes sourceAttributes = new FileInfo(sourcePath).Attributes;
             new VelveVioLongPath.FileInfo(destinationPath).Attributes = 0;
-            VelveVioLongPath.File.SetAttributes(destinationPath, fa);
+            VelveVioLongPath.File.SetAttributes(destinationPath, sourceAttributes);
 
-            bool isr = (VelveVioLongPath.File.GetAttributes(destinationPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-            if (isr)
+            bool wasReadOnly = (VelveVioLongPath.File.GetAttributes(destinationPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            if (wasReadOnly)
                 new VelveVioLongPath.FileInfo(destinationPath).IsReadOnly = false;
 
-            FileAttributes source = fa;
-            FileAttributes desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
-            if ((source & FileAttributes.Encrypted) != FileAttributes.Encrypted && (desti & FileAttributes.Encrypted) == FileAttributes.Encrypted)
+            FileAttributes source = sourceAttributes;
+            FileAttributes destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+            if ((source & FileAttributes.Encrypted) != FileAttributes.Encrypted && (destAttributes & FileAttributes.Encrypted) == FileAttributes.Encrypted)
             {
                 new VelveVioLongPath.File().Decrypt(destinationPath);
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
-            if ((source & FileAttributes.Compressed) != FileAttributes.Compressed && (desti & FileAttributes.Compressed) == FileAttributes.Compressed)
+            if ((source & FileAttributes.Compressed) != FileAttributes.Compressed && (destAttributes & FileAttributes.Compressed) == FileAttributes.Compressed)
             {
                 int rf = 0;
                 using (System.IO.FileStream fs = VelveVioLongPath.File.Open(destinationPath, VelveVioLongPath.FileMode.Open, VelveVioLongPath.FileAccess.ReadWrite, VelveVioLongPath.FileShare.None))
@@ -53,15 +53,15 @@ namespace MelneRia
                         ref StaticObjects.COMPRESSION_FORMAT_NONE,
                         2, IntPtr.Zero, 0, ref rf, IntPtr.Zero);
                 }
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
 
-            if ((source & FileAttributes.Encrypted) == FileAttributes.Encrypted && (desti & FileAttributes.Encrypted) != FileAttributes.Encrypted)
+            if ((source & FileAttributes.Encrypted) == FileAttributes.Encrypted && (destAttributes & FileAttributes.Encrypted) != FileAttributes.Encrypted)
             {
                 new VelveVioLongPath.File().Encrypt(destinationPath);
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
-            if ((source & FileAttributes.Compressed) == FileAttributes.Compressed && (desti & FileAttributes.Compressed) != FileAttributes.Compressed)
+            if ((source & FileAttributes.Compressed) == FileAttributes.Compressed && (destAttributes & FileAttributes.Compressed) != FileAttributes.Compressed)
             {
                 int rf = 0;
                 using (System.IO.FileStream fs = VelveVioLongPath.File.Open(destinationPath, VelveVioLongPath.FileMode.Open, VelveVioLongPath.FileAccess.ReadWrite, VelveVioLongPath.FileShare.None))
@@ -71,12 +71,12 @@ namespace MelneRia
                         ref StaticObjects.COMPRESSION_FORMAT_DEFAULT,
                         2, IntPtr.Zero, 0, ref rf, IntPtr.Zero);
                 }
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
 
-            if (isr)
+            if (wasReadOnly)
                 new VelveVioLongPath.FileInfo(destinationPath).IsReadOnly = true;
-            desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+            destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
         }
         #endregion
 

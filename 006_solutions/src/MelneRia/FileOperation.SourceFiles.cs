@@ -150,12 +150,12 @@ namespace MelneRia
                 logInfo.WriteAlways("Excluding files from source folder " + thesourceDir, false);
 
                 List<VelveVioLongPath.FileInfo> exclude = new List<VelveVioLongPath.FileInfo>();
-                foreach (string ex in Exclude)
+                foreach (string pattern in Exclude)
                 {
-                    exclude.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(new DirectoryInfo(thesourceDir).FullName, ex, SearchOption.TopDirectoryOnly)));
-                    foreach (VelveVioLongPath.DirectoryInfo cp in sourceDirectories)
+                    exclude.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(new DirectoryInfo(thesourceDir).FullName, pattern, SearchOption.TopDirectoryOnly)));
+                    foreach (VelveVioLongPath.DirectoryInfo folder in sourceDirectories)
                     {
-                        exclude.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(cp.FullName, ex, SearchOption.TopDirectoryOnly)));
+                        exclude.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(folder.FullName, pattern, SearchOption.TopDirectoryOnly)));
                     }
                 }
                 if (exclude.Count > 0)
@@ -176,12 +176,12 @@ namespace MelneRia
             {
                 logInfo.WriteAlways("Including files from source folder " + thesourceDir, false);
                 List<VelveVioLongPath.FileInfo> include = new List<VelveVioLongPath.FileInfo>();
-                foreach (string ex in Include)
+                foreach (string pattern in Include)
                 {
-                    include.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(new DirectoryInfo(thesourceDir).FullName, ex, SearchOption.TopDirectoryOnly)));
-                    foreach (VelveVioLongPath.DirectoryInfo cp in sourceDirectories)
+                    include.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(new DirectoryInfo(thesourceDir).FullName, pattern, SearchOption.TopDirectoryOnly)));
+                    foreach (VelveVioLongPath.DirectoryInfo folder in sourceDirectories)
                     {
-                        include.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(cp.FullName, ex, SearchOption.TopDirectoryOnly)));
+                        include.AddRange(VerifyFilesWithSystemFile(VelveVioLongPath.Directory.GetFiles(folder.FullName, pattern, SearchOption.TopDirectoryOnly)));
                     }
                 }
                 if (Include.Length > 0)

@@ -51,9 +51,9 @@ namespace MelneRia
             {
                 try
                 {
-                    bool copied = blockCopyObject.GetBlockCopyRemotableObjectsVersion() == VelveVio.DAL.CommonFunction.BlockCopyRemotableObjectsVersion;
+                    bool sameVersion = blockCopyObject.GetBlockCopyRemotableObjectsVersion() == VelveVio.DAL.CommonFunction.BlockCopyRemotableObjectsVersion;
                     
-                    if(!copied)
+                    if(!sameVersion)
                     {
                         Exception ex = new Exception("Block Copy Remote Server Version is different than the client (please upgrade block copy server service):" + Environment.NewLine + "Client version: " + VelveVio.DAL.CommonFunction.BlockCopyRemotableObjectsVersion.ToString() + Environment.NewLine + "Server version: " + blockCopyObject.GetBlockCopyRemotableObjectsVersion().ToString());
                         log.WriteError(ex, "");

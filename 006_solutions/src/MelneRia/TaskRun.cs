@@ -261,11 +261,11 @@ namespace MelneRia
                 int _tasksCount = 0;
                 Int32.TryParse(_currentTask.TaskConcurrency.ToString(), out _tasksCount);
                 _tasksCount = (_tasksCount == 0) ? 1 : _tasksCount;
-                bool logErrorsOnly = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL" ? true : false;
+                bool logAllLevels = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL" ? true : false;
                 bool splitLogFiles = false;
                 bool.TryParse(Convert.ToString(ConfigurationManager.AppSettings["SplitLogFiles"]), out splitLogFiles);
 
-                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, (_currentTask.OptionMiscValue ?? "").Split(',').Contains(((int)TaskMisc.LOG).ToString()), logErrorsOnly);
+                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, (_currentTask.OptionMiscValue ?? "").Split(',').Contains(((int)TaskMisc.LOG).ToString()), logAllLevels);
 
                 //if _logPath empty or unavailable use default
                 string logFilePath = string.IsNullOrEmpty(_logPath) ? @"C:\GSRichCopy360Log" : new FileInfo(_logPath).DirectoryName;
@@ -320,9 +320,9 @@ namespace MelneRia
                     copy.FileCopyArgument.isJobStopped = IsJobAborted;
                     var taskClone = _currentTask.Clone() as Task;
                     var fileCopyArgClone = copy.FileCopyArgument.Clone() as FileCopyArg;
-                    var ratherEmailSentThread = new Thread(() => SendEmailNotification(taskClone, status, fileCopyArgClone));
-                    ratherEmailSentThread.IsBackground = true;
-                    ratherEmailSentThread.Start();
+                    var emailThread = new Thread(() => SendEmailNotification(taskClone, status, fileCopyArgClone));
+                    emailThread.IsBackground = true;
+                    emailThread.Start();
 
                 }
                 if (_taskRunHistory != null)

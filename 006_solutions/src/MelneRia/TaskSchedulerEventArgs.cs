@@ -15,7 +15,7 @@ namespace MelneRia
             mItem = item;
             mTriggerDate = triggerDate;
             IsEventRaised = isEventRaised;
-            int assTask = item == null ? -1 : Convert.ToInt32(item.TaskID);
+            int itemTaskID = item == null ? -1 : item.TaskID;
             FileCopyArg = null;
             
         }
