@@ -189,41 +189,41 @@ namespace MelneRia
             }
         }
 
-        private void CloneFileTimeStampWithLongPath(string source, string dest)
+        private void CloneFileTimeStampWithLongPath(string dest, string source)
         {
             try
             {
-                if (VelveVioLongPath.File.Exists(source))
+                if (VelveVioLongPath.File.Exists(dest))
                 {
                     bool _readOnlyFlag = false;
-                    VelveVioLongPath.FileInfo _fileInfo = new VelveVioLongPath.FileInfo(source);
+                    VelveVioLongPath.FileInfo _fileInfo = new VelveVioLongPath.FileInfo(dest);
                     if (_fileInfo.IsReadOnly == true)
                     {
                         _fileInfo.IsReadOnly = false;
                         _readOnlyFlag = true;
                     }
-                    VelveVioLongPath.File.SetCreationTime(source, VelveVioLongPath.File.GetCreationTime(dest));
-                    VelveVioLongPath.File.SetLastWriteTime(source, VelveVioLongPath.File.GetLastWriteTime(dest));
-                    VelveVioLongPath.File.SetLastAccessTime(source, VelveVioLongPath.File.GetLastAccessTime(dest));
+                    VelveVioLongPath.File.SetCreationTime(dest, VelveVioLongPath.File.GetCreationTime(source));
+                    VelveVioLongPath.File.SetLastWriteTime(dest, VelveVioLongPath.File.GetLastWriteTime(source));
+                    VelveVioLongPath.File.SetLastAccessTime(dest, VelveVioLongPath.File.GetLastAccessTime(source));
                     if (_readOnlyFlag == true)
                         _fileInfo.IsReadOnly = true;
                 }
             }
             catch (Exception ex)
             {
-                if (!VelveVioLongPath.File.Exists(dest))
+                if (!VelveVioLongPath.File.Exists(source))
                 {
                     lock (listLock)
                     {
-                        if (!sourceFilesDeleted.Contains(dest))
+                        if (!sourceFilesDeleted.Contains(source))
                         {
-                            sourceFilesDeleted.Add(dest);
-                            logInfo.WriteError(ex, "File not exists : " + dest);
+                            sourceFilesDeleted.Add(source);
+                            logInfo.WriteError(ex, "File not exists : " + source);
                         }
                     }
                 }
                 else
-                    logInfo.WriteError(ex, "Error in CloneFileTimeStamp for File - " + source);
+                    logInfo.WriteError(ex, "Error in CloneFileTimeStamp for File - " + dest);
             }
         }
 

@@ -310,7 +310,7 @@ namespace MelneRia
        
         #endregion
 
-        private void SyncAll(string destPath, string sourcePath)
+        private void SyncAll(string sourcePath, string destPath)
         {
             string filename = "";
             if (para.CancellationToken.IsCancellationRequested) return;
@@ -318,15 +318,15 @@ namespace MelneRia
             try
             {
 
-                string[] files = VelveVioLongPath.Directory.GetFiles(sourcePath);
+                string[] files = VelveVioLongPath.Directory.GetFiles(destPath);
 
                 foreach (string file in files)
                 {
                     if (para.CancellationToken.IsCancellationRequested) break;
                     filename = file;
 
-                    string targetfile = destPath + "\\" + VelveVioLongPath.Path.GetFileName(file);
-                    if (!VelveVioLongPath.File.Exists(targetfile))
+                    string sourcefile = sourcePath + "\\" + VelveVioLongPath.Path.GetFileName(file);
+                    if (!VelveVioLongPath.File.Exists(sourcefile))
                     {
                         VelveVioLongPath.FileInfo fi = new VelveVioLongPath.FileInfo(file);
 
@@ -348,35 +348,35 @@ namespace MelneRia
             }
             catch (Exception e)
             {
-                if (!VelveVioLongPath.Directory.Exists(destPath))
+                if (!VelveVioLongPath.Directory.Exists(sourcePath))
                 {
-                    if (!sourceDirsDeleted.Contains(destPath))
-                        sourceDirsDeleted.Add(destPath);
+                    if (!sourceDirsDeleted.Contains(sourcePath))
+                        sourceDirsDeleted.Add(sourcePath);
                 }
                 else
                 {
-                    filesNotSyncedOnTarget.Add(filename != "" ? filename : sourcePath);
+                    filesNotSyncedOnTarget.Add(filename != "" ? filename : destPath);
 
                     Interlocked.Increment(ref fileCopyArg.totalFilesnotSyncDuetoError);
-                    logInfo.WriteError(e, "Error in syncing directory - " + destPath);
+                    logInfo.WriteError(e, "Error in syncing directory - " + sourcePath);
                 }
             }
 
             try
             {
-                if (VelveVioLongPath.Directory.Exists(sourcePath))
+                if (VelveVioLongPath.Directory.Exists(destPath))
                 {
-                    string[] folders = VelveVioLongPath.Directory.GetDirectories(sourcePath);
+                    string[] folders = VelveVioLongPath.Directory.GetDirectories(destPath);
 
                     foreach (string folder in folders)
                     {
-                        SyncAll(destPath + "\\" + VelveVioLongPath.Path.GetFileName(folder), folder);
+                        SyncAll(sourcePath + "\\" + VelveVioLongPath.Path.GetFileName(folder), folder);
                     }
                 }
             }
             catch (Exception e)
             {
-                logInfo.WriteError(e, "Error in SyncAll for Directory " + sourcePath);
+                logInfo.WriteError(e, "Error in SyncAll for Directory " + destPath);
             }
         }
     }

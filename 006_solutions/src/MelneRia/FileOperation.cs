@@ -326,7 +326,6 @@ namespace MelneRia
                 {
                     fileCopyArg.CurrentActivity = "Removing from destination what the source no longer holds";
                     SyncDirPath();
-                    // SyncAll deletes from its second argument the files its first one does not hold
                     SyncAll(thesourceDir, thedestainationDir);
                 }
                 if (thecopyKeyOptions == "/MOVE")
