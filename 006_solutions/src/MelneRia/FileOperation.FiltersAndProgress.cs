@@ -56,8 +56,8 @@ namespace MelneRia
                     continue;
                 foreach (DirectoryInfo ex in excluded)
                 {
-                    string dirName = dir.FullName.ToString().ToLower();
-                    string exName = ex.FullName.ToString().ToLower();
+                    string dirName = dir.FullName.ToLower();
+                    string exName = ex.FullName.ToLower();
                     if (dirName == exName || dirName.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceDirectories[index] = null;
                 }
@@ -71,8 +71,8 @@ namespace MelneRia
                     continue;
                 foreach (DirectoryInfo ex in excluded)
                 {
-                    string fileDir = file.DirectoryName.ToString().ToLower();
-                    string exName = ex.FullName.ToString().ToLower();
+                    string fileDir = file.DirectoryName.ToLower();
+                    string exName = ex.FullName.ToLower();
                     if (fileDir == exName || fileDir.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceFiles[index] = null;
                 }

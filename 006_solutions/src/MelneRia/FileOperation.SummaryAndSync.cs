@@ -279,10 +279,10 @@ namespace MelneRia
             "FiletoProcess='" + fileCopyArg.totalFilestoProcess.ToString() + "'," +
             "FileCopiedMoved='" + fileCopyArg.totalFilesCopied.ToString() + "'," +
             "FilesSkipped='" + fileCopyArg.totalFilesSkipped.ToString() + "'," +
-            "TotalDataSize='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalSize).ToString() + "'," +
-            "TotalDataProcessed='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalParseSize).ToString() + "'," +
-            "DataCopiedMoved='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalCopiedSize).ToString() + "'," +
-            "DataSkipped='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalSkippedSize).ToString() + "'," +
+            "TotalDataSize='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalSize) + "'," +
+            "TotalDataProcessed='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalParseSize) + "'," +
+            "DataCopiedMoved='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalCopiedSize) + "'," +
+            "DataSkipped='" + fileCopyArg.GetBytesinGBMB(fileCopyArg.totalSkippedSize) + "'," +
             "LockedFilefoundonSource='" + fileCopyArg.totalLockedFilesFound.ToString() + "'," +
             "FileCopiedMovedinNormalway='" + fileCopyArg.totalFilesCopiedNormally.ToString() + "'," +
             "FileCopiedMovedwithVSS='" + fileCopyArg.totalFilesCopiedLocked.ToString() + "'," +

@@ -105,9 +105,7 @@ namespace MelneRia
         public object Clone()
         {
 
-            FileCopyArg f = (FileCopyArg)this.MemberwiseClone();
-            
-            return (object)f;
+            return this.MemberwiseClone();
         }
     }
     public class FileProgress

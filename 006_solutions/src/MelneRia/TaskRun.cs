@@ -167,7 +167,7 @@ namespace MelneRia
                                     throw;
                                 }
                             }
-                            _logPath = _currentTask.LogPath.ToString();
+                            _logPath = _currentTask.LogPath;
                             break;
                         case TaskMisc.LOGAPP:
                             _splitLogFiles = true;
@@ -198,7 +198,7 @@ namespace MelneRia
         {
 
             FileOperation copy = null;
-            string user = Environment.UserName.ToString();
+            string user = Environment.UserName;
             bool status = false;
             string errorStr = string.Empty;
             Logger _logger = null;
@@ -309,7 +309,7 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                errorStr = ex.Message.ToString();
+                errorStr = ex.Message;
                 WriteToRichCopyLog(@"Error : TaskRun.Run()", ex);
                 status = false;
             }
@@ -335,7 +335,7 @@ namespace MelneRia
                     else
                         _taskRunHistory.Status = status ? "Successful" : "Error";
 
-                    _taskRunHistory.Error = errorStr.ToString();
+                    _taskRunHistory.Error = errorStr;
                     _taskRunHistory.EndTime = DateTime.Now;
                     _taskdal.SaveTaskRunHistory(_taskRunHistory);
 
@@ -387,7 +387,7 @@ namespace MelneRia
                 }
                 else
                     crEmail.Subject = Singleton.applicationName + "  - " + _currentTask.Name +
-                                      " - Job " + (status ? "Successful" : "Failed").ToString();
+                                      " - Job " + (status ? "Successful" : "Failed");
                 string strBody = CommonFunction.EmailMessageTemplate.MailTemplate;
                 strBody = strBody.Replace("JobNameJobName", _currentTask.Name);
 
