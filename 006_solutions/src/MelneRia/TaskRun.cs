@@ -261,7 +261,7 @@ namespace MelneRia
                 int _tasksCount = 0;
                 Int32.TryParse(_currentTask.TaskConcurrency.ToString(), out _tasksCount);
                 _tasksCount = (_tasksCount == 0) ? 1 : _tasksCount;
-                bool logAllLevels = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL" ? true : false;
+                bool logAllLevels = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL";
                 bool splitLogFiles = false;
                 bool.TryParse(Convert.ToString(ConfigurationManager.AppSettings["SplitLogFiles"]), out splitLogFiles);
 

@@ -28,8 +28,7 @@ namespace MelneRia.Helper
 
         public static DateTime StartOfNextHour(this DateTime time)
         {
-            DateTime result = time.Date.AddHours(time.Hour + 1);
-            return result;
+            return time.Date.AddHours(time.Hour + 1);
         }
 
         public static DateTime StartOfNextDay(this DateTime time)
@@ -54,28 +53,24 @@ namespace MelneRia.Helper
         public static DateTime StartOfNextMonth(this DateTime time)
         {
             DateTime nextMonth = time.AddMonths(1);
-            DateTime result = new DateTime(nextMonth.Year, nextMonth.Month, 1);
-            return result;
+            return new DateTime(nextMonth.Year, nextMonth.Month, 1);
         }
 
         public static DateTime StartOfThisMonth(this DateTime time)
         {
-            DateTime result = new DateTime(time.Year, time.Month, 1);
-            return result;
+            return new DateTime(time.Year, time.Month, 1);
         }
 
         public static DateTime EndOfThisMonth(this DateTime time)
         {
             DateTime nextMonth = time.AddMonths(1);
-            DateTime result = new DateTime(nextMonth.Year, nextMonth.Month, 1).AddDays(-1);
-            return result;
+            return new DateTime(nextMonth.Year, nextMonth.Month, 1).AddDays(-1);
         }
 
         public static DateTime StartOfNextYear(this DateTime time)
         {
             DateTime nextYear = time.AddYears(1);
-            DateTime result = new DateTime(nextYear.Year, 1, 1);
-            return result;
+            return new DateTime(nextYear.Year, 1, 1);
         }
 
         #region Parse Miliseconds
@@ -186,8 +181,7 @@ namespace MelneRia.Helper
             //       if it is divisible by 400 without a remander (this
             //       will set the day equal to true (29)).
             return 
-                (((year % 4 == 0) && ((year % 100 != 0)) || (year % 400 == 0)))
-                ? true : false;
+                (((year % 4 == 0) && ((year % 100 != 0)) || (year % 400 == 0)));
         }
         #endregion  //Days in month & leapyear check
 
