@@ -296,11 +296,11 @@ namespace MelneRia
 
                 //First remove all explicit access rules from target file
                 var trules = targetFileSecurity.GetAccessRules(true, true, typeof(NTAccount));
-                foreach (FileSystemAccessRule var in trules)
+                foreach (FileSystemAccessRule rule in trules)
                 {
-                    if (!var.IsInherited)
+                    if (!rule.IsInherited)
                     {
-                        FileSystemAccessRule fsa = new FileSystemAccessRule(var.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(var.FileSystemRights), var.InheritanceFlags, var.PropagationFlags, var.AccessControlType);
+                        FileSystemAccessRule fsa = new FileSystemAccessRule(rule.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(rule.FileSystemRights), rule.InheritanceFlags, rule.PropagationFlags, rule.AccessControlType);
                         targetFileSecurity.RemoveAccessRule(fsa);
                     }
                 }
@@ -310,13 +310,13 @@ namespace MelneRia
                 {
                     if (fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)).Value != targetFileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)).Value)
                     {
-                        FileSecurity newTargetFileSecurity1 = new FileSecurity();
-                        newTargetFileSecurity1.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
+                        FileSecurity ownerSecurity = new FileSecurity();
+                        ownerSecurity.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
                         targetFileSecurity.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
 
                         Privilege pv = new Privilege();
                         pv.Enable();
-                        System.IO.File.SetAccessControl(targetFile, newTargetFileSecurity1);
+                        System.IO.File.SetAccessControl(targetFile, ownerSecurity);
                         Privilege.GetCurrentPrivilege(pv.CurrentPrivilege);
                     }
                 }
@@ -327,13 +327,13 @@ namespace MelneRia
                     System.IO.File.SetAccessControl(targetFile, targetFileSecurity);
                 }
                 var rules = fileSecurity.GetAccessRules(true, true, typeof(NTAccount));
-                foreach (FileSystemAccessRule var in rules)
+                foreach (FileSystemAccessRule rule in rules)
                 {
-                    if (!var.IsInherited)
+                    if (!rule.IsInherited)
                     {
                         try
                         {
-                            FileSystemAccessRule fsa = new FileSystemAccessRule(var.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(var.FileSystemRights), var.InheritanceFlags, var.PropagationFlags, var.AccessControlType);
+                            FileSystemAccessRule fsa = new FileSystemAccessRule(rule.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(rule.FileSystemRights), rule.InheritanceFlags, rule.PropagationFlags, rule.AccessControlType);
                             targetFileSecurity.AddAccessRule(fsa);
                         }
                         catch (Exception ex)
