@@ -15,7 +15,7 @@ namespace MelneRia
     {
         #region MyRegion
 
-        private void CopyFilesToDestination(string file, string[] copyingAttributes, string copyOption, string currentRunDirectoryName)
+        private void CopyFilesToDestination(string file, string[] copyingAttributes, string copyOption, string openFileAgent)
         {
             FileInfo fileInfo = null;
             try
@@ -138,13 +138,13 @@ namespace MelneRia
                             if (fileInfo.Length > currentBufferSize)
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile), 
                                     CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, 
-                                    useBlockLevelCopy, processFile, 
+                                    useBlockLevelCopy, remoteBlockCopyObject, 
                                     logInfo, minBlockSize, useCompression, useEncryption, 
                                     new BlockCopyFileCallback(BlockCopyProgressCallback));
                             else
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                     CopyFileOptions.None, CopyProgressCallback,
-                                    useBlockLevelCopy, processFile,
+                                    useBlockLevelCopy, remoteBlockCopyObject,
                                     logInfo, minBlockSize, useCompression, useEncryption,
                                     new BlockCopyFileCallback(BlockCopyProgressCallback));
 
@@ -211,7 +211,7 @@ namespace MelneRia
                             logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                                 + fileInfo.FullName, false);
 
-                            CopyLockedFile(fileInfo.FullName, destinationFile, currentDirectory);
+                            CopyLockedFile(fileInfo.FullName, destinationFile, openFileAgentName);
 
                             lock (progressLock)
                             {
@@ -291,12 +291,12 @@ namespace MelneRia
                         if (fileInfo.Length > currentBufferSize)
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                 CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, useBlockLevelCopy, 
-                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption,
                                 new BlockCopyFileCallback(BlockCopyProgressCallback));
                         else
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                 CopyFileOptions.None, CopyProgressCallback, useBlockLevelCopy,
-                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption,
                                 new BlockCopyFileCallback(BlockCopyProgressCallback));
                         Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
 
@@ -335,7 +335,7 @@ namespace MelneRia
                         logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                             + fileInfo.FullName, false);
 
-                        CopyLockedFile(fileInfo.FullName, destinationFile, currentRunDirectoryName);
+                        CopyLockedFile(fileInfo.FullName, destinationFile, openFileAgent);
                     }
 
                     if (File.Exists(destinationFile))

@@ -135,7 +135,7 @@ namespace MelneRia
                 this.para.MaxDegreeOfParallelism = Convert.ToInt32(this.thenumberofThreadAllowed);
                 Parallel.ForEach<FileInfo>(this.sourceFiles, this.para, delegate (FileInfo file)
                 {
-                    this.CopyFilesToDestination(file.FullName, copyingAttributes, copyOption, this.currentDirectory);
+                    this.CopyFilesToDestination(file.FullName, copyingAttributes, copyOption, this.openFileAgentName);
                 });
                 this.logInfo.WriteAlways("Copying Files completed on various threads", false);
             }

@@ -205,7 +205,7 @@ namespace MelneRia
                 try
                 {
                     //Copy the locked file
-                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, processFile, logInfo, minBlockSize, useCompression, useEncryption, new BlockCopyFileCallback(BlockCopyProgressCallback));
+                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption, new BlockCopyFileCallback(BlockCopyProgressCallback));
                     if (File.Exists(destinationPath)) Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
                 }
                 catch (System.ComponentModel.Win32Exception e)

@@ -71,7 +71,7 @@ namespace MelneRia
         private ParallelOptions para;
         private string targetIPAddress;
         private int remotePortNo;
-        private IBlockLevelCopyObject processFile;
+        private IBlockLevelCopyObject remoteBlockCopyObject;
         private TcpChannel clientChannel;
         private int minBlockSize;
         private bool useCompression;
@@ -102,7 +102,7 @@ namespace MelneRia
         private List<VelveVioLongPath.FileInfo> targetFiles = new List<VelveVioLongPath.FileInfo>();
         private List<VelveVioLongPath.DirectoryInfo> processedDirectories = new List<VelveVioLongPath.DirectoryInfo>();
         private int targetDirCount = 0;
-        private string currentDirectory = "";
+        private string openFileAgentName = "";
         private long currentBufferSize = 5000000;
         private bool useLongPaths = false;
         private bool logInSplitFiles = false;
@@ -295,9 +295,9 @@ namespace MelneRia
                 if (useBlockLevelCopy = flags.Contains("USEBLOCKLEVELCOPY"))
                 {
                     System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(clientChannel = new TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null), false);
-                    processFile = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://" + targetIPAddress + ":" + remotePortNo + "/BlockLevelCopyObject");
+                    remoteBlockCopyObject = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://" + targetIPAddress + ":" + remotePortNo + "/BlockLevelCopyObject");
                 }
-                if (flags.Contains("FL")) currentDirectory = InitializeShadowInterface();
+                if (flags.Contains("FL")) openFileAgentName = InitializeShadowInterface();
                 RemoveInvalidPaths(ref dirInc);
                 RemoveInvalidPaths(ref dirExc);
 
