@@ -30,8 +30,8 @@ namespace MelneRia
         private const int MEGABYTE = 1048576;
         private const int GIGABYTE = 1073741824;
 
-        private const int COMPCP_FLAGS_DELSRC_ON_OK = 32;
-        private const int COMPCP_FLAGS_COPYFILE_BLOCK = 33;
+        private const int ERROR_SHARING_VIOLATION = 32;
+        private const int ERROR_LOCK_VIOLATION = 33;
 
         #endregion "Private constants"
 
@@ -71,7 +71,7 @@ namespace MelneRia
         private ParallelOptions para;
         private string targetIPAddress;
         private int remotePortNo;
-        private IBlockLevelCopyObject processFile;
+        private IBlockLevelCopyObject remoteBlockCopyObject;
         private TcpChannel clientChannel;
         private int minBlockSize;
         private bool useCompression;
@@ -82,18 +82,18 @@ namespace MelneRia
         private volatile bool isCancelled = false;
         private VelveVio.Common.Logger logInfo = null;
 
-        private readonly object lock1 = new object();
-        private readonly object lock5 = new object();
-        private readonly object lock2 = new object();
-        private readonly object lock3 = new object();
-        private readonly object lock4 = new object();
-        private readonly object lock6 = new object();
-        private readonly object lock7 = new object();
-        private readonly object lock8 = new object();
-        private readonly object lock9 = new object();
-        private readonly object lock10 = new object();
-        private readonly object lock11 = new object();
-        private readonly object lock12 = new object();
+        private readonly object listLock = new object();
+        private readonly object fileCopyArgLock = new object();
+        private readonly object filesAttributesNotSetLock = new object();
+        private readonly object filesNotSyncedLock = new object();
+        private readonly object filesLockedOnTargetLock = new object();
+        private readonly object dirsNotSyncedLock = new object();
+        private readonly object filesSyncedLock = new object();
+        private readonly object dirsSyncedLock = new object();
+        private readonly object filesNotDeletedLock = new object();
+        private readonly object filesSecurityNotAppliedLock = new object();
+        private readonly object dirsSecurityNotAppliedLock = new object();
+        private readonly object progressLock = new object();
 
         private int hugetargetDirCount = 0;
         private List<VelveVioLongPath.DirectoryInfo> sourceDirectories = new List<VelveVioLongPath.DirectoryInfo>();
@@ -102,7 +102,7 @@ namespace MelneRia
         private List<VelveVioLongPath.FileInfo> targetFiles = new List<VelveVioLongPath.FileInfo>();
         private List<VelveVioLongPath.DirectoryInfo> processedDirectories = new List<VelveVioLongPath.DirectoryInfo>();
         private int targetDirCount = 0;
-        private string currentDirectory = "";
+        private string openFileAgentName = "";
         private long currentBufferSize = 5000000;
         private bool useLongPaths = false;
         private bool logInSplitFiles = false;
@@ -295,9 +295,9 @@ namespace MelneRia
                 if (useBlockLevelCopy = flags.Contains("USEBLOCKLEVELCOPY"))
                 {
                     System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(clientChannel = new TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null), false);
-                    processFile = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://" + targetIPAddress + ":" + remotePortNo + "/BlockLevelCopyObject");
+                    remoteBlockCopyObject = (IBlockLevelCopyObject)Activator.GetObject(typeof(IBlockLevelCopyObject), "tcp://" + targetIPAddress + ":" + remotePortNo + "/BlockLevelCopyObject");
                 }
-                if (flags.Contains("FL")) currentDirectory = InitializeShadowInterface();
+                if (flags.Contains("FL")) openFileAgentName = InitializeShadowInterface();
                 RemoveInvalidPaths(ref dirInc);
                 RemoveInvalidPaths(ref dirExc);
 
@@ -326,7 +326,6 @@ namespace MelneRia
                 {
                     fileCopyArg.CurrentActivity = "Removing from destination what the source no longer holds";
                     SyncDirPath();
-                    // SyncAll deletes from its second argument the files its first one does not hold
                     SyncAll(thesourceDir, thedestainationDir);
                 }
                 if (thecopyKeyOptions == "/MOVE")
@@ -437,7 +436,7 @@ namespace MelneRia
         /// </summary>
         private void LogSkippedItemsOntheSource()
         {
-            lock (lock5)
+            lock (fileCopyArgLock)
             {
 
                 if (dirSecurityNotApply != null) fileCopyArg.totalDirsSecurityNotCopiedtoTarget = totalDirsSecurityNotAppliedOnTarget;
@@ -512,7 +511,7 @@ namespace MelneRia
         private VelveVioLongPath.DirectoryInfo CreateDirectoryOnTarget(string fullName, string source, string destination)
         {
             VelveVioLongPath.DirectoryInfo target = FindValidTempInntermediateRoot(fullName, source, destination);
-            lock (lock1) CreateDirectoryIgnoreErrors(target, false);
+            lock (listLock) CreateDirectoryIgnoreErrors(target, false);
             return target;
         }
 

@@ -28,22 +28,22 @@ namespace MelneRia
         #region Security
         private void CopySecurity(string sourcePath, string destinationPath)
         {
-            FileAttributes fa = new FileInfo(sourcePath).Attributes;
+            FileAttributes sourceAttributes = new FileInfo(sourcePath).Attributes;
             new VelveVioLongPath.FileInfo(destinationPath).Attributes = 0;
-            VelveVioLongPath.File.SetAttributes(destinationPath, fa);
+            VelveVioLongPath.File.SetAttributes(destinationPath, sourceAttributes);
 
-            bool isr = (VelveVioLongPath.File.GetAttributes(destinationPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-            if (isr)
+            bool wasReadOnly = (VelveVioLongPath.File.GetAttributes(destinationPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            if (wasReadOnly)
                 new VelveVioLongPath.FileInfo(destinationPath).IsReadOnly = false;
 
-            FileAttributes source = fa;
-            FileAttributes desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
-            if ((source & FileAttributes.Encrypted) != FileAttributes.Encrypted && (desti & FileAttributes.Encrypted) == FileAttributes.Encrypted)
+            FileAttributes source = sourceAttributes;
+            FileAttributes destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+            if ((source & FileAttributes.Encrypted) != FileAttributes.Encrypted && (destAttributes & FileAttributes.Encrypted) == FileAttributes.Encrypted)
             {
                 new VelveVioLongPath.File().Decrypt(destinationPath);
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
-            if ((source & FileAttributes.Compressed) != FileAttributes.Compressed && (desti & FileAttributes.Compressed) == FileAttributes.Compressed)
+            if ((source & FileAttributes.Compressed) != FileAttributes.Compressed && (destAttributes & FileAttributes.Compressed) == FileAttributes.Compressed)
             {
                 int rf = 0;
                 using (System.IO.FileStream fs = VelveVioLongPath.File.Open(destinationPath, VelveVioLongPath.FileMode.Open, VelveVioLongPath.FileAccess.ReadWrite, VelveVioLongPath.FileShare.None))
@@ -53,15 +53,15 @@ namespace MelneRia
                         ref StaticObjects.COMPRESSION_FORMAT_NONE,
                         2, IntPtr.Zero, 0, ref rf, IntPtr.Zero);
                 }
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
 
-            if ((source & FileAttributes.Encrypted) == FileAttributes.Encrypted && (desti & FileAttributes.Encrypted) != FileAttributes.Encrypted)
+            if ((source & FileAttributes.Encrypted) == FileAttributes.Encrypted && (destAttributes & FileAttributes.Encrypted) != FileAttributes.Encrypted)
             {
                 new VelveVioLongPath.File().Encrypt(destinationPath);
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
-            if ((source & FileAttributes.Compressed) == FileAttributes.Compressed && (desti & FileAttributes.Compressed) != FileAttributes.Compressed)
+            if ((source & FileAttributes.Compressed) == FileAttributes.Compressed && (destAttributes & FileAttributes.Compressed) != FileAttributes.Compressed)
             {
                 int rf = 0;
                 using (System.IO.FileStream fs = VelveVioLongPath.File.Open(destinationPath, VelveVioLongPath.FileMode.Open, VelveVioLongPath.FileAccess.ReadWrite, VelveVioLongPath.FileShare.None))
@@ -71,12 +71,12 @@ namespace MelneRia
                         ref StaticObjects.COMPRESSION_FORMAT_DEFAULT,
                         2, IntPtr.Zero, 0, ref rf, IntPtr.Zero);
                 }
-                desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+                destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
             }
 
-            if (isr)
+            if (wasReadOnly)
                 new VelveVioLongPath.FileInfo(destinationPath).IsReadOnly = true;
-            desti = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
+            destAttributes = new VelveVioLongPath.FileInfo(destinationPath).Attributes;
         }
         #endregion
 
@@ -124,7 +124,7 @@ namespace MelneRia
                 rootDirInfo = new DirectoryInfo(path);
 
                 DirectoryInfo[] subDirInfos = rootDirInfo.GetDirectories().Where(d => ((uint)d.Attributes & Constants.FILE_ATTRIBUTE_REPARSE_POINT) == 0).ToArray();
-                lock (lock1) processedDirectories.AddRange(subDirInfos);
+                lock (listLock) processedDirectories.AddRange(subDirInfos);
                 ParallelOptions po = new ParallelOptions();
                 po.MaxDegreeOfParallelism =Convert.ToInt32(this.thenumberofThreadAllowed);
                 System.Threading.Tasks.Parallel.ForEach(subDirInfos, po, (subDir, state) =>
@@ -143,7 +143,7 @@ namespace MelneRia
                         skippedSourceNodes.Add(path);
                         this.logInfo.WriteError(ex,"Access not provided to " + path);
                     }
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if (processedDirectories.Count > 0)
                             processedDirectories.RemoveAll(a => a.FullName == rootDirInfo.FullName);
@@ -205,12 +205,12 @@ namespace MelneRia
                 try
                 {
                     //Copy the locked file
-                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, processFile, logInfo, minBlockSize, useCompression, useEncryption, new BlockCopyFileCallback(BlockCopyProgressCallback));
+                    FileUtilities.CopyFile(new FileInfo(sourcePath), new FileInfo(destinationPath), false, remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption, new BlockCopyFileCallback(BlockCopyProgressCallback));
                     if (File.Exists(destinationPath)) Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {
-                    if (e.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK || e.NativeErrorCode == 5 || e.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                    if (e.NativeErrorCode == ERROR_SHARING_VIOLATION || e.NativeErrorCode == 5 || e.NativeErrorCode == ERROR_LOCK_VIOLATION)
                     {
                         logInfo.WriteAlways(e.Message + ". Invoking open file agent for copy file " + sourcePath,false);
                         Interlocked.Increment(ref fileCopyArg.totalLockedFilesFound);
@@ -296,11 +296,11 @@ namespace MelneRia
 
                 //First remove all explicit access rules from target file
                 var trules = targetFileSecurity.GetAccessRules(true, true, typeof(NTAccount));
-                foreach (FileSystemAccessRule var in trules)
+                foreach (FileSystemAccessRule rule in trules)
                 {
-                    if (!var.IsInherited)
+                    if (!rule.IsInherited)
                     {
-                        FileSystemAccessRule fsa = new FileSystemAccessRule(var.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(var.FileSystemRights), var.InheritanceFlags, var.PropagationFlags, var.AccessControlType);
+                        FileSystemAccessRule fsa = new FileSystemAccessRule(rule.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(rule.FileSystemRights), rule.InheritanceFlags, rule.PropagationFlags, rule.AccessControlType);
                         targetFileSecurity.RemoveAccessRule(fsa);
                     }
                 }
@@ -310,13 +310,13 @@ namespace MelneRia
                 {
                     if (fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)).Value != targetFileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)).Value)
                     {
-                        FileSecurity newTargetFileSecurity1 = new FileSecurity();
-                        newTargetFileSecurity1.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
+                        FileSecurity ownerSecurity = new FileSecurity();
+                        ownerSecurity.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
                         targetFileSecurity.SetOwner(fileSecurity.GetOwner(typeof(System.Security.Principal.NTAccount)));
 
                         Privilege pv = new Privilege();
                         pv.Enable();
-                        System.IO.File.SetAccessControl(targetFile, newTargetFileSecurity1);
+                        System.IO.File.SetAccessControl(targetFile, ownerSecurity);
                         Privilege.GetCurrentPrivilege(pv.CurrentPrivilege);
                     }
                 }
@@ -327,13 +327,13 @@ namespace MelneRia
                     System.IO.File.SetAccessControl(targetFile, targetFileSecurity);
                 }
                 var rules = fileSecurity.GetAccessRules(true, true, typeof(NTAccount));
-                foreach (FileSystemAccessRule var in rules)
+                foreach (FileSystemAccessRule rule in rules)
                 {
-                    if (!var.IsInherited)
+                    if (!rule.IsInherited)
                     {
                         try
                         {
-                            FileSystemAccessRule fsa = new FileSystemAccessRule(var.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(var.FileSystemRights), var.InheritanceFlags, var.PropagationFlags, var.AccessControlType);
+                            FileSystemAccessRule fsa = new FileSystemAccessRule(rule.IdentityReference, GenericRight.MapGenericRightsToFileSystemRights(rule.FileSystemRights), rule.InheritanceFlags, rule.PropagationFlags, rule.AccessControlType);
                             targetFileSecurity.AddAccessRule(fsa);
                         }
                         catch (Exception ex)
@@ -353,7 +353,7 @@ namespace MelneRia
             {
                 if(!File.Exists(sourcePath))
                 {
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if(!this.sourceFilesDeleted.Contains(sourcePath))
                         {

@@ -15,7 +15,7 @@ namespace MelneRia
     {
         #region MyRegion
 
-        private void CopyFilesToDestination(string file, string[] copyingAttributes, string copyOption, string currentRunDirectoryName)
+        private void CopyFilesToDestination(string file, string[] copyingAttributes, string copyOption, string openFileAgent)
         {
             FileInfo fileInfo = null;
             try
@@ -25,9 +25,9 @@ namespace MelneRia
                 //Make sure we aren't Canceled
                 para.CancellationToken.ThrowIfCancellationRequested();
 
-                lock (lock5)
+                lock (fileCopyArgLock)
                 {
-                    lock (lock12)
+                    lock (progressLock)
                     {
                         fileInfo = new FileInfo(file);
 
@@ -101,7 +101,7 @@ namespace MelneRia
                             bool obtaintargetLogFileLock = false;
                             try
                             {
-                                Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                                Monitor.Enter(listLock, ref obtaintargetLogFileLock);
                                 logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
                                 WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
                                 Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
@@ -110,7 +110,7 @@ namespace MelneRia
                             finally
                             {
                                 if (obtaintargetLogFileLock)
-                                    Monitor.Exit(lock1);
+                                    Monitor.Exit(listLock);
                             }
 
                             return;
@@ -138,13 +138,13 @@ namespace MelneRia
                             if (fileInfo.Length > currentBufferSize)
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile), 
                                     CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, 
-                                    useBlockLevelCopy, processFile, 
+                                    useBlockLevelCopy, remoteBlockCopyObject, 
                                     logInfo, minBlockSize, useCompression, useEncryption, 
                                     new BlockCopyFileCallback(BlockCopyProgressCallback));
                             else
                                 FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                     CopyFileOptions.None, CopyProgressCallback,
-                                    useBlockLevelCopy, processFile,
+                                    useBlockLevelCopy, remoteBlockCopyObject,
                                     logInfo, minBlockSize, useCompression, useEncryption,
                                     new BlockCopyFileCallback(BlockCopyProgressCallback));
 
@@ -160,9 +160,9 @@ namespace MelneRia
                                     logInfo.WriteError("Socket Error - File not copied " + fileInfo.FullName, false);
                             }
                             else if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
+                                || Win32ex.NativeErrorCode == ERROR_SHARING_VIOLATION
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                                || Win32ex.NativeErrorCode == ERROR_LOCK_VIOLATION)
                             {
                                 if (!copyingAttributes.Contains("FL"))
                                 {
@@ -211,9 +211,9 @@ namespace MelneRia
                             logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                                 + fileInfo.FullName, false);
 
-                            CopyLockedFile(fileInfo.FullName, destinationFile, currentDirectory);
+                            CopyLockedFile(fileInfo.FullName, destinationFile, openFileAgentName);
 
-                            lock (lock12)
+                            lock (progressLock)
                             {
                                 if (filesNotCopiedInBlockCopy.Contains(fileInfo.FullName) && File.Exists(destinationFile))
                                 {
@@ -242,7 +242,7 @@ namespace MelneRia
                         else
                         {
                             logInfo.WriteError("File not copied " + fileInfo.FullName, false);
-                            lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                            lock (listLock) skippedTargetNodes.Add(fileInfo.FullName);
                             Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                         }
                     }
@@ -255,7 +255,7 @@ namespace MelneRia
                         bool obtaintargetLogFileLock = false;
                         try
                         {
-                            Monitor.Enter(lock1, ref obtaintargetLogFileLock);
+                            Monitor.Enter(listLock, ref obtaintargetLogFileLock);
                             logInfo.WriteError("File not copied due to lock on target file " + destinationFile, false);
                             WriteTolist("_filesLockedOnTarget", ref filesLockedOnTarget, destinationFile);
                             Interlocked.Increment(ref fileCopyArg.totalFilesnotCopiedDuetoLockTarget);
@@ -264,7 +264,7 @@ namespace MelneRia
                         finally
                         {
                             if (obtaintargetLogFileLock)
-                                Monitor.Exit(lock1);
+                                Monitor.Exit(listLock);
                         }
 
                         return;
@@ -291,12 +291,12 @@ namespace MelneRia
                         if (fileInfo.Length > currentBufferSize)
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                 CopyFileOptions.None, CopyProgressCallback, CopyFileOptions.COPY_FILE_NO_BUFFERING, useBlockLevelCopy, 
-                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption,
                                 new BlockCopyFileCallback(BlockCopyProgressCallback));
                         else
                             FileUtilities.CopyFile(fileInfo, new FileInfo(destinationFile),
                                 CopyFileOptions.None, CopyProgressCallback, useBlockLevelCopy,
-                                processFile, logInfo, minBlockSize, useCompression, useEncryption,
+                                remoteBlockCopyObject, logInfo, minBlockSize, useCompression, useEncryption,
                                 new BlockCopyFileCallback(BlockCopyProgressCallback));
                         Interlocked.Increment(ref fileCopyArg.totalFilesCopiedNormally);
 
@@ -304,9 +304,9 @@ namespace MelneRia
                     catch (Win32Exception Win32ex)
                     {
                         if (Win32ex.Message.ToUpper().Contains("THE PROCESS CANNOT ACCESS THE FILE BECAUSE IT IS BEING USED BY ANOTHER PROCESS")
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_DELSRC_ON_OK
+                                || Win32ex.NativeErrorCode == ERROR_SHARING_VIOLATION
                                 || Win32ex.NativeErrorCode == 5
-                                || Win32ex.NativeErrorCode == COMPCP_FLAGS_COPYFILE_BLOCK)
+                                || Win32ex.NativeErrorCode == ERROR_LOCK_VIOLATION)
                         {
                             if (!copyingAttributes.Contains("FL"))
                             {
@@ -335,7 +335,7 @@ namespace MelneRia
                         logInfo.WriteAlways("File was not copied with normal copy process so trying volume shadow copy for file "
                             + fileInfo.FullName, false);
 
-                        CopyLockedFile(fileInfo.FullName, destinationFile, currentRunDirectoryName);
+                        CopyLockedFile(fileInfo.FullName, destinationFile, openFileAgent);
                     }
 
                     if (File.Exists(destinationFile))
@@ -358,20 +358,20 @@ namespace MelneRia
 
                         if (File.Exists(fileInfo.FullName))
                         {
-                            lock (lock1) completeSourceNodes.Add(fileInfo.FullName);
+                            lock (listLock) completeSourceNodes.Add(fileInfo.FullName);
                         }
                     }
                     else
                     {
                         logInfo.WriteError("File not moved " + fileInfo.FullName, false);
-                        lock (lock1) skippedTargetNodes.Add(fileInfo.FullName);
+                        lock (listLock) skippedTargetNodes.Add(fileInfo.FullName);
                         Interlocked.Add(ref fileCopyArg.totalParseSize, fileInfo.Length);
                     }
                 }
             }
             catch (System.IO.PathTooLongException ptle)
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     if (fileInfo != null && !skippedTargetNodes.Contains(fileInfo.FullName))
                     {
@@ -384,7 +384,7 @@ namespace MelneRia
             {
                 try
                 {
-                    lock (lock1)
+                    lock (listLock)
                     {
                         if (!File.Exists(file))
                         {
@@ -420,7 +420,7 @@ namespace MelneRia
 
                 try
                 {
-                    Monitor.Enter(lock1, ref obtainLogFileLock);
+                    Monitor.Enter(listLock, ref obtainLogFileLock);
 
                     fileCopyArg.lastFileProcessed = file;
                     fileCopyArg.totalRemainingFilestoProcess = Interlocked.Read(ref fileCopyArg.totalRemainingFilestoProcess) - 1;
@@ -447,7 +447,7 @@ namespace MelneRia
                     if (skippedSourceNodes != null)
                         fileCopyArg.totalDirectoriesNotDiscovered = skippedSourceNodes.Count;
 
-                    lock (lock12)
+                    lock (progressLock)
                     {
                         FileProgress fileProgress = fileCopyArg.fileProgressList.Where(delegate(FileProgress f)
                         {
@@ -472,7 +472,7 @@ namespace MelneRia
                 finally
                 {
                     if (obtainLogFileLock)
-                        Monitor.Exit(lock1);
+                        Monitor.Exit(listLock);
                 }
             }
         }

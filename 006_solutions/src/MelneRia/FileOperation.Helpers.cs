@@ -38,7 +38,7 @@ namespace MelneRia
                 try
                 {
                     int i = 0;
-                    string c = RemoteAccess.connectToRemote(_source, string.IsNullOrEmpty(_nwdomain.Trim()) ? _credentialuser : _nwdomain + @"\" + _credentialuser, _credentialpassword);
+                    string connectError = RemoteAccess.connectToRemote(_source, string.IsNullOrEmpty(_nwdomain.Trim()) ? _credentialuser : _nwdomain + @"\" + _credentialuser, _credentialpassword);
                     DirectoryInfo dir = new DirectoryInfo(_source);
                     //validate we can get the directory contents.
                     i = dir.GetDirectories().Count();
@@ -68,7 +68,7 @@ namespace MelneRia
                     if (iu != null)
                         iu.Undo();
 
-                    string connetionString = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
+                    string connectError = RemoteAccess.connectToRemote(_destination, string.IsNullOrEmpty(_localuser.Trim()) ? _nwuser : _localuser + @"\" + _nwuser, _nwpassword);
 
                     thedestainationDir = _destination;
 
@@ -149,13 +149,13 @@ namespace MelneRia
         {
             try
             {
-                DirectoryInfo Srcdir = new DirectoryInfo(srcdir);
-                DirectoryInfo _DirectoryInfo = new DirectoryInfo(dir);
-                if ((Helpers.GetNormalPath(Srcdir.Root).ToUpper() == srcdir.ToUpper()) || (Helpers.GetNormalPath(_DirectoryInfo.Root).ToUpper() == dir.ToUpper()))
+                DirectoryInfo sourceFolder = new DirectoryInfo(srcdir);
+                DirectoryInfo targetFolder = new DirectoryInfo(dir);
+                if ((Helpers.GetNormalPath(sourceFolder.Root).ToUpper() == srcdir.ToUpper()) || (Helpers.GetNormalPath(targetFolder.Root).ToUpper() == dir.ToUpper()))
                     return;
                 /************************SYNCING DIRECTORY ATTRIBUTES********************/
-                _DirectoryInfo.Attributes = Srcdir.Attributes;
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed))
+                targetFolder.Attributes = sourceFolder.Attributes;
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed) && ((targetFolder.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed))
                 {
                     //Uncompress if there is a compress attribute
                     ManagementObject objDirectory = new ManagementObject("Win32_Directory.Name=\"" + dir.Replace(@"\", "/") + "\"");
@@ -164,21 +164,21 @@ namespace MelneRia
                         ManagementBaseObject outParams = objDirectory.InvokeMethod("Uncompress", null, null);
                         uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
                     }
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted) && ((targetFolder.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted))
                 {
                     new File().Decrypt(dir);
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
                 // if sorce has encryption but not the destination then encrypt
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Encrypted) == System.IO.FileAttributes.Encrypted) && ((targetFolder.Attributes & System.IO.FileAttributes.Encrypted) != System.IO.FileAttributes.Encrypted))
                 {
                     new File().Encrypt(dir);
-                    _DirectoryInfo = new DirectoryInfo(dir);
+                    targetFolder = new DirectoryInfo(dir);
                 }
 
-                if (((Srcdir.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed) && ((_DirectoryInfo.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed))
+                if (((sourceFolder.Attributes & System.IO.FileAttributes.Compressed) == System.IO.FileAttributes.Compressed) && ((targetFolder.Attributes & System.IO.FileAttributes.Compressed) != System.IO.FileAttributes.Compressed))
                 {
                     using (Microsoft.Win32.SafeHandles.SafeFileHandle handle = StaticObjects.CreateFile(dir, VelveVioLongPath.FileAccess.GenericWrite,
                         VelveVioLongPath.FileShare.Read | VelveVioLongPath.FileShare.Write,
@@ -192,7 +192,7 @@ namespace MelneRia
                             uint ret = (uint)(outParams.Properties["ReturnValue"].Value);
                         }
 
-                        _DirectoryInfo = new DirectoryInfo(dir);
+                        targetFolder = new DirectoryInfo(dir);
                     }
                 }
                 /***********************************************************************/
@@ -258,14 +258,14 @@ namespace MelneRia
             para.CancellationToken.ThrowIfCancellationRequested();
             if (Directory.Exists(fullname))
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     directoryCollection.Add(fullname);
                 }
             }
             else
             {
-                lock (lock1)
+                lock (listLock)
                 {
                     filesCollection.Add(fullname);
                 }
@@ -325,7 +325,7 @@ namespace MelneRia
             {
                 case "_filesNotAttributeSetOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesAttributesOrSecurityNotSetOnTarget);
-                    lock (lock2)
+                    lock (filesAttributesNotSetLock)
                     {
                         if (logInSplitFiles == false)
                         {
@@ -337,7 +337,7 @@ namespace MelneRia
                     break;
                 case "_filesNotSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesNotSyncedOnTarget);
-                    lock (lock3)
+                    lock (filesNotSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -347,7 +347,7 @@ namespace MelneRia
                     break;
                 case "_filesLockedOnTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesLockedOnTarget);
-                    lock (lock4)
+                    lock (filesLockedOnTargetLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -357,7 +357,7 @@ namespace MelneRia
                     break;
                 case "_dirsNotSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref totalDirectoriesNotSyncedOnTarget);
-                    lock (lock6)
+                    lock (dirsNotSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -367,7 +367,7 @@ namespace MelneRia
                     break;
                 case "_filesSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref TotalFilesSyncedOnTarget);
-                    lock (lock7)
+                    lock (filesSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -377,7 +377,7 @@ namespace MelneRia
                     break;
                 case "_dirsSyncOnTarget":
                     System.Threading.Interlocked.Increment(ref TotalDirectoriesSyncedOnTarget);
-                    lock (lock8)
+                    lock (dirsSyncedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -387,7 +387,7 @@ namespace MelneRia
                     break;
                 case "_filesNotDeleteOnSourceAfterMove":
                     System.Threading.Interlocked.Increment(ref totalFilesNotDeletedOnSource);
-                    lock (lock9)
+                    lock (filesNotDeletedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -397,7 +397,7 @@ namespace MelneRia
                     break;
                 case "_filesSecurityNotCopiedtoTarget":
                     System.Threading.Interlocked.Increment(ref totalFilesSecurityNotAppliedOnTarget);
-                    lock (lock10)
+                    lock (filesSecurityNotAppliedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -407,7 +407,7 @@ namespace MelneRia
                     break;
                 case "_dirsSecurityNotCopiedtoTarget":
                     System.Threading.Interlocked.Increment(ref totalDirsSecurityNotAppliedOnTarget);
-                    lock (lock11)
+                    lock (dirsSecurityNotAppliedLock)
                     {
                         if (logInSplitFiles == false)
                             listReference.Add(value);
@@ -463,12 +463,12 @@ namespace MelneRia
         /// <summary>
         /// Check stream of file and test for virtual attributes.
         /// </summary>
-        /// <param name="streamReader">Provide a Stream to check info about file attribute </param>
+        /// <param name="inputStream">Provide a Stream to check info about file attribute </param>
         /// <returns></returns>
-        private bool IsAttribVirtual(System.IO.Stream streamReader)
+        private bool IsAttribVirtual(System.IO.Stream inputStream)
         {
             // the file system attributes of the stream's file
-            System.IO.FileStream fileStream = streamReader as System.IO.FileStream;
+            System.IO.FileStream fileStream = inputStream as System.IO.FileStream;
             if (fileStream == null)
                 return false;
             return ((int)new FileInfo(fileStream.Name).Attributes & FILE_ATTRIBUTE_REPARSE_POINT) == FILE_ATTRIBUTE_REPARSE_POINT;

@@ -167,7 +167,7 @@ namespace MelneRia
                                     throw;
                                 }
                             }
-                            _logPath = _currentTask.LogPath.ToString();
+                            _logPath = _currentTask.LogPath;
                             break;
                         case TaskMisc.LOGAPP:
                             _splitLogFiles = true;
@@ -198,7 +198,7 @@ namespace MelneRia
         {
 
             FileOperation copy = null;
-            string user = Environment.UserName.ToString();
+            string user = Environment.UserName;
             bool status = false;
             string errorStr = string.Empty;
             Logger _logger = null;
@@ -261,11 +261,11 @@ namespace MelneRia
                 int _tasksCount = 0;
                 Int32.TryParse(_currentTask.TaskConcurrency.ToString(), out _tasksCount);
                 _tasksCount = (_tasksCount == 0) ? 1 : _tasksCount;
-                bool logErrorsOnly = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL" ? true : false;
+                bool logAllLevels = Convert.ToString(ConfigurationManager.AppSettings["LogLevel"]).ToUpper() == "ALL";
                 bool splitLogFiles = false;
                 bool.TryParse(Convert.ToString(ConfigurationManager.AppSettings["SplitLogFiles"]), out splitLogFiles);
 
-                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, (_currentTask.OptionMiscValue ?? "").Split(',').Contains(((int)TaskMisc.LOG).ToString()), logErrorsOnly);
+                _logger = new Logger(_currentTask.Name, _logPath, _splitLogFiles, _logSize, (_currentTask.OptionMiscValue ?? "").Split(',').Contains(((int)TaskMisc.LOG).ToString()), logAllLevels);
 
                 //if _logPath empty or unavailable use default
                 string logFilePath = string.IsNullOrEmpty(_logPath) ? @"C:\GSRichCopy360Log" : new FileInfo(_logPath).DirectoryName;
@@ -309,7 +309,7 @@ namespace MelneRia
             }
             catch (Exception ex)
             {
-                errorStr = ex.Message.ToString();
+                errorStr = ex.Message;
                 WriteToRichCopyLog(@"Error : TaskRun.Run()", ex);
                 status = false;
             }
@@ -320,9 +320,9 @@ namespace MelneRia
                     copy.FileCopyArgument.isJobStopped = IsJobAborted;
                     var taskClone = _currentTask.Clone() as Task;
                     var fileCopyArgClone = copy.FileCopyArgument.Clone() as FileCopyArg;
-                    var ratherEmailSentThread = new Thread(() => SendEmailNotification(taskClone, status, fileCopyArgClone));
-                    ratherEmailSentThread.IsBackground = true;
-                    ratherEmailSentThread.Start();
+                    var emailThread = new Thread(() => SendEmailNotification(taskClone, status, fileCopyArgClone));
+                    emailThread.IsBackground = true;
+                    emailThread.Start();
 
                 }
                 if (_taskRunHistory != null)
@@ -335,7 +335,7 @@ namespace MelneRia
                     else
                         _taskRunHistory.Status = status ? "Successful" : "Error";
 
-                    _taskRunHistory.Error = errorStr.ToString();
+                    _taskRunHistory.Error = errorStr;
                     _taskRunHistory.EndTime = DateTime.Now;
                     _taskdal.SaveTaskRunHistory(_taskRunHistory);
 
@@ -387,7 +387,7 @@ namespace MelneRia
                 }
                 else
                     crEmail.Subject = Singleton.applicationName + "  - " + _currentTask.Name +
-                                      " - Job " + (status ? "Successful" : "Failed").ToString();
+                                      " - Job " + (status ? "Successful" : "Failed");
                 string strBody = CommonFunction.EmailMessageTemplate.MailTemplate;
                 strBody = strBody.Replace("JobNameJobName", _currentTask.Name);
 

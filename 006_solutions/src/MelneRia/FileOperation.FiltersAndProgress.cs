@@ -56,8 +56,8 @@ namespace MelneRia
                     continue;
                 foreach (DirectoryInfo ex in excluded)
                 {
-                    string dirName = dir.FullName.ToString().ToLower();
-                    string exName = ex.FullName.ToString().ToLower();
+                    string dirName = dir.FullName.ToLower();
+                    string exName = ex.FullName.ToLower();
                     if (dirName == exName || dirName.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceDirectories[index] = null;
                 }
@@ -71,8 +71,8 @@ namespace MelneRia
                     continue;
                 foreach (DirectoryInfo ex in excluded)
                 {
-                    string fileDir = file.DirectoryName.ToString().ToLower();
-                    string exName = ex.FullName.ToString().ToLower();
+                    string fileDir = file.DirectoryName.ToLower();
+                    string exName = ex.FullName.ToLower();
                     if (fileDir == exName || fileDir.IndexOf(exName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar) == 0)
                         sourceFiles[index] = null;
                 }
@@ -181,7 +181,7 @@ namespace MelneRia
 
         private void ProgressTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            lock (lock12)
+            lock (progressLock)
             {
                 try
                 {
@@ -198,9 +198,9 @@ namespace MelneRia
             }
         }
 
-        private CopyFileCallbackAction BlockCopyProgressCallback(FileInfo file, long copiedBytes, long savedBytes, bool completed)
+        private CopyFileCallbackAction BlockCopyProgressCallback(FileInfo file, long copiedBytes, long savedBytes, bool hasError)
         {
-            lock (lock12)
+            lock (progressLock)
             {
                 if (savedBytes != 0L)
                     fileCopyArg.totalBytesSavedinBlockCopy += savedBytes;
@@ -208,7 +208,7 @@ namespace MelneRia
                 if (copiedBytes > 0L)
                     CopyProgressCallback(file, null, null, 0L, copiedBytes);
 
-                if (completed && !filesNotCopiedInBlockCopy.Contains(file.FullName))
+                if (hasError && !filesNotCopiedInBlockCopy.Contains(file.FullName))
                     filesNotCopiedInBlockCopy.Add(file.FullName);
 
                 if (cts != null && !cts.IsCancellationRequested)
@@ -222,7 +222,7 @@ namespace MelneRia
             FileOperation.FileProgressMatch closure = new FileOperation.FileProgressMatch();
             closure.source = source;
 
-            lock (lock12)
+            lock (progressLock)
             {
                 FileProgress fileProgress = fileCopyArg.fileProgressList.Where(closure.IsSameFile).FirstOrDefault();
 
