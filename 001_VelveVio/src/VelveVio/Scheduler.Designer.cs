@@ -7,7 +7,7 @@ namespace VelveVio
     partial class Scheduler
     {
         #region Fields
-        // Controls the code uses that RichCopy/Scheduler.cs does not declare.
+        // Controls the code uses that Scheduler.Controls.cs does not declare.
         private TextBox txtDescription, txtMailTo, txtMailCC, txtMailBCC, txtNoOfConcurrentFileCopy;
         private CheckBox chkUseRemoteBlockCopy, chkMailTo, chkUseThreads, chkDiffComp;
         private RadioButton rbRunManually, rdoRunSchedular, chkRunOnce, chkRunWRecurrence;
