@@ -98,14 +98,14 @@ namespace VelveVio.Tests
         public void AutomaticCheckNeverRunBeforeOffersThePackageAndStaysOn()
         {
             StartServer("8.1");
-            Click(_window, "autoUpdateuPDATETimer_Tick");
+            Click(_window, "autoUpdateTimer_Tick");
             Assert.NotNull(Get<UpdateNotification>(_window, "notifyIconCon360AutoUpdater"));
-            Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateuPDATETimer").Enabled);
+            Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateTimer").Enabled);
 
             // without its settings rows the check counts as on and never run
             new VelveVioRepository().RunQuery("Delete From SystemConfig Where Name In ('IsCheckforUpdateAuto', 'lastTimeWhenChecked')");
-            Click(_window, "autoUpdateuPDATETimer_Tick");
-            Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateuPDATETimer").Enabled);
+            Click(_window, "autoUpdateTimer_Tick");
+            Assert.True(Get<System.Windows.Forms.Timer>(_window, "autoUpdateTimer").Enabled);
         }
 
         [Fact]

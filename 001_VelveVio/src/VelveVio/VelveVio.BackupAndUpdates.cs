@@ -123,17 +123,17 @@ namespace VelveVio
 
         private void RegLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            RunAsUser rau = this.RunAsUsers.Where(x => x.IsServiceAccount).FirstOrDefault();
-            if (rau == null)
+            RunAsUser serviceAccountUser = this.RunAsUsers.Where(x => x.IsServiceAccount).FirstOrDefault();
+            if (serviceAccountUser == null)
             {
-                rau = new RunAsUser();
-                rau.IsNew = true;
-                rau.IsModified = false;
-                rau.IsCancelled = false;
-                rau.IsServiceAccount = true;
+                serviceAccountUser = new RunAsUser();
+                serviceAccountUser.IsNew = true;
+                serviceAccountUser.IsModified = false;
+                serviceAccountUser.IsCancelled = false;
+                serviceAccountUser.IsServiceAccount = true;
             }
 
-            ShowCredentialsPopup(rau, "Service");
+            ShowCredentialsPopup(serviceAccountUser, "Service");
         }
 
         private void btnAddNewTask_Click(object sender, EventArgs e)
@@ -254,10 +254,10 @@ namespace VelveVio
             }
 
             //always will be in the normal mode (manually check update is in normal mode)
-            IsAutoChecking(true);
+            CheckForUpdates(true);
         }
 
-        private void IsAutoChecking(bool isClicked)
+        private void CheckForUpdates(bool isClicked)
         {
             if (this.notifyIconCon360AutoUpdater != null)
             {
@@ -322,9 +322,9 @@ namespace VelveVio
             return tmpUrlnewZipArchive;
         }
 
-        private void autoUpdateuPDATETimer_Tick(object sender, EventArgs e)
+        private void autoUpdateTimer_Tick(object sender, EventArgs e)
         {
-            autoUpdateuPDATETimer.Enabled = false;
+            autoUpdateTimer.Enabled = false;
 
             SystemConfig tmpIsCheckforUpdateAuto = new VelveVioRepository().GetSystemConfig("IsCheckforUpdateAuto", false).FirstOrDefault();
             SystemConfig tmpLastCheckedTime = new VelveVioRepository().GetSystemConfig("lastTimeWhenChecked", false).FirstOrDefault();
@@ -336,10 +336,10 @@ namespace VelveVio
 
                 if ((DateTime.Now - lastCheckedDateTime).TotalHours > 24)  //1 day
                 {
-                    IsAutoChecking(false);
+                    CheckForUpdates(false);
                 }
             }
-            autoUpdateuPDATETimer.Enabled = true;
+            autoUpdateTimer.Enabled = true;
         }
 
         private string CreateNewKeys(int lblFrom, int ValidKeyCount, int AllowedLicenseCount, bool IsIssued, int ValidforVersionStart, int ValidforVersionEnd)

@@ -62,9 +62,9 @@ namespace VelveVio
             this.btnAddNewRunAsUser = new System.Windows.Forms.Button();
             this.grpBackUp = new System.Windows.Forms.GroupBox();
             this.chkDbBkUp = new System.Windows.Forms.CheckBox();
-            this.funcTypeCombo = new System.Windows.Forms.ComboBox();
-            this.tmPckrFuncTime = new System.Windows.Forms.DateTimePicker();
-            this.txtboxLoggingRetention = new System.Windows.Forms.TextBox();
+            this.cboBackUpDays = new System.Windows.Forms.ComboBox();
+            this.dtpBackUpTime = new System.Windows.Forms.DateTimePicker();
+            this.txtBackUpFolder = new System.Windows.Forms.TextBox();
             this.btnSetAutoBackUpFolder = new System.Windows.Forms.Button();
             this.lblConcurrent = new System.Windows.Forms.Label();
             this.numericUpConcurrent = new System.Windows.Forms.NumericUpDown();
@@ -74,7 +74,7 @@ namespace VelveVio
             this.cms_ConfigurationGrid = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.tmrServiceStatus = new System.Windows.Forms.Timer(this.components);
             this.tmrTaskExe = new System.Windows.Forms.Timer(this.components);
-            this.autoUpdateuPDATETimer = new System.Windows.Forms.Timer(this.components);
+            this.autoUpdateTimer = new System.Windows.Forms.Timer(this.components);
             this.folderBrowserBackUp = new System.Windows.Forms.FolderBrowserDialog();
             this.openFileRestore = new System.Windows.Forms.OpenFileDialog();
             ((System.ComponentModel.ISupportInitialize)(this.linkDownPictureBox)).BeginInit();
@@ -252,24 +252,24 @@ namespace VelveVio
             this.grpBackUp.Location = new System.Drawing.Point(490, 10);
             this.grpBackUp.Size = new System.Drawing.Size(460, 100);
             this.grpBackUp.Text = "Database backup";
-            this.grpBackUp.Controls.AddRange(new System.Windows.Forms.Control[] { this.chkDbBkUp, this.funcTypeCombo, this.tmPckrFuncTime, this.txtboxLoggingRetention, this.btnSetAutoBackUpFolder });
+            this.grpBackUp.Controls.AddRange(new System.Windows.Forms.Control[] { this.chkDbBkUp, this.cboBackUpDays, this.dtpBackUpTime, this.txtBackUpFolder, this.btnSetAutoBackUpFolder });
             this.chkDbBkUp.Location = new System.Drawing.Point(12, 22);
             this.chkDbBkUp.Size = new System.Drawing.Size(200, 22);
             this.chkDbBkUp.Text = "Automatic backup every";
             this.chkDbBkUp.CheckedChanged += new System.EventHandler(this.chkEnableAutoBackup_CheckedChanged);
-            this.funcTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.funcTypeCombo.Items.AddRange(new object[] { "1", "2", "3", "5", "7", "14", "30" });
-            this.funcTypeCombo.Location = new System.Drawing.Point(220, 22);
-            this.funcTypeCombo.Size = new System.Drawing.Size(60, 22);
-            this.funcTypeCombo.SelectionChangeCommitted += new System.EventHandler(this.cboDays_SelectionChangeCommitted);
-            this.tmPckrFuncTime.Format = System.Windows.Forms.DateTimePickerFormat.Time;
-            this.tmPckrFuncTime.ShowUpDown = true;
-            this.tmPckrFuncTime.Location = new System.Drawing.Point(290, 22);
-            this.tmPckrFuncTime.Size = new System.Drawing.Size(120, 22);
-            this.tmPckrFuncTime.ValueChanged += new System.EventHandler(this.dtpTime_ValueChanged);
-            this.txtboxLoggingRetention.Location = new System.Drawing.Point(12, 56);
-            this.txtboxLoggingRetention.Size = new System.Drawing.Size(360, 22);
-            this.txtboxLoggingRetention.LostFocus += new System.EventHandler(this.txtBackUpPath_LostFocus);
+            this.cboBackUpDays.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboBackUpDays.Items.AddRange(new object[] { "1", "2", "3", "5", "7", "14", "30" });
+            this.cboBackUpDays.Location = new System.Drawing.Point(220, 22);
+            this.cboBackUpDays.Size = new System.Drawing.Size(60, 22);
+            this.cboBackUpDays.SelectionChangeCommitted += new System.EventHandler(this.cboDays_SelectionChangeCommitted);
+            this.dtpBackUpTime.Format = System.Windows.Forms.DateTimePickerFormat.Time;
+            this.dtpBackUpTime.ShowUpDown = true;
+            this.dtpBackUpTime.Location = new System.Drawing.Point(290, 22);
+            this.dtpBackUpTime.Size = new System.Drawing.Size(120, 22);
+            this.dtpBackUpTime.ValueChanged += new System.EventHandler(this.dtpTime_ValueChanged);
+            this.txtBackUpFolder.Location = new System.Drawing.Point(12, 56);
+            this.txtBackUpFolder.Size = new System.Drawing.Size(360, 22);
+            this.txtBackUpFolder.LostFocus += new System.EventHandler(this.txtBackUpPath_LostFocus);
             this.btnSetAutoBackUpFolder.Location = new System.Drawing.Point(380, 55);
             this.btnSetAutoBackUpFolder.Size = new System.Drawing.Size(60, 24);
             this.btnSetAutoBackUpFolder.Text = "...";
@@ -303,9 +303,9 @@ namespace VelveVio
             this.tmrTaskExe.Interval = 1000;
             this.tmrTaskExe.Enabled = true;
             this.tmrTaskExe.Tick += new System.EventHandler(this.tmrTaskExe_Tick);
-            this.autoUpdateuPDATETimer.Interval = 60000;
-            this.autoUpdateuPDATETimer.Enabled = true;
-            this.autoUpdateuPDATETimer.Tick += new System.EventHandler(this.autoUpdateuPDATETimer_Tick);
+            this.autoUpdateTimer.Interval = 60000;
+            this.autoUpdateTimer.Enabled = true;
+            this.autoUpdateTimer.Tick += new System.EventHandler(this.autoUpdateTimer_Tick);
             // 
             // VelveVio
             // 
@@ -379,9 +379,9 @@ namespace VelveVio
         private System.Windows.Forms.Button btnAddNewRunAsUser;
         private System.Windows.Forms.GroupBox grpBackUp;
         private System.Windows.Forms.CheckBox chkDbBkUp;
-        private System.Windows.Forms.ComboBox funcTypeCombo;
-        private System.Windows.Forms.DateTimePicker tmPckrFuncTime;
-        private System.Windows.Forms.TextBox txtboxLoggingRetention;
+        private System.Windows.Forms.ComboBox cboBackUpDays;
+        private System.Windows.Forms.DateTimePicker dtpBackUpTime;
+        private System.Windows.Forms.TextBox txtBackUpFolder;
         private System.Windows.Forms.Button btnSetAutoBackUpFolder;
         private System.Windows.Forms.Label lblConcurrent;
         private System.Windows.Forms.NumericUpDown numericUpConcurrent;
@@ -391,7 +391,7 @@ namespace VelveVio
         private System.Windows.Forms.ContextMenuStrip cms_ConfigurationGrid;
         private System.Windows.Forms.Timer tmrServiceStatus;
         private System.Windows.Forms.Timer tmrTaskExe;
-        private System.Windows.Forms.Timer autoUpdateuPDATETimer;
+        private System.Windows.Forms.Timer autoUpdateTimer;
         private System.Windows.Forms.FolderBrowserDialog folderBrowserBackUp;
         private System.Windows.Forms.OpenFileDialog openFileRestore;
     }

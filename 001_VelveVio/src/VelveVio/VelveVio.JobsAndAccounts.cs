@@ -58,7 +58,7 @@ namespace VelveVio
         {
             SelectedTab = tabsConfigurations.SelectedTab.Text;
             _isTabLoading = true;
-            buttonWayPoints_Click();
+            InitializeSelectedTab();
             _isTabLoading = false;
         }
 
@@ -441,15 +441,15 @@ namespace VelveVio
         {
             if (e.FileCopyArg != null)
             {
-                Task somethingFound = _taskRunList.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
-                if (somethingFound != null)
+                Task completedTask = _taskRunList.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
+                if (completedTask != null)
                 {
                     lock (_lockObject)
                     {
                         if (e.FileCopyArg.taskExecutionWay == TaskExecutionWay.LoggedInUser)
                         {
-                            somethingFound.TaskThread = null;
-                            _taskRunList.Remove(somethingFound);
+                            completedTask.TaskThread = null;
+                            _taskRunList.Remove(completedTask);
                         }
                     }
                 }

@@ -132,13 +132,13 @@ namespace VelveVio
         /// <param name="IsRunning"></param>
         private void ChangeServiceLinkPic(bool IsRunning)
         {
-            string copyStatus = (IsRunning ? "linkUp" : "linkDown").ToString();
+            string linkState = (IsRunning ? "linkUp" : "linkDown").ToString();
 
-            object res = App.ImageResources.ResourceManager.GetObject(copyStatus);
-            if (null != res && Convert.ToString(linkDownPictureBox.Tag) != copyStatus)
+            object res = App.ImageResources.ResourceManager.GetObject(linkState);
+            if (null != res && Convert.ToString(linkDownPictureBox.Tag) != linkState)
             {
                 linkDownPictureBox.Image = res as System.Drawing.Image;
-                linkDownPictureBox.Tag = copyStatus;
+                linkDownPictureBox.Tag = linkState;
             }
         }
 
@@ -463,7 +463,7 @@ namespace VelveVio
         private void chkEnableAutoBackup_CheckedChanged(object sender, EventArgs e)
         {
             // Based on the checked status. move the control focus
-            funcTypeCombo.Enabled = tmPckrFuncTime.Enabled = chkDbBkUp.Checked;
+            cboBackUpDays.Enabled = dtpBackUpTime.Enabled = chkDbBkUp.Checked;
 
             // Save User configurations/settings @database
             SaveConfigurationValue("AutoBackUp", chkDbBkUp.Checked ? "True" : "False");
@@ -477,7 +477,7 @@ namespace VelveVio
         private void cboDays_SelectionChangeCommitted(object sender, EventArgs e)
         {
             // Save User configurations/settings @database
-            SaveConfigurationValue("AutoBackUpDays", funcTypeCombo.SelectedItem.ToString());
+            SaveConfigurationValue("AutoBackUpDays", cboBackUpDays.SelectedItem.ToString());
         }
 
         /// <summary>
@@ -488,10 +488,10 @@ namespace VelveVio
         private void dtpTime_ValueChanged(object sender, EventArgs e)
         {
             // To set the seconds as zero
-            tmPckrFuncTime.Value = tmPckrFuncTime.Value.AddSeconds((-1 * tmPckrFuncTime.Value.Second));
+            dtpBackUpTime.Value = dtpBackUpTime.Value.AddSeconds((-1 * dtpBackUpTime.Value.Second));
 
             // Save User configurations/settings @database
-            SaveConfigurationValue("AutoBackUpTime", tmPckrFuncTime.Value.ToString("MM-dd-yyyy HH:mm"));
+            SaveConfigurationValue("AutoBackUpTime", dtpBackUpTime.Value.ToString("MM-dd-yyyy HH:mm"));
         }
 
         /// <summary>
@@ -532,7 +532,7 @@ namespace VelveVio
 
             if (!string.IsNullOrEmpty(selectedFolder))
             {
-                txtboxLoggingRetention.Text = selectedFolder;
+                txtBackUpFolder.Text = selectedFolder;
                 SaveConfigurationValue("AutoBackUpFolder", selectedFolder);
             }
         }
@@ -558,7 +558,7 @@ namespace VelveVio
         /// <param name="e">object type:e</param>
         private void txtBackUpPath_LostFocus(object sender, EventArgs e)
         {
-            SaveConfigurationValue("AutoBackUpFolder", txtboxLoggingRetention.Text.ToString());
+            SaveConfigurationValue("AutoBackUpFolder", txtBackUpFolder.Text.ToString());
         }
 
         /// <summary>
@@ -583,7 +583,7 @@ namespace VelveVio
         {
             bool IsRestoringDB = false;
             bool IsAbortNeeded = false;
-            bool IsSystemProcessRunning = false;
+            bool IsStopped = false;
             string displayMsg = string.Empty;
             if (IsAutoBackupAllowed() && IsRunningWindowsService(global::VelveVio.Common.Singleton.RichCopyServiceName))
             {
@@ -603,23 +603,23 @@ namespace VelveVio
             try
             {
                 // To Stop application from running.
-                IsSystemProcessRunning = StopApplicationTask();
-                if (!IsSystemProcessRunning)
+                IsStopped = StopApplicationTask();
+                if (!IsStopped)
                 {
                     MessageBox.Show("System encounter problem(s) while stopping jobs running at application. Restoration abort.", Singleton.applicationName);
                     IsAbortNeeded = true;
                     return;
                 }
                 // To Stop service from running.
-                IsSystemProcessRunning = StartStopCyveDor(false, false);
-                if (!IsSystemProcessRunning)
+                IsStopped = StartStopCyveDor(false, false);
+                if (!IsStopped)
                 {
                     MessageBox.Show("System encounter problem(s) while stopping jobs running at service. Restoration abort.", Singleton.applicationName);
                     IsAbortNeeded = true;
                     return;
                 }
 
-                if (IsSystemProcessRunning)
+                if (IsStopped)
                 {
                     string destFile = DatabasePath.Contains(".sdf") ? DatabasePath.Substring(DatabasePath.LastIndexOf("\\") + 1) : "VelveVio.sdf";
                     string destFolder = DatabasePath.Substring(0, DatabasePath.LastIndexOf("\\"));

@@ -27,11 +27,11 @@ namespace VelveVio
     {
         #region Event Handlers
 
-        private void buttonWayPoints_Click()
+        private void InitializeSelectedTab()
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(buttonWayPoints_Click));
+                BeginInvoke(new MethodInvoker(InitializeSelectedTab));
                 return;
             }
 
@@ -109,24 +109,24 @@ namespace VelveVio
                     this.btnChangeUser.Enabled = this.Can2ElevateLocalSystemAccount();
                     if (this.btnChangeUser.Enabled == false) this.RadLocalSystemAccount.Checked = true;
 
-                    bool chkLog = false;
-                    string funcType = "";
-                    DateTime funcTime = DateTime.MinValue;
-                    string logRetention = string.Empty;
+                    bool isAutoBackUp = false;
+                    string backUpDays = "";
+                    DateTime backUpTime = DateTime.MinValue;
+                    string backUpFolder = string.Empty;
                     if (AutoBackUpInfo != null)
                     {
-                        chkLog = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Name == "AutoBackUp").FirstOrDefault().Value.ToString());
-                        funcType = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpDays").FirstOrDefault().Value.ToString();
+                        isAutoBackUp = Convert.ToBoolean(AutoBackUpInfo.Where(W => W.Name == "AutoBackUp").FirstOrDefault().Value.ToString());
+                        backUpDays = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpDays").FirstOrDefault().Value.ToString();
 
-                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Name == "AutoBackUpTime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out funcTime);
-                        if (funcTime == DateTime.MinValue) funcTime = DateTime.Now;
+                        DateTime.TryParseExact(AutoBackUpInfo.Where(W => W.Name == "AutoBackUpTime").FirstOrDefault().Value.ToString(), "MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out backUpTime);
+                        if (backUpTime == DateTime.MinValue) backUpTime = DateTime.Now;
 
-                        logRetention = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpFolder").FirstOrDefault().Value.ToString();
+                        backUpFolder = AutoBackUpInfo.Where(W => W.Name == "AutoBackUpFolder").FirstOrDefault().Value.ToString();
                     }
-                    this.chkDbBkUp.Checked = chkLog;
-                    this.funcTypeCombo.SelectedItem = funcType;
-                    this.tmPckrFuncTime.Value = funcTime;
-                    this.txtboxLoggingRetention.Text = logRetention;
+                    this.chkDbBkUp.Checked = isAutoBackUp;
+                    this.cboBackUpDays.SelectedItem = backUpDays;
+                    this.dtpBackUpTime.Value = backUpTime;
+                    this.txtBackUpFolder.Text = backUpFolder;
 
                     this.numericUpConcurrent.Value = AppConcurrentThread == null ? 6 : Convert.ToInt16(AppConcurrentThread.Value);
 
