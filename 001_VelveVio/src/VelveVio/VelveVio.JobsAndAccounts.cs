@@ -321,20 +321,20 @@ namespace VelveVio
                     account = null;
                 string svcPath;
                 svcPath = string.Format("Win32_Service.Name='{0}'", serviceName);
-                using (ManagementObject obj = new ManagementObject(new ManagementPath(svcPath)))
+                using (ManagementObject service = new ManagementObject(new ManagementPath(svcPath)))
                 {
                     if (account != null)
                     {
-                        object result = obj.InvokeMethod("Change", new object[] { null, null, null, null, null, null, account, password, null, null, null });
+                        object result = service.InvokeMethod("Change", new object[] { null, null, null, null, null, null, account, password, null, null, null });
                         retVal = Convert.ToString(result) == "0";
                     }
                     else
                     {
                         ManagementBaseObject param = null;
-                        param = obj.GetMethodParameters("Change");
+                        param = service.GetMethodParameters("Change");
                         param["StartName"] = ".\\" + "LocalSystem";
                         
-                        ManagementBaseObject result2 = obj.InvokeMethod("Change", param, null);
+                        ManagementBaseObject result2 = service.InvokeMethod("Change", param, null);
                         retVal = Convert.ToString(result2.Properties["ReturnValue"].Value) == "0";
                     }
                 }

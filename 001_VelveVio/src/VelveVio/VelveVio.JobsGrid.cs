@@ -188,7 +188,7 @@ namespace VelveVio
 
           if (latestTaskRunHistory != null && ((latestTaskRunHistory.StartTime == latestTaskRunHistory.EndTime || latestTaskRunHistory.EndTime==DateTime.MinValue) && latestTaskRunHistory.Status !="Successful") && latestTaskRunHistory.Status!="Stopped")
           {
-            int res = new VelveVioRepository().RunQuery(@"Update Task Set ModifiedOn=GetDate(),RunNow=0 Where Task.Taskid = " + task.TaskID);
+            new VelveVioRepository().RunQuery(@"Update Task Set ModifiedOn=GetDate(),RunNow=0 Where Task.Taskid = " + task.TaskID);
             SendProgressUpdate(task, 0,"");
             System.Threading.Thread.Sleep(4000); //making sure that job stop also inserted tasksrunhistory
           }
@@ -264,7 +264,7 @@ namespace VelveVio
             {
               var cell = dataGridViewJobTasks.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
-              if (task.JobStatus != 0)
+              if (task.JobStatus != JobStatus.TASK_STOP)
               {
                 e.Value = App.ImageResources.disabled;
                 cell.ToolTipText = "Disabled";
@@ -440,10 +440,10 @@ namespace VelveVio
 
           Task task = (this.dataGridViewJobTasks.SelectedRows[0].DataBoundItem as Task);
 
-          this.cms_ConfigurationGrid.Items[3].Visible = task.JobStatus == 0 ? false : true;
-          this.cms_ConfigurationGrid.Items[4].Visible = task.JobStatus == 0 ? true : false;
-          this.cms_ConfigurationGrid.Items[1].Visible = task.JobStatus == 0 ? true : false;
-          this.cms_ConfigurationGrid.Items[2].Visible = task.JobStatus == 0 ? true : false;
+          this.cms_ConfigurationGrid.Items[3].Visible = task.JobStatus == JobStatus.TASK_STOP ? false : true;
+          this.cms_ConfigurationGrid.Items[4].Visible = task.JobStatus == JobStatus.TASK_STOP ? true : false;
+          this.cms_ConfigurationGrid.Items[1].Visible = task.JobStatus == JobStatus.TASK_STOP ? true : false;
+          this.cms_ConfigurationGrid.Items[2].Visible = task.JobStatus == JobStatus.TASK_STOP ? true : false;
 
           this.cms_ConfigurationGrid.Items[5].Visible = task != null ?  true : false;
 

@@ -329,8 +329,7 @@ namespace VelveVio
                     bool isNewRunAs = (this.btnNew.Text.Equals("New"));
                     if (isNewRunAs)
                     {
-                        RunAsUser newRunAsUser = new RunAsUser() { IsNew = true, IsModified = false, IsCancelled = false };
-                        _currRunAsUser = newRunAsUser;
+                        _currRunAsUser = new RunAsUser() { IsNew = true, IsModified = false, IsCancelled = false };
                         ShowCredentialsPopup(_currRunAsUser, "Normal");
                     }
                     break;
@@ -398,10 +397,6 @@ namespace VelveVio
                 credentials.ShowDialog();
 
             LoadCredentials();
-        }
-
-        private void SomeMethodtoAnonymize()
-        {
         }
 
         #region SchedulerWizard Events
