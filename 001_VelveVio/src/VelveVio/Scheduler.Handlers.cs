@@ -75,10 +75,10 @@ namespace VelveVio
 
         private void btnFileInc_Click(object sender, EventArgs e)
         {
-            bool szValidateNames = openFileDlgPath.ValidateNames;
+            bool validateNames = openFileDlgPath.ValidateNames;
             openFileDlgPath.ValidateNames = false;
             DialogResult dr = openFileDlgPath.ShowDialog();
-            openFileDlgPath.ValidateNames = szValidateNames;
+            openFileDlgPath.ValidateNames = validateNames;
             if (dr == DialogResult.OK)
             {
                 string szValue = openFileDlgPath.SafeFileName;
@@ -117,11 +117,11 @@ namespace VelveVio
                          select n.ID).Max();
 
                 FLIdx++;
-                FileLookup flCnt =
+                FileLookup existingLookup =
                     Task.FilesLookup
           .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
 
-                if (flCnt == null)
+                if (existingLookup == null)
                 {
                     Task.FilesLookup.Add(new FileLookup()
                     {
@@ -139,13 +139,13 @@ namespace VelveVio
         {
             if (p_id <= 0 || Task.FilesLookup == null) return;
 
-            FileLookup flCnt =
+            FileLookup existingLookup =
                         Task.FilesLookup
               .Where((f) => (f.ID == p_id && f.Type.Equals(p_type) == true)).FirstOrDefault();
 
-            if (flCnt != null)
+            if (existingLookup != null)
             {
-                Task.FilesLookup.Remove(flCnt);
+                Task.FilesLookup.Remove(existingLookup);
                 LoadGrid();
             }
 
@@ -353,17 +353,17 @@ namespace VelveVio
                         return;
                     }
 
-                    bool szStop = true;
+                    bool isServiceStopped = true;
                     try
                     {
-                        using (ServiceController scService = new ServiceController(Singleton.RichCopyServiceName)) szStop = (scService.Status != ServiceControllerStatus.Running);
+                        using (ServiceController scService = new ServiceController(Singleton.RichCopyServiceName)) isServiceStopped = (scService.Status != ServiceControllerStatus.Running);
                     }
                     catch (Exception)
                     {
 
                     }
                     System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(Singleton.RichCopyServiceName.Replace(" ", ""));
-                    if (!(!szStop && processes != null && processes.Length > 0))
+                    if (!(!isServiceStopped && processes != null && processes.Length > 0))
                     {
                         MessageBox.Show("Cannot run the job under the service account. This is either because the \"" +
                                        Singleton.applicationName + "\" Service is not running, the software is not configured to run as a service, or the service is not installed." + System.Environment.NewLine +

@@ -52,10 +52,10 @@ namespace VelveVio
                     flag = ("rb" + ((TaskCopyOption)Convert.ToInt16(flag)).ToString().Trim()).ToUpper();
 
                 Function.SetRadioButton(gbCopyOption, flag);
-                List<string> cb = new List<string>();
-                cb.AddRange(Function.GetCheckBox("OptionFlagValue", Task.OptionFlagValue.ToString()));
-                cb.AddRange(Function.GetCheckBox("OptionMiscValue", Task.OptionMiscValue.ToString()));
-                Function.SetCheckBox(gbCopyFlag, cb); Function.SetCheckBox(gbMisc, cb);
+                List<string> checkBoxNames = new List<string>();
+                checkBoxNames.AddRange(Function.GetCheckBox("OptionFlagValue", Task.OptionFlagValue.ToString()));
+                checkBoxNames.AddRange(Function.GetCheckBox("OptionMiscValue", Task.OptionMiscValue.ToString()));
+                Function.SetCheckBox(gbCopyFlag, checkBoxNames); Function.SetCheckBox(gbMisc, checkBoxNames);
 
                 chkReplaceLink.Checked = Task.OptionFlagValue.IndexOf("4") >= 0;
 
@@ -137,8 +137,8 @@ namespace VelveVio
             {
                 chkUseRemoteBlockCopy.Checked = chkBlockLevelReplication.Checked = chkUseRemoteBlockCopy.Enabled = chkBlockLevelReplication.Enabled = false;
             }
-            char[] charToTrim = { '\\', '/', '\'', '"', ':' };
-            if (txtJobName.Text.IndexOfAny(charToTrim) != -1)
+            char[] invalidNameChars = { '\\', '/', '\'', '"', ':' };
+            if (txtJobName.Text.IndexOfAny(invalidNameChars) != -1)
             {
                 sMsg += "Special characters \\, /, ', : and \"  are now allowed in job name.";
                 sMsg += Environment.NewLine;
@@ -155,8 +155,8 @@ namespace VelveVio
             txtLogPath.Text = txtLogPath.Text.Trim();
             if (chkLogActive.Checked && txtLogPath.Text != "")
             {
-                string ext1 = Path.GetExtension(txtLogPath.Text);
-                if (string.IsNullOrEmpty(ext1))
+                string logExtension = Path.GetExtension(txtLogPath.Text);
+                if (string.IsNullOrEmpty(logExtension))
                     txtLogPath.Text = txtLogPath.Text + ".txt";
             }        
 

@@ -263,10 +263,10 @@ namespace VelveVio
             frmFile.DialogBoxType = DialogType.Folder;
             frmFile.ShowDialog(this);
 
-            string myString = frmFile.FileName.Trim();
-            if (myString.Length > 0 )
+            string folderName = frmFile.FileName.Trim();
+            if (folderName.Length > 0 )
             {
-                AddToFilterFile(myString, "Folder", "Include");
+                AddToFilterFile(folderName, "Folder", "Include");
             }
         }
 
