@@ -101,15 +101,11 @@ namespace VelveVio
         private void AddToLookup(string p_Desription, string p_Type, string p_IncludeExclude)
         {
             if (p_Desription.Length == 0) return;
-            FileLookup flPrev = null;
             int FLIdx = 0;
 
             if (p_Desription.Length > 0)
             {
                 if (Task.FilesLookup == null) Task.FilesLookup = new List<FileLookup>();
-                flPrev = Task.FilesLookup
-          .Where((f) => (f.Description.Equals(p_Desription) == true && f.Type.Equals(p_Type) == true)).FirstOrDefault();
-
                 if (Task.FilesLookup.Any(f => f.Type.Equals(p_Type)))
                     FLIdx =
                         (from n in Task.FilesLookup

@@ -102,8 +102,8 @@ namespace VelveVio
                 }
                 catch (Exception) { }
 
-                Process[] obj = Process.GetProcessesByName(Singleton.RichCopyServiceName.Replace(" ", ""));
-                if (!isRunning || obj == null || obj.Length <= 0)
+                Process[] processes = Process.GetProcessesByName(Singleton.RichCopyServiceName.Replace(" ", ""));
+                if (!isRunning || processes == null || processes.Length <= 0)
                 {
                     MessageBox.Show("Cannot run the job as service. This is either because the BrileZo Service is not running or the service is not installed.");
                     chkConnectService.Checked = false;

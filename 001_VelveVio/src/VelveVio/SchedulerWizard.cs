@@ -209,8 +209,7 @@ namespace VelveVio
             TaskModel.RunManual = chkRunManual.Checked;
             TaskModel.RecurrenceScheduled = TaskModel.TaskRecurrence != null;
             TaskModel.StartDateTime = new DateTime(dtpDate.Value.Year, dtpDate.Value.Month, dtpDate.Value.Day, dtpTime.Value.Hour, dtpTime.Value.Minute, dtpTime.Value.Second);
-            var d = 4;
-            TaskModel.TaskConcurrency = d;
+            TaskModel.TaskConcurrency = 4;
             //send to repository to be save to database
             var errormessage = string.Empty;
             bool bResult = Repository.SaveTask(ref errormessage, TaskModel);
@@ -294,14 +293,11 @@ namespace VelveVio
                 if (TaskModel.FilesLookup == null)
                     TaskModel.FilesLookup = new List<FileLookup>();
 
-                var f = TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).FirstOrDefault();
-
-
                 int newid = TaskModel.FilesLookup.Where(x => x.Type == Type).Select(x => x.ID).DefaultIfEmpty(0).Max();
                 newid++;
-                var h = TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).FirstOrDefault();
+                var existingFilter = TaskModel.FilesLookup.Where(x => x.Description == Description && x.Type == Type).FirstOrDefault();
 
-                if (h == null)
+                if (existingFilter == null)
                 {
                     TaskModel.FilesLookup.Add(new FileLookup
                     {
@@ -341,10 +337,8 @@ namespace VelveVio
             if (f == null || f.Count() == 0)
                 return string.Empty;
 
-            string result;
             var q = f.Where(x => x.Include_Exclude == includeorexclude && x.Type == filetype);
-            result = String.Join(",", q.Select(x => x.Description).ToArray()).ToString();
-            return result;
+            return String.Join(",", q.Select(x => x.Description).ToArray());
         }
 
 
