@@ -33,7 +33,7 @@ namespace VelveVio
                 return configItems;
             }
         }
-        public static Boolean isNumeric(KeyPressEventArgs e)
+        public static Boolean isNonNumericKey(KeyPressEventArgs e)
         {
             return !Regex.IsMatch(e.KeyChar.ToString(), @"\d+") && !(e.KeyChar == 8);
         }

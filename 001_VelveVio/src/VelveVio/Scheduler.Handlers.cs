@@ -39,7 +39,7 @@ namespace VelveVio
 
         private void RefreshthreadCount_KeyPress(object sender, KeyPressEventArgs e)
         {
-            e.Handled = Function.isNumeric(e);
+            e.Handled = Function.isNonNumericKey(e);
         }
 
         private void threadCount_Enter(object sender, KeyEventArgs e)

@@ -114,7 +114,7 @@ namespace VelveVio
         
         private void txtNumeric_KeyPress(object sender, KeyPressEventArgs e)
         {
-            e.Handled = Function.isNumeric(e);
+            e.Handled = Function.isNonNumericKey(e);
         }
 
         private void txtshedulername_KeyUp(object sender, KeyEventArgs e)

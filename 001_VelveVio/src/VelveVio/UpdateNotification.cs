@@ -37,7 +37,7 @@ namespace VelveVio
         private string updmessage = string.Empty;
         private bool allowvisible = false;
         private bool isShowMessage = false;
-        private int ddlfailcount = 0;
+        private int downloadState = 0;
         private string setupfilename = Path.Combine(Application.StartupPath, "IxviVex.exe");
 
         public UpdateNotification()
@@ -335,16 +335,16 @@ namespace VelveVio
         /// </summary>
         private bool DownloadandGetsetupFile()
         {
-            ddlfailcount = 0;
+            downloadState = 0;
             DownloadSetupFile();
 
-            while (Thread.VolatileRead(ref ddlfailcount).ToString() == "0")
+            while (Thread.VolatileRead(ref downloadState).ToString() == "0")
             {
                 Application.DoEvents();
             }
             this.progressIndicator.ShowPercentage = false;
 
-            if (Thread.VolatileRead(ref ddlfailcount).ToString() == "1")
+            if (Thread.VolatileRead(ref downloadState).ToString() == "1")
                 return true;
             return false;
         }
@@ -368,7 +368,7 @@ namespace VelveVio
             }
             catch (Exception)
             {
-                Interlocked.Decrement(ref ddlfailcount);
+                Interlocked.Decrement(ref downloadState);
                 if (File.Exists(setupfilename)) File.Delete(setupfilename);
 
             }
@@ -389,12 +389,12 @@ namespace VelveVio
         {
             if (e.Error != null)
             {
-                Interlocked.Decrement(ref ddlfailcount);
+                Interlocked.Decrement(ref downloadState);
             }
             else
             {
-                if (File.Exists(setupfilename)) Interlocked.Increment(ref ddlfailcount);
-                else Interlocked.Decrement(ref ddlfailcount);
+                if (File.Exists(setupfilename)) Interlocked.Increment(ref downloadState);
+                else Interlocked.Decrement(ref downloadState);
             }
         }
 
