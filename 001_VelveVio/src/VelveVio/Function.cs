@@ -44,7 +44,7 @@ namespace VelveVio
             {
                 if (item.GetType() == typeof(RadioButton))
                 {
-                    string name = ((RadioButton)item).Name.ToString().ToUpper();
+                    string name = item.Name.ToUpper();
                     if (name.Equals(ctrlName))
                     {
                         ((RadioButton)item).Checked = true;
@@ -60,7 +60,7 @@ namespace VelveVio
             {
                 if (item.GetType() == typeof(CheckBox))
                 {
-                    string name = ((CheckBox)item).Name.ToString().ToUpper();
+                    string name = item.Name.ToUpper();
                     ((CheckBox)item).Checked = lstCheckBox.Contains(name);
                 }
                 SetCheckBox(item, lstCheckBox);
@@ -113,7 +113,7 @@ namespace VelveVio
                     {
                         if (((RadioButton)item).Checked)
                         {
-                            string ctrlName = ((RadioButton)item).Name.ToString().Remove(0, 2).ToUpper();
+                            string ctrlName = item.Name.Remove(0, 2).ToUpper();
                             ctrlName = ctrlName.StartsWith("_") ? ctrlName.Replace("_", "") : ctrlName;
                             switch (grpBoxName.ToUpper())
                             {
@@ -144,7 +144,7 @@ namespace VelveVio
                     {
                         if (((CheckBox)item).Checked)
                         {
-                            string ctrlName = ((CheckBox)item).Name.ToString().Remove(0, 3).ToUpper();
+                            string ctrlName = item.Name.Remove(0, 3).ToUpper();
                             switch (grpBoxName.ToUpper())
                             {
                                 case "GBCOPYFLAG":
@@ -271,7 +271,6 @@ namespace VelveVio
         }
         public static bool IsRegistrationServiceAvailable(RegServiceReference.VelveVioRegServiceClient richCopyWebService)
         {
-            bool _isAvail = false;
             try
             {
                  return richCopyWebService.IsServiceRunning();
@@ -280,7 +279,7 @@ namespace VelveVio
             {
                  string errMsg = ex.Message;
             }
-            return _isAvail;
+            return false;
         }
     }
 }
