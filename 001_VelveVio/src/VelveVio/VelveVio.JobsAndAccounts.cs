@@ -334,8 +334,8 @@ namespace VelveVio
                         param = service.GetMethodParameters("Change");
                         param["StartName"] = ".\\" + "LocalSystem";
                         
-                        ManagementBaseObject result2 = service.InvokeMethod("Change", param, null);
-                        retVal = Convert.ToString(result2.Properties["ReturnValue"].Value) == "0";
+                        ManagementBaseObject changeResult = service.InvokeMethod("Change", param, null);
+                        retVal = Convert.ToString(changeResult.Properties["ReturnValue"].Value) == "0";
                     }
                 }
             }
