@@ -58,7 +58,7 @@ namespace VelveVio
         {
             SelectedTab = tabsConfigurations.SelectedTab.Text;
             _isTabLoading = true;
-            buttonWayPoints_Click();
+            InitializeSelectedTab();
             _isTabLoading = false;
         }
 
@@ -321,21 +321,21 @@ namespace VelveVio
                     account = null;
                 string svcPath;
                 svcPath = string.Format("Win32_Service.Name='{0}'", serviceName);
-                using (ManagementObject obj = new ManagementObject(new ManagementPath(svcPath)))
+                using (ManagementObject service = new ManagementObject(new ManagementPath(svcPath)))
                 {
                     if (account != null)
                     {
-                        object result = obj.InvokeMethod("Change", new object[] { null, null, null, null, null, null, account, password, null, null, null });
+                        object result = service.InvokeMethod("Change", new object[] { null, null, null, null, null, null, account, password, null, null, null });
                         retVal = Convert.ToString(result) == "0";
                     }
                     else
                     {
                         ManagementBaseObject param = null;
-                        param = obj.GetMethodParameters("Change");
+                        param = service.GetMethodParameters("Change");
                         param["StartName"] = ".\\" + "LocalSystem";
                         
-                        ManagementBaseObject result2 = obj.InvokeMethod("Change", param, null);
-                        retVal = Convert.ToString(result2.Properties["ReturnValue"].Value) == "0";
+                        ManagementBaseObject changeResult = service.InvokeMethod("Change", param, null);
+                        retVal = Convert.ToString(changeResult.Properties["ReturnValue"].Value) == "0";
                     }
                 }
             }
@@ -441,15 +441,15 @@ namespace VelveVio
         {
             if (e.FileCopyArg != null)
             {
-                Task somethingFound = _taskRunList.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
-                if (somethingFound != null)
+                Task completedTask = _taskRunList.Where(x => x.TaskID == e.FileCopyArg.taskID).FirstOrDefault();
+                if (completedTask != null)
                 {
                     lock (_lockObject)
                     {
                         if (e.FileCopyArg.taskExecutionWay == TaskExecutionWay.LoggedInUser)
                         {
-                            somethingFound.TaskThread = null;
-                            _taskRunList.Remove(somethingFound);
+                            completedTask.TaskThread = null;
+                            _taskRunList.Remove(completedTask);
                         }
                     }
                 }
